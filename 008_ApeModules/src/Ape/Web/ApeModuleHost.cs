@@ -1,0 +1,413 @@
+#region Using directives
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Web;
+
+using Microsoft.Web.Administration;
+using Microsoft.Win32;
+
+using ApeModules;
+using App.Errors;
+using Core;
+
+#endregion
+
+namespace Ape.Web
+	{
+	/// <summary>
+	/// The ApeModuleHost class is the shared instance created for the ApeModule.
+	/// Provides access to the configuration, the item cache and the buffer dispatcher.
+	/// </summary>	
+	internal class ApeModuleHost : LoggerBase, ILogger
+	{
+		/// <summary>
+		/// Default limit used by the module.
+		/// </summary>
+		internal const int DefaultLimit = 10;
+
+		/// <summary>
+		/// Global configuration; reset when the configuration file changes.
+		/// </summary>
+		private GlobalConfigFile _configuration;
+
+		/// <summary>
+		/// Watches the configuration file for changes.
+		/// </summary>
+		private readonly ConfigWatcher _watcher;
+
+		/// <summary>
+		/// Path to the root folder.
+		/// </summary>
+		private string _rootPath;
+
+		/// <summary>
+		/// Cache of items.
+		/// </summary>
+		private readonly ItemCache _itemCache;
+
+		/// <summary>
+		/// The ApeModuleHost singleton instance
+		/// </summary>
+		private static ApeModuleHost instance;
+
+		/// <summary>
+		/// Number of additional references to the singleton instance.
+		/// </summary>
+		private static long referenceCount;
+
+		/// <summary>
+		/// The object used to lock public members
+		/// </summary>
+		private readonly object _lock = new object();
+
+		/// <summary>
+		/// Dispatcher of response buffers.
+		/// </summary>
+		private readonly BufferDispatcher _dispatcher;
+
+		public override String ToString()
+		{
+			return "ApeCore";
+		}
+
+		#region Static constructors and root directory getter
+
+		/// <summary>
+		/// Read the root directory from the configuration section
+		/// </summary>
+		/// <returns></returns>
+		private static string LoadRootSection()
+		{
+			try
+			{
+				// This reads the section for the current request, so the result can differ by
+				// site. A missing section or configuration file falls back to the fixed name.
+				ConfigurationSection config = WebConfigurationManager.GetSection(HttpContext.Current, "system.webServer/TalvotraApe");
+				object Root = config["Root"];
+				return (string)Root;
+			}
+			catch (COMException)
+			{
+				return "Talvotra";
+			}
+			catch (FileNotFoundException)
+			{
+				return "Talvotra";
+			}
+		}
+
+		/// <summary>
+		/// Load the root directory from the configuration section, the registry
+		/// or guess it from the location of the assembly.
+		/// </summary>
+		/// <returns></returns>
+		private static string LoadRootDir()
+		{
+			// Sources are tried in order: server configuration section, registry, assembly
+			// location. An empty or null result moves on to the next source.
+			string dir = LoadInstallSection();
+
+			if (String.IsNullOrEmpty(dir)) dir = LoadInstalledFromRegistry();
+
+			if (String.IsNullOrEmpty(dir)) dir = GetReferencedAssemblyRootFolder(dir);
+
+			if (!String.IsNullOrEmpty(dir)) return dir;
+
+			// Every source gave null or empty, so there is no root path to work from.
+			throw new ApeMessageException("Can't obtain root path");
+		}
+
+		/// <summary>
+		/// Returns the install directory configured in the server configuration section
+		/// or an empty string.
+		/// </summary>
+		/// <returns></returns>
+		private static string LoadInstallSection() {
+			try {
+			  return LoadInstallSectionInternal();
+			} catch (Exception) {
+				// Any failure, including a missing or unreadable section, counts as "not
+				// configured" so the registry can be tried next.
+				return string.Empty;
+			}
+		}
+
+		private static string LoadInstallSectionInternal()
+		{
+			try {
+        ConfigurationSection config = WebConfigurationManager.GetSection("system.webServer/TalvotraApe");					
+        object installDir = config.GetAttributeValue("InstallDir");
+        return (string) installDir;
+      } catch (COMException) {
+        return string.Empty;
+      } catch (FileNotFoundException) {
+        return string.Empty;
+      }								
+		}
+
+        private static string GetReferencedAssemblyRootFolder(string root)
+        {
+			try {
+        Assembly assembly = Assembly.GetExecutingAssembly();
+				string path = assembly.CodeBase;
+
+				// The three-slash form is a local drive path, so the whole prefix is removed. The
+				// two-slash form below keeps "//" so that a share path turns into "\\server\...".
+				if (path.StartsWith("file:///")) {
+					root = path.Remove(0, "file:///".Length);
+					// Drops the file name and the folder above it: LastIndexOf finds the slash
+					// before the file, and four more characters cover a three-letter folder and
+					// its slash. For "C:/x/bin/a.dll" the last slash is at 8, so Remove(4) leaves
+					// "C:/x", which becomes "C:\x\" plus the configured root name.
+					root = root.Remove(root.LastIndexOf("/") - 4) + @"\";
+					root = root.Replace("/", @"\");
+					root = root + LoadRootSection() + @"\";
+				}
+				else if (path.StartsWith("file://")) {
+					root = path.Remove(0, "file:".Length);
+					root = root.Remove(root.LastIndexOf("/") - 4) + @"\";
+					root = root.Replace("/", @"\");
+					root = root + LoadRootSection() + @"\";
+				}
+        // If the code base matches neither prefix, the argument comes back unchanged. From
+        // LoadRootDir that is the empty string, which leads to the exception there.
+        return root;
+			} catch (Exception) {
+				return null;
+			}           
+        }
+
+        private static string LoadInstalledFromRegistry()
+        {
+			try {
+        const string regPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Talvotra\Ape\";
+        // The empty default makes a missing value fall through to the null return below.
+        string value = (string) Registry.GetValue(regPath, "InstallDir", "");
+        if (!String.IsNullOrEmpty(value))
+        {
+            // Stored values may hold variables such as %ProgramFiles%, so they are expanded before
+            // use.
+            value = Environment.ExpandEnvironmentVariables(value);
+            return value;
+        }
+			} catch (Exception) { }
+            return null;
+        }
+
+		#endregion
+
+
+		/// <summary>
+		/// Gets path to the root folder
+		/// </summary>
+		/// <value></value>
+		public string RootPath {
+			get { return _rootPath; }
+		}
+
+		/// <summary>
+		/// Applies the verdict of the configuration block to the request.
+		/// </summary>
+		private void ApplyVerdict(RequestContext context, ConfigBlock block)
+		{
+			if (block == null)
+			{
+				return;
+			}
+
+			// Error answers with status 500 and Stop disposes the context. Any other verdict
+			// leaves the request as it is.
+			Verdict verdict = block.AddChild(context);
+			switch (verdict)
+			{
+			case Verdict.Error:
+				context.SetStatus(500);
+				return;
+			case Verdict.Stop:
+				context.Dispose();
+				return;
+			default:
+				return;
+			}
+		}
+
+		private void FileChanged(object sender, FileChangedArgs e)
+		{
+			// After a change the Configuration property returns null until a new configuration is
+			// assigned.
+			_configuration = null;
+		}
+
+        private ConfigBlock GetItems(List<string> names, ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder)
+        {
+            // Names are merged in list order, so each later wildcard match is applied over the
+            // earlier ones.
+            for (int i = 0; i < names.Count; i++)
+            {
+                string name = names[i];
+                items = GetItemsByWildcard(items, configFolder, localFolder, name);
+            }
+            return items;
+        }
+
+        private ConfigBlock GetItems(RequestContext context, ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder)
+        {
+            try
+            {
+                // Lowercased so that path matching does not depend on the case used in the
+                // request.
+                string path = context.GetFilePath().ToLowerInvariant();
+                if (!String.IsNullOrEmpty(path))
+                {
+                    items = GetItemsForPath(items, configFolder, localFolder, path);
+                }
+            }
+            catch (PathTooLongException ex)
+            {
+                // Path errors are logged and the items gathered so far are returned unchanged, so
+                // the request is not failed.
+                LogInfo(context, "{0}", new object[] { ex.Message });
+            }
+            catch (IOException ex)
+            {
+                LogInfo(context, "{0}", new object[] { ex.Message });
+            }
+            return items;
+        }
+
+        private ConfigBlock GetItems(ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder, string path)
+        {
+            // The config folder is merged first and the optional local folder after it, so local
+            // entries are applied on top.
+            items = MergeSearchPaths(items, configFolder.GetItems(path));
+            if (localFolder != null)
+            {
+                items = MergeSearchPaths(items, localFolder.GetItems(path));
+            }
+            return items;
+        }
+
+        private ConfigBlock GetItemsByWildcard(ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder, string path)
+        {
+            items = MergeSearchPaths(items, configFolder.GetItemsByWildcard(path));
+            if (localFolder != null)
+            {
+                items = MergeSearchPaths(items, localFolder.GetItemsByWildcard(path));
+            }
+            return items;
+        }
+
+        private ConfigBlock GetItemsForPath(ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder, string path)
+        {
+            items = MergeSearchPaths(items, configFolder.GetItemsForPath(path));
+            if (localFolder != null)
+            {
+                items = MergeSearchPaths(items, localFolder.GetItemsForPath(path));
+            }
+            return items;
+        }
+
+        private ConfigBlock GetItemsSorted(ConfigBlock items, VirtualHost configFolder, VirtualHost localFolder, string path)
+        {
+            items = MergeSearchPaths(items, configFolder.GetItemsSorted(path));
+            if (localFolder != null)
+            {
+                items = MergeSearchPaths(items, localFolder.GetItemsSorted(path));
+            }
+            return items;
+        }
+            
+        /// <summary>
+		/// A helper method for combining <see cref="ConfigBlock" /> sets
+		/// </summary>		
+		/// <param name="items1"></param>
+		/// <param name="items2"></param>
+		/// <returns>The combination of two sets</returns>
+		internal static ConfigBlock MergeSearchPaths(ConfigBlock items1, ConfigBlock items2)
+		{
+			ConfigBlock items = items1;
+
+			// combine two sets
+			if (items2 != null)
+			{
+				if (items1 == null)
+				{
+					// Cloned so that later MergeFrom calls on the result never change the block
+					// owned by the virtual host.
+					items = ConfigBlock.CloneWithChildren(items2);
+				}
+				else
+				{
+					// Merges into items1 in place, so the caller's block is changed. If both are
+					// null, the result is null.
+					items.MergeFrom(items2);
+				}				
+			}
+
+			return items;
+		}
+
+		/// <summary>
+		/// Gets the global configuration.
+		/// </summary>
+		/// <value></value>
+		public GlobalConfigFile Configuration
+		{
+			get
+			{
+				return _configuration;
+			}
+		}
+
+		/// <summary>
+		/// Gets the item cache.
+		/// </summary>
+		/// <value></value>				
+		public ItemCache Options
+		{
+			get
+			{
+				return _itemCache;
+			}
+		}
+
+        public static ApeModuleHost GetOrCreateInstance(Talvotra.Ape.ApeModule module)
+        {
+            // The first call creates the instance without counting it. Only later callers
+            // increment the count of additional references.
+            if (instance == null)
+                instance = new ApeModuleHost();
+            else
+                Interlocked.Increment(ref referenceCount);
+
+            return instance;
+        }
+
+        public static void ReleaseInstance()
+        {
+            // This only lowers the count; the instance itself stays in place.
+            Interlocked.Decrement(ref referenceCount);
+        }
+
+        public static ApeModuleHost Instance
+        {
+            get
+            {
+                return instance;
+            }
+        }
+
+        public BufferDispatcher Services
+        {
+            get
+            {
+                return _dispatcher;
+            }
+        }
+	}
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using Core;
+
+namespace Ape.Web
+{
+	sealed class GlobalConfigFile
+	{
+		private readonly RequestContext2 owner;
+		private readonly ILogger logger;
+		private VirtualHost active;
+		private readonly List<VirtualHost> hosts;
+		private bool isMatched;
+		private string matchedName;
+
+		public RequestContext2 Owner
+		{
+			get { return owner; }
+		}
+
+		public string SourceName
+		{
+			get { return logger.Source; }
+		}
+
+		public VirtualHost Active
+		{
+			get { return active; }
+		}
+
+		internal bool IsMatched
+		{
+			get { return isMatched; }
+			private set { isMatched = value; }
+		}
+
+		internal string MatchedName
+		{
+			get { return matchedName; }
+			private set { matchedName = value; }
+		}
+
+		public void AddNode(VirtualHost host)
+		{
+			hosts.Add(host);
+		}
+
+		/// <summary>
+		/// The exact match searches from the end, so the most recently added matching host wins.
+		/// </summary>
+		public VirtualHost ResolveNode(RequestContext context)
+		{
+			VirtualHost exact = null;
+			for (int i = hosts.Count - 1; i != -1; i--)
+			{
+				if (hosts[i].Matches(context))
+				{
+					exact = hosts[i];
+					break;
+				}
+			}
+
+			VirtualHost fallback = null;
+			// The fallback loop does not break, so it ends on the earliest-added fallback host.
+			for (int i = hosts.Count - 1; i != -1; i--)
+			{
+				if (hosts[i].MatchesFallback(context))
+				{
+					fallback = hosts[i];
+				}
+			}
+
+			// Returns null when no host matches in either way. An exact match gets the fallback
+			// merged into it.
+			if (exact == null)
+			{
+				return fallback;
+			}
+			if (fallback != null)
+			{
+				exact.MergeFrom(fallback);
+			}
+			return exact;
+		}
+	}
+}

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Core;
+using Http;
+
+namespace ApeModules
+{
+    internal interface IRequestHandler
+    {
+        bool IsActive();
+        /// <summary>
+        /// The result is passed by ref so the handler can both return a status code and rewrite the
+        /// resolved value.
+        /// </summary>
+        int ResolveDirective( IRequestContext context, string directive, List<RewriteMap> maps, ref string result );
+    }
+
+    internal interface IAccessRule
+    {
+        bool MatchRule( string name, string value, GroupList groups );
+    }
+
+    internal interface IPathResolver
+    {
+        string RewritePath( IRequestContext context, string path );
+    }
+
+    internal interface IRequestFilter
+    {
+        /// <summary>
+        /// The return value and the handled flag are separate: a filter can apply without ending
+        /// the request.
+        /// </summary>
+        bool TryApply( IRequestContext context, ref bool handled );
+        bool IsReady();
+        string GetDescription();
+    }
+
+    internal enum AccessMode
+    {
+        Default = 0,
+        Allow = 1,
+        Deny = 2,
+        Require = 3,
+    }
+
+    internal interface ILogSink
+    {
+        void Initialize( IRequestContext context );
+        bool Write( IRequestContext context, int level, string source, string message, long timestamp );
+    }
+
+    internal enum ErrorLevel
+    {
+        None = 0,
+        Warning = 1,
+        Error = 2,
+        Fatal = 3,
+    }
+
+    internal enum ComparisonKind
+    {
+        Equal = 0,
+        NotEqual = 1,
+        Less = 2,
+        LessOrEqual = 3,
+        Greater = 4,
+        GreaterOrEqual = 5,
+    }
+
+    internal enum SourceKind
+    {
+        Header = 0,
+        Variable = 1,
+        Path = 2,
+        Method = 3,
+        Query = 4,
+        Cookie = 5,
+        Agent = 6,
+        Host = 7,
+        Referer = 8,
+        Port = 9,
+        Scheme = 10,
+        Env = 11,
+        Mime = 12,
+    }
+
+    internal enum ResultState
+    {
+        None = 0,
+        Running = 1,
+        Done = 2,
+        Failed = 3,
+    }
+
+    internal static class OperatorTokens
+    {
+        public const string AndOperator = "and";
+        public const string OrOperator = "or";
+        public const string EqualsOperator = "=";
+        public const string NotEqualsOperator = "!=";
+        public const string LessThanOperator = "<";
+        public const string LessThanOrEqualOperator = "<=";
+        public const string GreaterThanOperator = ">";
+        public const string GreaterThanOrEqualOperator = ">=";
+        public const string MatchOperator = "~";
+        public const string NotMatchOperator = "!~";
+        public const string DotDashOperator = ".-";
+        public const string DashDotOperator = "-.";
+        public const string DotOperator = ".";
+        public const string DashOperator = "-";
+    }
+
+    /// <summary>
+    /// Flags enum, so Read and Write can be combined; Read | Write is 3.
+    /// </summary>
+    [Flags]
+    internal enum AccessFlags
+    {
+        None = 0,
+        Read = 1,
+        Write = 2,
+    }
+
+    internal enum TokenKind
+    {
+        Start = 0,
+        End = 1,
+        Word = 2,
+        Number = 3,
+        Quoted = 4,
+        Symbol = 5,
+    }
+
+    internal struct TokenSpec
+    {
+        public TokenKind Kind;
+        public string Text;
+    }
+
+    internal struct Hash128
+    {
+        public ulong Low;
+        public ulong High;
+    }
+
+    internal enum MatchKind
+    {
+        Exact = 0,
+        Prefix = 1,
+        Suffix = 2,
+    }
+
+    internal enum TextComparison
+    {
+        Ordinal = 0,
+        IgnoreCase = 1,
+        Culture = 2,
+    }
+
+    internal interface IMatchRule
+    {
+        double Weight { get; set; }
+        MatchKind Kind { get; set; }
+        Regex Pattern { get; set; }
+    }
+
+    internal interface INamedValue
+    {
+        bool IsRequired { get; set; }
+        string Key { get; set; }
+        string Value { get; set; }
+    }
+
+    internal interface IConditionFactory
+    {
+        ICondition CreateCondition( ComparisonKind kind );
+        ICondition CreateConditionFor( string name, string value, SourceKind source );
+    }
+
+    internal interface IRuleSet
+    {
+        Dictionary<string, INamedValue> Entries { get; }
+        ICollection<ICondition> Conditions { get; }
+        bool TryEvaluate( IRequestContext context, out IList<string> results );
+        CachePolicyFlags State { get; set; }
+    }
+
+    internal interface ICondition
+    {
+        ComparisonKind Kind { get; }
+    }
+
+    internal interface IDirective
+    {
+        string Name { get; set; }
+        string Value { get; set; }
+        bool IsRequired { get; set; }
+        string Description { get; set; }
+        IDirective Clone();
+        void Apply( string value, IRequestContext context );
+    }
+
+    internal enum MergeMode
+    {
+        Skip = 0,
+        Merge = 1,
+        Replace = 2,
+    }
+
+    internal enum ScopeKind
+    {
+        Global = 0,
+        Local = 1,
+        Nested = 2,
+    }
+
+    internal enum HandlerMode
+    {
+        Inherit = 0,
+        Override = 1,
+        Disable = 2,
+    }
+
+    internal enum MatchScope
+    {
+        Global = 0,
+        Directory = 1,
+        File = 2,
+    }
+
+    internal enum CacheMode
+    {
+        None = 0,
+        Memory = 1,
+        Disk = 2,
+    }
+
+    internal interface IHandlerConfig
+    {
+        string Pattern { get; set; }
+        string Target { get; set; }
+        HandlerMode Mode { get; set; }
+        MatchScope Scope { get; set; }
+        string Message { get; set; }
+        bool IsEnabled { get; set; }
+        CachePolicyFlags Context { get; set; }
+        bool Matches( CachePolicyFlags flags );
+        bool IsStatusAllowed( int statusCode );
+        void Configure( IRequestContext context, TemplateProcessor processor );
+    }
+
+    /// <summary>
+    /// Values 0 to 7 follow the syslog severity scale, where lower means more severe; -1 marks an
+    /// unknown level.
+    /// </summary>
+    internal enum LogSeverity
+    {
+        Unknown = -1,
+        Emergency = 0,
+        Alert = 1,
+        Critical = 2,
+        Error = 3,
+        Warning = 4,
+        Notice = 5,
+        Info = 6,
+        Debug = 7,
+    }
+
+    /// <summary>
+    /// 403 and 410 equal their HTTP status codes, so they can be cast straight to a status code; 0
+    /// to 2 are internal states only.
+    /// </summary>
+    internal enum ResponseCode
+    {
+        Default = 0,
+        Pending = 1,
+        Done = 2,
+        Forbidden = 403,
+        Gone = 410,
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using Core;
+using Talvotra.Ape;
+
+namespace ApeModules
+{
+    class AuthBasicModule : IRuleSet
+    {
+        /// <summary>
+        /// In Basic credentials the user id and password are split at the first colon.
+        /// </summary>
+        public const char CredentialSeparator = ':';
+
+        public ApeOption[] Directives
+        {
+            get
+            {
+                return _supportedDirectives;
+            }
+        }
+
+        public string ModuleId
+        {
+            get
+            {
+                return ModuleIdentifier;
+            }
+        }
+
+        public string SourceFile
+        {
+            get
+            {
+                return _sourceFile;
+            }
+        }
+
+        public CachePolicyFlags ModuleType
+        {
+            get
+            {
+                return CachePolicyFlags.Other;
+            }
+        }
+
+        /// <exclude/> 
+        public override string ToString()
+        {
+            return ModuleIdentifier;
+        }
+
+        /// <summary>
+        /// The URL context is not used. Each call returns a new config that is authoritative and
+        /// has no providers.
+        /// </summary>
+        public IPolicy Build( IUrlContext urlContext )
+        {
+            return new AuthBasicConfig();
+        }
+
+        private readonly string _sourceFile = "modules/auth_basic.c";
+
+        /// <summary>
+        /// AuthBasicProvider takes a list and AuthBasicAuthoritative a single value. Both need the
+        /// AuthConfig override.
+        /// </summary>
+        private readonly ApeOption[] _supportedDirectives = new ApeOption[] {
+         new ApeOption( "AuthBasicProvider", ContentCategory.List, FileAccessFlags.All, EAllowOverride.AuthConfig, "Sets the authentication provider(s) for this location"),
+         new ApeOption( "AuthBasicAuthoritative", ContentCategory.Single, FileAccessFlags.All, EAllowOverride.AuthConfig, "Sets whether authorization and authentication are passed to lower level modules")
+     };
+
+        /// <exclude/> 
+        public static readonly string BasicScheme = "Basic";
+
+        /// <exclude/> 
+        public static readonly string ModuleIdentifier = "auth_basic_module";
+
+        /// <exclude/> 
+        public static readonly string SchemeKeyword = "basic";
+
+    }
+}

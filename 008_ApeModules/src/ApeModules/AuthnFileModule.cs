@@ -1,0 +1,67 @@
+using System.Web;
+using Core;
+
+namespace ApeModules
+{
+    /// <summary>
+    /// Module entry for file-based authentication; Build hands out a fresh CredentialStore each
+    /// call, so no credentials are shared between built policies.
+    /// </summary>
+    internal class AuthnFileModule : IRuleSet
+    {
+        public static readonly string ModuleKey = "authn_file_module";
+        public static readonly string FileKind = "file";
+		public const char Separator = ':';
+
+        ApeOption[] parameters;
+        public ApeOption[] Modules
+        {
+            get
+            {
+                return parameters;
+            }
+        }
+
+        public string ModuleIdentifier
+        {
+            get
+            {
+                // Same text as ModuleKey; keep the two in step if either changes.
+                return "authn_file_module";
+            }
+        }
+
+        string kind;
+        public string Kind
+        {
+            get
+            {
+                return kind;
+            }
+        }
+
+        CachePolicyFlags authenticationHandler;
+        public CachePolicyFlags Handler
+        {
+            get
+            {
+                return this.authenticationHandler;
+            }
+        }
+
+        ILogger logger;
+
+        public IPolicy Build(IUrlContext ctx)
+        {
+            // The store starts with an empty credential map, so every lookup reports NotFound
+            // until entries are added.
+            var rs = new CredentialStore();
+            return rs;
+        }
+
+        public override string ToString()
+        {
+            return ModuleKey;
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Core;
+using Http;
+
+#pragma warning disable 1591
+namespace ApeModules
+{
+internal class AuthzModule : IRuleSet
+    {
+    private const CachePolicyFlags DefaultAccessMode = CachePolicyFlags.Access;
+
+    public ApeOption[] ModuleInfos { get { return options; } }
+
+    public CachePolicyFlags AccessMode { get { return CachePolicyFlags.Access; } }
+
+    public string Name { get { return ModuleName; } }
+
+    public string Description2 { get { return description; } }
+
+    private readonly ApeOption[] options;
+
+    private readonly string description;
+
+    private ILogger logger;
+
+    protected static readonly char[] WhitespaceChars = new char[] { ' ', '\t' };
+
+    public static readonly string ModuleName = "authz_host_module";
+
+    public override string ToString()
+        {
+        return ModuleName;
+        }
+
+    public IPolicy Build(IUrlContext context)
+        {
+        return new AuthzConfig();
+        }
+
+    private bool ParseRules(List<string> words, string directive, List<RuleEntry> rules, Talvotra.Ape.ELimit limit)
+        {
+        string[] strArray = new string[words.Count - 1];
+        if (words[0].StartsWith("from", StringComparison.OrdinalIgnoreCase))
+            {
+            words.CopyTo(1, strArray, 0, strArray.Length);
+            }
+        else
+            {
+            logger.Log(Talvotra.Ape.ELogLevel.Warn, this, "deny and allow must be followed by 'from'", new object[0]);
+            return false;
+            }
+        foreach (string str in strArray)
+            {
+            RuleEntry item = new RuleEntry();
+            if (item.ParseRule(str, limit))
+                {
+                rules.Add(item);
+                continue;
+                }
+            logger.Log(Talvotra.Ape.ELogLevel.Warn, this, "unkown rule for {0} directive: {1}", new object[] { directive, str });
+            return false;
+            }
+        return true;
+        }
+    }
+
+
+    internal partial class AuthzConfig : IPolicy
+    {
+        public bool Inherit
+        {
+            get { return inherit; }
+            set { inherit = value; }
+        }
+
+        public MergeMode[] Orders
+        {
+            get { return orders; }
+            set { orders = value; }
+        }
+
+        public List<RuleEntry> AllowRules;
+
+        public List<RuleEntry> DenyRules;
+
+    private MergeMode[] orders;
+        private bool inherit = true;
+
+        public AuthzConfig()
+        {
+        orders = new MergeMode[HttpResponses.HttpMethods.Count];
+        for (int i = 0; i < orders.Length; i++)
+            {
+            orders[i] = MergeMode.deny;
+            }
+        AllowRules = new List<RuleEntry>();
+        DenyRules = new List<RuleEntry>();
+        }
+
+    public override string ToString()
+        {
+        return "mod_authz_host";
+        }
+
+    public void Attach(IPolicy parent)
+    {
+    AuthzConfig config = parent as AuthzConfig;
+    if (config == null)
+        return;
+    if (config.inherit)
+        return;
+    inherit = false;
+    orders = config.orders;
+    AllowRules = config.AllowRules;
+    DenyRules = config.DenyRules;
+
+    return;
+    }
+
+    public string Describe(bool details)
+        {
+        StringBuilder builder = new StringBuilder();
+        this.avz(builder);
+        this.avz(builder, "Allow", AllowRules);
+        this.avz(builder, "Deny", DenyRules);
+        return builder.ToString();
+        }
+
+    private static string OrderLine(MergeMode mode)
+    {
+    switch (mode)
+        {
+            case MergeMode.allow:
+                    return "Order allow,deny";
+
+            case MergeMode.deny:
+                    return "Order deny,allow";
+
+            default:
+                return string.Empty;
+        }
+    }
+
+    private static Verdict DefaultVerdict()
+        {
+        return Verdict.allow;
+        }
+
+    public bool IsAllowed(IRequestContext request)
+        {
+        return avz(request, AllowRules);
+        }
+
+    public bool IsDenied(IRequestContext request)
+        {
+        return avz(request, DenyRules);
+        }
+
+    public void SetOrder(MergeMode mode, Talvotra.Ape.ELimit limit)
+    {
+    for (int i = 0; i < HttpResponses.HttpMethods.Count; i++)
+        {
+        if (((1 << i) & (int)limit) != 0)
+            {
+            orders[i] = mode;
+            }
+        }
+    return;
+    }
+    }
+
+
+    internal class RuleEntry
+    {
+        public Talvotra.Ape.ELimit Limit { get { return limit; } }
+
+    protected ScopeKind kind;
+
+    protected string envName;
+
+    protected Talvotra.Ape.ELimit limit;
+
+    protected IPatternMatcher pattern;
+
+    public override string ToString()
+        {
+        string text = string.Empty;
+        switch (kind)
+            {
+            case ScopeKind.env:
+                text = string.Format("env={0}", envName);
+                break;
+            case ScopeKind.all:
+                text = "all";
+                break;
+            case ScopeKind.name:
+                text = pattern.ToString();
+                break;
+            }
+        return text;
+        }
+
+    public bool ParseRule(string rule, Talvotra.Ape.ELimit ruleLimit)
+    {
+    limit = ruleLimit;
+    if (rule.StartsWith("env=", StringComparison.OrdinalIgnoreCase))
+        {
+        kind = ScopeKind.env;
+        envName = rule.Substring(4);
+        return true;
+        }
+    if (rule.Equals("all", StringComparison.OrdinalIgnoreCase))
+        {
+        kind = ScopeKind.all;
+        return true;
+        }
+    pattern = HandlerFactory.Create(rule);
+        kind = ScopeKind.name;
+    return true;
+    }
+    }
+  }

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using Core;
+
+namespace ApeModules
+{
+	class ConditionSet : IRuleSet
+	{
+		private readonly Dictionary<string, INamedValue> env = new Dictionary<string, INamedValue>();
+		private readonly ICollection<ICondition> patterns;
+		/// <summary>
+		/// The rank starts at limit.
+		/// </summary>
+		private CachePolicyFlags minHTTPVersion = CachePolicyFlags.limit;
+
+		public ConditionSet(ICollection<ICondition> patterns)
+		{
+			this.patterns = patterns;
+			// The rank is raised by the first condition whose rank exceeds limit, and the loop
+			// stops there. Conditions after it are not examined.
+			foreach (ICondition p in patterns)
+			{
+				RequestVariableCondition pp = p as RequestVariableCondition;
+				if (pp != null && minHTTPVersion < pp.Rank)
+				{
+					minHTTPVersion = pp.Rank;
+					break;
+				}
+			}
+		}
+
+		public Dictionary<string, INamedValue> NamedConditions
+		{
+			get { return env; }
+		}
+
+		public ICollection<ICondition> Conditions2
+		{
+			get { return patterns; }
+		}
+
+		public CachePolicyFlags Rank
+		{
+			get { return minHTTPVersion; }
+			set { minHTTPVersion = value; }
+		}
+	}
+}

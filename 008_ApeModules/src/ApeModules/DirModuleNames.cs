@@ -1,0 +1,73 @@
+using Core;
+using Talvotra.Ape;
+
+namespace ApeModules
+{
+    sealed class DirModuleNames : LoggerBase, IRuleSet
+    {
+        public ApeOption[] Directives
+        {
+            get
+            {
+                return _supportedDirectives;
+            }
+        }
+
+        public string ModuleId
+        {
+            get
+            {
+                return ModuleIdentifier;
+            }
+        }
+
+        public string SourceFile
+        {
+            get
+            {
+                return "modules/mod_dir.c";
+            }
+        }
+
+        public CachePolicyFlags ModuleType
+        {
+            get
+            {
+                return CachePolicyFlags.Realtime;
+            }
+        }
+
+        /// <summary>
+        /// The URL context is not used. Every call returns a fresh config with an empty index list
+        /// and trailing-slash redirects on.
+        /// </summary>
+        public IPolicy Build( IUrlContext urlContext )
+        {
+            return new DirectoryConfig2();
+        }
+
+        /// <exclude/> 
+        public override string ToString()
+        {
+            return ModuleIdentifier;
+        }
+
+        internal static readonly string ModuleIdentifier = "dir_module";
+
+        /// <summary>
+        /// Both directive names are kept in lower case and are also the keys in the table below.
+        /// </summary>
+        internal const string DirectoryIndexDirective = "directoryindex";
+        internal const string DirectorySlashDirective = "directoryslash";
+
+        /// <summary>
+        /// DirectoryIndex takes a list of names and DirectorySlash takes on or off. Both are
+        /// accepted wherever FileInfo overrides are allowed.
+        /// </summary>
+        private readonly ApeOption[] _supportedDirectives = new ApeOption[] {
+            new ApeOption(DirectoryIndexDirective, ContentCategory.List, FileAccessFlags.All, EAllowOverride.FileInfo, "Lists resources to be looked for upon directory request"),
+            new ApeOption(DirectorySlashDirective, ContentCategory.OnOff, FileAccessFlags.All, EAllowOverride.FileInfo, "Enables/disables trailing slash redirects")
+        };
+
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using Core;
+
+namespace ApeModules
+{
+	internal sealed class EvasiveModule: LoggerBase, IRuleSet
+	{
+		/// <summary>
+		/// Keys are lowercase directive names, so lookups compare against lowercased directive
+		/// text.
+		/// </summary>
+		internal const string DosHashTableSize = "doshashtablesize";
+		internal const string DosPageCount = "dospagecount";
+		internal const string DosSiteCount = "dossitecount";
+		internal const string DosPageInterval = "dospageinterval";
+		internal const string DosSiteInterval = "dossiteinterval";
+		internal const string DosBlockingPeriod = "dosblockingperiod";
+		internal const string DosWhitelist = "doswhitelist";
+		internal const string DosLogDir = "doslogdir";
+		internal const string DosCloseSocket = "dosclosesocket";
+		internal const string DosEmailNotify = "dosemailnotify";
+		internal const string DosSystemCommand = "dossystemcommand";
+
+		/// <summary>
+		/// The module reports this same name from ToString and from ModuleConverter.GetModuleName,
+		/// whatever instance is passed.
+		/// </summary>
+		internal static readonly string DefaultModuleName = "evasive_module";
+
+		internal static readonly string StatusName = "mod_evasive_status";
+
+		internal static readonly string LogFileName = "mod_evasive.log";
+
+		private static string moduleTag;
+
+		private readonly ApeOption[] handlers;
+
+        public override string ToString() => EvasiveModule.ModuleConverter.GetModuleName(this);
+
+        public string ModuleName => DefaultModuleName;
+
+        public string SourceFile => "modules/mod_evasive.c";
+
+        public ApeOption[] Handlers => handlers;
+
+        /// <summary>
+        /// Runs at BeginRequest, so this module's policy sees a request before later phases handle
+        /// it.
+        /// </summary>
+        public CachePolicyFlags Phase => CachePolicyFlags.BeginRequest;
+
+        public static string ModuleTag => moduleTag;
+
+        /// <summary>
+        /// Each call builds a fresh RequestHandler, so its counters are never shared between built
+        /// policies.
+        /// </summary>
+        public IPolicy Build(IUrlContext context) => new RequestHandler();
+
+        internal class ModuleConverter
+		{
+            /// <summary>
+            /// Convert.ToInt32 returns zero for null and throws FormatException or
+            /// OverflowException on bad or out-of-range text.
+            /// </summary>
+            internal static int ParseInt(string value)
+            {
+                return Convert.ToInt32(value);
+            }
+
+            internal static int ParseIntValue(string value)
+            {
+                return Convert.ToInt32(value);
+            }
+
+            internal static int ParseIntField(string value)
+            {
+                return Convert.ToInt32(value);
+            }
+
+            internal static double ParseDouble(string value)
+            {
+                return Convert.ToDouble(value);
+            }
+
+            internal static double ParseDoubleValue(string value)
+            {
+                return Convert.ToDouble(value);
+            }
+
+            internal static double ParseDoubleField(string value)
+            {
+                return Convert.ToDouble(value);
+            }
+
+            /// <summary>
+            /// Throws InvalidCastException when value is not a string, and NullReferenceException
+            /// when it is null.
+            /// </summary>
+            internal static string ToLowerText(object value)
+            {
+                return ((string)value).ToLowerInvariant();
+            }
+
+            internal static bool AreEqual(string left, string right)
+            {
+                return left == right;
+            }
+
+            internal static string GetModuleName(object module)
+            {
+                return EvasiveModule.DefaultModuleName;
+            }
+        }
+	}
+}

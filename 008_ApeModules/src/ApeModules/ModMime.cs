@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Security;
+using System.Security.Principal;
+using System.Web.Hosting;
+using Talvotra.Ape;
+using Core;
+using Http;
+
+namespace ApeModules
+{
+	/// <summary>
+	/// mod_mime  Apache module
+	/// </summary>
+	sealed class MimeModule : LoggerBase, IRuleSet 
+	{
+		public MimeModule() { }
+
+		/// <summary>
+		/// Directive table published through Directives; each entry holds the directive name, where
+		/// it may appear, file access flags, the AllowOverride class that admits it, and help text.
+		/// </summary>
+		private readonly ApeOption[] directives = new ApeOption[] 
+		{
+			new ApeOption("AddHandler", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps the filename extensions to the specified handler"),
+			new ApeOption("AddCharset", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps the given filename extensions to the specified content charset"),
+			new ApeOption("AddEncoding", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps the given filename extensions to the specified encoding type"),
+			new ApeOption("AddInputFilter", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps filename extensions to the filters that will process client requests"),
+			new ApeOption("AddOutputFilter", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps filename extensions to the filters that will process responses from the server"),
+			new ApeOption("AddType", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps the given filename extensions to the specified content type"),
+			new ApeOption("AddLanguage", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Maps the given filename extension to the specified content language"),
+			new ApeOption("RemoveHandler", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "RemovesMaps the specified handler with the filename extensions"),
+			new ApeOption("RemoveCharset", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any character set associations for a set of file extensions"),
+			new ApeOption("RemoveEncoding", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any content encoding associations for a set of file extensions"),
+			new ApeOption("RemoveInputFilter", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any language associations for a set of file extensions"),
+			new ApeOption("RemoveOutputFilter", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any output filter associations for a set of file extensions"),
+			new ApeOption("RemoveType", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any content type associations for a set of file extensions"),
+			new ApeOption("RemoveLanguage", ContentCategory.RootPerServerConfig, FileAccessFlags.All, EAllowOverride.Indexes, "Removes any language associations for a set of file extensions"),
+			new ApeOption("DefaultLanguage", ContentCategory.DirFileConf, FileAccessFlags.All, EAllowOverride.Indexes, "Sets all files in the given scope to the specified language"),
+			new ApeOption("ModMimeUsePathInfo", ContentCategory.FileConf, FileAccessFlags.All, EAllowOverride.Indexes, "Tells mod_mime to treat path_info components as part of the filename")
+		};
+
+		internal static readonly string ModuleTag = "mime_module";
+		internal static readonly string DeveloperModuleName = "mod_mime_developer";
+
+		#region IRuleSet Members
+
+		public ApeOption[] Directives { get { return directives; } }
+		public string ModuleName { get { return ModuleTag; } }
+		public string SourceFile { get { return "modules/mod_mime.c"; } }
+		/// <summary>
+		/// Combines two flags: the module owns a command table and also takes part in type
+		/// checking.
+		/// </summary>
+		public CachePolicyFlags Kind { get { return CachePolicyFlags.CmdTableInModules | CachePolicyFlags.TypeChecker; } }
+
+		/// <summary>
+		/// The context is ignored, so every call returns a fresh, empty MimeConfig.
+		/// </summary>
+		public IPolicy Build(IUrlContext context)
+		{
+			return new MimeConfig();
+		}
+		#endregion
+
+		#region Object Members
+
+		public override string ToString()
+		{
+			return ModuleTag;
+		}
+
+		#endregion
+	}
+	
+
+	/// <summary>
+	/// Holds a pattern string and a completion flag; a new rule starts incomplete until
+	/// MarkComplete or IsComplete sets the flag.
+	/// </summary>
+	sealed class MimeRule 
+	{
+		public MimeRule() { }
+
+		public MimeRule(string filter) { rmFltr = filter; }
+		
+		string rmFltr;
+		public string Pattern
+		{
+			get { return rmFltr; }
+			set { rmFltr = value; }
+		}
+
+		bool rmKnwnExt;
+		public bool IsComplete
+		{
+			get { return rmKnwnExt; }
+			set { rmKnwnExt = value; }
+		}
+
+		public void MarkComplete() { rmKnwnExt = true; }
+	}
+
+	sealed class MimeConfig : LoggerBase, IPolicy
+	{
+		#region Properties
+
+		/// <summary>
+		/// Two-level lookup keyed by string at each level; the property hands out the live
+		/// dictionary, so callers change the same table this config holds.
+		/// </summary>
+		public Dictionary<string, Dictionary<string, MimeRule>> RuleTable
+		{
+			get { return rmFltrs; }
+		}
+		
+		Dictionary<string, Dictionary<string, MimeRule>> rmFltrs = new Dictionary<string, Dictionary<string,MimeRule>>();
+		
+		/// <summary>
+		/// Backed by dfltLng and starts as the empty string until a value is set.
+		/// </summary>
+		public string DefaultType
+		{
+			get { return dfltLng.Value; }
+			set { dfltLng.Value = value; }
+		}
+
+		private readonly StringBox dfltLng = new StringBox(string.Empty);
+
+		/// <summary>
+		/// Backed by mmUsePthInf and starts false.
+		/// </summary>
+		public bool SendAsIs
+		{
+			get { return mmUsePthInf.Value; }
+			set { mmUsePthInf.Value = value; }
+		}
+
+		readonly BoolBox mmUsePthInf = new BoolBox(false);
+
+		#endregion
+
+		#region Object Members
+
+		public override string ToString()
+		{
+			return MimeModule.ModuleTag;
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Only the content type "send-as-is" changes anything, routing the request to
+		/// EHandlerType.ApacheModule; any other value leaves the handler type as it was.
+		/// </summary>
+		private static void ProcessOutputFilterFromContentType(string contenttype, IRequestContext context)
+		{
+			switch (contenttype)
+			{
+				case "send-as-is": context.SetHandlerType(EHandlerType.ApacheModule); break;
+									
+			}
+		}
+	}
+}

@@ -1,0 +1,79 @@
+namespace ApeModules
+{
+  using Talvotra.Ape;
+
+  /// <summary>
+  /// Module descriptor for the replace filters: its configuration options, its name and a fresh
+  /// context per URL.
+  /// </summary>
+  internal sealed class ReplaceModule : LoggerBase, Core.IRuleSet
+  {
+    public Core.ApeOption[] Filters
+    {
+      get
+      {
+        return this.options;
+      }
+    }
+
+    public string ModuleName
+    {
+      get
+      {
+        return moduleIdentifier;
+      }
+    }
+
+    public string SourceFile
+    {
+      get
+      {
+        return "modules/mod_replace.c";
+      }
+    }
+
+    public Core.CachePolicyFlags Capabilities
+    {
+      get
+      {
+        return Core.CachePolicyFlags.ContentFilter;
+      }
+    }
+
+    /// <summary>
+    /// The URL context is not used; each call returns an empty ReplaceContext.
+    /// </summary>
+    public Core.IPolicy Build(Core.IUrlContext context)
+    {
+      return new ReplaceContext();
+    }
+
+    public override string ToString()
+    {
+      return moduleIdentifier;
+    }
+
+    /// <summary>
+    /// 2 MiB, the same value as the default buffer size in ReplaceContext.
+    /// </summary>
+    public const long MaxBodySize = 2097152L;
+
+    /// <summary>
+    /// Directives this module accepts; ReplacePageSizeLimit sets the text length limit.
+    /// </summary>
+    private readonly Core.ApeOption[] options = new Core.ApeOption[]
+    {
+      new Core.ApeOption("ReplaceFilterDefine", Core.ContentCategory.DefineArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Defines the name and parameters of the new filter"),
+      new Core.ApeOption("ReplacePattern", Core.ContentCategory.PatternArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Configures match and replace patterns for the filter using regular expressions"),
+      new Core.ApeOption("HeaderReplacePattern", Core.ContentCategory.HeaderPatternArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Configures regular-expressions-based match and replace patterns for the filter to alter response headers"),
+      new Core.ApeOption("RequestHeaderPattern", Core.ContentCategory.PatternArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Configures regular-expressions-based match and replace patterns for the filter to alter request headers"),
+      new Core.ApeOption("ReplacePageSizeLimit", Core.ContentCategory.SingleArg, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Configures maximum text length for processing")
+    };
+
+    internal static readonly string moduleIdentifier = "replace_module";
+
+    public static string ModuleKey = "mod_replace";
+
+    public static readonly ResponseFilterFactory ResponseFilterInstance = new ResponseFilterFactory();
+  }
+}

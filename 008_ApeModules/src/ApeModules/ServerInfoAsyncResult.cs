@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Web;
+
+using Ape.Web;
+using App.Errors;
+using Balancer;
+using Core;
+using Http;
+
+namespace ApeModules
+{
+    /// <summary>
+    /// Server-info response state.
+    /// </summary>
+    internal sealed class ServerInfoAsyncResult : HandlerBase
+    {
+        public ServerInfoAsyncResult(HttpContext context, AsyncCallback cb) : base(cb)
+        {
+            _context = context;
+            if (context.Items.Contains(EnvironmentKeys.RequestContextKey))
+                _requestContext = context.Items[EnvironmentKeys.RequestContextKey] as RequestContext;
+
+            if (_requestContext == null)
+                throw new ApeRuntimeException("Unable to get request context");
+        }
+
+    public override string ToString()
+    {
+        return InfoModuleName;
+    }
+        
+        
+        private static string FormatHandlers(IEnumerable<KeyValuePair<int, string>> handlers)
+        {
+            var sb = new StringBuilder();
+            foreach (var kvp in handlers)
+            {
+                string label = ((CachePolicyFlags)kvp.Key).ToString();
+                label = label.Replace("Request", "");
+
+                var fmt = label == "End"? PipelineTemplate : PipelineLinkTemplate;
+                sb.AppendFormat(fmt, label, kvp.Value);
+            }
+            return sb.ToString();
+        }
+
+        private static string GetModuleInfoHtml(string name, string directives, IUrlContext module, bool addHtml)
+        {
+            IPolicy accessor = module.GetNode(name);
+            if (accessor == null)
+                return String.Empty;
+
+            string info;
+
+            try
+            {
+                info = accessor.Describe(addHtml);
+            }
+            catch(NotImplementedException)
+            {
+                info = "# Exception\n";
+            }
+            if (String.IsNullOrEmpty(info))
+                info = "# This module doesn't have directives\n";
+
+            return String.Format("# {0}\n{1}\n", directives, info);
+        }
+
+        private static string FormatDirectivesModal(string originalHtml, string directives, string modname)
+        {
+            originalHtml = originalHtml.Replace("<% " + directives + " %>", modname);
+            return originalHtml;
+        }
+        
+        internal const string ServerInfoId = "server-info";
+    
+        
+        private readonly HttpContext _context;//Caches the context to avoid repeated HttpContext.Current calls
+        
+        // Request context is stored once, since it can't change within a request
+        private readonly RequestContext _requestContext;
+
+	internal readonly string KeyValueRowTemplate = "<tr><td class=\"key\" id=\"{0}_key\">{0}</td><td class=\"value\" id=\"{0}_value\">{1}</td></tr>";
+	internal readonly string ListItemTemplate = "<li>{0}</li>";
+	internal readonly string ExampleTemplate = "<h4>{0}</h4><pre><code class=\"no-highlight\">{1}</code></pre><br />";
+        internal static readonly string InfoModuleName = "info_module";
+        internal static readonly string ModuleInfoHtmlKey = "mod_info_html";
+        internal static readonly string PipelineLinkTemplate = "<div class=\"Pipeline\" id=\"pipe_{0}\"><h4>{0}&nbsp;&#x2192;</h4><ul>{1}</ul></div>";
+        internal static readonly string PipelineTemplate = "<div class=\"Pipeline\" id=\"pipe_{0}\"><h4>{0}</h4><ul>{1}</ul></div>";
+	internal readonly string ModuleInfoTemplate = "<div style=\"display: none;\" id=\"{0}_info\"><h3>{0}</h3>\r\n\t\t\t<p><h4>{2}</h4></p><br /><p><table><th>Directive</th><th>Parameters</th><th>Contexts</th>{1}</table></p>\r\n\t\t\t<br /><em>Click to open documentation</em></div>";
+	internal readonly string DirectiveRowTemplate = "<tr><td><strong>{0}</strong></td><td>{1}</td><td>{2}</td>";
+	internal readonly string DirectiveDetailTemplate = "<div style=\"display: none;\" id=\"{0}_directive\">\r\n\t\t\t<h3>{0}</h3><p><strong>Parameters:</strong>&nbsp;{1}</p><p><strong>Contexts:</strong>&nbsp;{2}</p>\r\n\t\t\t<br /><em>Click to open documentation</em></div>";
+    }
+}

@@ -1,0 +1,15 @@
+namespace ApeModules
+{
+  using System.Web;
+
+  /// <summary>
+  /// Placeholder predicate whose only behaviour is reporting its own name from ToString.
+  /// </summary>
+  internal sealed class UndefinedToken : FilterPredicate
+  {
+    public override string ToString()
+    {
+      return "UndefinedToken";
+    }
+  }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text.RegularExpressions;
+using Talvotra.Ape;
+using Core;
+
+namespace Balancer
+{
+    /// <summary>
+    /// Registers the proxy directives for forwarding, routing and bypass rules on a ProxyConfig.
+    /// </summary>
+    internal class ProxyModule : IRuleSet
+    {
+        private readonly ApeOption[] _init;
+        private readonly ILogger _logger;
+        
+        private const string _cppFile = "modules/mod_proxy.c";
+        private const CachePolicyFlags _moduleVersion = CachePolicyFlags.v65;
+
+        public static readonly string ModuleName = "proxy_module";
+        public static readonly string DeveloperModuleName = "proxy_module_in_developer";
+
+        public ApeOption[] Directives
+        {
+            get { return _init; }
+        }
+
+        public string Name
+        {
+            get { return ModuleName; }
+        }
+
+        public string SourceFile
+        {
+            get { return "modules/mod_proxy.c"; }
+        }
+
+        public CachePolicyFlags ModuleRank
+        {
+            get { return CachePolicyFlags.v65; }
+        }
+
+        public override string ToString()
+        {
+            return ModuleName;
+        }
+
+        /// <summary>
+        /// Needs exactly two arguments, a source and a target; any other count rejects the
+        /// directive.
+        /// </summary>
+        static bool SetDirBestMatch( ProxyConfig httpHost, IList<string> vs)
+        {
+            if( vs.Count != 2)
+                return false;
+
+            httpHost.AddRedirectRule(new ForwardRule(vs[0], vs[1]));
+            return true;
+        }
+
+        static bool SetDirRxMatch(ProxyConfig httpHost, IList<string> vs)
+        {
+            if (vs.Count != 2)
+                return false;
+
+            httpHost.AddCookieRule(new ForwardRule(vs[0], vs[1]));
+            return true;
+        }
+
+        /// <summary>
+        /// Every argument is passed on one by one, and the directive always succeeds, even with no
+        /// arguments.
+        /// </summary>
+        static bool SetProxyPass(ProxyConfig httpHost, IEnumerable<string> vs)
+        {
+            foreach (string v in vs)
+                httpHost.SetProxyPass(v);
+            return true;
+        }
+
+        /// <summary>
+        /// When exact is true, the first argument is read as a case-insensitive regular expression.
+        /// Otherwise "*" makes a catch-all route, and any other value is passed on as given.
+        /// </summary>
+        bool SetProxyRemote(ProxyConfig httpHost, IList<string> vs, bool exact)
+        {
+            try
+            {
+                // The proxy is built first, so a bad target URI stops the method before any route
+                // is added.
+                WebProxy proxy = new WebProxy(vs[1]);
+                if (exact)
+                {
+                    Regex pattern = new Regex(vs[0], RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                    httpHost.AddRouteRule(new RouteRule(pattern, proxy));
+                }
+                else if (vs[0] == "*")
+                    httpHost.AddRouteRule(new RouteRule(proxy));
+                else
+                    httpHost.AddRouteRule(new RouteRule(vs[0], proxy));
+            }
+            catch (UriFormatException)
+            {
+                _logger.Log(ELogLevel.ERROR, this, "bad uri format: {0}", new object[] { vs[1] });
+                return false;
+            }
+            catch (Exception)
+            {
+                _logger.Log(ELogLevel.ERROR, this, "could not create proxy object: ProxyRemote {0}", new object[] { vs[1] });
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Stops at the first host that cannot be added. Hosts before it stay registered.
+        /// </summary>
+        bool SetNoProxy(ProxyConfig httpHost, IEnumerable<string> vs)
+        {
+            foreach (string v in vs)
+            {
+                try
+                {
+                    httpHost.AddBypassHost(v);
+                }
+                catch(Exception)
+                {
+                    _logger.Log(ELogLevel.ERROR, this, "could not parse NoProxy host: {0}", new object[] { v });
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

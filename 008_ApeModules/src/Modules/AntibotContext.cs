@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+
+namespace Modules
+{
+    partial class AntibotContext : ModuleBase, IHandler
+    {
+        public bool BanEnginge { get; set; }
+        public bool BanDebug { get; set; }
+
+        private List<ConditionRule> mConditions = new List<ConditionRule>();
+        private List<AntibotRule> mRules = new List<AntibotRule>();
+
+        /// <summary>
+        /// Conditions wait here until the next AntibotRule claims them.
+        /// </summary>
+        public void AddCondition(ConditionRule aCond)
+        {
+            mConditions.Add(aCond);
+        }
+
+        /// <summary>
+        /// Pending conditions attach to this rule and are cleared, so each AntibotCond applies only
+        /// to the rule after it.
+        /// </summary>
+        internal void AddRule(AntibotRule aRule)
+        {
+            if (mConditions.Count > 0)
+            {
+                aRule.AddConditions(mConditions);
+                mConditions.Clear();
+            }
+
+            mRules.Add(aRule);
+        }
+
+        public void CopyFrom(IHandler aSource)
+        {
+            AntibotContext src = aSource as AntibotContext;
+            if (src != null)
+            {
+                BanEnginge = src.BanEnginge;
+                BanDebug = src.BanDebug;
+                // Copies the rule list but not the rule objects or pending conditions; the new
+                // context shares rule instances with the source.
+                mRules = new List<AntibotRule>(src.mRules);
+            }
+        }
+
+        private void ExecuteRuleActions(IRequestContext aCtx, ClientRecord aRecord, IEnumerable<IFreezeRegistrar> anActions)
+        {
+            if (anActions != null)
+            {
+                foreach (IFreezeRegistrar a in anActions)
+                {
+                    a.Execute(aCtx, aRecord);
+                }
+            }
+        }
+
+        private void ExecuteRulesReactionAction(IRequestContext aCtx, string aReactionAction)
+        {
+            // The separator is comma followed by a space; a bare comma does not split.
+            string[] actions = aReactionAction.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries);
+
+            if (actions.Length > 0)
+            {
+                List<ClientRecord> records = new List<ClientRecord>(actions.Length);
+                
+                foreach (string act in actions)
+                {
+                    // A missing id adds null to the list, and Instance must already exist or this
+                    // throws.
+                    records.Add(AntibotMemoryStorage.Instance.FindEntry(act));
+                }
+
+                ExecuteRecordActions(aCtx, records);
+            }         
+        }
+    }
+}

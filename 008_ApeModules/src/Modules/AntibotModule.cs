@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Talvotra.Ape;
+
+namespace Modules
+{
+    /// <summary>
+    /// Reads the AntibotEngine, AntibotDebug, AntibotCond and AntibotRule settings into an
+    /// AntibotContext.
+    /// </summary>
+    class AntibotModule : ModuleBase, HotlinkModuleBase
+    {
+        internal const string ModuleName = "antibot_module";
+        internal const string ModuleSymbolName = "mod_antibot";
+        internal const string DebugHashesHeader = "X-Antibot-Debug-Hashes";
+        private DirectiveInfo[] mDirectives;
+
+        public DirectiveInfo[] Directives
+        {
+            get
+            {
+                return mDirectives;
+            }
+        }
+
+        public string ModuleIdentifier
+        {
+            get
+            {
+                return "antibot_module";
+            }
+        }
+
+        public string SourceFile
+        {
+            get
+            {
+                return "mudules/mod_antibot.c";
+            }
+        }
+
+        public ModuleCategory Kind
+        {
+            get
+            {
+                return ModuleCategory.CUSTOM_MOD;
+            }
+        }
+
+        public IHandler CreateHandler(HttpContextInfo owner)
+        {
+            return new AntibotContext();
+        }
+
+        /// <summary>
+        /// Returns false for an unknown directive, a bad value or a handler of the wrong type, so
+        /// the setting is rejected.
+        /// </summary>
+        public bool HandleDirective(HttpContextInfo owner, IHandler handler, string directive, List<string> pars, ELimit where)
+        {
+            AntibotContext config = handler as AntibotContext;
+            if (config == null)
+            {
+                return false;
+            }
+
+            switch (directive)
+            {
+                case "antibotengine":
+                    // Only "on" and "off" are accepted, in any case.
+                    switch (pars[0].ToLowerInvariant())
+                    {
+                        case "on":
+                            config.BanEnginge = true;
+                            return true;
+
+                        case "off":
+                            config.BanEnginge = false;
+                            return true;
+                    }
+                    return false;
+
+                case "antibotdebug":
+                    switch (pars[0].ToLowerInvariant())
+                    {
+                        case "on":
+                            config.BanDebug = true;
+                            return true;
+
+                        case "off":
+                            config.BanDebug = false;
+                            return true;
+                    }
+                    return false;
+
+                case "antibotcond":
+                    {
+                        // An escaped space becomes \x20 so the line parsers do not treat it as a
+                        // separator.
+                        string line = pars[0].Replace("\\ ", "\\x20");
+                        if (ServerVariables2.AntibotCondCheck.IsMatch(line))
+                        {
+                            GroupCollection groups = ServerVariables2.AntibotCondParser.Match(line).Groups;
+                            // Group 3 holds the optional flags; when absent, "" is passed so flag
+                            // parsing sees no flags.
+                            ConditionRule cond = new ConditionRule(groups[1].Value, groups[2].Value, groups[3].Success ? groups[3].Value : "");
+                            if (cond.ParseFlags())
+                            {
+                                config.AddCondition(cond);
+                                return true;
+                            }
+                        }
+                        return false;
+                    }
+
+                case "antibotrule":
+                    {
+                        string line = pars[0].Replace("\\ ", "\\x20");
+                        if (ServerVariables2.AntibotRuleParser.IsMatch(line))
+                        {
+                            GroupCollection groups = ServerVariables2.AntibotRuleParser.Match(line).Groups;
+                            // Groups are pattern, hit count, period and flags, in the AntibotRule
+                            // constructor's order.
+                            AntibotRule rule = new AntibotRule(groups[1].Value, groups[2].Value, groups[3].Value, groups[4].Value);
+                            if (rule.Activate())
+                            {
+                                config.AddRule(rule);
+                                return true;
+                            }
+                        }
+                        return false;
+                    }
+            }
+
+            return false;
+        }
+    }
+}

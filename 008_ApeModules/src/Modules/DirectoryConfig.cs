@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using f;
+using g;
+
+namespace Modules
+{
+    internal sealed partial class DirectoryConfig : ModuleBase, IHandler
+    {
+        private IRuleSettings defaultItemOverride;
+
+        private bool loaded;
+
+        private readonly Dictionary<string, IRuleSettings> items = new Dictionary<string, IRuleSettings>();
+
+        public RefreshMode State { get; set; }
+
+        public Dictionary<string, IRuleSettings> ItemMap
+        {
+            get
+            {
+                return items;
+            }
+        }
+
+        public IRuleSettings DefaultItem { get; set; }
+
+        public DirectoryConfig()
+        {
+        }
+
+        public void CopyFrom(IHandler handler)
+        {
+            DirectoryConfig other = (DirectoryConfig)handler;
+            if (other.State != default(RefreshMode))
+            {
+                State = other.State;
+            }
+            if (other.DefaultItem != null)
+            {
+                defaultItemOverride = other.DefaultItem;
+            }
+            ConfigParser.ListOverlapping<string, IRuleSettings>(other.ItemMap, items);
+        }
+
+        public override string ToString()
+        {
+            return ExpiresModule.moduleName;
+        }
+
+        private static bool IsErrorStatus(int statusCode)
+        {
+            return statusCode >= 400 && statusCode <= 600;
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+
+using System.IO;
+using System.Reflection.Emit;
+
+namespace Modules
+{
+	/// <summary>
+	/// Declares the link-freeze directives. Each call to CreateHandler returns a new FreezeConfig.
+	/// </summary>
+	internal class LinkFreezeModule : ModuleBase, f.HotlinkModuleBase {
+		/// <summary>
+		/// Default page size ceiling, 2 MiB (2 * 1024 * 1024 bytes).
+		/// </summary>
+		public const long MaxPageSize = 2097152L;
+		public f.DirectiveInfo[] Directives {
+			get {
+				return this.directives;
+			}
+		}
+
+		public string ModuleName {
+			get {
+				return ModuleKey;
+			}
+		}
+
+		public string SourceFileName {
+			get {
+				return "mod_linkfreeze.c";
+			}
+		}
+
+		public f.ModuleCategory Category {
+			get {
+				return f.ModuleCategory.Standard;
+			}
+		}
+
+		public f.IHandler CreateHandler(f.HttpContextInfo context) {
+			return new FreezeConfig();
+		}
+
+		/// <summary>
+		/// A rule "*" succeeds with parts left null. Otherwise it must split on "=" into exactly
+		/// two non-empty pieces. Each piece except "/" is lowercased and gets a leading dot, e.g.
+		/// "HTML=php" gives ".html" and ".php".
+		/// </summary>
+		private static bool TryParseRule(string rule, out string[] parts) {
+			parts = null;
+			if (rule != "*") {
+				// RemoveEmptyEntries makes "a=" and "=b" yield one piece, so they fail. "a==b"
+				// still yields two pieces.
+				parts = rule.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+				if (parts.Length == 2) {
+					if (parts[0] != "/") {
+						parts[0] = "." + parts[0].ToLowerInvariant();
+					}
+					if (parts[1] != "/") {
+						parts[1] = "." + parts[1].ToLowerInvariant();
+					}
+				} else {
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private readonly f.DirectiveInfo[] directives = new f.DirectiveInfo[] { new f.DirectiveInfo("LinkFreezeEngine", f.DirectiveType.Flag, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Enables mod_linkfreeze functionality"), new f.DirectiveInfo("LinkFreezePageSizeLimit", f.DirectiveType.Take1, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Sets maximum page size to be processed by mod_linkfreeze"), new f.DirectiveInfo("LinkFreezeRule", f.DirectiveType.Iterate, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Specifies peculiarities of mod_linkfreeze behavior") };
+
+		public static string ModuleKey = "linkfreeze_module";
+
+		public static readonly FreezeRuleAdapter Engine = new FreezeRuleAdapter();
+
+		public static string ConfigPrefix = "linkfreeze";
+
+		public static string ModuleFileName = "mod_linkfreeze";
+
+		public static string ModuleBaseName = "mod_linkfreeze_base";
+	}
+}

@@ -1,0 +1,36 @@
+using System.Collections.Specialized;
+using f;
+
+namespace Modules
+{
+	internal sealed class LogIoEntry : ModuleBase, IHandler
+	{
+		public string ToConfigString(bool bCompact)
+		{
+			return string.Empty;
+		}
+
+		public void CopyFrom(IHandler b)
+		{
+		}
+
+		public override string ToString()
+		{
+			return LogIoModule.ModuleName;
+		}
+
+		/// <summary>
+		/// Estimates header bytes: name plus value plus 3 for ": " and the line break, e.g. "Host:
+		/// a.b" gives 4+3+3 = 10.
+		/// </summary>
+		private static int GetHeadersSize(NameValueCollection headers)
+		{
+			int size = 0;
+			foreach (string name in headers)
+			{
+				size += name.Length + headers[name].Length + 3;
+			}
+			return size;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Modules {
+	internal sealed class ModDbdException : l.ModuleException {
+
+		public ModDbdException() : base("mod_dbd exception") { }
+		public ModDbdException(string message) : base(message) { }
+		public ModDbdException(string message, params object[] args) : base(message, args) { }
+	}
+
+}

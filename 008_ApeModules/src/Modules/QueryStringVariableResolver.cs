@@ -1,0 +1,23 @@
+using System.Text.RegularExpressions;
+using f;
+using g;
+
+namespace Modules
+{
+    internal sealed class QueryStringVariableResolver
+    {
+        private readonly IRequestContext context;
+
+        public QueryStringVariableResolver(IRequestContext context)
+        {
+            this.context = context;
+        }
+
+        public string ResolveQueryString(Match match)
+        {
+            string name = match.Groups[1].Value;
+            string value = ConfigParser.GetRequest(context).QueryString[name];
+            return value;
+        }
+    }
+}

@@ -1,0 +1,293 @@
+namespace Modules {
+		using System;
+		using System.Collections.Generic;
+        using System.Net;
+        using System.Security.Cryptography;
+        using System.Text;
+        using System.Text.RegularExpressions;
+        using Talvotra.Ape;
+
+        /// <summary>
+		/// hotlink_module - hotlinking protection module
+		///
+		/// These are the configuration directives:
+		/// 
+		/// HotlinkProtect
+		/// HotlinkAllow Referer "<regexp of allowed referers>"
+		/// HotlinkAllow Agent "<regexp of allowed user-agents>"
+		/// HotlinkDeny Referer "<regexp of banned referers>"
+		/// HotlinkDeny Agent "<regexp of banned user-agents>"
+		/// HotlinkSignature <signature string>
+		/// HotlinkExpires <number of seconds>
+		/// HotlinkInvolveIP On|Off
+		///  </summary>
+		internal class HotlinkModule : f.HotlinkModuleBase {
+
+			internal const string SignatureKey = "HOTLINKBLOCKER_SIGNATURE";
+			internal const string ModuleName = "HotlinkBlocker";
+			/// <summary>
+			/// 3600 sec = 1 hour
+			/// </summary>
+			internal const int SignatureLifetime = 3600;
+
+			private readonly f.DirectiveInfo[] directives = {
+				// Directive Name			Directive Args	Location					Description
+				// ------------------------ --------------- ------------------------ --------------
+				new f.DirectiveInfo("HotlinkProtect", f.DirectiveType.String2, f.DirectiveScope.All, EAllowOverride.FileInfo, "Enables protection for specific location with specific method"),
+				new f.DirectiveInfo("HotlinkAllow", f.DirectiveType.String1, f.DirectiveScope.All, EAllowOverride.FileInfo, "White lists requests based on different criteria, like Referrer, User-Agent or IP"),
+				new f.DirectiveInfo("HotlinkDeny", f.DirectiveType.String1, f.DirectiveScope.All, EAllowOverride.FileInfo, "Black lists requests based on different criteria, like Referrer, User-Agent or IP"),
+				new f.DirectiveInfo("HotlinkSignature", f.DirectiveType.String, f.DirectiveScope.All, EAllowOverride.FileInfo, "Specifies the secret phrase or password to be used for signature encryption"),
+				new f.DirectiveInfo("HotlinkExpires", f.DirectiveType.String, f.DirectiveScope.All, EAllowOverride.FileInfo, "Sets the time of signature validity"),
+				new f.DirectiveInfo("HotlinkInvolveIP", f.DirectiveType.Boolean, f.DirectiveScope.All, EAllowOverride.FileInfo, "Enables usage of client IP for signature generation"),
+			};
+
+			public f.DirectiveInfo[] Directives { get { return directives; } }
+			public string DisplayName { get { return ModuleTag; } }
+			public string SourceFile { get { return "mudules/mod_hotlink.c"; } }
+			public f.ModuleCategory Priority { get { return f.ModuleCategory.Connection; } }
+
+			public static IFreezeHandler ProtectHandler { get { return protectHandler; } }
+			public static IFreezeHandler AllowHandler { get { return allowHandler; } }
+			public static IFreezeHandler DenyHandler { get { return denyHandler; } }
+
+			public f.IHandler CreateDirectoryConfig(f.HttpContextInfo context) {
+				return new HotlinkContext();
+			}
+
+
+			public static string ModuleTag = "hotlink_module";
+			public static string SimpleTag = "hotlinksimple";
+			public static string BaseTag = "hotlink";
+			public static string ModTag = "mod_hotlink";
+			public static string SimpleModTag = "mod_hotlink_simple";
+			public static string MimeModTag = "mod_hotlink_mime";
+			/// <summary>
+			/// Abbreviated parameter signature
+			/// </summary>
+			public static string LogPrefix = "HLB";
+
+			private static string signature;
+			public static string GetSignature() {
+				if (null == signature)
+					signature = Guid.NewGuid().ToString();
+				return signature;
+			}
+
+			private static readonly IFreezeHandler protectHandler = new QueryStringMatcher();
+			private static readonly IFreezeHandler allowHandler = new NoOpDirective();
+			private static readonly IFreezeHandler denyHandler = new RequestPathRewriter();
+
+			private static int AddressToInt32(string address) {
+				IPAddress ip = IPAddress.Parse(address);
+				byte[] bytes = ip.GetAddressBytes();
+				return BitConverter.ToInt32(bytes, 0);
+			}
+
+			public static long ClientAddressOf(f.IRequestContext context, bool involveIp) {
+				if (involveIp) {
+					string address = context.GetServerVariable("REMOTE_ADDR");
+
+					long value = AddressToInt32(address);
+					return value;
+				}
+				return 0;
+			}
+
+			public static byte[] ComputeHash2(string text) {
+				MD5 md5 = new MD5CryptoServiceProvider();
+				byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(text));
+
+				return hash;
+			}
+			
+			public static readonly ContentTypeFilter defaultHandler = new ContentTypeFilter();
+		} 
+
+
+		internal class HotlinkContext : f.IHandler {
+
+			private readonly List<IFreezeFilter> rules = new List<IFreezeFilter>();
+			public List<IFreezeFilter> Rules { get { return rules; } }
+			private readonly List<ProtectRule> protections = new List<ProtectRule>();
+			public List<ProtectRule> Protections { get { return protections; } }
+
+			private readonly g.SignatureValue signature = new g.SignatureValue(HotlinkModule.GetSignature());
+			public string Signature { get { return g.SignatureValue.ValueOf(signature); } set { signature.Value = value; } }
+			private readonly g.ExpiresValue expiration = new g.ExpiresValue(HotlinkModule.SignatureLifetime);
+			public int Expiration { get { return g.ExpiresValue.ValueOf(expiration); } set { expiration.Value = value; } }
+			private readonly g.FlagHolder involveIp = new g.FlagHolder(true);
+			public bool InvolveIp { get { return g.FlagHolder.ValueOf(involveIp); } set { involveIp.Value = value; } }
+
+
+			public void MergeFrom(f.IHandler parent) {
+				HotlinkContext other = (HotlinkContext)parent;
+				if (0 != other.rules.Count) {
+					rules.AddRange(other.rules);
+				}
+				if (0 != other.protections.Count) {
+					protections.AddRange(other.protections);
+				}
+
+				signature.Merge(other.signature);
+				involveIp.Merge(other.involveIp);
+			}
+		} 
+
+		internal partial class ProtectRule {
+			/// <summary>
+			/// Protected value
+			/// </summary>
+			private string location;
+			/// <summary>
+			/// Protected category
+			/// </summary>
+			private Urgency mode = Urgency.URI;
+
+			private IFreezeHandler handler;
+
+			private string parameter;
+
+			private g.SignatureValue signatureName = new g.SignatureValue(HotlinkModule.LogPrefix);
+
+			private readonly g.SignatureValue secret = new g.SignatureValue();
+
+			/// <summary>
+			/// Expires duration in seconds.
+			/// </summary>
+			private readonly g.ExpiresValue expires = new g.ExpiresValue();
+
+			/// <summary>
+			/// Determines whether client IP is included in signature or not.
+			/// </summary>
+			private readonly g.FlagHolder involveIp = new g.FlagHolder();
+
+			private readonly string arguments;
+
+			public ProtectRule(g.SignatureValue signatureValue, g.ExpiresValue expiresValue, g.FlagHolder involveIpValue) {
+				secret = new g.SignatureValue(g.SignatureValue.ValueOf(signatureValue));
+				expires = new g.ExpiresValue(g.ExpiresValue.ValueOf(expiresValue));
+				involveIp = new g.FlagHolder(g.FlagHolder.ValueOf(involveIpValue));
+			}
+
+			public void CopyFrom(ProtectRule other) {
+				location = other.location;
+				handler = other.handler;
+				mode = other.mode;
+				parameter = other.parameter;
+				signatureName.Merge(other.signatureName);
+				secret.Merge(other.secret);
+				expires.Merge(other.expires);
+				involveIp.Merge(other.involveIp);
+			}
+
+			public string Describe() {
+				return string.Format("HotlinkProtect {0} [{1}]", location, arguments);
+			}
+
+			public string Location {
+				get {
+					return location;
+				}
+			}
+
+			public Urgency Mode {
+				get {
+					return mode;
+				}
+			}
+
+			public string Signature {
+				get {
+					return g.SignatureValue.ValueOf(signatureName);
+				}
+			}
+
+			public f.ModuleResult Execute(f.IRequestContext context, List<IFreezeFilter> rules) {
+
+				if (null != handler) {
+					context.DisableIndexing();
+
+					// Client IP is acquired
+					long address = HotlinkModule.ClientAddressOf(context, g.FlagHolder.ValueOf(involveIp));
+
+					// Check if the request has valid signature, date and IP
+					if (!handler.Handle(context, g.ExpiresValue.ValueOf(expires), g.SignatureValue.ValueOf(secret), g.SignatureValue.ValueOf(signatureName), address)) {
+						// Check white and black lists. Hotlink protection won't be enabled if passes tests
+						if (ShouldProtect(context, rules)) {
+							// Execute protection action
+							handler.Protect(context);
+						}
+						else {
+							PassThrough(context);
+						}
+					}
+
+				}
+
+				return f.ModuleResult.Ok;
+			}
+		}
+
+		internal partial class RefererRule : IFreezeFilter {
+
+			private readonly bool allow;
+
+			private readonly string pattern;
+
+			private Regex regex;
+
+			public RefererRule(bool allow, string pattern) {
+				this.allow = allow;
+
+				this.pattern = pattern;
+			}
+
+			/// <summary>
+			/// Tries to compile the regular expression
+			/// </summary>
+			public bool IsActive() {
+				try {
+					regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+				}
+				catch (ArgumentException) {
+					return false;
+				}
+				return true;
+			}
+
+			public string GetDescription() {
+				return string.Format("{0} Referer {1}", (allow ? "HotlinkAllow" : "HotlinkDeny"), pattern);
+			}
+		}
+
+		internal partial class AgentRule : IFreezeFilter {
+			private readonly bool allow;
+
+			private readonly string pattern;
+
+			private Regex regex;
+
+			public AgentRule(bool allow, string pattern) {
+				this.allow = allow;
+
+				this.pattern = pattern;
+			}
+
+			/// <summary>
+			/// Tries to compile the regular expression
+			/// </summary>
+			public bool IsActive() {
+				try {
+					regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+				}
+				catch (ArgumentException) {
+					return false;
+				}
+				return true;
+			}
+
+			public string GetDescription() {
+				return string.Format("{0} Agent {1}", (allow ? "HotlinkAllow" : "HotlinkDeny"), pattern);
+			}
+		}
+}

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using ape=Talvotra.Ape;
+namespace Modules {
+#region /modules/mod_seo/worker.cs
+	sealed class SeoModule:ModuleBase,f.HotlinkModuleBase{
+		/// <summary>
+		/// 2*0x400*0x400 is 2,097,152 bytes, i.e. 2 MB.
+		/// </summary>
+		public const long MaxBodySize=2*0x400*0x400;
+		public f.DirectiveInfo[]Directives{get {return directives;}
+		}
+		public string ModuleName{get {return moduleName;}
+		}
+		public string SourcePath{get {return "modules/mod_seo.c";}
+		}
+		public f.ModuleCategory Flags{get {return f.ModuleCategory.Filter;}
+		}
+		internal static readonly string moduleName="seo_module";
+		public bool ApplyDirective(f.HttpContextInfo c,f.IHandler conf,string directive,List<string>v,ape::ELimit limit){
+			RuleSet cfg=(RuleSet)conf;
+			switch(directive){
+				case "seorule":{
+					// An escaped space becomes \x20 so the directive regex does not split the
+					// pattern at it while the rewrite regex still matches a space.
+					string x=v[0].Replace(@"\ ","\\x20");
+					if (!(g.ServerVariables2.cga.IsMatch(x)))
+					throw new l.mb("SeoRule directive is incorrect. Please check syntax");
+					var m=g.ServerVariables2.cga.Match(x);
+					string robotPath=m.Groups[1].Value;
+					string newUrl=m.Groups[2].Value;
+					string flags=m.Groups[3].Success?m.Groups[3].Value:"";
+					RewriteRule r=new RewriteRule(robotPath,newUrl,flags);
+					cfg.AddRule(r);
+					return true;
+				}
+				case "seocond":{
+					string x=v[0].Replace(@"\ ","\\x20");
+					if (!(g.ServerVariables2.cgg.IsMatch(x)))
+					return false;
+					var m=g.ServerVariables2.cgg.Match(x);
+					string type=m.Groups[1].Value;
+					string pattern=m.Groups[2].Value;
+					string flags=m.Groups[3].Success?m.Groups[3].Value:"";
+					dh cond=new dh(type,pattern,flags);
+					// A condition that fails its own check is dropped and the directive reports
+					// false instead of throwing as SeoRule does.
+					if (!cond.atk())
+					return false;
+					cfg.AddPendingCondition(cond);
+					return true;
+				}
+			}
+			throw new NotSupportedException();
+		}
+		public override string ToString(){return moduleName;
+		}
+		readonly f.DirectiveInfo[]directives=new f.DirectiveInfo[]{new f.DirectiveInfo("SeoRule",f.DirectiveType.TakeFirst,f.DirectiveScope.All
+		,ape::EAllowOverride.FileInfo,@"Defines the SEO rule for replasing links on the pages"),
+		new f.DirectiveInfo("SeoCond",f.DirectiveType.TakeFirst,f.DirectiveScope.All
+		,ape::EAllowOverride.FileInfo,@"Defines a condition for the following SeoRule")
+		};
+		public static string moduleKey="mod_seo";
+		public static readonly SeoFilterFactory filterFactory=new SeoFilterFactory();
+	}
+#endregion
+#region /modules/mod_seo/seoRule.cs
+	class RewriteRule {
+		private readonly string pattern;
+		private readonly string substitution;
+		private readonly string flags;
+		private readonly Regex regex;
+		private readonly bool caseInsensetive;
+		private readonly int redirectStatusCode;
+		private readonly g.qp linkTypes=g.qp.A;
+		protected readonly List<dh>conditions=new List<dh>();
+		public RewriteRule(string pattern,string substitution,string flags){
+			this.pattern=pattern;
+			this.substitution=substitution;
+			// Flags are lower-cased once here, so every check below compares against lower-case
+			// names.
+			this.flags=g.ConfigParser.bgj(flags).ToLowerInvariant();
+			foreach (var s in this.flags.Split(',')){
+				var part=s.Trim();
+				if (g.ServerVariables2.cgc.IsMatch(part)){
+					if (g.ServerVariables2.cgc.Match(part).Groups[1].Success){
+						// A redirect flag with a number uses that status, while one without a
+						// number gives 301.
+						redirectStatusCode=short.Parse(g.ServerVariables2.cgc.Match(part).Groups[1].Value);
+					}
+					else{
+						redirectStatusCode=301;
+					}
+				}
+				else if ("nc"==part||"nocase"==part){
+					caseInsensetive=true;
+				}
+				else if (g.ServerVariables2.cjd.IsMatch(part)){
+					// A link-type flag replaces the default of A with the union of the listed
+					// types, e.g. "a|img" gives A|Img.
+					linkTypes=g.qp.None;
+					var types=g.ServerVariables2.cjd.Match(part).Groups[1].Value;
+					foreach (var q in types.Split('|')){
+						linkTypes|=EnumLinkTypeStringValue(q);
+					}
+				}
+			}
+			try{
+				// Compiled once per rule at configuration time; a bad pattern turns into a
+				// configuration error naming that pattern.
+				regex=new Regex(this.pattern,(caseInsensetive?RegexOptions.IgnoreCase:RegexOptions.None)|RegexOptions.Compiled|RegexOptions.CultureInvariant|RegexOptions.Singleline);
+			}
+			catch (ArgumentException e){
+				throw new l.md(pattern,e);
+			}
+		}
+		private static g.qp EnumLinkTypeStringValue(string linkType)
+		{
+			switch (linkType.ToLowerInvariant()){
+				case "none":
+					return g.qp.None;
+				case "a":
+					return g.qp.A;
+				case "area":
+					return g.qp.Area;
+				case "base":
+					return g.qp.Base;
+				case "form":
+					return g.qp.Form;
+				case "frame":
+					return g.qp.Frame;
+				case "iframe":
+					return g.qp.IFrame;
+				case "img":
+					return g.qp.Img;
+				case "input":
+					return g.qp.Input;
+				case "link":
+					return g.qp.Link;
+				case "script":
+					return g.qp.Script;
+				case "embedded":
+					return g.qp.Embedded;
+				case "sitemap":
+					return g.qp.Sitemap;
+				case "all":
+					return g.qp.All;
+			}
+			throw new l.mi("Unknown link's type: "+linkType);
+		}
+		public int RedirectStatus{
+			get {return redirectStatusCode;
+			}
+		}
+		public string Pattern{
+			get {return pattern;
+			}
+		}
+		public string Substitution{
+			get {return substitution;
+			}
+		}
+		public string Flags{
+			get {return flags;
+			}
+		}
+		public g.qp LinkTypes{
+			get {return linkTypes;
+			}
+		}
+		public bool TryRewriteUrl(f.IRequestContext c,List<RewriteMapEntry>maps,string uri,out string newUri)
+		{
+			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"url {0} Applying rule {1}",new object[]{uri,pattern});
+			var m=regex.Match(uri);
+			if (m.Success){
+				g.MatchContext match=new g.MatchContext(m);
+				g.MatchContext matchCond=new g.MatchContext();
+				if (ApplyConditions(c,match,matchCond,maps)){
+					bool absoluteUri=false;
+					newUri=ProxyRewriter.bqo(c,absoluteUri,substitution,match,matchCond,maps);
+					c.__n62146ec7b2382040160e89fe(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_URL]",new object[]{m.Groups[0].Value,newUri});
+					return true;
+				}
+			}
+			newUri=uri;
+			return false;
+		}
+		private static bool IsNotOrNextCond(dh cond)
+		{
+			return !cond.atl();
+		}
+		protected bool ApplyConditions(f.IRequestContext c,g.MatchContext match,g.MatchContext matchCond,List<RewriteMapEntry>maps)
+		{
+			bool done=true;
+			bool groupDone=false;
+			for (int i=0;i<conditions.Count;i++){
+				var cond=conditions[i];
+				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond {0}",new object[]{cond.ato()});
+				// Conditions flagged OR form a group where one match is enough; plain conditions
+				// must each match, or the rule fails at once.
+				if (cond.atl()){
+					done&=cond.atm(c,groupDone,match,matchCond,maps);
+					if (done){
+						try{
+							// FindIndex starts at the current OR condition; if it is found there,
+							// the loop's i++ moves past it, and a search that runs off the list
+							// leaves i at -1.
+							i=conditions.FindIndex(i,IsNotOrNextCond);
+						}
+						catch (ArgumentNullException){
+							i=-1;
+						}
+						catch (ArgumentOutOfRangeException){
+							i=-1;
+						}
+						// An OR group that holds, with no plain condition after it, is treated as
+						// a configuration error and fails the whole rule rather than letting it
+						// pass.
+						if (-1==i){
+							c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,RewriteModule.ModuleIdentifier,"Error RewriteCond expected after [OR] flag",new object[0]);
+							c.__naa7c30646e641975f3309b76();
+							return false;
+						}
+					}
+					else{
+						// A failed OR member resets the flag so the next member of the group gets
+						// its own chance; only the last failing member can sink the rule.
+						done=true;
+					}
+				}
+				else{
+					done&=cond.atm(c,groupDone,match,matchCond,maps);
+					if (!done){
+						c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond Fail",new object[0]);
+						return false;
+					}
+				}
+			}
+			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond OK",new object[0]);
+			return true;
+		}
+		public bool TryRewriteLink(f.IRequestContext c,f.HttpContextInfo info,List<RewriteMapEntry>maps,Match match,out string newUri)
+		{
+			try {
+				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"link {0} Applying rule {1}",new object[]{match.Groups[0].Value,pattern});
+				string value=g.qo.eaa(match);
+				// Links in HTML carry &amp; for &; the rule is matched against the decoded form
+				// and the result is encoded again before it goes back into the page.
+				string s=value.Replace("&amp;","&");
+				var m=regex.Match(s);
+				if (m.Success){
+					g.MatchContext match0=new g.MatchContext(m);
+					g.MatchContext matchCond=new g.MatchContext();
+					if (ApplyConditions(c,match0,matchCond,maps)){
+						bool absoluteUri=false;
+						string uri=ProxyRewriter.bqo(c,absoluteUri,substitution,match0,matchCond,maps);
+						uri=uri.Replace("&","&amp;");
+						c.__n62146ec7b2382040160e89fe(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_LINK]",new object[]{m.Groups[0].Value,uri});
+						// Only the link value inside the matched markup is swapped, so the tag and
+						// its other attributes stay as written.
+						newUri=match.Value.Replace(value,uri);
+						return true;
+					}
+				}
+			}
+			catch (Exception ee) {
+				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.notice,SeoModule.moduleName,"Exception while applying rule {0}",new object[]{ee});
+			}
+			newUri="";
+			return false;
+		}
+		internal void AddConditionsFrom(RewriteRule rule)
+		{
+			conditions.AddRange(rule.conditions);
+		}
+		internal void AddCondition(dh condition)
+		{
+			conditions.Add(condition);
+		}
+	}
+#endregion
+#region /modules/mod_seo/engine.cs
+	class RuleSet:ModuleBase,f.IHandler {
+		private string type;
+		private RewriteRule rule;
+		public RuleSet(string path,string type){
+			Rules=new List<RewriteRule>();
+			this.type=type;
+		}
+		public void CopyFrom(f.IHandler src){
+			var s=(RuleSet)src;
+			// Rules is shared by reference with the source, so a rule added to either set later
+			// shows up in both.
+			Rules=s.Rules;
+			type=s.type;
+		}
+		public override string ToString(){
+			return SeoModule.moduleName;
+		}
+		public List<RewriteRule>Rules{get;set;}
+		internal void AddPendingCondition(dh cond)
+		{
+			// SeoCond lines come before their SeoRule, so they are collected on a placeholder rule
+			// with an empty pattern until the next rule arrives.
+			if (rule==null)
+			rule=new RewriteRule("","","");
+			rule.AddCondition(cond);
+		}
+		internal void AddRule(RewriteRule rule)
+		{
+			// The collected conditions move to the new rule and the placeholder is cleared, so
+			// each condition belongs only to the first rule after it.
+			if (this.rule!=null){
+				rule.AddConditionsFrom(this.rule);
+				this.rule=null;
+			}
+			Rules.Add(rule);
+		}
+	}
+#endregion
+#region /modules/mod_seo/providers.cs
+	class SeoFilterFactory:f.az {
+		#region FilterDirectiveProvider Members
+		public f.bb CreateFilter(f.IRequestContext c,string provider){
+			// Links are rewritten only in HTML bodies; gzip-encoded output is left alone because
+			// the filter cannot read its text.
+			if (!c.__nadcd788ec74dfc497caee93b()){
+				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' is not TextHtm",new object[]{c.__n59a8d40345a5383673df7357()});
+				return null;
+			}
+			if (c.__na6af3d1e1f0f20d91384761a()){
+				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' Gzip encoding",new object[]{c.__n59a8d40345a5383673df7357()});
+				return null;
+			}
+			// Zero is passed as the content length because the filter does not know it in advance.
+			return new SeoFilter(c,0);
+		}
+		#endregion
+	}
+#endregion
+#region /filters/f_seo.cs
+	class SeoFilter:g.bn {
+		public SeoFilter(f.IRequestContext c,long contentLength):base(c,contentLength){}
+		public override string FilterName { get { return SeoModule.moduleKey;}}
+		public override int Priority {get {return 5;}}
+	}
+#endregion
+}

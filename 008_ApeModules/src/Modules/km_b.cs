@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using ape=Talvotra.Ape;
+namespace Modules {
+#region /modules/mod_expires/worker.cs
+	sealed class ExpiresModule:ModuleBase,f.HotlinkModuleBase {
+		internal const string ActiveDirective="expiresactive";
+		internal const string DefaultDirective="expiresdefault";
+		internal const string ByTypeDirective="expiresbytype";
+		public f.DirectiveInfo[]Directives{get {return dirs;}
+		}
+		public string ModuleName{get {return moduleName;}
+		}
+		public string SourcePath{get {return "modules/mod_expires.c";}
+		}
+		public f.ModuleCategory Flags{get {return f.ModuleCategory.Headers|f.ModuleCategory.Caching|f.ModuleCategory.Configuration;}
+		}
+		/// <summary>
+		/// Each configuration scope gets its own fresh DirectoryConfig.
+		/// </summary>
+		public f.IHandler __n82892fba2d6f95ba45330dec(f.HttpContextInfo c){
+			return new DirectoryConfig();
+		}
+		internal static readonly string moduleName="expires_module";
+		internal static readonly string ExpiryDeltaKey="expiry-delta";
+		public override string ToString()
+		{	return moduleName;
+		}
+		readonly f.DirectiveInfo[]dirs=new f.DirectiveInfo[]{
+			new f.DirectiveInfo("expiresactive",f.DirectiveType.Flag,f.DirectiveScope.All
+			,ape::EAllowOverride.Indexes,@"Enables generation of Expires headers"),
+			new f.DirectiveInfo("expiresbytype",f.DirectiveType.TakeLastTwo,f.DirectiveScope.All
+			,ape::EAllowOverride.Indexes,@"Value of the Expires header configured by MIME type"),
+			new f.DirectiveInfo("expiresdefault",f.DirectiveType.TakeFirstTwo,f.DirectiveScope.All
+			,ape::EAllowOverride.Indexes,@"Default algorithm for calculating expiration time"),
+		};
+	}
+#endregion
+#region /modules/mod_expires/config.cs
+	sealed partial class ExpiresDirective:bu {
+		public ExpiresDirective(IList<string>v,string b):base(v,b){}
+		/// <summary>
+		/// Both methods build a rule through the same routine, which only the flag tells apart:
+		/// false here for a plain rule.
+		/// </summary>
+		public ExpiryRule CreateRule(){
+			return cnx(false);
+		}
+		/// <summary>
+		/// True here gives the relative rule.
+		/// </summary>
+		public ExpiryRule CreateRelativeRule(){
+			return cnx(true);
+		}
+		public RefreshMode ParseActiveState()
+		{
+			// Only "on" or "off" is accepted, in any case and with surrounding spaces; any other
+			// value throws.
+			string v=ang[0].Trim().ToLowerInvariant();
+			switch (v){
+				case "on":
+					return RefreshMode.On;
+				case "off":
+					return RefreshMode.Off;
+				default:
+					throw new l.UnknownUnitException(v);
+			}
+		}
+	}
+#endregion
+#region /modules/mod_expires/cfgexp.cs
+	/// <summary>
+	/// Delta holds the expiry time, Kind says how the rule applies, and Pattern2 is a regex the
+	/// rule is tested with.
+	/// </summary>
+	sealed class ExpiryRule:IRuleSettings {
+		double time;
+		MatchMode mode;
+		Regex pattern;
+		public double Delta {
+			get {return time;}
+			set {time=value;}
+		}
+		public MatchMode Kind {
+			get {return mode;}
+			set {mode=value;}
+		}
+		public Regex Pattern2 {
+			get {return pattern;}
+			set {pattern=value;}
+		}
+	}
+#endregion
+}

@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+
+
+using Talvotra.Ape;
+using f;
+using g;
+
+namespace Modules
+{
+  using Table = f.DirectiveInfo;
+
+  /// <summary>
+  /// Adds the single AuthzDefaultAuthoritative directive, which is allowed only in directory scope.
+  /// </summary>
+  internal class AuthzDefaultModule : HotlinkModuleBase
+  {
+    private const ModuleCategory CommandFlags = ModuleCategory.Authorization;
+
+    public static string ModuleNameText = @"authz_default_module";
+
+    readonly string ModuleFileName;
+    readonly string ConfigFileName;
+
+
+    readonly Table[] optionTable =
+  {
+    new Table( "AuthzDefaultAuthoritative",   DirectiveType.TakeFlag, DirectiveScope.Directory, 
+      EAllowOverride.Authoritative, 
+    "Sets whether authentication is passed to lower level modules" ),
+  };
+
+    #region ConfigModule Members
+
+    public DirectiveInfo[] Directives
+    {
+      get
+      {
+        return optionTable;
+      }
+    }
+
+    public string ModuleName
+    {
+      get
+      {
+        return ModuleNameText;
+      }
+    }
+
+    public string SourcePath
+    {
+      get
+      {
+        return ConfigFileName;
+      }
+    }
+
+    public ModuleCategory Flags
+    {
+      get
+      {
+        return CommandFlags;
+      }
+    }
+
+    #endregion
+
+    public AuthzDefaultModule()
+    {
+      ModuleFileName = "";
+      ConfigFileName = @"modules/mod_authz_default.c";
+    }
+
+    public override string ToString()
+    {
+      return ModuleFileName;
+    }
+
+    #region ConfigModule Members
+
+
+    public IHandler CreateModuleConfig(HttpContextInfo context)
+    {
+      return new AuthzDefaultConfig();
+    }
+
+    /// <summary>
+    /// word1 must already be lower case to match. "on" and "off" are matched in any case, and
+    /// anything else returns false. parms needs at least one item, and moduleConfig must be an
+    /// AuthzDefaultConfig.
+    /// </summary>
+    public bool HandleDirective(HttpContextInfo context, IHandler moduleConfig, string word1,
+                              List<string> parms, ELimit mergeLimits)
+    {
+      var config = moduleConfig as AuthzDefaultConfig;
+      string directive = word1;
+      string s = directive;
+      if (s != null && s == "authzdefaultauthoritative")
+      {
+        string s1;
+        if ((s1 = (parms[0].ToLowerInvariant())) != null)
+        {
+          if (s1 == @"on")
+          {
+            config.Authoritative = true;
+            return true;
+          }
+          if (s1 == @"off")
+          {
+            config.Authoritative = false;
+            return true;
+          }
+        }
+        return false;
+      }
+      return false;
+    }
+
+
+    #endregion
+  }
+
+  internal class AuthzDefaultConfig : IHandler
+  {
+    public bool Authoritative
+    {
+      get { return authoritativeFlag_x.Value; }
+      set { authoritativeFlag_x.Value = value; }
+    }
+
+
+    public override string ToString()
+    {
+      return AuthzDefaultModule.ModuleNameText;
+    }
+
+    #region ModuleConfig
+
+    /// <summary>
+    /// A config of another type is ignored, leaving this one unchanged.
+    /// </summary>
+    public void CopyFrom(IHandler other)
+    {
+      var config = other as AuthzDefaultConfig;
+      if (config == null)
+      {
+        return;
+      }
+
+      authoritativeFlag_x.Assign(config.authoritativeFlag_x);
+    }
+
+    /// <summary>
+    /// The output is one directive line; with the default flag it reads "AuthzDefaultAuthoritative
+    /// On".
+    /// </summary>
+    public string ToDirectiveText(bool server)
+    {
+      var stringBuilder = new StringBuilder();
+
+      stringBuilder.AppendFormat("AuthzDefaultAuthoritative {0}", FlagHolder.GetValue(authoritativeFlag_x) ? "On" : "Off");
+      stringBuilder.AppendLine();
+
+      return stringBuilder.ToString();
+    }
+
+    #endregion
+
+    /// <summary>
+    /// The flag is authoritative by default until a directive sets it Off.
+    /// </summary>
+    private FlagHolder authoritativeFlag_x = new FlagHolder(true);
+  }
+}
