@@ -6,6 +6,7 @@ using System.Configuration;
 using System.Runtime.InteropServices;
 using Microsoft.Web.Administration;
 using Configuration = System.Configuration.Configuration;
+using WebConfigurationManager = System.Web.Configuration.WebConfigurationManager;
 
 namespace Talvotra.Ape.InstallHelper
 {
