@@ -1,0 +1,65 @@
+// What an installer script does with the install helper (001), run on the sample IIS configuration.
+// IIS finds a site's web.config through its metabase; here the site's folder is hosted by ASP.NET
+// (as IIS would host it), so the helper's site-level calls open that site's web.config.
+using System;
+using System.IO;
+using System.Web.Hosting;
+using Microsoft.Web.Administration;
+using Talvotra.Ape.InstallHelper;
+
+class Program
+{
+    const string Site = "Second Site";
+    const string Module = "Talvotra.Ape.ApeModule, Talvotra.Ape, Version=2.0.0.0, Culture=neutral, PublicKeyToken=null";
+    const string Handler = "Talvotra.Ape.Handler, Talvotra.Ape, Version=2.0.0.0, Culture=neutral, PublicKeyToken=null";
+
+    static void Main()
+    {
+        if (Environment.GetEnvironmentVariable(ServerManager.ConfigVariable) == null)
+            Environment.SetEnvironmentVariable(ServerManager.ConfigVariable,
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "samples", "iis", "applicationHost.config"));
+
+        new AspNet20Registrator().Test();
+
+        string root;
+        using (ServerManager sm = new ServerManager())
+            root = sm.Sites[Site].Applications["/"].VirtualDirectories["/"].PhysicalPath;
+        string webConfig = Path.Combine(root, "web.config");
+        string original = File.ReadAllText(webConfig);
+        try
+        {
+            SiteCalls site = SiteCalls.Host(root);
+            Console.WriteLine("Registered: " + site.Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine("Module upgraded: " + site.Run(r => r.UpgradeApeModule(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine("Handler upgraded: " + site.Run(r => r.UpgradeApeHandler(Site, "/", "*.apehandler", Handler)));
+            Console.WriteLine(File.ReadAllText(webConfig));
+            Console.WriteLine("Module removed: " + site.Run(r => r.UnRegisterApeModule(Site, "/", "TalvotraApe")));
+            Console.WriteLine("Handler removed: " + site.Run(r => r.UnRegisterApeHandler(Site, "/", "*.apehandler", "*")));
+            Console.WriteLine("Registered: " + site.Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine(File.ReadAllText(webConfig));
+        }
+        finally
+        {
+            File.WriteAllText(webConfig, original);
+            Console.WriteLine("Restored " + webConfig);
+        }
+    }
+}
+
+/// <summary>Runs the helper inside an ASP.NET host for one site folder.</summary>
+public class SiteCalls : MarshalByRefObject
+{
+    public static SiteCalls Host(string siteRoot)
+    {
+        string bin = Path.Combine(siteRoot, "bin");
+        Directory.CreateDirectory(bin);
+        foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.*"))
+            File.Copy(f, Path.Combine(bin, Path.GetFileName(f)), true);
+        return (SiteCalls)ApplicationHost.CreateApplicationHost(typeof(SiteCalls), "/", siteRoot);
+    }
+
+    public bool Run(Func<AspNet20Registrator, bool> call)
+    {
+        return call(new AspNet20Registrator());
+    }
+}
