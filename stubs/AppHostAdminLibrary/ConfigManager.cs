@@ -1,0 +1,159 @@
+// Stand-in for IIS's AppHostAdminLibrary: the configuration files' section declarations (<configSections>).
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace AppHostAdminLibrary
+{
+    public interface IAppHostConfigManager
+    {
+        IAppHostConfigFile GetConfigFile(string bstrConfigPath);
+    }
+
+    public interface IAppHostConfigFile
+    {
+        string ConfigPath { get; }
+        string FilePath { get; }
+        IAppHostSectionGroup RootSectionGroup { get; }
+    }
+
+    public interface IAppHostSectionGroup
+    {
+        string Name { get; }
+        uint Count { get; }
+        IAppHostSectionGroup this[object cSectionGroupIndex] { get; }
+        IAppHostSectionDefinitionCollection Sections { get; }
+        IAppHostSectionGroup AddSectionGroup(string bstrSectionGroupName);
+    }
+
+    public interface IAppHostSectionDefinitionCollection
+    {
+        uint Count { get; }
+        IAppHostSectionDefinition this[object cIndex] { get; }
+        IAppHostSectionDefinition AddSection(string bstrSectionName);
+    }
+
+    public interface IAppHostSectionDefinition
+    {
+        string Name { get; }
+        string OverrideModeDefault { get; set; }
+    }
+
+    internal sealed class ConfigManager : IAppHostConfigManager
+    {
+        readonly Store store;
+        internal ConfigManager(Store store) { this.store = store; }
+
+        public IAppHostConfigFile GetConfigFile(string bstrConfigPath) { return new ConfigFileView(store.ConfigFileFor(bstrConfigPath), bstrConfigPath); }
+    }
+
+    internal sealed class ConfigFileView : IAppHostConfigFile
+    {
+        readonly ConfigFile file;
+        internal ConfigFileView(ConfigFile file, string configPath)
+        {
+            this.file = file;
+            ConfigPath = configPath;
+        }
+
+        public string ConfigPath { get; private set; }
+        public string FilePath { get { return file.Path; } }
+
+        public IAppHostSectionGroup RootSectionGroup
+        {
+            get
+            {
+                XElement sections = file.Doc.Root.Element("configSections");
+                if (sections == null)
+                {
+                    sections = new XElement("configSections");
+                    file.Doc.Root.AddFirst(sections);
+                    file.Dirty = true;
+                }
+                return new SectionGroup(file, sections);
+            }
+        }
+    }
+
+    internal sealed class SectionGroup : IAppHostSectionGroup, IAppHostSectionDefinitionCollection
+    {
+        readonly ConfigFile file;
+        readonly XElement element;
+
+        internal SectionGroup(ConfigFile file, XElement element)
+        {
+            this.file = file;
+            this.element = element;
+        }
+
+        public string Name { get { return (string)element.Attribute("name") ?? ""; } }
+
+        uint IAppHostSectionGroup.Count { get { return (uint)element.Elements("sectionGroup").Count(); } }
+
+        IAppHostSectionGroup IAppHostSectionGroup.this[object cSectionGroupIndex]
+        {
+            get { return new SectionGroup(file, Nth(element.Elements("sectionGroup"), cSectionGroupIndex)); }
+        }
+
+        public IAppHostSectionDefinitionCollection Sections { get { return this; } }
+
+        public IAppHostSectionGroup AddSectionGroup(string bstrSectionGroupName)
+        {
+            XElement e = new XElement("sectionGroup", new XAttribute("name", bstrSectionGroupName));
+            element.Add(e);
+            file.Dirty = true;
+            return new SectionGroup(file, e);
+        }
+
+        uint IAppHostSectionDefinitionCollection.Count { get { return (uint)element.Elements("section").Count(); } }
+
+        IAppHostSectionDefinition IAppHostSectionDefinitionCollection.this[object cIndex]
+        {
+            get { return new SectionDefinition(file, Nth(element.Elements("section"), cIndex)); }
+        }
+
+        public IAppHostSectionDefinition AddSection(string bstrSectionName)
+        {
+            XElement e = new XElement("section", new XAttribute("name", bstrSectionName));
+            element.Add(e);
+            file.Dirty = true;
+            return new SectionDefinition(file, e);
+        }
+
+        /// <summary>An entry by position, or by name when the index is a string.</summary>
+        static XElement Nth(System.Collections.Generic.IEnumerable<XElement> elements, object index)
+        {
+            string name = index as string;
+            XElement e = name != null ? elements.FirstOrDefault(x => (string)x.Attribute("name") == name)
+                                      : elements.ElementAtOrDefault(Convert.ToInt32(index, CultureInfo.InvariantCulture));
+            if (e == null)
+                throw new ArgumentException("No such entry: " + index);
+            return e;
+        }
+    }
+
+    internal sealed class SectionDefinition : IAppHostSectionDefinition
+    {
+        readonly ConfigFile file;
+        readonly XElement element;
+
+        internal SectionDefinition(ConfigFile file, XElement element)
+        {
+            this.file = file;
+            this.element = element;
+        }
+
+        public string Name { get { return (string)element.Attribute("name"); } }
+
+        public string OverrideModeDefault
+        {
+            get { return (string)element.Attribute("overrideModeDefault"); }
+            set
+            {
+                element.SetAttributeValue("overrideModeDefault", value);
+                file.Dirty = true;
+            }
+        }
+    }
+}
