@@ -59,7 +59,7 @@ namespace ApeCache
         static readonly CachePolicyFlags category =
             CachePolicyFlags.Global | CachePolicyFlags.Request | CachePolicyFlags.Response | CachePolicyFlags.Output;
 
-        public CachePolicyFlags Category
+        public CachePolicyFlags Kind
         {
             get { return category; }
         }

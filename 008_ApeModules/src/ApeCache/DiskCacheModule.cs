@@ -30,7 +30,7 @@ namespace ApeCache {
     /// <summary>
     /// Returns the same flag as DefaultPriority.
     /// </summary>
-    public Core.CachePolicyFlags Priority {
+    public Core.CachePolicyFlags Kind {
       get { return Core.CachePolicyFlags.Direct; }
     }
 

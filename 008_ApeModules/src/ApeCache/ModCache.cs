@@ -20,7 +20,7 @@ namespace ApeCache
 
 		public string ModuleName { get { return DefaultName; } }
 
-		public string ModuleAlias { get { return DefaultAlias; } }
+		public string SourceFile { get { return DefaultAlias; } }
 
 		public CachePolicyFlags Kind { get { return ModuleProperty; } }
 

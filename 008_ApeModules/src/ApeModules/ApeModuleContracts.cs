@@ -179,7 +179,7 @@ namespace ApeModules
         ICondition CreateConditionFor( string name, string value, SourceKind source );
     }
 
-    internal interface IRuleSet
+    internal interface IConditionSet
     {
         Dictionary<string, INamedValue> Entries { get; }
         ICollection<ICondition> Conditions { get; }

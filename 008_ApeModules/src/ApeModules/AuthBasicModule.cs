@@ -19,7 +19,7 @@ namespace ApeModules
             }
         }
 
-        public string ModuleId
+        public string ModuleName
         {
             get
             {
@@ -35,7 +35,7 @@ namespace ApeModules
             }
         }
 
-        public CachePolicyFlags ModuleType
+        public CachePolicyFlags Kind
         {
             get
             {

@@ -53,7 +53,7 @@ namespace ApeModules
         /// <summary>
         /// gets handler hierarchy level
         /// </summary>
-        public CachePolicyFlags Mode
+        public CachePolicyFlags Kind
         {
             get
             {
@@ -87,7 +87,7 @@ namespace ApeModules
         /// <param name='_variableValues'>variable values array</param>
         /// <param name='_limitSpec'>LimitSpecification</param>
         /// <returns>whether directive was successfully processed</returns>
-        public bool ProcessDirective( IUrlContext _calc, IPolicy _cacheEntry, string _variableName, List<string> _variableValues, ELimit _limitSpec )
+        public bool HandleDirective( IUrlContext _calc, IPolicy _cacheEntry, string _variableName, List<string> _variableValues, ELimit _limitSpec )
         {
             // When _cacheEntry is not an AuthDefaultConfig this becomes null, and a matching
             // directive would then throw.

@@ -14,7 +14,7 @@ namespace ApeModules
 		public const char Separator = ':';
 
         ApeOption[] parameters;
-        public ApeOption[] Modules
+        public ApeOption[] Directives
         {
             get
             {
@@ -22,7 +22,7 @@ namespace ApeModules
             }
         }
 
-        public string ModuleIdentifier
+        public string ModuleName
         {
             get
             {
@@ -32,7 +32,7 @@ namespace ApeModules
         }
 
         string kind;
-        public string Kind
+        public string SourceFile
         {
             get
             {
@@ -41,7 +41,7 @@ namespace ApeModules
         }
 
         CachePolicyFlags authenticationHandler;
-        public CachePolicyFlags Handler
+        public CachePolicyFlags Kind
         {
             get
             {

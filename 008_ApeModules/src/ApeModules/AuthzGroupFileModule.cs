@@ -10,11 +10,11 @@ namespace ApeModules
     {
         const CachePolicyFlags Feature = CachePolicyFlags.AuthorizeRequest;
 
-        public ApeOption[] SupportedFeatures { get { return m_DirectivesInfo; } }
+        public ApeOption[] Directives { get { return m_DirectivesInfo; } }
         public string ModuleName { get { return DefaultModuleName; } }
         public String SourceFile { get { return "modules/mod_authz_groupfile.c"; } }
 
-        public CachePolicyFlags EventMask { get { return Feature; } }
+        public CachePolicyFlags Kind { get { return Feature; } }
 
         private ILogger m_Logger;
 

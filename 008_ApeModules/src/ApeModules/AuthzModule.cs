@@ -11,13 +11,13 @@ internal class AuthzModule : IRuleSet
     {
     private const CachePolicyFlags DefaultAccessMode = CachePolicyFlags.Access;
 
-    public ApeOption[] ModuleInfos { get { return options; } }
+    public ApeOption[] Directives { get { return options; } }
 
-    public CachePolicyFlags AccessMode { get { return CachePolicyFlags.Access; } }
+    public CachePolicyFlags Kind { get { return CachePolicyFlags.Access; } }
 
-    public string Name { get { return ModuleName; } }
+    string IRuleSet.ModuleName { get { return ModuleName; } }
 
-    public string Description2 { get { return description; } }
+    public string SourceFile { get { return description; } }
 
     private readonly ApeOption[] options;
 

@@ -42,7 +42,7 @@ namespace ApeModules
             get { return this.sourceFile; }
         }
 
-        public CachePolicyFlags Flags
+        public CachePolicyFlags Kind
         {
             get { return DefaultFlags; }
         }
@@ -66,7 +66,7 @@ namespace ApeModules
         /// The directive name arrives lowercased. Only "on" and "off", in any case, are accepted,
         /// and any other value is rejected.
         /// </summary>
-        public Boolean ProcessDirective(IUrlContext context, IPolicy configurationLocal, String directiveName, List<String> arguments, ELimit limit)
+        public Boolean HandleDirective(IUrlContext context, IPolicy configurationLocal, String directiveName, List<String> arguments, ELimit limit)
         {
             // The "as" cast yields null for another config type, which would fail on the
             // assignment below.

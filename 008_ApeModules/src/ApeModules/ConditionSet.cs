@@ -3,7 +3,7 @@ using Core;
 
 namespace ApeModules
 {
-	class ConditionSet : IRuleSet
+	class ConditionSet : IConditionSet
 	{
 		private readonly Dictionary<string, INamedValue> env = new Dictionary<string, INamedValue>();
 		private readonly ICollection<ICondition> patterns;

@@ -20,7 +20,7 @@ namespace ApeModules
         public String SourceFile
         { get { return this.sourceFile; } }
 
-        public CachePolicyFlags Flags
+        public CachePolicyFlags Kind
         {
             get
             {

@@ -27,7 +27,7 @@ namespace ApeModules
         { new ApeOption("AuthDBDUserPWQuery", ContentCategory.TakeOneArgument, FileAccessFlags.DirectoryAny, EAllowOverride.AuthConfig, "Contains SQL query to look up the password for the user"),
          new ApeOption("AuthDBDUserRealmQuery", ContentCategory.TakeOneArgument, FileAccessFlags.DirectoryAny, EAllowOverride.AuthConfig, "Contains SQL query to look up the password hash for the user and realm") };
 
-        public string SourcePath
+        string IRuleSet.SourceFile
         {
             get { return SourceFile; }
         }
@@ -37,7 +37,7 @@ namespace ApeModules
             get { return ModuleId; }
         }
 
-        public CachePolicyFlags ExecutionStage
+        public CachePolicyFlags Kind
         {
             get { return default(CachePolicyFlags); }
         }
@@ -48,7 +48,7 @@ namespace ApeModules
         }
         
 
-        public bool ExecCompleted(IUrlContext ctx, IPolicy module, string directives, List<string> args, ELimit limits)
+        public bool HandleDirective(IUrlContext ctx, IPolicy module, string directives, List<string> args, ELimit limits)
         {
             DbdAuthHandler info = (DbdAuthHandler)module;
             switch (directives)

@@ -20,7 +20,7 @@ namespace ApeModules {
             }
         }
 
-        public string ModuleName2 {
+        string IRuleSet.ModuleName {
             get {
                 return ModuleName;
             }
@@ -46,7 +46,7 @@ namespace ApeModules {
         /// <summary>
         /// Any directive aimed at this module fails, as it declares an empty directive list.
         /// </summary>
-        public bool __nadb363f06b8eb9fdda7a29b8(IUrlContext ctx, IPolicy current, string directive, List<string> args, ELimit limitAllowOverride) {
+        public bool HandleDirective(IUrlContext ctx, IPolicy current, string directive, List<string> args, ELimit limitAllowOverride) {
             throw new NotSupportedException("This module doesn't have directives");
         }
 

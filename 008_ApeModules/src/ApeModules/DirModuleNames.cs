@@ -13,7 +13,7 @@ namespace ApeModules
             }
         }
 
-        public string ModuleId
+        public string ModuleName
         {
             get
             {
@@ -29,7 +29,7 @@ namespace ApeModules
             }
         }
 
-        public CachePolicyFlags ModuleType
+        public CachePolicyFlags Kind
         {
             get
             {

@@ -94,7 +94,7 @@ namespace ApeModules
             get { return replacementMap; }
         }
 
-        public CachePolicyFlags Category
+        public CachePolicyFlags Kind
         {
             get { return CachePolicyFlags.Global; }
         }

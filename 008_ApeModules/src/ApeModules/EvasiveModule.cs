@@ -41,13 +41,13 @@ namespace ApeModules
 
         public string SourceFile => "modules/mod_evasive.c";
 
-        public ApeOption[] Handlers => handlers;
+        public ApeOption[] Directives => handlers;
 
         /// <summary>
         /// Runs at BeginRequest, so this module's policy sees a request before later phases handle
         /// it.
         /// </summary>
-        public CachePolicyFlags Phase => CachePolicyFlags.BeginRequest;
+        public CachePolicyFlags Kind => CachePolicyFlags.BeginRequest;
 
         public static string ModuleTag => moduleTag;
 

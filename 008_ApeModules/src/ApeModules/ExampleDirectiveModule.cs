@@ -17,8 +17,8 @@ namespace ApeModules
 			new ApeOption("exampledirective", ContentCategory.SingleArgument, FileAccessFlags.All, Talvotra.Ape.EAllowOverride.Options, "Dummy directive") };
 		public ApeOption[] Directives { get { return m_directives; } }
 		public string ModuleName { get { return ModuleId; } }
-		public string ModuleSourcePath { get { return "modules/mod_example.c"; } }
-		public CachePolicyFlags HookOrder { get { return CachePolicyFlags.None; } }
+		public string SourceFile { get { return "modules/mod_example.c"; } }
+		public CachePolicyFlags Kind { get { return CachePolicyFlags.None; } }
 
 		/// <summary>
 		/// Each build yields a fresh, empty context with no per-directive state.

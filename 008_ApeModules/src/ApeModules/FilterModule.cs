@@ -26,7 +26,7 @@ namespace ApeModules
             get { return "modules/mod_filter.so"; }
         }
 
-        public CachePolicyFlags Flags
+        public CachePolicyFlags Kind
         {
             get { return (CachePolicyFlags)16384; }
         }
@@ -40,7 +40,7 @@ namespace ApeModules
         /// Directive names come in lowercase. Arguments are indexed with no count check, so
         /// FilterDeclare and FilterProtocol rely on the Take12 and Take23 counts declared below.
         /// </summary>
-        public bool ProcessDirective(IUrlContext context, IPolicy configurationLocal, String directiveName, List<String> arguments, ELimit limit)
+        public bool HandleDirective(IUrlContext context, IPolicy configurationLocal, String directiveName, List<String> arguments, ELimit limit)
         {
             FilterConfig loc = (FilterConfig)configurationLocal;
 

@@ -37,12 +37,12 @@ namespace ApeModules
             get { return moduleId; }
         }
 
-        public string ModuleFilePath
+        public string SourceFile
         {
             get { return @"modules/mod_log_config.c"; }
         }
 
-        public CachePolicyFlags Capabilities
+        public CachePolicyFlags Kind
         {
             get {
                 return CachePolicyFlags.LogConfigModule;

@@ -37,7 +37,7 @@ namespace ApeModules
 															   "common basename"
 														   };
 
-		public ApeOption[] DirectiveList
+		public ApeOption[] Directives
 		{
 			get { return directives; }
 		}
@@ -52,7 +52,7 @@ namespace ApeModules
 			get { return "modules/mod_speling.c"; }
 		}
 
-		public CachePolicyFlags Order
+		public CachePolicyFlags Kind
 		{
 			get { return CachePolicyFlags.Extension; }
 		}
@@ -73,7 +73,7 @@ namespace ApeModules
 			return new SpellingRequestState();
 		}
 
-		public bool ApplyDirective(IUrlContext s, IPolicy d, string name, List<string> args, ELimit limit)
+		public bool HandleDirective(IUrlContext s, IPolicy d, string name, List<string> args, ELimit limit)
 		{
 			SpellingRequestState md = (SpellingRequestState) d;
 			bool flag = "on" == args[0].ToLowerInvariant();

@@ -30,7 +30,7 @@ namespace ApeModules {
 		/// <summary>
 		/// Asks to run at request start, just before headers are sent, and at request end.
 		/// </summary>
-		public Core.CachePolicyFlags Capabilities {
+		public Core.CachePolicyFlags Kind {
 			get {
 				return Core.CachePolicyFlags.BeginRequest
 					| Core.CachePolicyFlags.PreSendRequestHeaders
@@ -47,7 +47,7 @@ namespace ApeModules {
 		/// argument names the action: "header" builds a response action and "requestheader" a
 		/// request action. Any other directive returns false and leaves the policy unchanged.
 		/// </summary>
-		public bool ParseDirective(Core.IUrlContext urlContext, Core.IPolicy policy, string directive, List<string> arguments, Talvotra.Ape.ELimit limit) {
+		public bool HandleDirective(Core.IUrlContext urlContext, Core.IPolicy policy, string directive, List<string> arguments, Talvotra.Ape.ELimit limit) {
 			HeaderResponseContext context = (HeaderResponseContext)policy;
 
 			HeaderRule rule = new HeaderRule(arguments[0], directive);

@@ -8,7 +8,7 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceModule : LoggerBase, Core.IRuleSet
   {
-    public Core.ApeOption[] Filters
+    public Core.ApeOption[] Directives
     {
       get
       {
@@ -32,7 +32,7 @@ namespace ApeModules
       }
     }
 
-    public Core.CachePolicyFlags Capabilities
+    public Core.CachePolicyFlags Kind
     {
       get
       {

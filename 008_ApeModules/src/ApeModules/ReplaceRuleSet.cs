@@ -12,7 +12,7 @@ namespace ApeModules
   {
     private readonly Http.TemplateProcessor templateProcessor;
 
-    private readonly List<IRuleSet> rules = new List<IRuleSet>();
+    private readonly List<IConditionSet> rules = new List<IConditionSet>();
 
     public ReplaceRuleSet()
     {
@@ -21,7 +21,7 @@ namespace ApeModules
       this.templateProcessor.Handlers['e'] = new Http.VariableResolver(RequestFormatter.ase);
     }
 
-    public IList<IRuleSet> Rules
+    public IList<IConditionSet> Rules
     {
       get
       {

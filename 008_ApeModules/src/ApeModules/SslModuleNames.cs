@@ -53,7 +53,7 @@ namespace ApeModules
 			get { return apacheRules; }
 		}
 
-		public string ModuleIdentifier
+		string Core.IRuleSet.ModuleName
 		{
 			get { return ModuleName; }
 		}
@@ -66,7 +66,7 @@ namespace ApeModules
 		/// <summary>
 		/// The module takes part at the limit, filter and output stages, combined as flags.
 		/// </summary>
-		public CachePolicyFlags ExtensionRank
+		public CachePolicyFlags Kind
 		{
 			get
 			{
@@ -85,7 +85,7 @@ namespace ApeModules
 		/// The cast assumes policy was produced by Build. Only args[0] is passed on, and every
 		/// directive reports success.
 		/// </summary>
-		public bool ParseDirective(IUrlContext context, IPolicy policy, string name, List<string> args, Talvotra.Ape.ELimit limit)
+		public bool HandleDirective(IUrlContext context, IPolicy policy, string name, List<string> args, Talvotra.Ape.ELimit limit)
 		{
 			ReplaceRuleSet state = (ReplaceRuleSet)policy;
 			BrowserMatchRule t = new BrowserMatchRule(args[0], name, context);

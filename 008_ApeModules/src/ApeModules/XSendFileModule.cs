@@ -32,7 +32,7 @@ namespace ApeModules
             get { return moduleId; }
         }
 
-        public string ModuleFilePath
+        public string SourceFile
         {
             get
             {
@@ -40,7 +40,7 @@ namespace ApeModules
             }
         }
 
-        public CachePolicyFlags Capabilities
+        public CachePolicyFlags Kind
         {
             get
             {
@@ -53,7 +53,7 @@ namespace ApeModules
             return new XSendFileConfig();
         }
 
-        public bool ProcessDirective(IUrlContext context, IPolicy data, string directive, List<string> args, ELimit limit)
+        public bool HandleDirective(IUrlContext context, IPolicy data, string directive, List<string> args, ELimit limit)
         {
             XSendFileConfig data2 = (XSendFileConfig)data;
             switch(directive)

@@ -34,7 +34,7 @@ namespace ApeModules {
 			get { return ModuleKind; }
 		}
 
-		public string ModuleIdentifier {
+		string IRuleSet.ModuleName {
 			get { return ModuleName; }
 		}
 

@@ -32,7 +32,7 @@ namespace ApeModules {
 			get { return directives; }
 		}
 
-		public string ModuleIdentifier {
+		string IRuleSet.ModuleName {
 			get { return ModuleName; }
 		}
 

@@ -26,7 +26,7 @@ namespace Balancer
             get { return _init; }
         }
 
-        public string Name
+        string IRuleSet.ModuleName
         {
             get { return ModuleName; }
         }
@@ -36,7 +36,7 @@ namespace Balancer
             get { return "modules/mod_proxy.c"; }
         }
 
-        public CachePolicyFlags ModuleRank
+        public CachePolicyFlags Kind
         {
             get { return CachePolicyFlags.v65; }
         }

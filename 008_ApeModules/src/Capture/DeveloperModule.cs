@@ -27,7 +27,7 @@ namespace Capture {
 		/// <summary>
 		/// Runs at request start and end only.
 		/// </summary>
-		public Core.CachePolicyFlags Capabilities {
+		public Core.CachePolicyFlags Kind {
 			get {
 				return Core.CachePolicyFlags.EndRequest
 					| Core.CachePolicyFlags.BeginRequest;
@@ -41,7 +41,7 @@ namespace Capture {
 		/// <summary>
 		/// No directives are defined, so every one is refused.
 		/// </summary>
-		public bool ParseDirective(Core.IUrlContext urlContext, Core.IPolicy policy, string directive, List<string> arguments, Talvotra.Ape.ELimit limit) {
+		public bool HandleDirective(Core.IUrlContext urlContext, Core.IPolicy policy, string directive, List<string> arguments, Talvotra.Ape.ELimit limit) {
 			return false;
 		}
 

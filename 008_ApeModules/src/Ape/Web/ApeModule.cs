@@ -26,7 +26,7 @@ namespace Ape.Web
 		/// </summary>
 		public static readonly string UrlPrefix = "/_ape_embedded_/";
 
-		public ApeOption[] Routes
+		public ApeOption[] Directives
 		{
 			get { return _handlerTypes; }
 		}
@@ -39,7 +39,7 @@ namespace Ape.Web
 		/// <summary>
 		/// Module source file relative path
 		/// </summary>
-		public string SourcePath
+		public string SourceFile
 		{
 			get { return "modules/mod_embedded.c"; }
 		}
@@ -54,7 +54,7 @@ namespace Ape.Web
 			return new EmptyHandler();
 		}
 
-		public bool RequestAccepted(IUrlContext context, IPolicy handler, string requestUrl, List<string> connectionIdsList, ELimit eLimitType)
+		public bool HandleDirective(IUrlContext context, IPolicy handler, string requestUrl, List<string> connectionIdsList, ELimit eLimitType)
 		{
 			return true; // request accepted
 		}

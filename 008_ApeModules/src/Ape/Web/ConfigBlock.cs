@@ -49,9 +49,9 @@ namespace Ape.Web
 			kind = phase;
 			// The core, module-loading and logging handlers are created eagerly so they always
 			// exist in every block; Find needs provider already set, hence this order.
-			Find(CoreModuleNames.CoreModule);
+			Find(CoreModuleNames.DefaultName);
 			Find(LoadModuleHandler.ModuleFolderName);
-			Find(LogModuleNames.LogModule);
+			Find(EmbeddedModule.EmbeddedModuleName);
 			LoadEntries();
 		}
 		private ConfigBlock(ConfigBlock source)
@@ -72,9 +72,9 @@ namespace Ape.Web
 			allowOverride = source.allowOverride;
 			// The copy starts with a fresh entries list holding only these three handlers;
 			// CloneWithChildren merges the rest. The display name is not copied and stays null.
-			Find(CoreModuleNames.CoreModule);
+			Find(CoreModuleNames.DefaultName);
 			Find(LoadModuleHandler.ModuleFolderName);
-			Find(LogModuleNames.LogModule);
+			Find(EmbeddedModule.EmbeddedModuleName);
 		}
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace Ape.Web
 		{
 			get
 			{
-				return (DirectoryConfig)GetNode(CoreModuleNames.CoreModule);
+				return (DirectoryConfig)GetNode(CoreModuleNames.DefaultName);
 			}
 		}
 		/// <summary>

@@ -21,15 +21,15 @@ namespace Ape.Web {
 			get { return this.directiveOptions; }
 		}
 
-		public string ModuleFolder {
+		public string ModuleName {
 			get { return ModuleFolderName; }
 		}
 
-		public string Description3 {
+		public string SourceFile {
 			get { return ""; }
 		}
 
-		public CachePolicyFlags DefaultScope {
+		public CachePolicyFlags Kind {
 			get { return CachePolicyFlags.None; }
 		}
 

@@ -17,10 +17,10 @@ namespace Ape.Web
             // added; moving a line changes the processing order. A repeated name makes Add throw
             // during type initialization.
             ModuleRanks = new Dictionary<string, int>();
-            ModuleRanks.Add( CoreModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( CoreModuleNames.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( LoadModuleHandler.ModuleFolderName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EvasiveModule.DefaultModuleName, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( LogModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( EmbeddedModule.EmbeddedModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( SpellingModule.ModuleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EnvModule.EnvModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "filter_module", ModuleRanks.Count + 1 );
@@ -40,11 +40,11 @@ namespace Ape.Web
             ModuleRanks.Add( "authz_groupfile_module", ModuleRanks.Count + 1 );
             ModuleRanks.Add( "authz_default_module", ModuleRanks.Count + 1 );
             ModuleRanks.Add( "proxy_module", ModuleRanks.Count + 1 );
-            ModuleRanks.Add( DirModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( DirModuleNames.ModuleIdentifier, ModuleRanks.Count + 1 );
             ModuleRanks.Add( DbdExecModule.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( MimeModule.ModuleTag, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( NegotiationModuleNames.ModuleName, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( ExpiresModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( NegotiationModuleNames.ModuleIdentifier, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( ExpiresModuleNames.moduleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( UserTrackModule.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( CgiModuleNames.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "hotlink_module", ModuleRanks.Count + 1 );
@@ -55,7 +55,7 @@ namespace Ape.Web
             ModuleRanks.Add( CacheModule.CacheModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( MemCacheModule.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( DiskCacheModule.ModuleId, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( AppInfo.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( AppInfo.moduleId, ModuleRanks.Count + 1 );
         }
 
         public int Compare( string x, string y )

@@ -39,7 +39,7 @@ namespace Ape.Web
         private NameValueCollection _queryParams;
         private FilterPipeline _session;
         private HeaderStore _store;
-        private ItemBag _pipeline;
+        private ParameterStore _pipeline;
         private readonly DateTime _creationTime;
         private bool _isReady;
         private readonly Dictionary<string, CachePolicyFlags> _allowedStates = new Dictionary<string, CachePolicyFlags>();
@@ -451,7 +451,7 @@ namespace Ape.Web
                 // updated by later reads.
                 if (_pipeline == null)
                 {
-                    _pipeline = new ItemBag(IsHeadersSent());
+                    _pipeline = new ParameterStore(IsHeadersSent());
                 }
                 return _pipeline;
             }
@@ -484,7 +484,7 @@ namespace Ape.Web
         public bool IsDebug()
         {
             // Throws NullReferenceException while no body has been set.
-            return _body.StartsWith(LogModuleNames.DebugPrefix);
+            return _body.StartsWith(EmbeddedModule.UrlPrefix);
         }
     }
 }

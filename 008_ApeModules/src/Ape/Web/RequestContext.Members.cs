@@ -1,0 +1,103 @@
+using System;
+using System.Web;
+using Core;
+using Http;
+using Talvotra.Ape;
+
+namespace Ape.Web
+{
+    /// <summary>
+    /// The request members of IRequestContext that RequestContext.cs does not hold.
+    /// </summary>
+    internal partial class RequestContext
+    {
+        public HttpRequest Request
+        {
+            get { return _httpApp.Request; }
+        }
+
+        public HttpResponse Response
+        {
+            get { return _httpApp.Response; }
+        }
+
+        /// <summary>
+        /// Adds the message to this request's log (Log2).
+        /// </summary>
+        public void Log(ELogLevel level, object source, string format, params object[] args)
+        {
+            _log.AppendFormat("[{0}] {1}: ", level, source);
+            _log.AppendFormat(format, args);
+            _log.AppendLine();
+        }
+
+        /// <summary>
+        /// Stores the handler type that Handler dispatches on.
+        /// </summary>
+        public void SetHandlerType(EHandlerType type)
+        {
+            _httpApp.Context.Items[ServerInfo.HandlerTypeVariable] = type;
+        }
+
+        public void InitRequestedFile()
+        {
+            SetVirtualPath(_httpApp.Request.FilePath);
+        }
+
+        /// <summary>
+        /// True for an HTML response.
+        /// </summary>
+        public bool IsValid()
+        {
+            string type = _httpApp.Response.ContentType;
+            return type != null && type.StartsWith("text/html", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// True for a gzip-encoded response.
+        /// </summary>
+        public bool HasBody()
+        {
+            string encoding = _httpApp.Response.Headers["Content-Encoding"];
+            return encoding != null && encoding.IndexOf("gzip", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>
+        /// True for a chunked response.
+        /// </summary>
+        public bool __nd9b459ca68dcfe4f6cdab3d9()
+        {
+            string encoding = _httpApp.Response.Headers["Transfer-Encoding"];
+            return encoding != null && encoding.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private bool IsHeadersSent()
+        {
+            return _httpApp.Response.HeadersWritten;
+        }
+
+        private string GetSessionId()
+        {
+            return _httpApp.Context.Session == null ? "" : _httpApp.Context.Session.SessionID;
+        }
+
+        /// <summary>
+        /// Answers with the status: the location (if any) and the standard page with the details.
+        /// </summary>
+        public void EndWithError(int status, string location, string details)
+        {
+            string statusLine;
+            string body;
+            HttpResponses.BuildErrorResponse((HttpStatus)status, _httpApp.Request.Url.ToString(), _httpApp.Request.HttpMethod, details, out statusLine, out body);
+            HttpResponse response = _httpApp.Response;
+            response.Clear();
+            response.StatusCode = status;
+            if (!string.IsNullOrEmpty(location))
+            {
+                response.RedirectLocation = location;
+            }
+            response.Write(body);
+            End();
+        }
+    }
+}
