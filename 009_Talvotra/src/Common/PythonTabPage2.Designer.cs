@@ -4,7 +4,7 @@ namespace Common
   {
     Talvotra.Ape.Editor.Zoo.PythonControl pythonControl;
 
-    public PythonTabPage2(Talvotra.Ape.Editor.Zoo.IZooWorker zooWorker)
+    public PythonTabPage2(Talvotra.Ape.Editor.Zoo.IZooEngineWorker zooWorker)
     {
       pythonControl = new Talvotra.Ape.Editor.Zoo.PythonControl(zooWorker);
       InitializeComponent();

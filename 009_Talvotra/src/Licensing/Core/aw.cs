@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using App.Popup;
+using Stamp = Talvotra.Ape.HardKey.TrialKey;
 
 namespace Licensing.Core
 {

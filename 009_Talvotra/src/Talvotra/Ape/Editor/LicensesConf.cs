@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using Talvotra.Ape.HardKey;
 using Talvotra.Ape.Editor.IIS;
 using Talvotra.Ape.Editor.RichEditor;
+using LicensesConfParsingException = KeyRegistration.EditorException;
+using LicensesConfParsingBadLineException = KeyRegistration.LineException;
 
 namespace Talvotra.Ape.Editor
 {

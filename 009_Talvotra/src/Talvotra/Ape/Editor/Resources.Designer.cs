@@ -49,6 +49,15 @@ namespace Talvotra.Ape.Editor
             }
         }
 
+        internal static System.Drawing.Bitmap talvotra_ape_210x70
+        {
+            get
+            {
+                object obj = ResourceManager.GetObject("talvotra_ape_210x70", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
         internal static System.Drawing.Icon Ape16x16
         {
             get

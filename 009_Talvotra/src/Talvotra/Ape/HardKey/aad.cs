@@ -10,9 +10,9 @@ using System.Windows.Forms;
 using App.Popup;
 using Talvotra.Ape.Editor.IIS;
 using Licensing.Core;
+using LicenseManager = Licensing.Core.LicenseManager;
 using Microsoft.Web.Administration;
 using Microsoft.Web.Management.Client;
-using Microsoft.Web.Management.Client.Win32;
 using Microsoft.Web.Management.Server;
 using Microsoft.Win32;
 

@@ -96,7 +96,7 @@ namespace Talvotra.Ape.Editor.Snapin
     /// Every service the snap-in needs comes through this one interface, so a new member on any
     /// base interface must also be added to each implementation of ISnapinService.
     /// </summary>
-    public interface ISnapinService : IFileSystemWorker, IRegistratorService, Zoo.IZooWorker,  Zoo.IZooEngineWorker
+    public interface ISnapinService : IFileSystemWorker, IRegistratorService, Zoo.IZooEngineWorker
     {
         int GetPathType();
     } 

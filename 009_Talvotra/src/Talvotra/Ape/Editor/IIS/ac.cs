@@ -33,7 +33,7 @@ namespace Talvotra.Ape.Editor.IIS {
         public static IISManagement GetIISManagement() {
             switch (GetIISVersion()) {
                 case IISVersion.IIS6:
-                    return new IisSiteAccess.DirectoryIisManagement();
+                    return new IIS6Management();
                 case IISVersion.IIS7:
                     return new IisSiteAccess.SiteLister();
             }

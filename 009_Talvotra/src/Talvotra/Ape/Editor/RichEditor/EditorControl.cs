@@ -17,6 +17,8 @@ namespace Talvotra.Ape.Editor.RichEditor {
 	using Microsoft.Win32;
 
 	using Talvotra.Ape.Editor.Snapin;
+	using Talvotra.Ape.Editor.Controls;
+	using Talvotra.Ape.Editor.Zoo;
 
 
 	public partial class EditorControl : UserControl, IMovingAutocompleteForm {
@@ -108,7 +110,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 		ToolStripMenuItem aboutMenuItem;
 		readonly IFileSystemWorker fswork;
 		readonly IRegistratorService regservice;
-		readonly Zoo.IZooWorker zooworker;
+		readonly Zoo.IZooEngineWorker zooworker;
 		readonly ISnapinService snapinService;
 		EditorTab activeTab;
 		EditorControl.EditorTabSelectedHandler tabSelectedHandlers;
@@ -119,7 +121,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			set { tabs = value; }
 		}
 
-		CodeTextBox ActiveCodeBox { get; set; }
+		EditorTextBox ActiveCodeBox { get; set; }
 
 
 		/// <summary>
@@ -146,7 +148,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			// Here the field is tested, and it is never null at this point, so the zoo worker is
 			// always the snap-in service cast to Zoo.IZooWorker; a SnapinService created above
 			// must therefore implement that interface too.
-			this.zooworker = this.snapinService == null ? new PythonInstallationLocator() : (Zoo.IZooWorker)this.snapinService;
+			this.zooworker = this.snapinService == null ? new PythonInstallationLocator() : (Zoo.IZooEngineWorker)this.snapinService;
 
 			InitializeControl(clientSize);
 		}
@@ -475,11 +477,11 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			// not null.
 			if (activeTab != null) {
 
-				loadSelectedPathFileMenu.Enabled = activeTab.GetExportPath(false) != null;
+				loadSelectedPathFileMenu.Enabled = activeTab.CheckSelectedFilename(false) != null;
 				// The Save entry is enabled when the active box is not modified and disabled while
 				// it has unsaved changes.
-				saveFileMenu.Enabled = !ActiveCodeBox.IsModified;
-				clearAllFileMenu.Enabled = activeTab.GetSelectedFilePath() != null;
+				saveFileMenu.Enabled = !ActiveCodeBox.IsTextSaved;
+				clearAllFileMenu.Enabled = activeTab.GetSelectedLogFilename() != null;
 			}
 			else {
 				loadSelectedPathFileMenu.Enabled = false;
@@ -509,7 +511,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			}
 			// Compile is offered only for KeywordHighlighter boxes that are not the
 			// ExtendedHighlighter subtype.
-			compileMenuItem.Enabled = ActiveCodeBox != null && (ActiveCodeBox is KeywordHighlighter && !(ActiveCodeBox is ExtendedHighlighter));
+			compileMenuItem.Enabled = ActiveCodeBox != null && (ActiveCodeBox is HtaccessEditorTextBox && !(ActiveCodeBox is HttpdConfEditorTextBox));
 		}
 
 
@@ -548,7 +550,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			if (activeTab != null) {
 				// Only the active tab picks up the new state; other open tabs keep their current
 				// value.
-				activeTab.IsHidden = (CheckState.Checked == autosaveOnCompileMenu.CheckState);
+				activeTab.makeFileHidden = (CheckState.Checked == autosaveOnCompileMenu.CheckState);
 			}
 		}
 
@@ -639,7 +641,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 		void launchLicensesItem_Click(Object sender, EventArgs e) {
 			// Licences can be managed only at server scope; site or application scope shows a
 			// warning instead.
-			if (snapinService.GetPathType() != Microsoft.Web.Management.Server.ConfigurationPathType.Server) {
+			if (snapinService.GetPathType() != (int)Microsoft.Web.Management.Server.ConfigurationPathType.Server) {
 				MessageBox.Show(StringResources.NoLicensesForConfigurationMessage, StringResources.Error, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
@@ -653,12 +655,12 @@ namespace Talvotra.Ape.Editor.RichEditor {
 		}
 
 		void downloadMenuItem_Click(Object sender, EventArgs e) {
-			DownloadDialog dialog = new DownloadDialog();
+			FormCheckUpdates dialog = new FormCheckUpdates();
 			dialog.ShowDialog();
 		}
 
 		void aboutMenuItem_Click(Object sender, EventArgs e) {
-			AboutForm about = new AboutForm(regservice);
+			FormAbout about = new FormAbout(regservice);
 			about.ShowDialog();
 		}
 
@@ -759,14 +761,15 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			AddTab(filename, virtualPath, true, bindings);
 		}
 
-		public void AddTab(string filename, string virtualPath, bool setActive, List<string> bindings) {
+		public IGotoLiner AddTab(string filename, string virtualPath, bool setActive, List<string> bindings) {
 			string tabName = null;
+			EditorTab editor;
 
 			// A file that is already open is selected rather than opened a second time; the name
 			// comparison ignores case.
 			int index = IsTabAlreadyOpen(filename);
 			if (index < 0) {
-				EditorTab editor = new EditorTab(this, filename, virtualPath, fswork, bindings);
+				editor = new EditorTab(this, filename, virtualPath, fswork, bindings);
 				tabs.TabPages.Add(editor);
 
 				if (setActive) {
@@ -781,19 +784,21 @@ namespace Talvotra.Ape.Editor.RichEditor {
 					}
 				}
 
-				if (!string.IsNullOrEmpty(tabName)) editor.SaveDirectory = tabName;
+				if (!string.IsNullOrEmpty(tabName)) editor.InitialDir = tabName;
 
 			}
 			else {
+				editor = (EditorTab)tabs.TabPages[index];
 				if (setActive) {
 					tabs.SelectTab(index);
 				}
 			}
+			return editor;
 		}
 
 
 		public void addZooTab(string physPath, string virtualPath, bool setActive) {
-			PythonTabPage zooTab = new PythonTabPage(physPath, virtualPath, zooworker);
+			PythonTabPage2 zooTab = new PythonTabPage2(zooworker);
 			tabs.TabPages.Add(zooTab);
 			if (setActive) {
 				tabs.SelectTab(zooTab);
@@ -817,7 +822,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 		}
 
 		bool TryCloseTab(EditorTab EditorTabPage, bool onAppExit) {
-			if (EditorTabPage.CanClose(onAppExit)) {
+			if (EditorTabPage.TryClose(onAppExit)) {
 				CloseTabPage(EditorTabPage);
 
 				return true;
@@ -882,7 +887,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 				MessageBox.Show(Err.Message, StringResources.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
-			EditorTabPage.DispatchAutocomplete(String.Format(StringResources.NeedNotSaveTitle, filename), Phase.Initial);
+			EditorTabPage.showInfoPanel(String.Format(StringResources.NeedNotSaveTitle, filename), EInfoType.INFO);
 		}
 
 		void AttachCompileMenuItem() {

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Reflection;
+using KeyRegistration;
 using System.Security.Cryptography;
 using Talvotra.Ape.Editor.Controls;
 
@@ -530,7 +531,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
         /// Спрятать панель поиска
         /// </summary>
         public void EscapeKey() {
-            if (_servicePanel.State != ServicePanel.EState.none) {
+            if (_servicePanel.State != EServicePanelState.None) {
                 hideServicePanel();
                 _textBox.Focus();
             }
@@ -749,7 +750,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
             // Redrawing is locked and the scroll position kept so replacing the whole text does
             // not make the view jump.
             _textBox.LockRedrawing();
-            Win32.POINT scrollPos = _textBox.GetScrollPos();
+            NativeMethods.NativePoint scrollPos = _textBox.GetScrollPos();
             _textBox.Text = str.ToString();
             // The caret moves down by the inserted length, so it stays on the same text.
             selectionStart += line.Length;
@@ -795,6 +796,13 @@ namespace Talvotra.Ape.Editor.RichEditor {
 
 
         #region Ape Debugger
+        /// <summary>
+        /// The compile (debugger) menu item carries a Tag while the debugger runs.
+        /// </summary>
+        public void AttachMenuItem(ToolStripMenuItem menuItem) {
+            ToggleApeDebugger(menuItem.Tag != null);
+        }
+
         public void ToggleApeDebugger(bool isApeDebuggerStarted) {
             EditorControl parentEditorControl = GetEditorControl();
             // The buffer must be saved first so that the save at the end writes only the debugger
@@ -893,7 +901,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
                 _ape_debugger_secure_key = comment_match.Groups[2].Value;
                 _textBox.LockRedrawing();
                 int selectionStart = _textBox.SelectionStart;
-                Win32.POINT scrollPos = _textBox.GetScrollPos();
+                NativeMethods.NativePoint scrollPos = _textBox.GetScrollPos();
                 // Deletes just the "#" character found by group 1.
                 _textBox.SelectionStart = comment_match.Groups[1].Index;
                 _textBox.SelectionLength = 1;
@@ -909,7 +917,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
             } else {//add env
                 _textBox.LockRedrawing();
                 int selectionStart = _textBox.SelectionStart;
-                Win32.POINT scrollPos = _textBox.GetScrollPos();
+                NativeMethods.NativePoint scrollPos = _textBox.GetScrollPos();
                 _ape_debugger_secure_key = GetSecureKey();
                 // Appended at the end between newlines, so it sits on its own line whether or not
                 // the text ended with a newline.
@@ -926,7 +934,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
             if (match.Success) {
                 _textBox.LockRedrawing();
                 int selectionStart = _textBox.SelectionStart;
-                Win32.POINT scrollPos = _textBox.GetScrollPos();
+                NativeMethods.NativePoint scrollPos = _textBox.GetScrollPos();
                 // Inserts "#" at the start of "SetEnv", after any indentation, which is the form
                 // RE_COMMENT_SETENV_MOD_DEVELOPER matches.
                 _textBox.SelectionStart = match.Groups[1].Index;

@@ -15,14 +15,14 @@ using Common;
 namespace Talvotra.Ape.Editor.Snapin
 {
     [NotObfuscate]
-    internal class SnapinService : ModuleService, ISnapinService, IFileSystemWorker, IRegistratorService, IZooWorker, IZooEngineWorker
+    internal class SnapinService : ModuleService, ISnapinService, IFileSystemWorker, IRegistratorService, IZooEngineWorker
     {
         public static readonly string RegistryKeyPath;
         public static readonly string RegistryValueName;
 
         private readonly IFileSystemWorker fileWorker;
         private readonly IRegistratorService regWorker;
-        private readonly IZooWorker pyWorker;
+        private readonly IZooEngineWorker pyWorker;
         private ConfigurationPathType pathType;
 
         static SnapinService()
