@@ -13,7 +13,6 @@ namespace AppHostAdminLibrary
 
     public interface IAppHostConfigFile
     {
-        string ConfigPath { get; }
         string FilePath { get; }
         IAppHostSectionGroup RootSectionGroup { get; }
     }
@@ -45,19 +44,14 @@ namespace AppHostAdminLibrary
         readonly Store store;
         internal ConfigManager(Store store) { this.store = store; }
 
-        public IAppHostConfigFile GetConfigFile(string bstrConfigPath) { return new ConfigFileView(store.ConfigFileFor(bstrConfigPath), bstrConfigPath); }
+        public IAppHostConfigFile GetConfigFile(string bstrConfigPath) { return new ConfigFileView(store.ConfigFileFor(bstrConfigPath)); }
     }
 
     internal sealed class ConfigFileView : IAppHostConfigFile
     {
         readonly ConfigFile file;
-        internal ConfigFileView(ConfigFile file, string configPath)
-        {
-            this.file = file;
-            ConfigPath = configPath;
-        }
+        internal ConfigFileView(ConfigFile file) { this.file = file; }
 
-        public string ConfigPath { get; private set; }
         public string FilePath { get { return file.Path; } }
 
         public IAppHostSectionGroup RootSectionGroup
@@ -121,15 +115,9 @@ namespace AppHostAdminLibrary
             return new SectionDefinition(file, e);
         }
 
-        /// <summary>An entry by position, or by name when the index is a string.</summary>
         static XElement Nth(System.Collections.Generic.IEnumerable<XElement> elements, object index)
         {
-            string name = index as string;
-            XElement e = name != null ? elements.FirstOrDefault(x => (string)x.Attribute("name") == name)
-                                      : elements.ElementAtOrDefault(Convert.ToInt32(index, CultureInfo.InvariantCulture));
-            if (e == null)
-                throw new ArgumentException("No such entry: " + index);
-            return e;
+            return elements.ElementAt(Convert.ToInt32(index, CultureInfo.InvariantCulture));
         }
     }
 

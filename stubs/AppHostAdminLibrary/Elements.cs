@@ -35,7 +35,6 @@ namespace AppHostAdminLibrary
 
     public interface IAppHostProperty
     {
-        string Name { get; }
         object Value { get; set; }
     }
 
@@ -252,18 +251,18 @@ namespace AppHostAdminLibrary
     internal sealed class Property : IAppHostProperty
     {
         readonly Element owner;
+        readonly string name;
+
         internal Property(Element owner, string name)
         {
             this.owner = owner;
-            Name = name;
+            this.name = name;
         }
-
-        public string Name { get; private set; }
 
         public object Value
         {
-            get { return owner.Get(Name); }
-            set { owner.Set(Name, value); }
+            get { return owner.Get(name); }
+            set { owner.Set(name, value); }
         }
     }
 }

@@ -111,8 +111,18 @@ namespace Talvotra.Tests.Registration
             Assert.False(status.IntegratedMode);
             Assert.True(status.IsWildCardAspNetMapped);
             Assert.False(status.IsApeRegistered());
-            XElement wildcard = Adds(Path.Combine(root, "sites/default/app/web.config"), "system.webServer/handlers").Single();
+            string webConfig = Path.Combine(root, "sites/default/app/web.config");
+            XElement wildcard = Adds(webConfig, "system.webServer/handlers").Single();
             Assert.Equal(@"%windir%\Microsoft.NET\Framework64\v4.0.30319\aspnet_isapi.dll", (string)wildcard.Attribute("scriptProcessor"));
+
+            // What Iis6Metabse.Register writes for classic mode.
+            XDocument doc = XDocument.Load(webConfig);
+            doc.Root.Element("system.web").Element("httpModules").Add(new XElement("add", new XAttribute("name", "TalvotraApe"),
+                new XAttribute("type", ApeRegistratorConst.GetTalvotraApeFullModuleType("1.0.0.0"))));
+            doc.Save(webConfig);
+            status = iis.GetApeStatus(Site, "/app");
+            Assert.True(status.IsApeRegistered());
+            Assert.Equal("1.0.0.0", status.Inner.ModuleVersion);
 
             iis.RemoveWildcardMappig(Site, "/app");
             Assert.False(iis.IsWildcardMapped(Site, "/app"));
