@@ -1,4 +1,4 @@
-// What an installer script does with the install helper (001), run on the sample IIS configuration.
+// What an installer does with the install helper (001) and the registration library (002), run on the sample IIS configuration.
 // IIS finds a site's web.config through its metabase; here the site's folder is hosted by ASP.NET
 // (as IIS would host it), so the helper's site-level calls open that site's web.config.
 using System;
@@ -6,6 +6,8 @@ using System.IO;
 using System.Web.Hosting;
 using Microsoft.Web.Administration;
 using Talvotra.Ape.InstallHelper;
+using Talvotra.Ape.Lib.Registrators;
+using Talvotra.Ape.Manager;
 
 class Program
 {
@@ -42,6 +44,30 @@ class Program
         {
             File.WriteAllText(webConfig, original);
             Console.WriteLine("Restored " + webConfig);
+        }
+
+        // Registration library (002): the module's schema, the install dir read from the registry and the
+        // IIS Manager snap-in; the files are put back afterwards.
+        string iisDir = Path.GetDirectoryName(Path.GetFullPath(Environment.GetEnvironmentVariable(ServerManager.ConfigVariable)));
+        string[] files = { Path.Combine(iisDir, "applicationHost.config"), Path.Combine(iisDir, "administration.config") };
+        string[] saved = Array.ConvertAll(files, File.ReadAllText);
+        try
+        {
+            Iis7Metabase iis7 = new Iis7Metabase();
+            iis7.RegisterApeSchema();
+            string installDir = ApeConfiguration.GetInstallDirFromRegistry();
+            Console.WriteLine("InstallDir in the registry: " + (installDir ?? "(not set)"));
+            iis7.SetInstallDir(installDir);
+            Console.WriteLine(File.ReadAllText(files[0]));
+            Console.WriteLine("Snap-in registered: " + (new SnapinRegistrator().Register("1.0.0.0") == 0));
+            Console.WriteLine(File.ReadAllText(files[1]));
+            Console.WriteLine("Snap-in removed: " + (new SnapinRegistrator().UnRegister() == 0));
+        }
+        finally
+        {
+            for (int i = 0; i < files.Length; i++) File.WriteAllText(files[i], saved[i]);
+            Directory.Delete(Path.Combine(iisDir, "schema"), true);
+            Console.WriteLine("Restored " + iisDir);
         }
     }
 }
