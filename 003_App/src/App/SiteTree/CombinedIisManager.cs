@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Web;
-using System.Web.Hosting;
 
 using Talvotra.Ape.Common;
 using Talvotra.Ape.Manager;

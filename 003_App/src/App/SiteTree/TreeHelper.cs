@@ -8,7 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 namespace App.SiteTree
 {
-	internal class TreeHelper
+	internal partial class TreeHelper
 	{
 		internal static void RebuildTree(TreeView tree, TreeNode2 current)
 		{

@@ -6,7 +6,7 @@ using Talvotra.Ape.Manager;
 
 namespace App.SiteTree
 {
-    abstract class TreeNode2 : ITreeNode, IComparable 
+    abstract partial class TreeNode2 : ITreeNode, IComparable 
     {
         //hack для получения дочерних только изредка (по кореню - выше действие слишком тяжелое)
         public List<TreeNode2> GetOrUpdateChildren()

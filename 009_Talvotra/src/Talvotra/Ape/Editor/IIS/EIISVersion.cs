@@ -13,7 +13,7 @@ namespace Talvotra.Ape.Editor.IIS
 		/// <summary>
 		/// IIS version not determined yet.
 		/// </summary>
-		None,
+		UNKNOWN,
 		/// <summary>
 		/// IIS version 6
 		/// </summary>
@@ -29,6 +29,11 @@ namespace Talvotra.Ape.Editor.IIS
 		/// <summary>
 		/// IIS version 8.0
 		/// </summary>
-		IIS8
+		IIS8,
+		/// <summary>
+		/// The names the site tree uses for IIS Express.
+		/// </summary>
+		WEB_SERVER_4 = IIS_EXPRESS,
+		WEB_SERVER_4_X = IIS_EXPRESS
 	}
 }

@@ -41,6 +41,19 @@ namespace Talvotra.Ape.Editor.IIS {
         }
 
         /// <summary>
+        /// GetIISVersion in the site tree's terms.
+        /// </summary>
+        public static EIISVersion GetIISVersionFromRegistry() {
+            switch (GetIISVersion()) {
+                case IISVersion.IIS6:
+                    return EIISVersion.IIS6;
+                case IISVersion.IIS7:
+                    return EIISVersion.IIS7;
+            }
+            return EIISVersion.UNKNOWN;
+        }
+
+        /// <summary>
         /// Any registry error yields None. The IIS7 test runs before the IIS6 one. IndexOf greater
         /// than 1 means a match at index 0 or 1 does not count.
         /// </summary>
