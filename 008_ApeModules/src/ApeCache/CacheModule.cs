@@ -8,6 +8,8 @@ namespace ApeCache
 {
     internal partial class CacheModule: IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         #region Defines
 
         public static readonly string CacheModuleName = "cache_module";

@@ -1,5 +1,7 @@
 namespace ApeCache {
   internal class DiskCacheModule: Core.IRuleSet {
+      // Not in the first commit: written with the module.
+      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
     /// <summary>
     /// 100 * 1024 * 1024 = 104857600 bytes.
     /// </summary>

@@ -14,6 +14,8 @@ namespace ApeCache
 	/// </summary>
 	class MemCacheModule : IRuleSet
 	{
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		#region Member Functions
 
 		public ApeOption[] Directives { get { return this.commands; } }

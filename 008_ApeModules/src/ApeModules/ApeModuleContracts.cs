@@ -57,6 +57,9 @@ namespace ApeModules
         Warning = 1,
         Error = 2,
         Fatal = 3,
+        Netscape,
+        Rfc2109,
+        Rfc2965,
     }
 
     internal enum ComparisonKind
@@ -67,6 +70,12 @@ namespace ApeModules
         LessOrEqual = 3,
         Greater = 4,
         GreaterOrEqual = 5,
+        None,
+        Operand,
+        OpenParen,
+        CloseParen,
+        And,
+        Or,
     }
 
     internal enum SourceKind
@@ -84,6 +93,31 @@ namespace ApeModules
         Scheme = 10,
         Env = 11,
         Mime = 12,
+        None,
+        EqualityMatch,
+        EqualityMismatch,
+        LessMatch,
+        LessOrEqualMatch,
+        GreaterMatch,
+        GreaterOrEqualMatch,
+        RegExpMatch,
+        RegExpMismatch,
+        StartWithMatch,
+        EndWithMatch,
+        ContainMatch,
+        ContainMismatch,
+        Equal = EqualityMatch,
+        NotEqual = EqualityMismatch,
+        Less = LessMatch,
+        LessOrEqual = LessOrEqualMatch,
+        Greater = GreaterMatch,
+        GreaterOrEqual = GreaterOrEqualMatch,
+        Contains = RegExpMatch,
+        NotContains = RegExpMismatch,
+        StartsWith = StartWithMatch,
+        EndsWith = EndWithMatch,
+        EndsWithShort = ContainMatch,
+        StartsWithShort = ContainMismatch,
     }
 
     internal enum ResultState
@@ -92,6 +126,9 @@ namespace ApeModules
         Running = 1,
         Done = 2,
         Failed = 3,
+        Name,
+        Value,
+        Logical,
     }
 
     internal static class OperatorTokens
@@ -168,9 +205,9 @@ namespace ApeModules
 
     internal interface INamedValue
     {
-        bool IsRequired { get; set; }
-        string Key { get; set; }
-        string Value { get; set; }
+        bool Enabled { get; set; }
+        string Value2 { get; set; }
+        string Limit { get; set; }
     }
 
     internal interface IConditionFactory
@@ -181,10 +218,10 @@ namespace ApeModules
 
     internal interface IConditionSet
     {
-        Dictionary<string, INamedValue> Entries { get; }
-        ICollection<ICondition> Conditions { get; }
+        Dictionary<string, INamedValue> NamedConditions { get; }
+        ICollection<ICondition> Conditions2 { get; }
         bool TryEvaluate( IRequestContext context, out IList<string> results );
-        CachePolicyFlags State { get; set; }
+        CachePolicyFlags Rank { get; set; }
     }
 
     internal interface ICondition
@@ -194,10 +231,10 @@ namespace ApeModules
 
     internal interface IDirective
     {
-        string Name { get; set; }
-        string Value { get; set; }
-        bool IsRequired { get; set; }
-        string Description { get; set; }
+        string Path { get; set; }
+        string Format { get; set; }
+        bool IsBuffered { get; set; }
+        string Label { get; set; }
         IDirective Clone();
         void Apply( string value, IRequestContext context );
     }
@@ -207,6 +244,8 @@ namespace ApeModules
         Skip = 0,
         Merge = 1,
         Replace = 2,
+        allow,
+        deny,
     }
 
     internal enum ScopeKind
@@ -214,6 +253,9 @@ namespace ApeModules
         Global = 0,
         Local = 1,
         Nested = 2,
+        env,
+        all,
+        name,
     }
 
     internal enum HandlerMode
@@ -221,6 +263,8 @@ namespace ApeModules
         Inherit = 0,
         Override = 1,
         Disable = 2,
+        Request,
+        Response,
     }
 
     internal enum MatchScope
@@ -228,6 +272,9 @@ namespace ApeModules
         Global = 0,
         Directory = 1,
         File = 2,
+        OnSuccess,
+        Always,
+        None,
     }
 
     internal enum CacheMode
@@ -239,13 +286,12 @@ namespace ApeModules
 
     internal interface IHandlerConfig
     {
-        string Pattern { get; set; }
-        string Target { get; set; }
-        HandlerMode Mode { get; set; }
-        MatchScope Scope { get; set; }
-        string Message { get; set; }
-        bool IsEnabled { get; set; }
-        CachePolicyFlags Context { get; set; }
+        string Pattern2 { get; set; }
+        string HeaderName { get; set; }
+        HandlerMode Mode2 { get; set; }
+        MatchScope Condition { get; set; }
+        string Value { get; set; }
+        CachePolicyFlags Capabilities { get; set; }
         bool Matches( CachePolicyFlags flags );
         bool IsStatusAllowed( int statusCode );
         void Configure( IRequestContext context, TemplateProcessor processor );
@@ -266,6 +312,13 @@ namespace ApeModules
         Notice = 5,
         Info = 6,
         Debug = 7,
+        NoFault = 0,
+        Miscapitalization = 1,
+        Transposition = 2,
+        Missingcharacter = 3,
+        Extracharacter = 4,
+        Mistyping = 5,
+        BaseName = 6,
     }
 
     /// <summary>

@@ -6,6 +6,9 @@ namespace ApeModules
 {
     class AuthBasicConfig : IPolicy, IModule
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public bool IsEnabled
         {
             get
@@ -47,7 +50,7 @@ namespace ApeModules
             if (null == ctx)
                 return;
 
-            _authoritative.adopt(ctx._authoritative);
+            _authoritative.CopyFrom(ctx._authoritative);
             // The other config's providers come after this one's, and duplicates are kept.
             _providers.AddRange(ctx._providers);
         }

@@ -6,6 +6,8 @@ namespace ApeModules
 {
     class AuthBasicModule : IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         /// <summary>
         /// In Basic credentials the user id and password are split at the first colon.
         /// </summary>

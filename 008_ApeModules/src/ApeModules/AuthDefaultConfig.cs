@@ -9,6 +9,8 @@ namespace ApeModules
     /// </summary>
     internal partial class AuthDefaultConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         #region public
 
         /// <summary>

@@ -9,6 +9,8 @@ namespace ApeModules
     /// </summary>
     internal class AuthnFileModule : IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         public static readonly string ModuleKey = "authn_file_module";
         public static readonly string FileKind = "file";
 		public const char Separator = ':';

@@ -8,6 +8,8 @@ namespace ApeModules
     /// </summary>
     internal class AuthzGroupFileModule : IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         const CachePolicyFlags Feature = CachePolicyFlags.AuthorizeRequest;
 
         public ApeOption[] Directives { get { return m_DirectivesInfo; } }

@@ -9,6 +9,8 @@ namespace ApeModules
 {
 internal class AuthzModule : IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
     private const CachePolicyFlags DefaultAccessMode = CachePolicyFlags.Access;
 
     public ApeOption[] Directives { get { return options; } }
@@ -69,6 +71,8 @@ internal class AuthzModule : IRuleSet
 
     internal partial class AuthzConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public bool Inherit
         {
             get { return inherit; }
@@ -216,7 +220,7 @@ internal class AuthzModule : IRuleSet
         kind = ScopeKind.all;
         return true;
         }
-    pattern = HandlerFactory.Create(rule);
+    pattern = Http.HandlerFactory.Create(rule);
         kind = ScopeKind.name;
     return true;
     }

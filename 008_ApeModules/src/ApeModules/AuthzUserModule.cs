@@ -91,6 +91,8 @@ namespace ApeModules
 
         internal class Configuration : IPolicy
         {
+            // Not in the first commit: written with the module.
+            public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
             public Boolean Authoritative
             {
                 // Reads through the box, which starts as true, so authorization is authoritative

@@ -4,7 +4,7 @@ using Core;
 
 namespace ApeModules
 {
-	class BrowserMatchRule : ArgumentList
+	partial class BrowserMatchRule : ArgumentList
 	{
 		private readonly IUrlContext context;
 

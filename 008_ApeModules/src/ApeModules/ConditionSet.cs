@@ -38,6 +38,9 @@ namespace ApeModules
 			get { return patterns; }
 		}
 
+		// Not in the first commit: written with the module.
+		public bool TryEvaluate(IRequestContext context, out IList<string> results) { throw new System.NotImplementedException(); }
+
 		public CachePolicyFlags Rank
 		{
 			get { return minHTTPVersion; }

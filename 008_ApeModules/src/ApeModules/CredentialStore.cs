@@ -12,6 +12,9 @@ namespace ApeModules
     /// </summary>
     internal class CredentialStore : IPolicy, IMatcher
     {
+        // Not in the first commit: written with the module.
+        public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
         string realm = "";
         public string Realm
         {

@@ -5,6 +5,8 @@ namespace ApeModules
 {
     sealed class DirModuleNames : LoggerBase, IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         public ApeOption[] Directives
         {
             get

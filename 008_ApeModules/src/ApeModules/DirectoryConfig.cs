@@ -10,6 +10,9 @@ namespace ApeModules
 {
     internal partial class DirectoryConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         readonly StringBox _rootPath;
         List<long> _numericSettings;
         List<KeyValueBox<string, ELimit>> _limits;
@@ -93,12 +96,12 @@ namespace ApeModules
         }
 
         public string PrimaryPath {
-            get { return StringBox.op_Implicit_String( _primaryPath ); }
+            get { return (string)_primaryPath; }
             set { _primaryPath.Value = value; }
         }
 
         public string SecondaryPath {
-            get { return StringBox.op_Implicit_String( _secondaryPath ); }
+            get { return (string)_secondaryPath; }
             set { _secondaryPath.Value = value; }
         }
 
@@ -125,7 +128,7 @@ namespace ApeModules
         }
 
         public string RootPath {
-            get { return StringBox.op_Implicit_String( _rootPath ); }
+            get { return (string)_rootPath; }
             set { _rootPath.Value = value; }
         }
 
@@ -147,7 +150,7 @@ namespace ApeModules
         }
 
         public bool IsEnabled {
-            get { return BoolBox.op_Implicit_Bool( _isEnabled ); }
+            get { return (bool)_isEnabled; }
             set { _isEnabled.Value = value; }
         }
 
@@ -166,7 +169,7 @@ namespace ApeModules
         }
 
         public string ExtraPath {
-            get { return StringBox.op_Implicit_String( _extraPath ); }
+            get { return (string)_extraPath; }
             set { _extraPath.Value = value; }
         }
 

@@ -9,6 +9,9 @@ namespace ApeModules
 {
     sealed class DirectoryConfig2 : LoggerBase, IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public List<string> Entries
         {
             get
@@ -42,7 +45,7 @@ namespace ApeModules
             // duplicates are kept.
             _indexNames.Sort();
 
-            _dirSlashState.adopt(ctx._dirSlashState);
+            _dirSlashState.CopyFrom(ctx._dirSlashState);
         }
 
         /// <exclude/> 

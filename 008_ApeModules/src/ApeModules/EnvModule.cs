@@ -6,6 +6,8 @@ namespace ApeModules
 {
     internal sealed class EnvModule: LoggerBase, Core.IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         #region Defines
 
         internal const string SetEnvDirective = "setenv";
@@ -58,7 +60,7 @@ namespace ApeModules
 
             replacementMap[CgiModuleNames.DirectiveName] = CgiModuleNames.ModuleName;
 
-            replacementMap[Capture.CaptureModule.DirectiveName] = Capture.CaptureModule.ModuleName;
+            replacementMap[Capture.DeveloperModule.DebugKey] = Capture.DeveloperModule.ModuleIdentifier;
 
             replacementMap[DbdExecModule.ExecuteName] = DbdExecModule.ModuleName;
         }
@@ -115,6 +117,9 @@ namespace ApeModules
 
     internal sealed class DirectiveMap: LoggerBase, Core.IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         readonly Dictionary<string, INamedValue> settings = new Dictionary<string, INamedValue>();
 
         public Dictionary<string, INamedValue> Settings

@@ -5,6 +5,8 @@ namespace ApeModules
 {
 	internal sealed class EvasiveModule: LoggerBase, IRuleSet
 	{
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// Keys are lowercase directive names, so lookups compare against lowercased directive
 		/// text.

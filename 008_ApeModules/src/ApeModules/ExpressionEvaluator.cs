@@ -52,9 +52,9 @@ namespace ApeModules {
       // throws.
       switch (current.Kind) {
         case ComparisonKind.Operand:
-          FilterPredicate predicate = current as FilterPredicate;
+          ComparisonCondition predicate = current as ComparisonCondition;
           if (predicate != null) {
-            bool matched = predicate.amp(context);
+            bool matched = predicate.Evaluate(context);
             NextToken();
             return matched;
           }
@@ -102,7 +102,7 @@ namespace ApeModules {
       try {
         current = tokens[position = position + 1];
       } catch (ArgumentOutOfRangeException) {
-        current = new FilterToken(ComparisonKind.None);
+        current = new ConditionBase(ComparisonKind.None);
       }
     }
 

@@ -86,6 +86,9 @@ namespace ApeModules
 
     partial class FilterConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         #region Methods
 
         /// <summary>

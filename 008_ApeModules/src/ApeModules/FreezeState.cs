@@ -6,6 +6,9 @@ namespace ApeModules
 {
     internal class FreezeState : LoggerBase, IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public bool Enabled
         {
             get

@@ -10,6 +10,9 @@ namespace ApeModules
     /// </summary>
     class GroupFileConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         /// <summary>
         /// Maps a group name to its member list. It starts empty and may later be shared with a
         /// parent config by Attach.

@@ -103,6 +103,9 @@ namespace ApeModules {
 			return MatchScope.OnSuccess != condition ? true : 199 < statusCode && 300 > statusCode;
 		}
 
+		// Not in the first commit: written with the module.
+		public void Configure(Core.IRequestContext context, Http.TemplateProcessor processor) { throw new System.NotImplementedException(); }
+
 		protected abstract void ApplyToHeaders(string value, string substitution, Core.IRequestContext context, NameValueCollection headers);
 
 		protected string headerName;

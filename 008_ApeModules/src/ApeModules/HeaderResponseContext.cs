@@ -4,6 +4,9 @@ using System.Web;
 
 namespace ApeModules {
 	internal sealed partial class HeaderResponseContext : LoggerBase, Core.IPolicy {
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// Registers the 'D' and 't' formatters and the 'e' handler on this policy's own template
 		/// processor.

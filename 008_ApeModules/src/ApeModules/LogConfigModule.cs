@@ -12,11 +12,15 @@ namespace ApeModules
     /// </summary>
     internal sealed class AppInfo : LoggerBase, IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         internal const string CustomLogDirective = "customlog";
         internal const string TransferLogDirective = "transferlog";
         internal const string LogFormatDirective = "logformat";
         
         internal static readonly string moduleId = "log_config_module";
+        // Obfuscated string holder: blank placeholder (hidden string, not in the first commit).
+        internal static readonly string ark = "";
         /// <summary>
         /// CustomLog takes exactly two arguments (file name and format), LogFormat takes one or
         /// more, and TransferLog takes exactly one.
@@ -95,10 +99,22 @@ namespace ApeModules
             get { return label_; }
             set { label_ = value; }
         }
+
+        public IDirective Clone()
+        {
+            return (IDirective)MemberwiseClone();
+        }
+
+        // Not in the first commit: written with the module.
+        public void Apply(string value, IRequestContext context) { throw new System.NotImplementedException(); }
     }
 
     internal sealed class LogConfig : LoggerBase, IPolicy
     {
+        // Not in the first commit: written with the module.
+        public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         readonly Dictionary<string, IDirective> entries_ = new Dictionary<string, IDirective>();
 		string generatedName_;
 

@@ -19,7 +19,7 @@ namespace ApeModules {
 
 	internal static partial class HeaderValueFormatter {
 		public static string FormatValue(Core.IRequestContext context, Http.RequestLevel level) {
-			return "D=" + Http.ServerTools.JoinArguments(context);
+			return "D=" + RequestFormatter.ExecutionTimeInMicroseconds(context, level);
 		}
 	}
 }

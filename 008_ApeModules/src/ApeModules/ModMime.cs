@@ -16,6 +16,8 @@ namespace ApeModules
 	/// </summary>
 	sealed class MimeModule : LoggerBase, IRuleSet 
 	{
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		public MimeModule() { }
 
 		/// <summary>
@@ -105,6 +107,10 @@ namespace ApeModules
 
 	sealed class MimeConfig : LoggerBase, IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		#region Properties
 
 		/// <summary>

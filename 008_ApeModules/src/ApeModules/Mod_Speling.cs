@@ -104,6 +104,9 @@ namespace ApeModules
 
 	internal sealed partial class SpellingRequestState : LoggerBase, IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		public bool CaseOnlyFlag
 		{
 			get { return CheckCaseOnlyVar.Value; }

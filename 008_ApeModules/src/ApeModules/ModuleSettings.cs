@@ -11,6 +11,9 @@ namespace ApeModules
 	/// </summary>
 	sealed class ModuleSettings : LoggerBase, IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
 		private const int DefaultCapacity = 300;
 		private const int DefaultDepth = 2;
 		private const int DefaultLevel = 1;

@@ -9,6 +9,9 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceContext : LoggerBase, Core.IPolicy
   {
+      // Not in the first commit: written with the module.
+      public string Describe(bool html) { throw new System.NotImplementedException(); }
+      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
     public void Attach(Core.IPolicy policy)
     {
       ReplaceContext other = (ReplaceContext)policy;
@@ -37,7 +40,7 @@ namespace ApeModules
     {
       get
       {
-        return Http.LongBox.op_Implicit_Long(this.bufferSize);
+        return (long)this.bufferSize;
       }
       set
       {

@@ -8,6 +8,8 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceModule : LoggerBase, Core.IRuleSet
   {
+      // Not in the first commit: written with the module.
+      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
     public Core.ApeOption[] Directives
     {
       get

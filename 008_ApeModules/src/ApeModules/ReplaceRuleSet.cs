@@ -10,6 +10,9 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceRuleSet : LoggerBase, Core.IPolicy
   {
+      // Not in the first commit: written with the module.
+      public string Describe(bool html) { throw new System.NotImplementedException(); }
+      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
     private readonly Http.TemplateProcessor templateProcessor;
 
     private readonly List<IConditionSet> rules = new List<IConditionSet>();

@@ -6,6 +6,10 @@ namespace ApeModules
 {
 	internal sealed class RequestHandler: LoggerBase, IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// Matches the initial value passed to bufferLimit below.
 		/// </summary>

@@ -7,5 +7,7 @@ namespace ApeModules
   /// </summary>
   internal class ResponseFilterFactory : LoggerBase, Core.IResolver
   {
+      // Not in the first commit: written with the module.
+      public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
   }
 }

@@ -11,6 +11,8 @@ namespace ApeModules
 	// URLRewriteRule configuration element
 	internal partial class RewriteRule : IRequestHandler
 	{
+		// Not in the first commit: the apply step comes with the rewrite engine.
+		public int ResolveDirective(Core.IRequestContext context, string directive, List<RewriteMap> maps, ref string result) { throw new System.NotImplementedException(); }
 		protected string Pattern;
 		protected string Substitution;
 		protected string Flags;

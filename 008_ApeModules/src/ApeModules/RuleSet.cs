@@ -7,6 +7,9 @@ namespace ApeModules {
     /// Holds the rewrite rules for one configuration scope.
     /// </summary>
     internal class RuleSet : LoggerBase, IPolicy {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public override string ToString() {
             return SeoModule.ModuleTag;
         }

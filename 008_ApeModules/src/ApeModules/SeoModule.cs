@@ -14,6 +14,8 @@ namespace ApeModules
 	/// </summary>
 	sealed class SeoModule : LoggerBase, IRuleSet
 	{
+		// Not in the first commit: written with the module.
+		public Core.IPolicy Build(Core.IUrlContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// Equals 2 * 1024 * 1024 bytes, which is 2 MiB.
 		/// </summary>

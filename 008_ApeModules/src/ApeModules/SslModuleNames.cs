@@ -75,6 +75,8 @@ namespace ApeModules
 		}
 
 		internal static readonly string ModuleName = "setenvif_module";
+		// Obfuscated string holder: blank placeholder (hidden string, not in the first commit).
+		internal static readonly string alw = "";
 
 		public IPolicy Build(IUrlContext context)
 		{

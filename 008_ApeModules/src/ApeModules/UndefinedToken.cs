@@ -5,7 +5,7 @@ namespace ApeModules
   /// <summary>
   /// Placeholder predicate whose only behaviour is reporting its own name from ToString.
   /// </summary>
-  internal sealed class UndefinedToken : FilterPredicate
+  internal sealed class UndefinedToken : ComparisonCondition
   {
     public override string ToString()
     {

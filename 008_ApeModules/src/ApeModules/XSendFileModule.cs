@@ -70,6 +70,8 @@ namespace ApeModules
 
     internal class XSendFileConfig : LoggerBase, IPolicy
     {
+        // Not in the first commit: written with the module.
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         /// <summary>
         /// Both switches start off until a directive turns them on.
         /// </summary>
@@ -91,8 +93,8 @@ namespace ApeModules
 		{
 			// Data must be an XSendFileConfig, or this cast throws InvalidCastException.
 			XSendFileConfig m=(XSendFileConfig)Data;
-			sendFileEnabled_.MergeWith(m.sendFileEnabled_);
-			sendFileAboveEnabled_.MergeWith(m.sendFileAboveEnabled_);
+			sendFileEnabled_.CopyFrom(m.sendFileEnabled_);
+			sendFileAboveEnabled_.CopyFrom(m.sendFileAboveEnabled_);
 		}
 
 		public string Describe(bool list_dir_and_subdir)

@@ -6,6 +6,8 @@ using Http;
 
 namespace ApeModules {
 	internal class DigestAuthModule : IRuleSet {
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		private const CachePolicyFlags ModuleKind = CachePolicyFlags.Request;
 		public const int DefaultTimeout = 300;
 
@@ -56,6 +58,9 @@ namespace ApeModules {
 	}
 
 	internal class DigestAuthContext : IPolicy, IModule {
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		public static readonly string DefaultFile = "file";
 
 		private BoolBox enabled = new BoolBox(true);

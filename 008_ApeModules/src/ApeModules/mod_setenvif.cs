@@ -20,7 +20,7 @@ namespace ApeModules
 
 		#region ICondition Members
 
-		public ComparisonKind Phase
+		public ComparisonKind Kind
 		{
 			get { return phase; }
 		}
@@ -211,7 +211,7 @@ namespace ApeModules
 	{
 		protected override string ReadValue(IRequestContext context)
 		{
-			return context.ServerVariables["LOCAL_ADDR"];
+			return context.GetServerVariable("LOCAL_ADDR");
 		}
 	}
 

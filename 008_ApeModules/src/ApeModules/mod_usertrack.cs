@@ -6,6 +6,8 @@ using Http;
 
 namespace ApeModules {
 	internal sealed class UserTrackModule : LoggerBase, IRuleSet {
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		internal const string CookieExpiresDirective = "cookieexpires";
 		internal const string CookieDomainDirective = "cookiedomain";
 		internal const string CookieStyleDirective = "cookiestyle";
@@ -114,6 +116,9 @@ namespace ApeModules {
 	}
 
 	internal sealed class CookieTrackingConfig : LoggerBase, IPolicy {
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private Regex namePattern;
 		private readonly DoubleBox seconds = new DoubleBox();
 		private readonly StringBox domain = new StringBox();

@@ -6,6 +6,10 @@ namespace Balancer
 {
     internal partial class ProxyConfig : IPolicy
     {
+        // Not in the first commit: written with the module.
+        public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         /// <summary>
         /// Proxy settings for one scope: numeric limits, flags and the ordered rule lists that
         /// shape forwarding.

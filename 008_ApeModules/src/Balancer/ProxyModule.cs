@@ -12,6 +12,8 @@ namespace Balancer
     /// </summary>
     internal class ProxyModule : IRuleSet
     {
+        // Not in the first commit: written with the module.
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
         private readonly ApeOption[] _init;
         private readonly ILogger _logger;
         
@@ -44,6 +46,11 @@ namespace Balancer
         public override string ToString()
         {
             return ModuleName;
+        }
+
+        public IPolicy Build(IUrlContext context)
+        {
+            return new ProxyConfig();
         }
 
         /// <summary>

@@ -4,6 +4,8 @@ using Talvotra.Ape;
 
 namespace Capture {
 	internal sealed class DeveloperLogContext : Core.IPolicy {
+		// Not in the first commit: written with the module.
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private StringBuilder content = new StringBuilder();
 
 		public string Content {

@@ -83,11 +83,11 @@ namespace Core
 		Dictionary<string, object> GetItems();
 	}
 
+	/// <summary>
+	/// The request's output settings (CachePolicyHandler); no member of it is called yet.
+	/// </summary>
 	internal interface IOutputWriter
 	{
-		void Write(string value);
-		void Flush();
-		void WriteLine(string value);
 	}
 
 	internal interface IFilter
@@ -136,5 +136,7 @@ namespace Core
 		void EndWithError(int status, string message);
 		bool HasError();
 		bool __nd9b459ca68dcfe4f6cdab3d9();
+		string GetServerVariable(string name);
+		System.Data.Common.DbConnection AccessDatabaseConnection();
 	}
 }

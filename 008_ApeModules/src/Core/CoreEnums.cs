@@ -54,6 +54,27 @@ namespace Core
 		LogConfigModule = EndRequest,
 		Response = PreSendRequestHeaders,
 		Direct = None,
+
+		// Modules/ spellings (f.ModuleCategory).
+		Standard = BeginRequest,
+		Normal = BeginRequest,
+		Connection = BeginRequest,
+		CUSTOM_MOD = BeginRequest,
+		MODULE_CLASS_2 = BeginRequest,
+		RUNWAY_MAP_URI_TO_INTERNAL = BeginRequest,
+		Authorization = AuthorizeRequest,
+		Caching = ResolveRequestCache,
+		Mime = PostResolveRequestCache,
+		RUNWAY_MIMIC_DIRECTORY = PostMapRequestHandler,
+		Filter = PostReleaseRequestState,
+		FILTER_MOD = PostReleaseRequestState,
+		Logging = EndRequest,
+		Headers = PreSendRequestHeaders,
+		MODULE_CLASS_1 = None,
+		MODULE_CLASS_3 = None,
+		Configuration = None,
+		Base = None,
+		Flag = PostReleaseRequestState,
 	}
 
 	/// <summary>
@@ -77,6 +98,7 @@ namespace Core
 		PatternArgs = RawArgs,
 		HeaderPatternArgs = RawArgs,
 		DefineArgs = RawArgs,
+		RootPerServerConfigOverride = RawArgs,
 		TAKE1 = Take1,
 		Single = Take1,
 		SingleArg = Take1,
@@ -89,7 +111,6 @@ namespace Core
 		TwoArguments = Take2,
 		Pair = Take2,
 		TAKE23 = Take23,
-		RootPerServerConfigOverride = Take23,
 		TAKE1orMORE = TakeOneOrMore,
 		FLAG = Flag,
 		Boolean = Flag,
@@ -98,6 +119,25 @@ namespace Core
 		List = Iterate,
 		Multiple = Iterate,
 		RootPerServerConfig = Iterate2,
+
+		// Modules/ spellings (f.DirectiveType).
+		Raw = RawArgs,
+		AnyNumberOfTokens = RawArgs,
+		String = Take1,
+		TakeFirst = Take1,
+		TakeFlag = Take1,
+		TakeFs = Take1,
+		String1 = TakeOneOrMore,
+		String2 = Take12,
+		TakeFirstTwo = Take12,
+		TakeOneOrTwo = Take12,
+		Declare_0 = Take12,
+		TakeLastTwo = Take2,
+		TakeFss = Take2,
+		Trace_0 = Take2,
+		Proto_0 = Take23,
+		ITERATE = Iterate,
+		Multi = Iterate,
 	}
 
 	/// <summary>
@@ -118,6 +158,13 @@ namespace Core
 		ACCESS_CONF = Directory | Location,
 		DirectoryAny = Directory | Location | Htaccess,
 		Always = All,
+
+		// Modules/ spellings (f.DirectiveScope).
+		Core = All,
+		Not_for_binding = All,
+		DIR = Directory | Location | Htaccess,
+		GLOBAL_ONLY = ServerConfig,
+		RSRC_CONF = ServerConfig | VirtualHost,
 	}
 
 	/// <summary>
@@ -130,6 +177,8 @@ namespace Core
 		Stop,
 		Error,
 		allow = Continue,
+		Ok = Continue,
+		Host = Continue,
 	}
 
 	/// <summary>

@@ -9,16 +9,16 @@ namespace Http
         {
             // Only assignment through this setter marks the value as set; the default
             // constructor's None stays unset.
-            set { _val = value; isSet = true; }
+            set { rawValue = value; isSet = true; }
             get
             {
-                return (EOptions)_val;
+                return (EOptions)rawValue;
             }
         }
 
         public OptionsValue()
         {
-            _val = EOptions.None;
+            rawValue = EOptions.None;
         }
 
         public OptionsValue(EOptions val) : base(val) { }
@@ -29,7 +29,7 @@ namespace Http
 
         public override string ToString()
         {
-            return ((EOptions)this._val).ToString();
+            return ((EOptions)this.rawValue).ToString();
         }
     }
 
@@ -38,7 +38,7 @@ namespace Http
         public StringMapValue()
         {
             // With no entries, Entries returns null until SetEntry or the setter runs.
-            this._val = null;
+            this.rawValue = null;
         }
 
         public StringMapValue(Dictionary<int, string> val)
@@ -50,11 +50,11 @@ namespace Http
         {
             get
             {
-                return (Dictionary<int, string>)_val;
+                return (Dictionary<int, string>)rawValue;
             }
             set
             {
-                _val = value;
+                rawValue = value;
                 isSet = true;
             }
         }

@@ -6,7 +6,7 @@ namespace Http
     /// <summary>
     /// Reads lines from a <see cref="BinaryReader"/>.
     /// </summary>
-    internal class LineReader
+    internal partial class LineReader
     {
         private static string ReadLine(BinaryReader br)
         {

@@ -29,7 +29,7 @@ namespace Modules
     }
     /// <summary>
     /// Always returns true; "env=" is checked first, then "all", and any other value goes to
-    /// g.MatcherFactory as a network or host pattern.
+    /// Http.HandlerFactory as a network or host pattern.
     /// </summary>
     public bool Parse(string value, ELimit methods)
     {
@@ -47,13 +47,13 @@ namespace Modules
         mode = Anchor.All;
         return true;
       }
-      network = g.MatcherFactory.Create(value);
+      network = Http.HandlerFactory.Create(value);
       mode = Anchor.NetMask;
       return true;
     }
     protected Anchor mode;
     protected string envName;
     protected ELimit limit;
-    protected g.IMatcher network;
+    protected Http.IPatternMatcher network;
   }
 }

@@ -2,7 +2,7 @@ using Talvotra.Ape;
 
 namespace Modules
 {
-  internal partial class AccessRules : f.IHandler
+  internal partial class AccessRules : Core.IPolicy
   {
     private PositionKind[] orders;
     public System.Collections.Generic.List<AccessRule> AllowRules;
@@ -10,9 +10,9 @@ namespace Modules
 
     public AccessRules()
     {
-      // One order slot per HTTP method in g.HttpMethodList.Methods, indexed the same way SetOrder
+      // One order slot per HTTP method in Http.HttpResponses.HttpMethods, indexed the same way SetOrder
       // reads bits of an ELimit mask; every method starts as Deny.
-      orders = new PositionKind[g.HttpMethodList.Methods.Count];
+      orders = new PositionKind[Http.HttpResponses.HttpMethods.Count];
       for (int i = 0; i < orders.Length; i++)
       {
         orders[i] = PositionKind.Deny;
@@ -28,7 +28,7 @@ namespace Modules
     {
       return "mod_authz_host";
     }
-    public void MergeFrom(f.IHandler parent)
+    public void MergeFrom(Core.IPolicy parent)
     {
       AccessRules other = parent as AccessRules;
       if (other == null)
@@ -71,13 +71,13 @@ namespace Modules
       }
     }
 
-    private static f.ModuleResult GetModuleResult()
+    private static Core.Verdict GetModuleResult()
     {
-      return f.ModuleResult.Host;
+      return Core.Verdict.Host;
     }
 
-    public bool IsAllowed(f.IRequestContext context) { return Matches(context, AllowRules); }
-    public bool IsDenied(f.IRequestContext context) { return Matches(context, DenyRules); }
+    public bool IsAllowed(Core.IRequestContext context) { return Matches(context, AllowRules); }
+    public bool IsDenied(Core.IRequestContext context) { return Matches(context, DenyRules); }
 
     /// <summary>
     /// Bit x of limit selects method x; for example a limit of 5 (bits 0 and 2) updates orders[0]
@@ -85,9 +85,9 @@ namespace Modules
     /// </summary>
     public void SetOrder(PositionKind order, ELimit limit)
     {
-      for (int x = 0; x < g.HttpMethodList.Methods.Count; x++)
+      for (int x = 0; x < Http.HttpResponses.HttpMethods.Count; x++)
       {
-        // Only the first g.HttpMethodList.Methods.Count bits are read; higher bits in limit are
+        // Only the first Http.HttpResponses.HttpMethods.Count bits are read; higher bits in limit are
         // ignored.
         if (0 != ((1 << x) & (int)limit))
         {

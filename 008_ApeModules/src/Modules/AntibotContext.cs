@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Modules
 {
-    partial class AntibotContext : ModuleBase, IHandler
+    partial class AntibotContext : ApeModules.LoggerBase, Core.IPolicy
     {
         public bool BanEnginge { get; set; }
         public bool BanDebug { get; set; }
@@ -34,7 +34,7 @@ namespace Modules
             mRules.Add(aRule);
         }
 
-        public void CopyFrom(IHandler aSource)
+        public void Attach(Core.IPolicy aSource)
         {
             AntibotContext src = aSource as AntibotContext;
             if (src != null)

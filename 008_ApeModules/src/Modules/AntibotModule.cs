@@ -9,14 +9,14 @@ namespace Modules
     /// Reads the AntibotEngine, AntibotDebug, AntibotCond and AntibotRule settings into an
     /// AntibotContext.
     /// </summary>
-    class AntibotModule : ModuleBase, HotlinkModuleBase
+    class AntibotModule : ApeModules.LoggerBase, Core.IRuleSet
     {
         internal const string ModuleName = "antibot_module";
         internal const string ModuleSymbolName = "mod_antibot";
         internal const string DebugHashesHeader = "X-Antibot-Debug-Hashes";
-        private DirectiveInfo[] mDirectives;
+        private Core.ApeOption[] mDirectives;
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -40,15 +40,15 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Kind
+        public Core.CachePolicyFlags Kind
         {
             get
             {
-                return ModuleCategory.CUSTOM_MOD;
+                return Core.CachePolicyFlags.CUSTOM_MOD;
             }
         }
 
-        public IHandler CreateHandler(HttpContextInfo owner)
+        public Core.IPolicy Build(Core.IUrlContext owner)
         {
             return new AntibotContext();
         }
@@ -57,7 +57,7 @@ namespace Modules
         /// Returns false for an unknown directive, a bad value or a handler of the wrong type, so
         /// the setting is rejected.
         /// </summary>
-        public bool HandleDirective(HttpContextInfo owner, IHandler handler, string directive, List<string> pars, ELimit where)
+        public bool HandleDirective(Core.IUrlContext owner, Core.IPolicy handler, string directive, List<string> pars, ELimit where)
         {
             AntibotContext config = handler as AntibotContext;
             if (config == null)
@@ -99,9 +99,9 @@ namespace Modules
                         // An escaped space becomes \x20 so the line parsers do not treat it as a
                         // separator.
                         string line = pars[0].Replace("\\ ", "\\x20");
-                        if (ServerVariables2.AntibotCondCheck.IsMatch(line))
+                        if (Http.DirectivePatterns.AntibotCondCheck.IsMatch(line))
                         {
-                            GroupCollection groups = ServerVariables2.AntibotCondParser.Match(line).Groups;
+                            GroupCollection groups = Http.DirectivePatterns.AntibotCondParser.Match(line).Groups;
                             // Group 3 holds the optional flags; when absent, "" is passed so flag
                             // parsing sees no flags.
                             ConditionRule cond = new ConditionRule(groups[1].Value, groups[2].Value, groups[3].Success ? groups[3].Value : "");
@@ -117,9 +117,9 @@ namespace Modules
                 case "antibotrule":
                     {
                         string line = pars[0].Replace("\\ ", "\\x20");
-                        if (ServerVariables2.AntibotRuleParser.IsMatch(line))
+                        if (Http.DirectivePatterns.AntibotRuleParser.IsMatch(line))
                         {
-                            GroupCollection groups = ServerVariables2.AntibotRuleParser.Match(line).Groups;
+                            GroupCollection groups = Http.DirectivePatterns.AntibotRuleParser.Match(line).Groups;
                             // Groups are pattern, hit count, period and flags, in the AntibotRule
                             // constructor's order.
                             AntibotRule rule = new AntibotRule(groups[1].Value, groups[2].Value, groups[3].Value, groups[4].Value);

@@ -21,7 +21,7 @@ namespace Modules
         private readonly List<IFreezeRegistrar> reactionActions = new List<IFreezeRegistrar>();
         private readonly List<IFreezeRegistrar> reactionPostActions = new List<IFreezeRegistrar>();
 
-        public static readonly MatchContext DefaultContext = new MatchContext();
+        public static readonly Http.GroupList DefaultContext = new Http.GroupList();
         public static readonly List<RewriteMapEntry> DefaultOptions = new List<RewriteMapEntry>();
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace Modules
             regexPattern = pattern;
             this.eventHorizonEventCountTrigger = int.Parse(hitCount);
             this.periodText = periodValue.Trim();
-            period = ConfigParser.ParseTimeSpan(this.periodText);
-            flags = ConfigParser.StripBrackets(ruleFlags).ToLowerInvariant();
+            period = Http.ServerTools.ParseTimeSpan(this.periodText);
+            flags = Http.ServerTools.StripBrackets(ruleFlags).ToLowerInvariant();
         }
 
         /// <summary>
@@ -85,17 +85,17 @@ namespace Modules
             {
                 string token = tokens[i].Trim();
 
-                if (ServerVariables2.TimeoutOption.IsMatch(token))
+                if (Http.DirectivePatterns.TimeoutOption.IsMatch(token))
                 {
-                    var match = ServerVariables2.TimeoutOption.Match(token);
+                    var match = Http.DirectivePatterns.TimeoutOption.Match(token);
                     string strTimeout = match.Groups[1].ToString();
-                    eventHorizonTime = ConfigParser.ParseTimeSpan(strTimeout);
+                    eventHorizonTime = Http.ServerTools.ParseTimeSpan(strTimeout);
                     eventHorizonTimeSpecified = true;
                     continue;
                 }
-                else if (ServerVariables2.ActionOption.IsMatch(token))
+                else if (Http.DirectivePatterns.ActionOption.IsMatch(token))
                 {
-                    var match = ServerVariables2.ActionOption.Match(token);
+                    var match = Http.DirectivePatterns.ActionOption.Match(token);
                     actionValue = match.Groups[1].ToString().Trim();
                     continue;
                 }
@@ -135,7 +135,7 @@ namespace Modules
 
         public string Apply(IRequestContext context)
         {
-            var requestData = new MatchContext();
+            var requestData = new Http.GroupList();
             bool notStatic = false;
 
             // The pattern is expanded only when all conditions match; otherwise null means the

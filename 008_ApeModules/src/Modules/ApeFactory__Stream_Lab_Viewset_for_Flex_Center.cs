@@ -88,7 +88,7 @@ namespace Modules
 		{
 			// Options are a comma-separated list. Each entry is trimmed and lowercased invariantly
 			// before matching, so " MoveExt " and "m" set the same flag.
-			string optionText = g.ConfigParser.bgj(options);
+			string optionText = Http.ServerTools.bgj(options);
 			{
 				string[] parts = Helpers.SplitText(optionText, new char[] {
 					','
@@ -146,7 +146,7 @@ namespace Modules
 								// The number 7 is the length of "params=". For "params=id|page"
 								// this leaves "id|page", which then splits into ["id", "page"].
 								string parameterList = Helpers.ToLowerText(Helpers.SubstringFrom(key, 7));
-								string[] names = Helpers.SplitOnChars(g.ConfigParser.bgl(parameterList), new char[] {
+								string[] names = Helpers.SplitOnChars(Http.ServerTools.bgl(parameterList), new char[] {
 									'|'
 								});
 								// A later params= entry replaces the earlier list instead of
@@ -157,7 +157,7 @@ namespace Modules
 							}
 							// Any other entry stops parsing with an exception. Flags set by
 							// earlier entries in the same list stay set.
-							throw new l.mb(Helpers.ConcatText("unknown option: ", option));
+							throw new App.Errors.ParseException(Helpers.ConcatText("unknown option: ", option));
 						}
 					}
 				}
@@ -179,11 +179,11 @@ namespace Modules
 		/// The target is resolved and frozen first, then passed through the config parser before
 		/// the redirect is sent. Status 301 marks the redirect as permanent.
 		/// </summary>
-		private void RedirectPermanently(g.qo data, f.IRequestContext context)
+		private void RedirectPermanently(g.qo data, Core.IRequestContext context)
 		{
 			g.qo target = ResolveTarget(data);
 			string url = this.FreezeUrl(target);
-			url = g.ConfigParser.bgi(context, url);
+			url = Http.ServerTools.bgi(context, url);
 			context.__n05cb8c840f1f1a4d204eff75(301, url);
 		}
 
@@ -950,12 +950,12 @@ namespace Modules
 			}
 		}
 	}
-	internal class FreezeRuleAdapter : f.az
+	internal class FreezeRuleAdapter : Core.IResolver
 	{
 	}
 	internal class FreezeTagHandler:g.bn
 	{
-		public FreezeTagHandler(f.IRequestContext context, long size):base(context, size)
+		public FreezeTagHandler(Core.IRequestContext context, long size):base(context, size)
 		{
 		}
 
@@ -976,19 +976,19 @@ namespace Modules
 			}
 		}
 	}
-	internal class FreezeConfig:ModuleBase, f.IHandler
+	internal class FreezeConfig:ApeModules.LoggerBase, Core.IPolicy
 	{
-		private readonly g.FlagHolder enabled = new g.FlagHolder(true);
+		private readonly Http.BoolBox enabled = new Http.BoolBox(true);
 		private List < LinkFreezeRule > rules = new List < LinkFreezeRule >();
 		/// <summary>
 		/// 2097152 is 2 * 1024 * 1024, so the default limit is 2 MiB.
 		/// </summary>
-		private readonly g.ai maxSize = new g.ai(2097152L);
+		private readonly Http.LongBox maxSize = new Http.LongBox(2097152L);
 		public bool Enabled
 		{
 			get
 			{
-				return g.FlagHolder.vc(enabled);
+				return Http.BoolBox.vc(enabled);
 			}
 			set
 			{
@@ -1008,7 +1008,7 @@ namespace Modules
 		{
 			get
 			{
-				return g.ai.vf(maxSize);
+				return Http.LongBox.vf(maxSize);
 			}
 			set
 			{
@@ -1020,7 +1020,7 @@ namespace Modules
 		/// The source must be a FreezeConfig, or the cast throws InvalidCastException. The rule
 		/// list is shared by reference, so later changes to either config's Rules are seen by both.
 		/// </summary>
-		public void CopyFrom(f.IHandler source)
+		public void CopyFrom(Core.IPolicy source)
 		{
 			FreezeConfig other = (FreezeConfig)source;
 			enabled.uu(other.enabled);
@@ -1057,7 +1057,7 @@ namespace Modules
 		}
 	}
 	internal class FreezeException:
-		l.ParseException
+		App.Errors.ParseException
 	{
 		public FreezeException(string message)
 			:
@@ -1120,7 +1120,7 @@ namespace Modules
 
 	internal interface IFreezeFilter
 	{
-		bool TryApply(f.IRequestContext context, ref bool handled);
+		bool TryApply(Core.IRequestContext context, ref bool handled);
 		bool IsActive();
 		string GetDescription();
 	}
@@ -1135,13 +1135,13 @@ namespace Modules
 
 	internal interface IFreezeHandler
 	{
-		void Prepare(f.IRequestContext context);
-		bool Handle(f.IRequestContext context, int status, string source, string target, long length);
+		void Prepare(Core.IRequestContext context);
+		bool Handle(Core.IRequestContext context, int status, string source, string target, long length);
 	}
 
 	internal interface IFreezeRegistrar
 	{
-		void Register(f.IRequestContext context, ClientRecord record);
+		void Register(Core.IRequestContext context, ClientRecord record);
 	}
 
 	internal interface IPageOptions

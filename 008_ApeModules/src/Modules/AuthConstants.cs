@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using f;
+using Core;
 
 namespace Modules
 {
@@ -47,7 +47,7 @@ namespace Modules
     /// The value is lower-cased before lookup, so keys must be lower case to match; an unknown
     /// value changes nothing, and a null value throws.
     /// </summary>
-    public static void ApplyMappedValue(HttpContextInfo context, string value)
+    public static void ApplyMappedValue(Core.IUrlContext context, string value)
     {
       string moduleName;
       if (ModuleNameMap.TryGetValue(value.ToLowerInvariant(), out moduleName))

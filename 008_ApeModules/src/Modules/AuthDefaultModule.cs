@@ -1,27 +1,27 @@
 using System.Collections.Generic;
-using f;
+using Core;
 using Talvotra.Ape;
 
 namespace Modules
 {
-    internal class AuthDefaultModule : HotlinkModuleBase
+    internal class AuthDefaultModule : Core.IRuleSet
     {
         public static readonly string ModuleIdentifier = "authn_default_module";
 
-        private readonly DirectiveInfo[] directives = new DirectiveInfo[]
+        private readonly Core.ApeOption[] directives = new Core.ApeOption[]
         {
-            new DirectiveInfo("AuthDefaultAuthoritative", DirectiveType.Take1, DirectiveScope.Directory | DirectiveScope.Htaccess, EAllowOverride.AuthConfig, "Sets whether authentication is passed to lower level modules")
+            new Core.ApeOption("AuthDefaultAuthoritative", Core.ContentCategory.Take1, Core.FileAccessFlags.Directory | Core.FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Sets whether authentication is passed to lower level modules")
         };
 
         private readonly string sourceFile = "modules/mod_authn_default.c";
 
-        private ModuleCategory priority = ModuleCategory.Base;
+        private Core.CachePolicyFlags priority = Core.CachePolicyFlags.Base;
 
         public AuthDefaultModule()
         {
         }
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -45,7 +45,7 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Priority
+        public Core.CachePolicyFlags Priority
         {
             get
             {
@@ -58,12 +58,12 @@ namespace Modules
             return ModuleIdentifier;
         }
 
-        public IHandler CreateConfig(HttpContextInfo context)
+        public Core.IPolicy CreateConfig(Core.IUrlContext context)
         {
             return new AuthDefaultSettings();
         }
 
-        public bool ApplyDirective(HttpContextInfo context, IHandler handler, string name, List<string> args, ELimit limit)
+        public bool ApplyDirective(Core.IUrlContext context, Core.IPolicy handler, string name, List<string> args, ELimit limit)
         {
             AuthDefaultSettings settings = handler as AuthDefaultSettings;
             switch (name)

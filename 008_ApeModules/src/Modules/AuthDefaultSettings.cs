@@ -1,12 +1,12 @@
 using System.Text;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
-    internal class AuthDefaultSettings : IHandler
+    internal class AuthDefaultSettings : Core.IPolicy
     {
-        private FlagHolder authoritative = new FlagHolder(true);
+        private Http.BoolBox authoritative = new Http.BoolBox(true);
 
         public AuthDefaultSettings()
         {
@@ -29,7 +29,7 @@ namespace Modules
             return AuthDefaultModule.ModuleIdentifier;
         }
 
-        public void CopyFrom(IHandler handler)
+        public void CopyFrom(Core.IPolicy handler)
         {
             AuthDefaultSettings other = handler as AuthDefaultSettings;
             if (other == null)
@@ -42,7 +42,7 @@ namespace Modules
         public string Describe(bool verbose)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("AuthDefaultAuthoritative {0}", FlagHolder.IsOn(authoritative) ? "On" : "Off").AppendLine();
+            sb.AppendFormat("AuthDefaultAuthoritative {0}", Http.BoolBox.IsOn(authoritative) ? "On" : "Off").AppendLine();
             return sb.ToString();
         }
     }

@@ -3,17 +3,17 @@ using System.IO;
 
 using System.Web;
 using Talvotra.Ape;
-using f;
+using Core;
 
 namespace Modules
 {
-    using Table = f.DirectiveInfo;
+    using Table = Core.ApeOption;
 
     /// <summary>
     /// Declares the file-based authentication directive; its name is also the key
     /// AuthConstants.DirectiveMap uses for this module.
     /// </summary>
-    internal class AuthnFileModule : HotlinkModuleBase
+    internal class AuthnFileModule : Core.IRuleSet
 {
     public static readonly string ModuleNameValue = @"authn_file_module";
     public static readonly string FileProviderName = @"file";
@@ -21,7 +21,7 @@ namespace Modules
 
     #region ConfigModule Members
 
-    public DirectiveInfo[] Directives
+    public Core.ApeOption[] Directives
     {
         get
         {
@@ -45,7 +45,7 @@ namespace Modules
         }
     }
 
-    public ModuleCategory Flags
+    public Core.CachePolicyFlags Flags
     {
         get
         {
@@ -65,19 +65,19 @@ namespace Modules
     /// </summary>
     private readonly Table[] optionTable_x =
   {
-    new Table( FileProviderName, DirectiveType.TakeFs, DirectiveScope.Directory, EAllowOverride.None,
+    new Table( FileProviderName, Core.ContentCategory.TakeFs, Core.FileAccessFlags.Directory, EAllowOverride.None,
       "A file containing authentication user ids and passwords" ),
   };
 
     private readonly string ConfigFileNameX;
-    ModuleCategory commandFlags;
+    Core.CachePolicyFlags commandFlags;
     private AuthProviderInfo authProvider;
 
 
     /// <summary>
     /// Each context gets its own DigestAuthProvider instance.
     /// </summary>
-    public IHandler CreateModuleConfig(HttpContextInfo context)
+    public Core.IPolicy CreateModuleConfig(Core.IUrlContext context)
     {
       return new DigestAuthProvider();
     }

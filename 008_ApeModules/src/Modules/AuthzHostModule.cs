@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using f;
+using Core;
 using Talvotra.Ape;
 
 namespace Modules
@@ -8,18 +8,18 @@ namespace Modules
     /// <summary>
     /// Parses host-based allow/deny access rules into per-scope AccessRules.
     /// </summary>
-    internal class AuthzHostModule : HotlinkModuleBase
+    internal class AuthzHostModule : Core.IRuleSet
     {
         #region Protected fields
 
         protected static readonly char[] Separators = new char[] { ' ', '\t' };
-        private const ModuleCategory apeModuleType = ModuleCategory.MODULE_CLASS_3;
+        private const Core.CachePolicyFlags apeModuleType = Core.CachePolicyFlags.MODULE_CLASS_3;
 
         #endregion
 
         #region Private fields
 
-        private readonly DirectiveInfo[] directiveRefArray;
+        private readonly Core.ApeOption[] directiveRefArray;
         private readonly string sourceFile;
         private ApeCore apeCore;
 
@@ -31,9 +31,9 @@ namespace Modules
 
         #endregion
 
-        #region Implement HotlinkModuleBase
+        #region Implement Core.IRuleSet
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -57,7 +57,7 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Kind
+        public Core.CachePolicyFlags Kind
         {
             get
             {
@@ -72,7 +72,7 @@ namespace Modules
 
         #endregion
 
-        public IHandler CreateConfiguration(HttpContextInfo stage)
+        public Core.IPolicy CreateConfiguration(Core.IUrlContext stage)
         {
             return new AccessRules();
         }

@@ -2,8 +2,8 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using Talvotra.Ape;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -11,9 +11,9 @@ namespace Modules
 	/// Module that handles the AuthzUserAuthoritative directive and holds per-directory settings
 	/// for the "user" and "valid-user" requirements.
 	/// </summary>
-	internal class AuthzUserModule : HotlinkModuleBase
+	internal class AuthzUserModule : Core.IRuleSet
 	{
-		private const ModuleCategory Category = ModuleCategory.Authorization;
+		private const Core.CachePolicyFlags Category = Core.CachePolicyFlags.Authorization;
 		private readonly string srcFile;
 
 		public AuthzUserModule()
@@ -24,7 +24,7 @@ namespace Modules
 		private static readonly string _USER = "user";
 		private static readonly string _VALID_USER = "valid-user";
 
-		public DirectiveInfo[] Directives
+		public Core.ApeOption[] Directives
 		{
 			get { return directives; }
 		}
@@ -39,14 +39,14 @@ namespace Modules
 			get { return srcFile; }
 		}
 
-		public ModuleCategory Flags
+		public Core.CachePolicyFlags Flags
 		{
 			get { return Category; }
 		}
 
-		private readonly DirectiveInfo[] directives = new DirectiveInfo[]
+		private readonly Core.ApeOption[] directives = new Core.ApeOption[]
 		{
-new DirectiveInfo("AuthzUserAuthoritative", DirectiveType.FLAG, DirectiveScope.DIR, 
+new Core.ApeOption("AuthzUserAuthoritative", Core.ContentCategory.FLAG, Core.FileAccessFlags.DIR, 
 EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to lower level modules")
  		};
 
@@ -58,7 +58,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 			return ModuleName;
 		}
 
-		public IHandler __n82892fba2d6f95ba45330dec(HttpContextInfo d)
+		public Core.IPolicy __n82892fba2d6f95ba45330dec(Core.IUrlContext d)
 		{
 			return new AuthzUserConfig();
 		}
@@ -66,7 +66,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 		/// Only AuthzUserAuthoritative is handled, matched in lower case; any other command or a
 		/// value other than on/off returns false.
 		/// </summary>
-		public bool HandleDirective(HttpContextInfo d, IHandler c, string cmd, List<string> args, ELimit limitType)
+		public bool HandleDirective(Core.IUrlContext d, Core.IPolicy c, string cmd, List<string> args, ELimit limitType)
 		{
 			AuthzUserConfig config = c as AuthzUserConfig;
 			switch (cmd)
@@ -97,7 +97,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 		/// Per-directory settings; Authoritative defaults to true until a directive or a merged
 		/// base sets it.
 		/// </summary>
-		internal class AuthzUserConfig : IHandler
+		internal class AuthzUserConfig : Core.IPolicy
 		{
 			public bool Authoritative
 			{
@@ -112,7 +112,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 			/// Takes the base's authoritative flag through the holder; a base of another type is
 			/// ignored and leaves this config unchanged.
 			/// </summary>
-			public void CopyFrom(IHandler basec)
+			public void CopyFrom(Core.IPolicy basec)
 			{
 				AuthzUserConfig @base = basec as AuthzUserConfig;
 				if (@base == null)
@@ -130,7 +130,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 				return sb.ToString();
 			}
 
-			FlagHolder _authoritative = new FlagHolder(true);
+			Http.BoolBox _authoritative = new Http.BoolBox(true);
 		}
 		#endregion
 	}

@@ -15,13 +15,13 @@ namespace Modules
         private readonly bool negatePattern;
         private bool ignoreCase;
         private bool useOutput;
-        private IMatcher matcher;
+        private Http.IPatternMatcher matcher;
 
         public ConditionRule(string aCondition, string aPattern, string aFlags)
         {
             condition = aCondition;
             pattern = aPattern;
-            flags = ConfigParser.StripBrackets(aFlags).ToLowerInvariant();
+            flags = Http.ServerTools.StripBrackets(aFlags).ToLowerInvariant();
             // A leading '!' inverts the match result and is removed from the stored pattern; an
             // empty pattern is kept as is.
             if (pattern.Length > 0 && '!' == pattern[0])
@@ -73,7 +73,7 @@ namespace Modules
             str.AppendLine();
         }
 
-        public bool Evaluate(IRequestContext context, MatchContext match)
+        public bool Evaluate(IRequestContext context, Http.GroupList match)
         {
             string value = ProxyRewriter.ExpandValue(context, false, condition, AntibotRule.DefaultContext, match, AntibotRule.DefaultOptions);
             if (useOutput)

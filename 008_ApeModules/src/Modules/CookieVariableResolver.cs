@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using System.Web;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -18,7 +18,7 @@ namespace Modules
         {
             string value = "";
             string name = match.Groups[1].Value;
-            HttpCookie cookie = ConfigParser.GetRequest(context).Cookies[name];
+            HttpCookie cookie = Http.ServerTools.GetRequest(context).Cookies[name];
             if (cookie != null)
             {
                 value = cookie.Value;

@@ -1,5 +1,5 @@
 using System.IO;
-using f;
+using Core;
 
 namespace Modules
 {
@@ -7,7 +7,7 @@ namespace Modules
 	/// Write-through stream that counts bytes passed to the wrapped stream; the wrapped stream must
 	/// be set before any I/O.
 	/// </summary>
-	internal sealed class CountingStream : f.bb
+	internal sealed class CountingStream : Core.ModuleStream
 	{
 		#region Fields
 		private Stream _wraped;

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using f;
+using Core;
 using Talvotra.Ape;
 
 namespace Modules
 {
-    internal class DbdAuthModule : HotlinkModuleBase
+    internal class DbdAuthModule : Core.IRuleSet
     {
         public static readonly string ModuleIdentifier = "authn_dbd_module";
 
@@ -12,17 +12,17 @@ namespace Modules
 
         public static readonly string SourceFilePath = "modules/mod_authn_dbd.c";
 
-        private static readonly DirectiveInfo[] directives = new DirectiveInfo[]
+        private static readonly Core.ApeOption[] directives = new Core.ApeOption[]
         {
-            new DirectiveInfo("AuthDBDUserPWQuery", DirectiveType.Take1, DirectiveScope.Directory | DirectiveScope.Htaccess, EAllowOverride.AuthConfig, "Contains SQL query to look up the password for the user"),
-            new DirectiveInfo("AuthDBDUserRealmQuery", DirectiveType.Take1, DirectiveScope.Directory | DirectiveScope.Htaccess, EAllowOverride.AuthConfig, "Contains SQL query to look up the password hash for the user and realm")
+            new Core.ApeOption("AuthDBDUserPWQuery", Core.ContentCategory.Take1, Core.FileAccessFlags.Directory | Core.FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Contains SQL query to look up the password for the user"),
+            new Core.ApeOption("AuthDBDUserRealmQuery", Core.ContentCategory.Take1, Core.FileAccessFlags.Directory | Core.FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Contains SQL query to look up the password hash for the user and realm")
         };
 
         public DbdAuthModule()
         {
         }
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -46,20 +46,20 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Priority
+        public Core.CachePolicyFlags Priority
         {
             get
             {
-                return ModuleCategory.Extension;
+                return Core.CachePolicyFlags.Extension;
             }
         }
 
-        public IHandler CreateConfig(HttpContextInfo context)
+        public Core.IPolicy CreateConfig(Core.IUrlContext context)
         {
             return new DbdAuthenticator();
         }
 
-        public bool ApplyDirective(HttpContextInfo context, IHandler handler, string name, List<string> args, ELimit limit)
+        public bool ApplyDirective(Core.IUrlContext context, Core.IPolicy handler, string name, List<string> args, ELimit limit)
         {
             DbdAuthenticator settings = (DbdAuthenticator)handler;
             if (name == null)

@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using f;
-using g;
+using Core;
+using Http;
 using Talvotra.Ape;
 
 namespace Modules
@@ -12,12 +12,12 @@ namespace Modules
     /// Holds the two configured queries for basic-auth checks. It only validates credentials, so it
     /// never serves requests itself.
     /// </summary>
-    internal class DbdAuthenticator : IHandler, IAuthProvider
+    internal class DbdAuthenticator : Core.IPolicy, ApeModules.IMatcher
     {
         #region Private fields
 
-        private readonly SignatureValue userPasswordQuery = new SignatureValue();
-        private readonly SignatureValue userRealmQuery = new SignatureValue();
+        private readonly Http.StringBox userPasswordQuery = new Http.StringBox();
+        private readonly Http.StringBox userRealmQuery = new Http.StringBox();
 
         #endregion
 
@@ -57,7 +57,7 @@ namespace Modules
 
         #endregion
 
-        #region Implement IHandler
+        #region Implement Core.IPolicy
 
         public override string ToString()
         {
@@ -67,16 +67,16 @@ namespace Modules
         /// <summary>
         /// The source must be a DbdAuthenticator, or the cast throws InvalidCastException.
         /// </summary>
-        public void CopyFrom(IHandler modConf)
+        public void CopyFrom(Core.IPolicy modConf)
         {
             DbdAuthenticator modSrc = (DbdAuthenticator)modConf;
             userPasswordQuery.CopyFrom(modSrc.userPasswordQuery);
             userRealmQuery.CopyFrom(modSrc.userRealmQuery);
         }
 
-        public ModuleResult ProcessRequest(IRequestContext core)
+        public Core.Verdict ProcessRequest(IRequestContext core)
         {
-            // This configuration object is used only through IAuthProvider, so a direct request
+            // This configuration object is used only through ApeModules.IMatcher, so a direct request
             // call is treated as an error.
             throw new NotSupportedException(DbdAuthModule.ModuleIdentifier + ": Unexcepted ProcessRequest call");
         }
@@ -102,7 +102,7 @@ namespace Modules
             return builder.ToString();
         }
 
-        public AuthResult ValidateCredentials(IRequestContext core, string user, string passwd, out string dbdpasswd)
+        public ApeModules.ResultCode ValidateCredentials(IRequestContext core, string user, string passwd, out string dbdpasswd)
         {
             // Set first so the out value is defined on every return path, including the error
             // paths.
@@ -136,7 +136,7 @@ namespace Modules
                     catch (Exception ex)
                     {
                         core.Log(ELogLevel.error, this, "Bad AuthDBDUserRealmQuery query: {0}", new object[] { ex.Message });
-                        return AuthResult.GENERAL;
+                        return ApeModules.ResultCode.GENERAL;
                     }
 
                     using (DbDataReader reader = command.ExecuteReader())
@@ -146,24 +146,24 @@ namespace Modules
                             // GetString(0) requires the first column to be a non-null string.
                             // Otherwise it throws, and only a DbException is caught below.
                             dbdpasswd = reader.GetString(0);
-                            return AuthResult.OK;
+                            return ApeModules.ResultCode.OK;
                         }
                     }
 
-                    return AuthResult.WRONG_PASS;
+                    return ApeModules.ResultCode.WRONG_PASS;
                 }
             }
             catch (DbException ex)
             {
                 core.Log(ELogLevel.error, this, "Database exception when validate credentials: {0}", new object[] { ex.Message });
-                return AuthResult.GENERAL;
+                return ApeModules.ResultCode.GENERAL;
             }
         }
 
         private static string prepareExpression(string expression)
         {
-            expression = ConfigParser.StrReplaceOrd(expression, "%s", " @USERNAME");
-            return ConfigParser.StrReplaceOrd(expression, "%s", "@REALM");
+            expression = Http.ServerTools.StrReplaceOrd(expression, "%s", " @USERNAME");
+            return Http.ServerTools.StrReplaceOrd(expression, "%s", "@REALM");
         }
 
         #endregion

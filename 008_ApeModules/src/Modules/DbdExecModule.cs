@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using f;
+using Core;
 using Talvotra.Ape;
 
 namespace Modules
@@ -9,7 +9,7 @@ namespace Modules
     /// Declares the database-execute module. The server refers to it by ModuleIdentifier and the
     /// redirect variable name.
     /// </summary>
-    internal sealed class DbdExecModule : ModuleBase, HotlinkModuleBase
+    internal sealed class DbdExecModule : ApeModules.LoggerBase, Core.IRuleSet
     {
         #region Constant
 
@@ -27,7 +27,7 @@ namespace Modules
         /// Must stay empty. HandleDirective throws for any call, so a declared directive would fail
         /// when parsed.
         /// </summary>
-        private readonly DirectiveInfo[] directiveRefArray = new DirectiveInfo[]
+        private readonly Core.ApeOption[] directiveRefArray = new Core.ApeOption[]
         { 
             //
             // Do not put any directives in there. The dbd_exec_module doesn't have any of them by authors design
@@ -36,9 +36,9 @@ namespace Modules
 
         #endregion
 
-        #region Implement HotlinkModuleBase
+        #region Implement Core.IRuleSet
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -62,20 +62,20 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Kind
+        public Core.CachePolicyFlags Kind
         {
             get
             {
-                return ModuleCategory.MODULE_CLASS_2;
+                return Core.CachePolicyFlags.MODULE_CLASS_2;
             }
         }
 
-        public IHandler CreateConfiguration(HttpContextInfo stage)
+        public Core.IPolicy CreateConfiguration(Core.IUrlContext stage)
         {
             return new DbdExecContext();
         }
 
-        public bool HandleDirective(HttpContextInfo stage, IHandler modConfig, string cmd, List<string> rest, ELimit limit)
+        public bool HandleDirective(Core.IUrlContext stage, Core.IPolicy modConfig, string cmd, List<string> rest, ELimit limit)
         {
             // Never reached while Directives is empty.
             throw new NotSupportedException("This module doesn't have directives");
@@ -93,16 +93,16 @@ namespace Modules
     /// Configuration without state. CopyFrom has nothing to copy, and building config text is not
     /// supported.
     /// </summary>
-    internal sealed class DbdExecContext : ModuleBase, IHandler
+    internal sealed class DbdExecContext : ApeModules.LoggerBase, Core.IPolicy
     {
-        #region Implement IHandler
+        #region Implement Core.IPolicy
 
         public string BuildConfigString(bool pretty)
         {
             throw new NotImplementedException();
         }
 
-        public void CopyFrom(IHandler modConf)
+        public void CopyFrom(Core.IPolicy modConf)
         {
         }
 

@@ -7,10 +7,10 @@ using System.Web;
 
 namespace Modules {
 	/// <summary>
-	/// Serves stored digest hashes keyed by "user:realm". It is also an IHandler, but it is never
+	/// Serves stored digest hashes keyed by "user:realm". It is also an Core.IPolicy, but it is never
 	/// meant to process requests itself.
 	/// </summary>
-	internal class DigestAuthProvider : f.IHandler, f.IAuthProvider {
+	internal class DigestAuthProvider : Core.IPolicy, ApeModules.IMatcher {
 		public DigestAuthProvider()
 		{
 			this.Credentials = new Dictionary<string, string>();
@@ -49,14 +49,14 @@ namespace Modules {
 			return Messages.AuthModuleName;
 		}
 
-		public f.ModuleResult ProcessRequest(f.IRequestContext context)
+		public Core.Verdict Evaluate(Core.IRequestContext context)
 		{
 			// This provider only answers hash lookups, so any request routed here is treated as a
 			// wiring error.
 			throw new NotSupportedException(Messages.AuthModuleName + ": Unexcepted ProcessRequest call");
 		}
 
-		public f.AuthResult GetCredentialsHash(f.IRequestContext context, string user, string realm, out string hash)
+		public ApeModules.ResultCode GetCredentialsHash(Core.IRequestContext context, string user, string realm, out string hash)
 		{
 			// The key joins both parts with a colon, e.g. user "bob", realm "Admin" gives
 			// "bob:Admin". Lookup is case-sensitive under the default comparer.
@@ -66,10 +66,10 @@ namespace Modules {
 			// using hash.
 			if (this.Credentials.TryGetValue(text, out hash))
 			{
-				return f.AuthResult.UserFound;
+				return ApeModules.ResultCode.UserFound;
 			}
 			context.Log(Talvotra.Ape.ELogLevel.debug, this, string.Format("user:realm [{0}] not found", text));
-			return f.AuthResult.UserNotFound;
+			return ApeModules.ResultCode.UserNotFound;
 		}
 	}
 }

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
-    internal sealed partial class DirectoryConfig : ModuleBase, IHandler
+    internal sealed partial class DirectoryConfig : ApeModules.LoggerBase, Core.IPolicy
     {
         private IRuleSettings defaultItemOverride;
 
@@ -28,7 +28,7 @@ namespace Modules
         {
         }
 
-        public void CopyFrom(IHandler handler)
+        public void Attach(Core.IPolicy handler)
         {
             DirectoryConfig other = (DirectoryConfig)handler;
             if (other.State != default(RefreshMode))
@@ -39,7 +39,7 @@ namespace Modules
             {
                 defaultItemOverride = other.DefaultItem;
             }
-            ConfigParser.ListOverlapping<string, IRuleSettings>(other.ItemMap, items);
+            Http.ServerTools.ListOverlapping<string, IRuleSettings>(other.ItemMap, items);
         }
 
         public override string ToString()

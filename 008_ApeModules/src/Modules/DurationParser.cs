@@ -1,5 +1,5 @@
 using System;
-using l;
+using App.Errors;
 
 namespace Modules
 {

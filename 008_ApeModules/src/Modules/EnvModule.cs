@@ -7,8 +7,8 @@ namespace Modules {
 	/// <summary>
 	/// Handles the setenv, passenv and unsetenv directives.
 	/// </summary>
-	internal sealed class EnvModule : ModuleBase, f.HotlinkModuleBase {
-		public f.DirectiveInfo[] Directives {
+	internal sealed class EnvModule : ApeModules.LoggerBase, Core.IRuleSet {
+		public Core.ApeOption[] Directives {
 			get {
 				return this.directives;
 			}
@@ -35,9 +35,9 @@ namespace Modules {
 			}
 		}
 
-		public f.ModuleCategory Order {
+		public Core.CachePolicyFlags Order {
 			get {
-				return f.ModuleCategory.Normal;
+				return Core.CachePolicyFlags.Normal;
 			}
 		}
 
@@ -53,10 +53,10 @@ namespace Modules {
 		/// setenv takes a name and an optional value; passenv and unsetenv accept any number of
 		/// names.
 		/// </summary>
-		readonly f.DirectiveInfo[] directives = new[] {
-			new f.DirectiveInfo("passenv", f.DirectiveType.Iterate, f.DirectiveScope.All, EAllowOverride.FileInfo, "Passes environment variables from the shell"),
-			new f.DirectiveInfo("setenv", f.DirectiveType.TakeOneOrTwo, f.DirectiveScope.All, EAllowOverride.FileInfo, "Passes Sets environment variables"),
-			new f.DirectiveInfo("unsetenv", f.DirectiveType.Iterate, f.DirectiveScope.All, EAllowOverride.FileInfo, "Removes variables from the environment")
+		readonly Core.ApeOption[] directives = new[] {
+			new Core.ApeOption("passenv", Core.ContentCategory.Iterate, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Passes environment variables from the shell"),
+			new Core.ApeOption("setenv", Core.ContentCategory.TakeOneOrTwo, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Passes Sets environment variables"),
+			new Core.ApeOption("unsetenv", Core.ContentCategory.Iterate, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Removes variables from the environment")
 		};
 		static readonly Dictionary<string, string> overrideMap = new Dictionary<string, string>();
 
@@ -78,7 +78,7 @@ namespace Modules {
 			EnvModule.overrideMap[DbdExecModule.ExecuteDirectiveName] = DbdExecModule.ModuleIdentifier;
 		}
 
-		public f.IHandler __n82892fba2d6f95ba45330dec(f.HttpContextInfo info) {
+		public Core.IPolicy __n82892fba2d6f95ba45330dec(Core.IUrlContext info) {
 			return new EnvDirectiveHandler();
 		}
 
@@ -87,16 +87,16 @@ namespace Modules {
 		}
 	}
 
-	internal sealed class EnvDirectiveHandler : ModuleBase, f.IHandler {
+	internal sealed class EnvDirectiveHandler : ApeModules.LoggerBase, Core.IPolicy {
 		public Dictionary<string, IPageOptions> Variables {
 			get {
 				return this.variables;
 			}
 		}
 
-		public void CopyFrom(f.IHandler handler) {
+		public void CopyFrom(Core.IPolicy handler) {
 			// Throws InvalidCastException unless the handler is an EnvDirectiveHandler.
-			g.ConfigParser.ListOverlapping<string, IPageOptions>(((EnvDirectiveHandler) handler).Variables, this.variables);
+			Http.ServerTools.ListOverlapping<string, IPageOptions>(((EnvDirectiveHandler) handler).Variables, this.variables);
 		}
 
 		public override string ToString() {

@@ -8,8 +8,8 @@ namespace Modules {
 	/// Settings for blocking clients that send too many requests; the directive-name constants
 	/// below are lower case.
 	/// </summary>
-	internal sealed class EvasiveModule : ModuleBase, f.HotlinkModuleBase {
-		public f.DirectiveInfo[] Directives {
+	internal sealed class EvasiveModule : ApeModules.LoggerBase, Core.IRuleSet {
+		public Core.ApeOption[] Directives {
 			get {
 				return this.directives;
 			}
@@ -27,9 +27,9 @@ namespace Modules {
 			}
 		}
 
-		public f.ModuleCategory Order {
+		public Core.CachePolicyFlags Order {
 			get {
-				return f.ModuleCategory.Normal;
+				return Core.CachePolicyFlags.Normal;
 			}
 		}
 
@@ -54,9 +54,9 @@ namespace Modules {
 		internal static readonly string StatusName = "mod_evasive_status";
 		internal static readonly string LogFileName = "mod_evasive.log";
 		private static string sharedValue;
-		readonly f.DirectiveInfo[] directives;
+		readonly Core.ApeOption[] directives;
 
-		public f.IHandler __n82892fba2d6f95ba45330dec(f.HttpContextInfo info) {
+		public Core.IPolicy __n82892fba2d6f95ba45330dec(Core.IUrlContext info) {
 			return new EvasiveRequestHandler();
 		}
 
@@ -128,8 +128,8 @@ namespace Modules {
 		public long HitCount;
 	}
 
-	internal sealed class EvasiveRequestHandler : ModuleBase, f.IHandler {
-		public List<g.IMatcher> Events {
+	internal sealed class EvasiveRequestHandler : ApeModules.LoggerBase, Core.IPolicy {
+		public List<Http.IPatternMatcher> Events {
 			get {
 				return this.events;
 			}
@@ -225,18 +225,18 @@ namespace Modules {
 		private bool HasAllValues() {
 			return this.burstRate.efi && this.windowHits.efi && this.peakRate.efi && this.totalHits.efi && this.averageRate.efi;
 		}
-		readonly List<g.IMatcher> events = new List<g.IMatcher>();
-		readonly g.ai totalHits = new g.ai();
-		readonly g.ai windowHits = new g.ai();
-		readonly g.ah averageRate = new g.ah();
-		readonly g.ah peakRate = new g.ah();
-		readonly g.ah burstRate = new g.ah();
+		readonly List<Http.IPatternMatcher> events = new List<Http.IPatternMatcher>();
+		readonly Http.LongBox totalHits = new Http.LongBox();
+		readonly Http.LongBox windowHits = new Http.LongBox();
+		readonly Http.DoubleBox averageRate = new Http.DoubleBox();
+		readonly Http.DoubleBox peakRate = new Http.DoubleBox();
+		readonly Http.DoubleBox burstRate = new Http.DoubleBox();
 		/// <summary>
 		/// The capacity starts at 1024, the same value as DefaultCapacity.
 		/// </summary>
-		readonly g.ExpiresValue capacity = new g.ExpiresValue(1024);
-		readonly g.FlagHolder blocked = new g.FlagHolder(false);
-		readonly g.SignatureValue reason = new g.SignatureValue(string.Empty);
+		readonly Http.IntBox capacity = new Http.IntBox(1024);
+		readonly Http.BoolBox blocked = new Http.BoolBox(false);
+		readonly Http.StringBox reason = new Http.StringBox(string.Empty);
 		private const int DefaultCapacity = 1024;
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using f;
+using Core;
 using Talvotra.Ape;
 
 namespace Modules
@@ -9,7 +9,7 @@ namespace Modules
     /// Sample module that declares a single dummy directive and accepts it without storing
     /// anything.
     /// </summary>
-    internal sealed class ExampleModule : ModuleBase, HotlinkModuleBase
+    internal sealed class ExampleModule : ApeModules.LoggerBase, Core.IRuleSet
     {
         #region Constant
 
@@ -25,19 +25,19 @@ namespace Modules
         /// The directive takes one argument, is allowed only in the global scope, and is governed
         /// by AuthConfig overrides.
         /// </summary>
-        private readonly DirectiveInfo[] directiveRefArray = new DirectiveInfo[]
+        private readonly Core.ApeOption[] directiveRefArray = new Core.ApeOption[]
         { 
             //
             // Adds dummy directive
             //
-            new DirectiveInfo(ExampleDirectiveName, DirectiveType.TAKE1, DirectiveScope.GLOBAL_ONLY, EAllowOverride.AUTH_CONFIG, "Dummy directive")
+            new Core.ApeOption(ExampleDirectiveName, Core.ContentCategory.TAKE1, Core.FileAccessFlags.GLOBAL_ONLY, EAllowOverride.AUTH_CONFIG, "Dummy directive")
         };
 
         #endregion
 
-        #region Implement HotlinkModuleBase
+        #region Implement Core.IRuleSet
 
-        public DirectiveInfo[] Directives
+        public Core.ApeOption[] Directives
         {
             get
             {
@@ -61,15 +61,15 @@ namespace Modules
             }
         }
 
-        public ModuleCategory Kind
+        public Core.CachePolicyFlags Kind
         {
             get
             {
-                return ModuleCategory.MODULE_CLASS_1;
+                return Core.CachePolicyFlags.MODULE_CLASS_1;
             }
         }
 
-        public IHandler CreateConfiguration(HttpContextInfo stage)
+        public Core.IPolicy CreateConfiguration(Core.IUrlContext stage)
         {
             return new ExampleContext();
         }
@@ -78,7 +78,7 @@ namespace Modules
         /// Returns true only for the example directive name. Any other name returns false and is
         /// left unhandled here. The argument is ignored.
         /// </summary>
-        public bool HandleDirective(HttpContextInfo stage, IHandler modConfig, string cmd, List<string> rest, ELimit limit)
+        public bool HandleDirective(Core.IUrlContext stage, Core.IPolicy modConfig, string cmd, List<string> rest, ELimit limit)
         {
             ExampleContext conf = (ExampleContext)modConfig;
 
@@ -103,11 +103,11 @@ namespace Modules
     /// Per-scope configuration for the example module. It holds no state and does not serve
     /// requests or produce configuration text.
     /// </summary>
-    internal sealed class ExampleContext : ModuleBase, IHandler
+    internal sealed class ExampleContext : ApeModules.LoggerBase, Core.IPolicy
     {
-        #region Implement IHandler
+        #region Implement Core.IPolicy
 
-        public ModuleResult ProcessRequest(IRequestContext core)
+        public Core.Verdict ProcessRequest(IRequestContext core)
         {
             throw new NotSupportedException();
         }
@@ -117,7 +117,7 @@ namespace Modules
             throw new NotImplementedException();
         }
 
-        public void CopyFrom(IHandler modConf)
+        public void CopyFrom(Core.IPolicy modConf)
         {
             // The cast only checks the source type. There is nothing to copy.
             ExampleContext modSrc = (ExampleContext)modConf;

@@ -5,9 +5,9 @@ namespace Modules {
 		private IList<TokenItem> tokens;
 		private int index;
 		private TokenItem current;
-		private readonly f.IRequestContext context;
+		private readonly Core.IRequestContext context;
 
-		public ExpressionEvaluator(ICollection<TokenItem> items, f.IRequestContext requestContext) {
+		public ExpressionEvaluator(ICollection<TokenItem> items, Core.IRequestContext requestContext) {
 			Tokens = (IList<TokenItem>)items;
 			
 			context = requestContext;

@@ -4,9 +4,9 @@ using Talvotra.Ape;
 
 namespace Modules
 {
-	class FilterModule : HotlinkModuleBase
+	class FilterModule : Core.IRuleSet
 	{
-		public DirectiveInfo[] Directives
+		public Core.ApeOption[] Directives
 		{
 			get
 			{
@@ -27,14 +27,14 @@ namespace Modules
 				return "modules/mod_filter.so";
 			}
 		}
-		public ModuleCategory Kind
+		public Core.CachePolicyFlags Kind
 		{
 			get
 			{
-				return ModuleCategory.FILTER_MOD;
+				return Core.CachePolicyFlags.FILTER_MOD;
 			}
 		}
-		public IHandler CreateHandler(HttpContextInfo owner)
+		public Core.IPolicy CreateHandler(Core.IUrlContext owner)
 		{
 			return new FilterRuleSet();
 		}
@@ -42,7 +42,7 @@ namespace Modules
 		/// The handler is cast directly, so a handler of another type throws instead of returning
 		/// false.
 		/// </summary>
-		public bool HandleDirective(HttpContextInfo config, IHandler cfg, string directive, List<string> pars, ELimit where)
+		public bool HandleDirective(Core.IUrlContext config, Core.IPolicy cfg, string directive, List<string> pars, ELimit where)
 		{
 			FilterRuleSet config_global = (FilterRuleSet)cfg;
 			switch (directive)
@@ -75,13 +75,13 @@ namespace Modules
 
 			return false;
 		}
-		private readonly DirectiveInfo[] directives = new DirectiveInfo[]
+		private readonly Core.ApeOption[] directives = new Core.ApeOption[]
 		{
-			new DirectiveInfo( "FilterDeclare", DirectiveType.Declare_0, DirectiveScope.Not_for_binding, EAllowOverride.Not_allowed, "Declares a filter" ),
-            new DirectiveInfo( "FilterProvider", DirectiveType.AnyNumberOfTokens, DirectiveScope.Not_for_binding, EAllowOverride.Not_allowed, "Registers a content filter" ),
-            new DirectiveInfo( "FilterChain", DirectiveType.AnyNumberOfTokens, DirectiveScope.Not_for_binding, EAllowOverride.Not_allowed, "Configures the filter chain" ),
-            new DirectiveInfo( "FilterTrace", DirectiveType.Trace_0, DirectiveScope.Not_for_binding, EAllowOverride.Not_allowed, "Gets debug/diagnostic information from mod_filter" ),
-            new DirectiveInfo( "FilterProtocol", DirectiveType.Proto_0, DirectiveScope.Not_for_binding, EAllowOverride.Not_allowed, "Deals with correct HTTP protocol handling" )
+			new Core.ApeOption( "FilterDeclare", Core.ContentCategory.Declare_0, Core.FileAccessFlags.Not_for_binding, EAllowOverride.Not_allowed, "Declares a filter" ),
+            new Core.ApeOption( "FilterProvider", Core.ContentCategory.AnyNumberOfTokens, Core.FileAccessFlags.Not_for_binding, EAllowOverride.Not_allowed, "Registers a content filter" ),
+            new Core.ApeOption( "FilterChain", Core.ContentCategory.AnyNumberOfTokens, Core.FileAccessFlags.Not_for_binding, EAllowOverride.Not_allowed, "Configures the filter chain" ),
+            new Core.ApeOption( "FilterTrace", Core.ContentCategory.Trace_0, Core.FileAccessFlags.Not_for_binding, EAllowOverride.Not_allowed, "Gets debug/diagnostic information from mod_filter" ),
+            new Core.ApeOption( "FilterProtocol", Core.ContentCategory.Proto_0, Core.FileAccessFlags.Not_for_binding, EAllowOverride.Not_allowed, "Deals with correct HTTP protocol handling" )
 		};
 		internal static string ModuleIdentifierText = "filter_module";
 	}

@@ -8,8 +8,8 @@ namespace Modules {
 	/// Holds the output-filter configuration for one scope: an optional filter descriptor plus
 	/// rules grouped by lower-cased filter name.
 	/// </summary>
-	internal class FilterRuleSet : f.IHandler {
-		public void CopyFrom(f.IHandler handler) {
+	internal class FilterRuleSet : Core.IPolicy {
+		public void CopyFrom(Core.IPolicy handler) {
 			// Throws InvalidCastException unless the handler is a FilterRuleSet; the lists and the
 			// group dictionary are shared by reference afterwards, not copied.
 			FilterRuleSet other = (FilterRuleSet) handler;
@@ -175,7 +175,7 @@ namespace Modules {
 					this.selector = bwx;
 					break;
 				case "handler":
-					this.selector = delegate(f.IRequestContext context) {
+					this.selector = delegate(Core.IRequestContext context) {
 						return "Unsupported";
 					};
 					break;
@@ -259,7 +259,7 @@ namespace Modules {
 			}
 		}
 
-		public bool Matches(f.IRequestContext context) {
+		public bool Matches(Core.IRequestContext context) {
 			string value = this.selector(context);
 			// XOR applies negation: a negated rule is true exactly when the matcher is false.
 			return this.negate ^ this.matcher(value);
@@ -276,7 +276,7 @@ namespace Modules {
 		string match;
 		bool negate;
 		Predicate<string> matcher;
-		Func<f.IRequestContext, string> selector;
+		Func<Core.IRequestContext, string> selector;
 		int number;
 		System.Text.RegularExpressions.Regex regex;
 	}

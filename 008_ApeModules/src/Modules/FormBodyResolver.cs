@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -15,7 +15,7 @@ namespace Modules
 
         public string ResolveFormBody(Match match)
         {
-            string body = ConfigParser.GetRequest(context).Form.ToString();
+            string body = Http.ServerTools.GetRequest(context).Form.ToString();
             context.FormRead = true;
             return body;
         }

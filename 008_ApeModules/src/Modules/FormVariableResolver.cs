@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -16,7 +16,7 @@ namespace Modules
         public string ResolveFormField(Match match)
         {
             string name = match.Groups[1].Value;
-            string value = ConfigParser.GetRequest(context).Form[name];
+            string value = Http.ServerTools.GetRequest(context).Form[name];
             context.FormRead = true;
             return value;
         }

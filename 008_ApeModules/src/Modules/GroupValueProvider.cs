@@ -1,4 +1,4 @@
-using f;
+using Core;
 
 namespace Modules
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Talvotra.Ape;
-using f;
+using Core;
 using j;
 
 namespace Modules

@@ -8,7 +8,7 @@ namespace Modules {
 	/// Per-request state for the mime module. It reports the mime module's name so that its log
 	/// lines are attributed to that module.
 	/// </summary>
-	internal sealed class HeaderFilter : ModuleBase, f.IHandler {
+	internal sealed class HeaderFilter : ApeModules.LoggerBase, Core.IPolicy {
 		public HeaderFilter()
 		{
 		}
@@ -25,7 +25,7 @@ namespace Modules {
 			}
 		}
 
-		readonly g.SignatureValue setting = new g.SignatureValue(string.Empty);
+		readonly Http.StringBox setting = new Http.StringBox(string.Empty);
 
 		public string Setting
 		{
@@ -39,7 +39,7 @@ namespace Modules {
 			}
 		}
 
-		readonly g.FlagHolder enabled = new g.FlagHolder(false);
+		readonly Http.BoolBox enabled = new Http.BoolBox(false);
 
 		public bool Enabled
 		{
@@ -58,7 +58,7 @@ namespace Modules {
 			return MimeModule.MimeModuleName;
 		}
 
-		private static void SetHandler(string handlerName, f.IRequestContext context)
+		private static void SetHandler(string handlerName, Core.IRequestContext context)
 		{
 			string name;
 			// A null handler name does nothing. Only "send-as-is" (exact, case-sensitive) changes

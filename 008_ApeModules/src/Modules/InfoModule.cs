@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using a;
-using f;
-using g;
+using Core;
+using Http;
 using i;
-using l;
+using App.Errors;
 
 
 namespace Modules {
@@ -49,13 +49,13 @@ namespace Modules {
 
 		/// <summary>
 		/// Builds one block per phase in the order the map yields them; each key is cast to
-		/// ModuleCategory and "Request" is stripped from its name, so "RequestEnd" shows as "End".
+		/// Core.CachePolicyFlags and "Request" is stripped from its name, so "RequestEnd" shows as "End".
 		/// </summary>
 		private static string GetPipeline(IEnumerable<KeyValuePair<int, string>> map) {
 			var builder = new StringBuilder();
 
 			foreach (var kvp in map) {
-				string phase = ((ModuleCategory)kvp.Key).ToString();
+				string phase = ((Core.CachePolicyFlags)kvp.Key).ToString();
 				phase = phase.Replace("Request", "");
 
 				// On the last module there should be no arrow 
@@ -70,8 +70,8 @@ namespace Modules {
 		/// Returns an empty string when the module is not loaded, so absent modules add no section
 		/// at all.
 		/// </summary>
-		private static string GetModuleInfo(string name, string oname, HttpContextInfo directive, bool withHref) {
-			IHandler mod = directive.GetModule(name);
+		private static string GetModuleInfo(string name, string oname, Core.IUrlContext directive, bool withHref) {
+			Core.IPolicy mod = directive.GetModule(name);
 			if (mod == null) {
 				return string.Empty;
 			}

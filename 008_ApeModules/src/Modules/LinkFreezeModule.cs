@@ -11,12 +11,12 @@ namespace Modules
 	/// <summary>
 	/// Declares the link-freeze directives. Each call to CreateHandler returns a new FreezeConfig.
 	/// </summary>
-	internal class LinkFreezeModule : ModuleBase, f.HotlinkModuleBase {
+	internal class LinkFreezeModule : ApeModules.LoggerBase, Core.IRuleSet {
 		/// <summary>
 		/// Default page size ceiling, 2 MiB (2 * 1024 * 1024 bytes).
 		/// </summary>
 		public const long MaxPageSize = 2097152L;
-		public f.DirectiveInfo[] Directives {
+		public Core.ApeOption[] Directives {
 			get {
 				return this.directives;
 			}
@@ -28,19 +28,19 @@ namespace Modules
 			}
 		}
 
-		public string SourceFileName {
+		public string SourceFile {
 			get {
 				return "mod_linkfreeze.c";
 			}
 		}
 
-		public f.ModuleCategory Category {
+		public Core.CachePolicyFlags Kind {
 			get {
-				return f.ModuleCategory.Standard;
+				return Core.CachePolicyFlags.Standard;
 			}
 		}
 
-		public f.IHandler CreateHandler(f.HttpContextInfo context) {
+		public Core.IPolicy Build(Core.IUrlContext context) {
 			return new FreezeConfig();
 		}
 
@@ -69,7 +69,7 @@ namespace Modules
 			return true;
 		}
 
-		private readonly f.DirectiveInfo[] directives = new f.DirectiveInfo[] { new f.DirectiveInfo("LinkFreezeEngine", f.DirectiveType.Flag, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Enables mod_linkfreeze functionality"), new f.DirectiveInfo("LinkFreezePageSizeLimit", f.DirectiveType.Take1, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Sets maximum page size to be processed by mod_linkfreeze"), new f.DirectiveInfo("LinkFreezeRule", f.DirectiveType.Iterate, f.DirectiveScope.All, Talvotra.Ape.EAllowOverride.FileInfo, "Specifies peculiarities of mod_linkfreeze behavior") };
+		private readonly Core.ApeOption[] directives = new Core.ApeOption[] { new Core.ApeOption("LinkFreezeEngine", Core.ContentCategory.Flag, Core.FileAccessFlags.All, Talvotra.Ape.EAllowOverride.FileInfo, "Enables mod_linkfreeze functionality"), new Core.ApeOption("LinkFreezePageSizeLimit", Core.ContentCategory.Take1, Core.FileAccessFlags.All, Talvotra.Ape.EAllowOverride.FileInfo, "Sets maximum page size to be processed by mod_linkfreeze"), new Core.ApeOption("LinkFreezeRule", Core.ContentCategory.Iterate, Core.FileAccessFlags.All, Talvotra.Ape.EAllowOverride.FileInfo, "Specifies peculiarities of mod_linkfreeze behavior") };
 
 		public static string ModuleKey = "linkfreeze_module";
 

@@ -1,16 +1,16 @@
 using System.Collections.Specialized;
-using f;
+using Core;
 
 namespace Modules
 {
-	internal sealed class LogIoEntry : ModuleBase, IHandler
+	internal sealed class LogIoEntry : ApeModules.LoggerBase, Core.IPolicy
 	{
-		public string ToConfigString(bool bCompact)
+		public string Describe(bool bCompact)
 		{
 			return string.Empty;
 		}
 
-		public void CopyFrom(IHandler b)
+		public void Attach(Core.IPolicy b)
 		{
 		}
 

@@ -1,7 +1,7 @@
 using System;
 using Talvotra.Ape;
 using System.Collections.Generic;
-using f;
+using Core;
 
 namespace Modules
 {
@@ -9,7 +9,7 @@ namespace Modules
 	/// Logging module with no directives of its own; it exists to supply per-request byte counts to
 	/// logging.
 	/// </summary>
-	internal sealed class LogIoModule : ModuleBase, HotlinkModuleBase
+	internal sealed class LogIoModule : ApeModules.LoggerBase, Core.IRuleSet
 	{
 		public override string ToString()
 		{
@@ -17,27 +17,27 @@ namespace Modules
 		}
 		internal static readonly string ModuleName = "logio_module";
 
-		public IHandler __n82892fba2d6f95ba45330dec(HttpContextInfo d)
+		public Core.IPolicy Build(Core.IUrlContext d)
 		{
 			return new LogIoEntry();
 		}
 		/// <summary>
 		/// Never expected to be called, since Directives is empty and no command can reach here.
 		/// </summary>
-		public bool HandleDirective(HttpContextInfo d, IHandler c, string cmd, List<string> args, ELimit limitType)
+		public bool HandleDirective(Core.IUrlContext d, Core.IPolicy c, string cmd, List<string> args, ELimit limitType)
 		{
 			throw new NotSupportedException();
 		}
 
-		private readonly DirectiveInfo[] directives = new DirectiveInfo[0];
+		private readonly Core.ApeOption[] directives = new Core.ApeOption[0];
 
-		public DirectiveInfo[] Directives { get { return directives; } }
+		public Core.ApeOption[] Directives { get { return directives; } }
 
-		public string Name { get { return ModuleName; } }
+		string Core.IRuleSet.ModuleName { get { return ModuleName; } }
 
 		public string SourceFile { get { return "modules/mod_logio.c"; } }
 
-		public ModuleCategory Flags { get { return ModuleCategory.Standard | ModuleCategory.Logging; } }
+		public Core.CachePolicyFlags Kind { get { return Core.CachePolicyFlags.Standard | Core.CachePolicyFlags.Logging; } }
 
 		/// <summary>
 		/// Keys under which the input, output and header sizes are stored for log formats to read.

@@ -3,10 +3,10 @@ namespace Modules {
 	using System.Collections.Generic;
 	using System.Web;
 
-	using f;
-	using g;
+	using Core;
+	using Http;
 
-	internal class ModuleConfig : ModuleBase, IHandler {
+	internal class ModuleConfig : ApeModules.LoggerBase, Core.IPolicy {
 		private const int MaxRewriterLogCookieSize = 200;
 		private const int MaxNumberOfExecutedRuleInOneRequest = 20;
 		private readonly string _allowOverrideWhatIsAllowed;
@@ -14,8 +14,8 @@ namespace Modules {
 		private bool _rewriteEngineEnabled;
 		private bool _rewriterLogEnabled;
 		private ServerVariables2 _cookieRewriterLog;
-		private readonly SignatureValue _cacheSize;
-		private readonly ExpiresValue _maxSize;
+		private readonly Http.StringBox _cacheSize;
+		private readonly Http.IntBox _maxSize;
 		private RewriteCond _lastRewriteCond;
 		private List<RewriteCond> _rewriteConditions;
 		private List<RewriteMapEntry> _rewriteRules;
@@ -48,12 +48,12 @@ namespace Modules {
 		}
 
 		public string CacheSize {
-			get { return SignatureValue.Read(_cacheSize); }
+			get { return Http.StringBox.Read(_cacheSize); }
 			set { _cacheSize.Text = value; }
 		}
 
 		public int MaxSize {
-			get { return ExpiresValue.Read(_maxSize); }
+			get { return Http.IntBox.Read(_maxSize); }
 			set { _maxSize.Number = value; }
 		}
 

@@ -1,5 +1,5 @@
 namespace Modules {
-	internal class ParseError : l.ParseException {
+	internal class ParseError : App.Errors.ParseException {
 		public ParseError(string message) : base(message) { }
 	}
 }

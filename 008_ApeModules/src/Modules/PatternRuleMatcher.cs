@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using f;
+using Core;
 
 namespace Modules
 {

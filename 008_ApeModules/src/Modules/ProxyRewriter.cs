@@ -1,8 +1,8 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -22,13 +22,13 @@ namespace Modules
 		private static string revTranslateHTMLLink(IRequestContext cfg, bool isHTTPS, string document)
 		{
 			HeaderMatcher evaluator = new HeaderMatcher(cfg, isHTTPS);
-			return ServerVariables2.cgl.Replace(document, new MatchEvaluator(evaluator.cot));
+			return Http.DirectivePatterns.cgl.Replace(document, new MatchEvaluator(evaluator.cot));
 		}
 
 		private static string revTranslateHTMLMeta(IRequestContext cfg, bool isHTTPS, string document)
 		{
 			RequestValueResolver evaluator = new RequestValueResolver(cfg, isHTTPS);
-			return ServerVariables2.cgr.Replace(document, new MatchEvaluator(evaluator.ResolveRequestValue));
+			return Http.DirectivePatterns.cgr.Replace(document, new MatchEvaluator(evaluator.ResolveRequestValue));
 		}
 
 		/// <summary>
@@ -41,9 +41,9 @@ namespace Modules
 			string s = document;
 			int count = 0;
 			PatternRuleMatcher evaluator = new PatternRuleMatcher(cfg, regs);
-			while (ServerVariables2.cgs.IsMatch(s) && (count = count + 1) < 100)
+			while (Http.DirectivePatterns.cgs.IsMatch(s) && (count = count + 1) < 100)
 			{
-				s = ServerVariables2.cgs.Replace(s, new MatchEvaluator(evaluator.cpk));
+				s = Http.DirectivePatterns.cgs.Replace(s, new MatchEvaluator(evaluator.cpk));
 			}
 
 			return s;
@@ -55,11 +55,11 @@ namespace Modules
 		/// </summary>
 		private static string revTranslateHREF(IRequestContext cfg, string s)
 		{
-			return ServerVariables2.cgm.Replace(s, new MatchEvaluator(new GroupValueProvider(cfg).cov));
+			return Http.DirectivePatterns.cgm.Replace(s, new MatchEvaluator(new GroupValueProvider(cfg).cov));
 		}
 		private static string revTranslateSRC(IRequestContext cfg, string s)
 		{
-			return ServerVariables2.cgn.Replace(s, new MatchEvaluator(new CookieVariableResolver(cfg).ResolveCookie));
+			return Http.DirectivePatterns.cgn.Replace(s, new MatchEvaluator(new CookieVariableResolver(cfg).ResolveCookie));
 		}
 
 	}

@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -16,7 +16,7 @@ namespace Modules
         public string ResolveQueryString(Match match)
         {
             string name = match.Groups[1].Value;
-            string value = ConfigParser.GetRequest(context).QueryString[name];
+            string value = Http.ServerTools.GetRequest(context).QueryString[name];
             return value;
         }
     }

@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 using System.Web;
-using g;
+using Http;
 
 namespace Modules
 {
@@ -10,12 +10,12 @@ namespace Modules
     /// The name is lower-cased so map lookups ignore case; an unmatched definition throws
     /// UnknownUnitException before any flag is read.
     /// </summary>
-    public RewriteMapEntry(f.HttpContextInfo context, string mapName, string definition, string flags)
+    public RewriteMapEntry(Core.IUrlContext context, string mapName, string definition, string flags)
     {
       name = mapName.ToLowerInvariant();
       source = definition;
 
-      Match match = ServerVariables2.MapTypePattern.Match(definition);
+      Match match = Http.DirectivePatterns.MapTypePattern.Match(definition);
       if (match.Success)
       {
         GroupCollection groups = match.Groups;
@@ -129,7 +129,7 @@ namespace Modules
     /// transform is always set once construction succeeds, because SelectImplementation either
     /// assigns it or throws.
     /// </summary>
-    public string Rewrite(f.IRequestContext context, string value)
+    public string Rewrite(Core.IRequestContext context, string value)
     {
       return transform.Transform(context, value);
     }

@@ -3,13 +3,13 @@ namespace Modules {
 	using System.Web;
 	using System.Web.Caching;
 
-	using f;
+	using Core;
 
 	/// <summary>
 	/// Describes mod_rewrite to the module registry: its identifier, directive table, source file
 	/// and pipeline phase.
 	/// </summary>
-	internal class RewriteModule : ModuleBase, HotlinkModuleBase {
+	internal class RewriteModule : ApeModules.LoggerBase, Core.IRuleSet {
 		internal static string ModuleIdentifier = "rewrite_module";
 		internal static string ModuleDisplayName = "mod_rewrite";
 
@@ -17,11 +17,11 @@ namespace Modules {
 		internal static string LogHeaderName = "X-ISAPI-REWRITE-LOG";
 
 		#region Casper
-		public DirectiveInfo[] Directives {
+		public Core.ApeOption[] Directives {
 			get { return DIRECTIVES; }
 		}
 
-		public string ModuleId {
+		public string ModuleName {
 			get { return ModuleIdentifier; }
 		}
 
@@ -29,13 +29,13 @@ namespace Modules {
 			get { return "mudules/mod_rewrite.c"; }
 		}
 
-		public ModuleCategory Flags {
+		public Core.CachePolicyFlags Kind {
 			// Places this module in the phase that maps a URI to an internal path.
-			get { return ModuleCategory.RUNWAY_MAP_URI_TO_INTERNAL; }
+			get { return Core.CachePolicyFlags.RUNWAY_MAP_URI_TO_INTERNAL; }
 		}
 		#endregion
 
-		readonly DirectiveInfo[] DIRECTIVES;
+		readonly Core.ApeOption[] DIRECTIVES;
 		CASPER_INFO _casper_info;
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Web;
 
-using g;
+using Http;
 
 namespace Modules
 {

@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using f;
+using Core;
 
 namespace Modules
 {

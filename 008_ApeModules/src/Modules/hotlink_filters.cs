@@ -1,11 +1,11 @@
 using System;
 using System.Text.RegularExpressions;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
-	internal partial class ContentTypeFilter : f.az
+	internal partial class ContentTypeFilter : Core.IResolver
 	{
 		public ContentTypeFilter()
 		{
@@ -61,7 +61,7 @@ namespace Modules
 			}
 			string content = aix();
 			// Every match of the pattern is replaced with the same text built from aio.
-			content = ServerVariables2.chq.Replace(content, HotlinkModule.bnx(aio));
+			content = Http.DirectivePatterns.chq.Replace(content, HotlinkModule.bnx(aio));
 			aiw(content);
 		}
 	}

@@ -21,7 +21,7 @@ namespace Modules {
 		/// HotlinkExpires <number of seconds>
 		/// HotlinkInvolveIP On|Off
 		///  </summary>
-		internal class HotlinkModule : f.HotlinkModuleBase {
+		internal class HotlinkModule : Core.IRuleSet {
 
 			internal const string SignatureKey = "HOTLINKBLOCKER_SIGNATURE";
 			internal const string ModuleName = "HotlinkBlocker";
@@ -30,27 +30,27 @@ namespace Modules {
 			/// </summary>
 			internal const int SignatureLifetime = 3600;
 
-			private readonly f.DirectiveInfo[] directives = {
+			private readonly Core.ApeOption[] directives = {
 				// Directive Name			Directive Args	Location					Description
 				// ------------------------ --------------- ------------------------ --------------
-				new f.DirectiveInfo("HotlinkProtect", f.DirectiveType.String2, f.DirectiveScope.All, EAllowOverride.FileInfo, "Enables protection for specific location with specific method"),
-				new f.DirectiveInfo("HotlinkAllow", f.DirectiveType.String1, f.DirectiveScope.All, EAllowOverride.FileInfo, "White lists requests based on different criteria, like Referrer, User-Agent or IP"),
-				new f.DirectiveInfo("HotlinkDeny", f.DirectiveType.String1, f.DirectiveScope.All, EAllowOverride.FileInfo, "Black lists requests based on different criteria, like Referrer, User-Agent or IP"),
-				new f.DirectiveInfo("HotlinkSignature", f.DirectiveType.String, f.DirectiveScope.All, EAllowOverride.FileInfo, "Specifies the secret phrase or password to be used for signature encryption"),
-				new f.DirectiveInfo("HotlinkExpires", f.DirectiveType.String, f.DirectiveScope.All, EAllowOverride.FileInfo, "Sets the time of signature validity"),
-				new f.DirectiveInfo("HotlinkInvolveIP", f.DirectiveType.Boolean, f.DirectiveScope.All, EAllowOverride.FileInfo, "Enables usage of client IP for signature generation"),
+				new Core.ApeOption("HotlinkProtect", Core.ContentCategory.String2, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Enables protection for specific location with specific method"),
+				new Core.ApeOption("HotlinkAllow", Core.ContentCategory.String1, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "White lists requests based on different criteria, like Referrer, User-Agent or IP"),
+				new Core.ApeOption("HotlinkDeny", Core.ContentCategory.String1, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Black lists requests based on different criteria, like Referrer, User-Agent or IP"),
+				new Core.ApeOption("HotlinkSignature", Core.ContentCategory.String, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Specifies the secret phrase or password to be used for signature encryption"),
+				new Core.ApeOption("HotlinkExpires", Core.ContentCategory.String, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Sets the time of signature validity"),
+				new Core.ApeOption("HotlinkInvolveIP", Core.ContentCategory.Boolean, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Enables usage of client IP for signature generation"),
 			};
 
-			public f.DirectiveInfo[] Directives { get { return directives; } }
-			public string DisplayName { get { return ModuleTag; } }
+			public Core.ApeOption[] Directives { get { return directives; } }
+			string Core.IRuleSet.ModuleName { get { return ModuleTag; } }
 			public string SourceFile { get { return "mudules/mod_hotlink.c"; } }
-			public f.ModuleCategory Priority { get { return f.ModuleCategory.Connection; } }
+			public Core.CachePolicyFlags Kind { get { return Core.CachePolicyFlags.Connection; } }
 
 			public static IFreezeHandler ProtectHandler { get { return protectHandler; } }
 			public static IFreezeHandler AllowHandler { get { return allowHandler; } }
 			public static IFreezeHandler DenyHandler { get { return denyHandler; } }
 
-			public f.IHandler CreateDirectoryConfig(f.HttpContextInfo context) {
+			public Core.IPolicy Build(Core.IUrlContext context) {
 				return new HotlinkContext();
 			}
 
@@ -83,7 +83,7 @@ namespace Modules {
 				return BitConverter.ToInt32(bytes, 0);
 			}
 
-			public static long ClientAddressOf(f.IRequestContext context, bool involveIp) {
+			public static long ClientAddressOf(Core.IRequestContext context, bool involveIp) {
 				if (involveIp) {
 					string address = context.GetServerVariable("REMOTE_ADDR");
 
@@ -104,22 +104,22 @@ namespace Modules {
 		} 
 
 
-		internal class HotlinkContext : f.IHandler {
+		internal class HotlinkContext : Core.IPolicy {
 
 			private readonly List<IFreezeFilter> rules = new List<IFreezeFilter>();
 			public List<IFreezeFilter> Rules { get { return rules; } }
 			private readonly List<ProtectRule> protections = new List<ProtectRule>();
 			public List<ProtectRule> Protections { get { return protections; } }
 
-			private readonly g.SignatureValue signature = new g.SignatureValue(HotlinkModule.GetSignature());
-			public string Signature { get { return g.SignatureValue.ValueOf(signature); } set { signature.Value = value; } }
-			private readonly g.ExpiresValue expiration = new g.ExpiresValue(HotlinkModule.SignatureLifetime);
-			public int Expiration { get { return g.ExpiresValue.ValueOf(expiration); } set { expiration.Value = value; } }
-			private readonly g.FlagHolder involveIp = new g.FlagHolder(true);
-			public bool InvolveIp { get { return g.FlagHolder.ValueOf(involveIp); } set { involveIp.Value = value; } }
+			private readonly Http.StringBox signature = new Http.StringBox(HotlinkModule.GetSignature());
+			public string Signature { get { return Http.StringBox.ValueOf(signature); } set { signature.Value = value; } }
+			private readonly Http.IntBox expiration = new Http.IntBox(HotlinkModule.SignatureLifetime);
+			public int Expiration { get { return Http.IntBox.ValueOf(expiration); } set { expiration.Value = value; } }
+			private readonly Http.BoolBox involveIp = new Http.BoolBox(true);
+			public bool InvolveIp { get { return Http.BoolBox.ValueOf(involveIp); } set { involveIp.Value = value; } }
 
 
-			public void MergeFrom(f.IHandler parent) {
+			public void Attach(Core.IPolicy parent) {
 				HotlinkContext other = (HotlinkContext)parent;
 				if (0 != other.rules.Count) {
 					rules.AddRange(other.rules);
@@ -147,26 +147,26 @@ namespace Modules {
 
 			private string parameter;
 
-			private g.SignatureValue signatureName = new g.SignatureValue(HotlinkModule.LogPrefix);
+			private Http.StringBox signatureName = new Http.StringBox(HotlinkModule.LogPrefix);
 
-			private readonly g.SignatureValue secret = new g.SignatureValue();
+			private readonly Http.StringBox secret = new Http.StringBox();
 
 			/// <summary>
 			/// Expires duration in seconds.
 			/// </summary>
-			private readonly g.ExpiresValue expires = new g.ExpiresValue();
+			private readonly Http.IntBox expires = new Http.IntBox();
 
 			/// <summary>
 			/// Determines whether client IP is included in signature or not.
 			/// </summary>
-			private readonly g.FlagHolder involveIp = new g.FlagHolder();
+			private readonly Http.BoolBox involveIp = new Http.BoolBox();
 
 			private readonly string arguments;
 
-			public ProtectRule(g.SignatureValue signatureValue, g.ExpiresValue expiresValue, g.FlagHolder involveIpValue) {
-				secret = new g.SignatureValue(g.SignatureValue.ValueOf(signatureValue));
-				expires = new g.ExpiresValue(g.ExpiresValue.ValueOf(expiresValue));
-				involveIp = new g.FlagHolder(g.FlagHolder.ValueOf(involveIpValue));
+			public ProtectRule(Http.StringBox signatureValue, Http.IntBox expiresValue, Http.BoolBox involveIpValue) {
+				secret = new Http.StringBox(Http.StringBox.ValueOf(signatureValue));
+				expires = new Http.IntBox(Http.IntBox.ValueOf(expiresValue));
+				involveIp = new Http.BoolBox(Http.BoolBox.ValueOf(involveIpValue));
 			}
 
 			public void CopyFrom(ProtectRule other) {
@@ -198,20 +198,20 @@ namespace Modules {
 
 			public string Signature {
 				get {
-					return g.SignatureValue.ValueOf(signatureName);
+					return Http.StringBox.ValueOf(signatureName);
 				}
 			}
 
-			public f.ModuleResult Execute(f.IRequestContext context, List<IFreezeFilter> rules) {
+			public Core.Verdict Execute(Core.IRequestContext context, List<IFreezeFilter> rules) {
 
 				if (null != handler) {
 					context.DisableIndexing();
 
 					// Client IP is acquired
-					long address = HotlinkModule.ClientAddressOf(context, g.FlagHolder.ValueOf(involveIp));
+					long address = HotlinkModule.ClientAddressOf(context, Http.BoolBox.ValueOf(involveIp));
 
 					// Check if the request has valid signature, date and IP
-					if (!handler.Handle(context, g.ExpiresValue.ValueOf(expires), g.SignatureValue.ValueOf(secret), g.SignatureValue.ValueOf(signatureName), address)) {
+					if (!handler.Handle(context, Http.IntBox.ValueOf(expires), Http.StringBox.ValueOf(secret), Http.StringBox.ValueOf(signatureName), address)) {
 						// Check white and black lists. Hotlink protection won't be enabled if passes tests
 						if (ShouldProtect(context, rules)) {
 							// Execute protection action
@@ -224,7 +224,7 @@ namespace Modules {
 
 				}
 
-				return f.ModuleResult.Ok;
+				return Core.Verdict.Ok;
 			}
 		}
 

@@ -1,5 +1,5 @@
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
@@ -9,12 +9,12 @@ namespace Modules
 	internal class HotlinkRule : IFreezeFilter
 	{
 		private readonly bool allow;
-		private readonly IMatcher matcher;
+		private readonly Http.IPatternMatcher matcher;
 
 		public HotlinkRule(bool allow, string mask)
 		{
 			this.allow = allow;
-			matcher = MatcherFactory.buw(mask);
+			matcher = Http.HandlerFactory.buw(mask);
 		}
 
 		/// <summary>

@@ -4,30 +4,30 @@ using System.Text.RegularExpressions;
 using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_seo/worker.cs
-	sealed class SeoModule:ModuleBase,f.HotlinkModuleBase{
+	sealed class SeoModule:ApeModules.LoggerBase,Core.IRuleSet{
 		/// <summary>
 		/// 2*0x400*0x400 is 2,097,152 bytes, i.e. 2 MB.
 		/// </summary>
 		public const long MaxBodySize=2*0x400*0x400;
-		public f.DirectiveInfo[]Directives{get {return directives;}
+		public Core.ApeOption[]Directives{get {return directives;}
 		}
 		public string ModuleName{get {return moduleName;}
 		}
-		public string SourcePath{get {return "modules/mod_seo.c";}
+		public string SourceFile{get {return "modules/mod_seo.c";}
 		}
-		public f.ModuleCategory Flags{get {return f.ModuleCategory.Filter;}
+		public Core.CachePolicyFlags Kind{get {return Core.CachePolicyFlags.Filter;}
 		}
 		internal static readonly string moduleName="seo_module";
-		public bool ApplyDirective(f.HttpContextInfo c,f.IHandler conf,string directive,List<string>v,ape::ELimit limit){
+		public bool HandleDirective(Core.IUrlContext c,Core.IPolicy conf,string directive,List<string>v,ape::ELimit limit){
 			RuleSet cfg=(RuleSet)conf;
 			switch(directive){
 				case "seorule":{
 					// An escaped space becomes \x20 so the directive regex does not split the
 					// pattern at it while the rewrite regex still matches a space.
 					string x=v[0].Replace(@"\ ","\\x20");
-					if (!(g.ServerVariables2.cga.IsMatch(x)))
-					throw new l.mb("SeoRule directive is incorrect. Please check syntax");
-					var m=g.ServerVariables2.cga.Match(x);
+					if (!(Http.DirectivePatterns.cga.IsMatch(x)))
+					throw new App.Errors.ParseException("SeoRule directive is incorrect. Please check syntax");
+					var m=Http.DirectivePatterns.cga.Match(x);
 					string robotPath=m.Groups[1].Value;
 					string newUrl=m.Groups[2].Value;
 					string flags=m.Groups[3].Success?m.Groups[3].Value:"";
@@ -37,9 +37,9 @@ namespace Modules {
 				}
 				case "seocond":{
 					string x=v[0].Replace(@"\ ","\\x20");
-					if (!(g.ServerVariables2.cgg.IsMatch(x)))
+					if (!(Http.DirectivePatterns.cgg.IsMatch(x)))
 					return false;
-					var m=g.ServerVariables2.cgg.Match(x);
+					var m=Http.DirectivePatterns.cgg.Match(x);
 					string type=m.Groups[1].Value;
 					string pattern=m.Groups[2].Value;
 					string flags=m.Groups[3].Success?m.Groups[3].Value:"";
@@ -56,9 +56,9 @@ namespace Modules {
 		}
 		public override string ToString(){return moduleName;
 		}
-		readonly f.DirectiveInfo[]directives=new f.DirectiveInfo[]{new f.DirectiveInfo("SeoRule",f.DirectiveType.TakeFirst,f.DirectiveScope.All
+		readonly Core.ApeOption[]directives=new Core.ApeOption[]{new Core.ApeOption("SeoRule",Core.ContentCategory.TakeFirst,Core.FileAccessFlags.All
 		,ape::EAllowOverride.FileInfo,@"Defines the SEO rule for replasing links on the pages"),
-		new f.DirectiveInfo("SeoCond",f.DirectiveType.TakeFirst,f.DirectiveScope.All
+		new Core.ApeOption("SeoCond",Core.ContentCategory.TakeFirst,Core.FileAccessFlags.All
 		,ape::EAllowOverride.FileInfo,@"Defines a condition for the following SeoRule")
 		};
 		public static string moduleKey="mod_seo";
@@ -73,21 +73,21 @@ namespace Modules {
 		private readonly Regex regex;
 		private readonly bool caseInsensetive;
 		private readonly int redirectStatusCode;
-		private readonly g.qp linkTypes=g.qp.A;
+		private readonly Http.ResponseOptionFlags linkTypes=Http.ResponseOptionFlags.A;
 		protected readonly List<dh>conditions=new List<dh>();
 		public RewriteRule(string pattern,string substitution,string flags){
 			this.pattern=pattern;
 			this.substitution=substitution;
 			// Flags are lower-cased once here, so every check below compares against lower-case
 			// names.
-			this.flags=g.ConfigParser.bgj(flags).ToLowerInvariant();
+			this.flags=Http.ServerTools.bgj(flags).ToLowerInvariant();
 			foreach (var s in this.flags.Split(',')){
 				var part=s.Trim();
-				if (g.ServerVariables2.cgc.IsMatch(part)){
-					if (g.ServerVariables2.cgc.Match(part).Groups[1].Success){
+				if (Http.DirectivePatterns.cgc.IsMatch(part)){
+					if (Http.DirectivePatterns.cgc.Match(part).Groups[1].Success){
 						// A redirect flag with a number uses that status, while one without a
 						// number gives 301.
-						redirectStatusCode=short.Parse(g.ServerVariables2.cgc.Match(part).Groups[1].Value);
+						redirectStatusCode=short.Parse(Http.DirectivePatterns.cgc.Match(part).Groups[1].Value);
 					}
 					else{
 						redirectStatusCode=301;
@@ -96,11 +96,11 @@ namespace Modules {
 				else if ("nc"==part||"nocase"==part){
 					caseInsensetive=true;
 				}
-				else if (g.ServerVariables2.cjd.IsMatch(part)){
+				else if (Http.DirectivePatterns.cjd.IsMatch(part)){
 					// A link-type flag replaces the default of A with the union of the listed
 					// types, e.g. "a|img" gives A|Img.
-					linkTypes=g.qp.None;
-					var types=g.ServerVariables2.cjd.Match(part).Groups[1].Value;
+					linkTypes=Http.ResponseOptionFlags.None;
+					var types=Http.DirectivePatterns.cjd.Match(part).Groups[1].Value;
 					foreach (var q in types.Split('|')){
 						linkTypes|=EnumLinkTypeStringValue(q);
 					}
@@ -112,42 +112,42 @@ namespace Modules {
 				regex=new Regex(this.pattern,(caseInsensetive?RegexOptions.IgnoreCase:RegexOptions.None)|RegexOptions.Compiled|RegexOptions.CultureInvariant|RegexOptions.Singleline);
 			}
 			catch (ArgumentException e){
-				throw new l.md(pattern,e);
+				throw new App.Errors.RegexCompileException(pattern,e);
 			}
 		}
-		private static g.qp EnumLinkTypeStringValue(string linkType)
+		private static Http.ResponseOptionFlags EnumLinkTypeStringValue(string linkType)
 		{
 			switch (linkType.ToLowerInvariant()){
 				case "none":
-					return g.qp.None;
+					return Http.ResponseOptionFlags.None;
 				case "a":
-					return g.qp.A;
+					return Http.ResponseOptionFlags.A;
 				case "area":
-					return g.qp.Area;
+					return Http.ResponseOptionFlags.Area;
 				case "base":
-					return g.qp.Base;
+					return Http.ResponseOptionFlags.Base;
 				case "form":
-					return g.qp.Form;
+					return Http.ResponseOptionFlags.Form;
 				case "frame":
-					return g.qp.Frame;
+					return Http.ResponseOptionFlags.Frame;
 				case "iframe":
-					return g.qp.IFrame;
+					return Http.ResponseOptionFlags.IFrame;
 				case "img":
-					return g.qp.Img;
+					return Http.ResponseOptionFlags.Img;
 				case "input":
-					return g.qp.Input;
+					return Http.ResponseOptionFlags.Input;
 				case "link":
-					return g.qp.Link;
+					return Http.ResponseOptionFlags.Link;
 				case "script":
-					return g.qp.Script;
+					return Http.ResponseOptionFlags.Script;
 				case "embedded":
-					return g.qp.Embedded;
+					return Http.ResponseOptionFlags.Embedded;
 				case "sitemap":
-					return g.qp.Sitemap;
+					return Http.ResponseOptionFlags.Sitemap;
 				case "all":
-					return g.qp.All;
+					return Http.ResponseOptionFlags.All;
 			}
-			throw new l.mi("Unknown link's type: "+linkType);
+			throw new App.Errors.UnsupportedStatementException("Unknown link's type: "+linkType);
 		}
 		public int RedirectStatus{
 			get {return redirectStatusCode;
@@ -165,17 +165,17 @@ namespace Modules {
 			get {return flags;
 			}
 		}
-		public g.qp LinkTypes{
+		public Http.ResponseOptionFlags LinkTypes{
 			get {return linkTypes;
 			}
 		}
-		public bool TryRewriteUrl(f.IRequestContext c,List<RewriteMapEntry>maps,string uri,out string newUri)
+		public bool TryRewriteUrl(Core.IRequestContext c,List<RewriteMapEntry>maps,string uri,out string newUri)
 		{
 			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"url {0} Applying rule {1}",new object[]{uri,pattern});
 			var m=regex.Match(uri);
 			if (m.Success){
-				g.MatchContext match=new g.MatchContext(m);
-				g.MatchContext matchCond=new g.MatchContext();
+				Http.GroupList match=new Http.GroupList(m);
+				Http.GroupList matchCond=new Http.GroupList();
 				if (ApplyConditions(c,match,matchCond,maps)){
 					bool absoluteUri=false;
 					newUri=ProxyRewriter.bqo(c,absoluteUri,substitution,match,matchCond,maps);
@@ -190,7 +190,7 @@ namespace Modules {
 		{
 			return !cond.atl();
 		}
-		protected bool ApplyConditions(f.IRequestContext c,g.MatchContext match,g.MatchContext matchCond,List<RewriteMapEntry>maps)
+		protected bool ApplyConditions(Core.IRequestContext c,Http.GroupList match,Http.GroupList matchCond,List<RewriteMapEntry>maps)
 		{
 			bool done=true;
 			bool groupDone=false;
@@ -240,7 +240,7 @@ namespace Modules {
 			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond OK",new object[0]);
 			return true;
 		}
-		public bool TryRewriteLink(f.IRequestContext c,f.HttpContextInfo info,List<RewriteMapEntry>maps,Match match,out string newUri)
+		public bool TryRewriteLink(Core.IRequestContext c,Core.IUrlContext info,List<RewriteMapEntry>maps,Match match,out string newUri)
 		{
 			try {
 				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"link {0} Applying rule {1}",new object[]{match.Groups[0].Value,pattern});
@@ -250,8 +250,8 @@ namespace Modules {
 				string s=value.Replace("&amp;","&");
 				var m=regex.Match(s);
 				if (m.Success){
-					g.MatchContext match0=new g.MatchContext(m);
-					g.MatchContext matchCond=new g.MatchContext();
+					Http.GroupList match0=new Http.GroupList(m);
+					Http.GroupList matchCond=new Http.GroupList();
 					if (ApplyConditions(c,match0,matchCond,maps)){
 						bool absoluteUri=false;
 						string uri=ProxyRewriter.bqo(c,absoluteUri,substitution,match0,matchCond,maps);
@@ -281,14 +281,14 @@ namespace Modules {
 	}
 #endregion
 #region /modules/mod_seo/engine.cs
-	class RuleSet:ModuleBase,f.IHandler {
+	class RuleSet:ApeModules.LoggerBase,Core.IPolicy {
 		private string type;
 		private RewriteRule rule;
 		public RuleSet(string path,string type){
 			Rules=new List<RewriteRule>();
 			this.type=type;
 		}
-		public void CopyFrom(f.IHandler src){
+		public void Attach(Core.IPolicy src){
 			var s=(RuleSet)src;
 			// Rules is shared by reference with the source, so a rule added to either set later
 			// shows up in both.
@@ -320,9 +320,9 @@ namespace Modules {
 	}
 #endregion
 #region /modules/mod_seo/providers.cs
-	class SeoFilterFactory:f.az {
+	class SeoFilterFactory:Core.IResolver {
 		#region FilterDirectiveProvider Members
-		public f.bb CreateFilter(f.IRequestContext c,string provider){
+		public Core.ModuleStream CreateFilter(Core.IRequestContext c,string provider){
 			// Links are rewritten only in HTML bodies; gzip-encoded output is left alone because
 			// the filter cannot read its text.
 			if (!c.__nadcd788ec74dfc497caee93b()){
@@ -341,7 +341,7 @@ namespace Modules {
 #endregion
 #region /filters/f_seo.cs
 	class SeoFilter:g.bn {
-		public SeoFilter(f.IRequestContext c,long contentLength):base(c,contentLength){}
+		public SeoFilter(Core.IRequestContext c,long contentLength):base(c,contentLength){}
 		public override string FilterName { get { return SeoModule.moduleKey;}}
 		public override int Priority {get {return 5;}}
 	}

@@ -4,22 +4,22 @@ using System.Text.RegularExpressions;
 using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_expires/worker.cs
-	sealed class ExpiresModule:ModuleBase,f.HotlinkModuleBase {
+	sealed class ExpiresModule:ApeModules.LoggerBase,Core.IRuleSet {
 		internal const string ActiveDirective="expiresactive";
 		internal const string DefaultDirective="expiresdefault";
 		internal const string ByTypeDirective="expiresbytype";
-		public f.DirectiveInfo[]Directives{get {return dirs;}
+		public Core.ApeOption[]Directives{get {return dirs;}
 		}
 		public string ModuleName{get {return moduleName;}
 		}
-		public string SourcePath{get {return "modules/mod_expires.c";}
+		public string SourceFile{get {return "modules/mod_expires.c";}
 		}
-		public f.ModuleCategory Flags{get {return f.ModuleCategory.Headers|f.ModuleCategory.Caching|f.ModuleCategory.Configuration;}
+		public Core.CachePolicyFlags Kind{get {return Core.CachePolicyFlags.Headers|Core.CachePolicyFlags.Caching|Core.CachePolicyFlags.Configuration;}
 		}
 		/// <summary>
 		/// Each configuration scope gets its own fresh DirectoryConfig.
 		/// </summary>
-		public f.IHandler __n82892fba2d6f95ba45330dec(f.HttpContextInfo c){
+		public Core.IPolicy Build(Core.IUrlContext c){
 			return new DirectoryConfig();
 		}
 		internal static readonly string moduleName="expires_module";
@@ -27,12 +27,12 @@ namespace Modules {
 		public override string ToString()
 		{	return moduleName;
 		}
-		readonly f.DirectiveInfo[]dirs=new f.DirectiveInfo[]{
-			new f.DirectiveInfo("expiresactive",f.DirectiveType.Flag,f.DirectiveScope.All
+		readonly Core.ApeOption[]dirs=new Core.ApeOption[]{
+			new Core.ApeOption("expiresactive",Core.ContentCategory.Flag,Core.FileAccessFlags.All
 			,ape::EAllowOverride.Indexes,@"Enables generation of Expires headers"),
-			new f.DirectiveInfo("expiresbytype",f.DirectiveType.TakeLastTwo,f.DirectiveScope.All
+			new Core.ApeOption("expiresbytype",Core.ContentCategory.TakeLastTwo,Core.FileAccessFlags.All
 			,ape::EAllowOverride.Indexes,@"Value of the Expires header configured by MIME type"),
-			new f.DirectiveInfo("expiresdefault",f.DirectiveType.TakeFirstTwo,f.DirectiveScope.All
+			new Core.ApeOption("expiresdefault",Core.ContentCategory.TakeFirstTwo,Core.FileAccessFlags.All
 			,ape::EAllowOverride.Indexes,@"Default algorithm for calculating expiration time"),
 		};
 	}

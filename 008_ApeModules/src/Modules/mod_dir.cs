@@ -4,14 +4,14 @@ namespace Modules {
 	using System.IO;
 	using System.Web;
 
-	using f;
-	using g;
+	using Core;
+	using Http;
 
-	internal sealed class DirectoryModule : ModuleBase, HotlinkModuleBase {
+	internal sealed class DirectoryModule : ApeModules.LoggerBase, Core.IRuleSet {
 		internal static readonly string DirModuleId = "dir_module";
 		internal const string DirectoryIndexDirective = "directoryindex";
 		internal const string DirectorySlashDirective = "directoryslash";
-		public DirectiveInfo[] Directives {
+		public Core.ApeOption[] Directives {
 			get { return _directives; }
 		}
 
@@ -23,11 +23,11 @@ namespace Modules {
 			get { return "modules/mod_dir.c"; }
 		}
 
-		public ModuleCategory Flags {
-			get { return ModuleCategory.RUNWAY_MIMIC_DIRECTORY; }
+		public Core.CachePolicyFlags Flags {
+			get { return Core.CachePolicyFlags.RUNWAY_MIMIC_DIRECTORY; }
 		}
 
-		public IHandler CreatePerDirConf(HttpContextInfo context) {
+		public Core.IPolicy CreatePerDirConf(Core.IUrlContext context) {
 			return new DirectoryIndexSettings();
 		}
 
@@ -35,19 +35,19 @@ namespace Modules {
 			return DirModuleId;
 		}
 
-		private readonly DirectiveInfo[] _directives = {
-			new DirectiveInfo(DirectoryIndexDirective, DirectiveType.ITERATE, DirectiveScope.RSRC_CONF, Talvotra.Ape.EAllowOverride.OR_INDEXES, "Lists resources to be looked for upon directory request"),
-			new DirectiveInfo(DirectorySlashDirective, DirectiveType.FLAG, DirectiveScope.RSRC_CONF, Talvotra.Ape.EAllowOverride.OR_INDEXES, "Enables/disables trailing slash redirects")
+		private readonly Core.ApeOption[] _directives = {
+			new Core.ApeOption(DirectoryIndexDirective, Core.ContentCategory.ITERATE, Core.FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.OR_INDEXES, "Lists resources to be looked for upon directory request"),
+			new Core.ApeOption(DirectorySlashDirective, Core.ContentCategory.FLAG, Core.FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.OR_INDEXES, "Enables/disables trailing slash redirects")
 		};
 	}
 
-	internal sealed class DirectoryIndexSettings : ModuleBase, IHandler {
+	internal sealed class DirectoryIndexSettings : ApeModules.LoggerBase, Core.IPolicy {
 		public List<string> IndexFiles {
 			get { return _indexNames; }
 		}
 
 		public bool SlashRedirect {
-			get { return FlagHolder.IsOn(_dirSlash); }
+			get { return Http.BoolBox.IsOn(_dirSlash); }
 			set { _dirSlash.Enabled = value; }
 		}
 
@@ -55,7 +55,7 @@ namespace Modules {
 		/// The cast throws if the other handler is not a DirectoryIndexSettings. Index names from
 		/// both are combined and sorted, so configured order is lost and duplicates are kept.
 		/// </summary>
-		public void MergeFrom(IHandler perDirConf) {
+		public void MergeFrom(Core.IPolicy perDirConf) {
 			DirectoryIndexSettings to = (DirectoryIndexSettings)perDirConf;
 			_dirSlash.MergeWith(to._dirSlash);
 			_indexNames.AddRange(to._indexNames);
@@ -99,7 +99,7 @@ namespace Modules {
 		/// A trailing-slash redirect is on by default unless it is turned off or a merge changes
 		/// it.
 		/// </summary>
-		private readonly FlagHolder _dirSlash = new FlagHolder(true);
+		private readonly Http.BoolBox _dirSlash = new Http.BoolBox(true);
 		private readonly List<string> _indexNames = new List<string>();
 	}
 }

@@ -3,16 +3,16 @@ using Talvotra.Ape;
 
 namespace Modules
 {
-  internal class GzipModule : ModuleBase, f.HotlinkModuleBase
+  internal class GzipModule : ApeModules.LoggerBase, Core.IRuleSet
   {
-    public virtual f.DirectiveInfo[] Directives { get { return directives; } }
+    public virtual Core.ApeOption[] Directives { get { return directives; } }
     public virtual string ModuleName { get { return moduleName; } }
     public virtual string SourceFile { get { return "modules/mod_gzip.c"; } }
 
-    public f.ModuleCategory ContextFlags { get { return f.ModuleCategory.Flag; } }
+    public Core.CachePolicyFlags Kind { get { return Core.CachePolicyFlags.Flag; } }
     internal static f.IContentPolicy Handler { get { return handler; } }
 
-    public f.IHandler CreateHandler(f.HttpContextInfo context)
+    public Core.IPolicy Build(Core.IUrlContext context)
     {
       return new GzipConfig();
     }
@@ -28,17 +28,17 @@ namespace Modules
 
     internal static f.IContentPolicy handler = new GzipAcceptPolicy();
 
-    private readonly f.DirectiveInfo[] directives = new[]{
-new f.DirectiveInfo(OnDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Enables mod_gzip for the current context"),
-new f.DirectiveInfo(AddHeaderCountDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Writes statistical information for each request to error.log"),
-new f.DirectiveInfo(MinimumFileSizeDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Specifies the minimum acceptable size of a file to be compressed"),
-new f.DirectiveInfo(MaximumFileSizeDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Specifies the maximum acceptable size of a file to be compressed"),
-new f.DirectiveInfo(ItemIncludeDirective, f.DirectiveType.Raw, f.DirectiveScope.Core, EAllowOverride.Options, "Specifies files to be compressed"),
-new f.DirectiveInfo(ItemExcludeDirective, f.DirectiveType.Raw, f.DirectiveScope.Core, EAllowOverride.Options, "Specifies files NOT to be compressed"),
-new f.DirectiveInfo(HandleMethodsDirective, f.DirectiveType.Multi, f.DirectiveScope.Core, EAllowOverride.Options, "Specifies which HTTP request methods must be handled"),
-new f.DirectiveInfo(SendVaryDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Controls sending of 'Vary' HTTP header"),
-new f.DirectiveInfo(CompressionLevelDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Sets compression level"),
-new f.DirectiveInfo(DeflateCompressionLevelDirective, f.DirectiveType.Flag, f.DirectiveScope.Core, EAllowOverride.Options, "Defines to what extent the content must be compressed"),
+    private readonly Core.ApeOption[] directives = new[]{
+new Core.ApeOption(OnDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Enables mod_gzip for the current context"),
+new Core.ApeOption(AddHeaderCountDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Writes statistical information for each request to error.log"),
+new Core.ApeOption(MinimumFileSizeDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Specifies the minimum acceptable size of a file to be compressed"),
+new Core.ApeOption(MaximumFileSizeDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Specifies the maximum acceptable size of a file to be compressed"),
+new Core.ApeOption(ItemIncludeDirective, Core.ContentCategory.Raw, Core.FileAccessFlags.Core, EAllowOverride.Options, "Specifies files to be compressed"),
+new Core.ApeOption(ItemExcludeDirective, Core.ContentCategory.Raw, Core.FileAccessFlags.Core, EAllowOverride.Options, "Specifies files NOT to be compressed"),
+new Core.ApeOption(HandleMethodsDirective, Core.ContentCategory.Multi, Core.FileAccessFlags.Core, EAllowOverride.Options, "Specifies which HTTP request methods must be handled"),
+new Core.ApeOption(SendVaryDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Controls sending of 'Vary' HTTP header"),
+new Core.ApeOption(CompressionLevelDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Sets compression level"),
+new Core.ApeOption(DeflateCompressionLevelDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Defines to what extent the content must be compressed"),
 };
     internal const string OnDirective = "mod_gzip_on";
     internal const string AddHeaderCountDirective = "mod_gzip_add_header_count";
@@ -58,14 +58,14 @@ new f.DirectiveInfo(DeflateCompressionLevelDirective, f.DirectiveType.Flag, f.Di
     {
       return deflateModuleName;
     }
-    public override f.DirectiveInfo[] Directives { get { return deflateDirectives; } }
+    public override Core.ApeOption[] Directives { get { return deflateDirectives; } }
     public override string ModuleName { get { return deflateModuleName; } }
     public override string SourceFile { get { return "modules/mod_deflate.c"; } }
 
     static internal readonly string deflateModuleName = "deflate_module";
 
-    private readonly f.DirectiveInfo[] deflateDirectives = new[]{
-new f.DirectiveInfo(AddOutputFilterDirective, f.DirectiveType.Iterate, f.DirectiveScope.Core, EAllowOverride.Options, "Compress only specific types"),
+    private readonly Core.ApeOption[] deflateDirectives = new[]{
+new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.FileAccessFlags.Core, EAllowOverride.Options, "Compress only specific types"),
 };
     internal const string AddOutputFilterDirective = "addoutputfilterbytype";
   }
@@ -140,7 +140,7 @@ new f.DirectiveInfo(AddOutputFilterDirective, f.DirectiveType.Iterate, f.Directi
     }
   }
 
-  internal sealed class GzipConfig : ModuleBase, f.IHandler
+  internal sealed class GzipConfig : ApeModules.LoggerBase, Core.IPolicy
   {
     public System.Collections.Generic.IList<ErrorInfo> IncludeItems { get { return includeItems; } }
     public System.Collections.Generic.IList<ErrorInfo> ExcludeItems { get { return excludeItems; } }
@@ -159,10 +159,10 @@ new f.DirectiveInfo(AddOutputFilterDirective, f.DirectiveType.Iterate, f.Directi
     /// <summary>
     /// Negative sizes are stored by magnitude, so -1024 becomes 1024.
     /// </summary>
-    public long MinimumFileSize { get { return minimumFileSize.Size; } set { minimumFileSize.Size = System.Math.Abs(value); } }
-    public long MaximumFileSize { get { return maximumFileSize.Size; } set { maximumFileSize.Size = System.Math.Abs(value); } }
+    public long MinimumFileSize { get { return minimumFileSize.Value; } set { minimumFileSize.Value = System.Math.Abs(value); } }
+    public long MaximumFileSize { get { return maximumFileSize.Value; } set { maximumFileSize.Value = System.Math.Abs(value); } }
 
-    public string Render(bool verbose)
+    public string Describe(bool verbose)
     {
       System.Text.StringBuilder builder = new System.Text.StringBuilder();
       return builder.ToString();
@@ -184,11 +184,11 @@ new f.DirectiveInfo(AddOutputFilterDirective, f.DirectiveType.Iterate, f.Directi
         System.IO.FileInfo file = new System.IO.FileInfo(path);
         // A file is rejected when it is larger than the value held in minimumFileSize or smaller
         // than the value held in maximumFileSize; an unset limit skips its check.
-        if (minimumFileSize.IsSet && file.Length > g.SizeValue.ToBytes(minimumFileSize))
+        if (minimumFileSize.IsSet && file.Length > (long)minimumFileSize)
         {
           return false;
         }
-        if (maximumFileSize.IsSet && file.Length < g.SizeValue.ToBytes(maximumFileSize))
+        if (maximumFileSize.IsSet && file.Length < (long)maximumFileSize)
         {
           return false;
         }
@@ -206,19 +206,19 @@ new f.DirectiveInfo(AddOutputFilterDirective, f.DirectiveType.Iterate, f.Directi
     /// <summary>
     /// Both include and exclude filtering start disabled; Vary sending starts enabled.
     /// </summary>
-    private readonly g.FlagHolder includeEnabled = new g.FlagHolder(false);
-    private readonly g.FlagHolder excludeEnabled = new g.FlagHolder(false);
-    private readonly g.FlagHolder sendVary = new g.FlagHolder(true);
+    private readonly Http.BoolBox includeEnabled = new Http.BoolBox(false);
+    private readonly Http.BoolBox excludeEnabled = new Http.BoolBox(false);
+    private readonly Http.BoolBox sendVary = new Http.BoolBox(true);
 
     private FreezeFlags compressionLevel;
     public const FreezeFlags DefaultLevel = FreezeFlags.Moderate;
     /// <summary>
     /// The deflate level starts at 6.
     /// </summary>
-    private readonly g.ExpiresValue deflateLevel = new g.ExpiresValue(6);
+    private readonly Http.IntBox deflateLevel = new Http.IntBox(6);
 
-    private readonly g.SizeValue minimumFileSize = new g.SizeValue();
-    private readonly g.SizeValue maximumFileSize = new g.SizeValue();
+    private readonly Http.LongBox minimumFileSize = new Http.LongBox();
+    private readonly Http.LongBox maximumFileSize = new Http.LongBox();
   }
 
   internal sealed class GzipAcceptPolicy : f.IContentPolicy

@@ -6,7 +6,7 @@ namespace Modules {
 	internal class UpperCaseFilter : ValueTransform {
 
 		private UpperCaseFilter() { }
-		public string Transform(f.IRequestContext context, string value) {
+		public string Transform(Core.IRequestContext context, string value) {
 			return value.ToUpperInvariant();
 		}
 		public static ValueTransform Instance { get { return instance; } }
@@ -16,7 +16,7 @@ namespace Modules {
 	internal class LowerCaseFilter : ValueTransform {
 
 		private LowerCaseFilter() { }
-		public string Transform(f.IRequestContext context, string value) {
+		public string Transform(Core.IRequestContext context, string value) {
 			return value.ToLowerInvariant();
 		}
 		public static ValueTransform Instance { get { return instance; } }
@@ -24,7 +24,7 @@ namespace Modules {
 	}
 
 	internal class UrlEncodeFilter : ValueTransform {
-		public string Transform(f.IRequestContext context, string value) {
+		public string Transform(Core.IRequestContext context, string value) {
 			return System.Web.HttpContext.Current.Server.UrlEncode(value);
 		}
 		public static ValueTransform Instance { get { return instance; } }
@@ -33,7 +33,7 @@ namespace Modules {
 	}
 
 	internal class UrlDecodeFilter : ValueTransform {
-		public string Transform(f.IRequestContext context, string value) {
+		public string Transform(Core.IRequestContext context, string value) {
 			return System.Web.HttpContext.Current.Server.UrlDecode(value);
 		}
 		public static ValueTransform Instance { get { return instance; } }
@@ -48,16 +48,16 @@ namespace Modules {
 	}
 
 	internal static partial class ValueAccessor {
-		public static void SetValue(f.HttpContextInfo context, string name, string value) {
+		public static void SetValue(Core.IUrlContext context, string name, string value) {
 			SetValue(context, name, value, false);
 		}
-		public static string GetValue(f.IRequestContext context, string name) {
+		public static string GetValue(Core.IRequestContext context, string name) {
 			return GetValue(context, name, false);
 		}
-		public static void SetSecureValue(f.HttpContextInfo context, string name, string value) {
+		public static void SetSecureValue(Core.IUrlContext context, string name, string value) {
 			SetValue(context, name, value, true);
 		}
-		public static string GetSecureValue(f.IRequestContext context, string name) {
+		public static string GetSecureValue(Core.IRequestContext context, string name) {
 			return GetValue(context, name, true);
 		}
 	}

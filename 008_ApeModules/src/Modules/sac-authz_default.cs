@@ -5,19 +5,19 @@ using System.IO;
 
 
 using Talvotra.Ape;
-using f;
-using g;
+using Core;
+using Http;
 
 namespace Modules
 {
-  using Table = f.DirectiveInfo;
+  using Table = Core.ApeOption;
 
   /// <summary>
   /// Adds the single AuthzDefaultAuthoritative directive, which is allowed only in directory scope.
   /// </summary>
-  internal class AuthzDefaultModule : HotlinkModuleBase
+  internal class AuthzDefaultModule : Core.IRuleSet
   {
-    private const ModuleCategory CommandFlags = ModuleCategory.Authorization;
+    private const Core.CachePolicyFlags CommandFlags = Core.CachePolicyFlags.Authorization;
 
     public static string ModuleNameText = @"authz_default_module";
 
@@ -27,14 +27,14 @@ namespace Modules
 
     readonly Table[] optionTable =
   {
-    new Table( "AuthzDefaultAuthoritative",   DirectiveType.TakeFlag, DirectiveScope.Directory, 
+    new Table( "AuthzDefaultAuthoritative",   Core.ContentCategory.TakeFlag, Core.FileAccessFlags.Directory, 
       EAllowOverride.Authoritative, 
     "Sets whether authentication is passed to lower level modules" ),
   };
 
     #region ConfigModule Members
 
-    public DirectiveInfo[] Directives
+    public Core.ApeOption[] Directives
     {
       get
       {
@@ -50,7 +50,7 @@ namespace Modules
       }
     }
 
-    public string SourcePath
+    public string SourceFile
     {
       get
       {
@@ -58,7 +58,7 @@ namespace Modules
       }
     }
 
-    public ModuleCategory Flags
+    public Core.CachePolicyFlags Kind
     {
       get
       {
@@ -82,7 +82,7 @@ namespace Modules
     #region ConfigModule Members
 
 
-    public IHandler CreateModuleConfig(HttpContextInfo context)
+    public Core.IPolicy Build(Core.IUrlContext context)
     {
       return new AuthzDefaultConfig();
     }
@@ -92,7 +92,7 @@ namespace Modules
     /// anything else returns false. parms needs at least one item, and moduleConfig must be an
     /// AuthzDefaultConfig.
     /// </summary>
-    public bool HandleDirective(HttpContextInfo context, IHandler moduleConfig, string word1,
+    public bool HandleDirective(Core.IUrlContext context, Core.IPolicy moduleConfig, string word1,
                               List<string> parms, ELimit mergeLimits)
     {
       var config = moduleConfig as AuthzDefaultConfig;
@@ -123,7 +123,7 @@ namespace Modules
     #endregion
   }
 
-  internal class AuthzDefaultConfig : IHandler
+  internal class AuthzDefaultConfig : Core.IPolicy
   {
     public bool Authoritative
     {
@@ -142,7 +142,7 @@ namespace Modules
     /// <summary>
     /// A config of another type is ignored, leaving this one unchanged.
     /// </summary>
-    public void CopyFrom(IHandler other)
+    public void Attach(Core.IPolicy other)
     {
       var config = other as AuthzDefaultConfig;
       if (config == null)
@@ -157,11 +157,11 @@ namespace Modules
     /// The output is one directive line; with the default flag it reads "AuthzDefaultAuthoritative
     /// On".
     /// </summary>
-    public string ToDirectiveText(bool server)
+    public string Describe(bool server)
     {
       var stringBuilder = new StringBuilder();
 
-      stringBuilder.AppendFormat("AuthzDefaultAuthoritative {0}", FlagHolder.GetValue(authoritativeFlag_x) ? "On" : "Off");
+      stringBuilder.AppendFormat("AuthzDefaultAuthoritative {0}", Http.BoolBox.GetValue(authoritativeFlag_x) ? "On" : "Off");
       stringBuilder.AppendLine();
 
       return stringBuilder.ToString();
@@ -172,6 +172,6 @@ namespace Modules
     /// <summary>
     /// The flag is authoritative by default until a directive sets it Off.
     /// </summary>
-    private FlagHolder authoritativeFlag_x = new FlagHolder(true);
+    private Http.BoolBox authoritativeFlag_x = new Http.BoolBox(true);
   }
 }

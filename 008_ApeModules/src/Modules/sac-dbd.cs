@@ -8,8 +8,8 @@ using System.Data.OleDb;
 using DbType = System.Data.DbType;
 
 using Talvotra.Ape;
-using f;
-using g;
+using Core;
+using Http;
 
 
 namespace Modules
@@ -18,7 +18,7 @@ namespace Modules
   /// Declares the connection-pool directives; each context receives its own DbdConfig holding the
   /// values.
   /// </summary>
-  internal sealed class DbdModule : ModuleBase, HotlinkModuleBase
+  internal sealed class DbdModule : ApeModules.LoggerBase, Core.IRuleSet
   {
     internal const string ExpTimeDirective = "dbdexptime";
     internal const string KeepDirective = "dbdkeep";
@@ -37,7 +37,7 @@ namespace Modules
     /// The same array instance is returned on every call, so changing it changes this module's
     /// table.
     /// </summary>
-    public DirectiveInfo[] Directives
+    public Core.ApeOption[] Directives
     {
       get
       {
@@ -53,7 +53,7 @@ namespace Modules
       }
     }
 
-    public string SourcePath
+    public string SourceFile
     {
       get
       {
@@ -61,11 +61,11 @@ namespace Modules
       }
     }
 
-    public ModuleCategory Flags
+    public Core.CachePolicyFlags Kind
     {
       get
       {
-        return ModuleCategory.None;
+        return Core.CachePolicyFlags.None;
       }
     }
 
@@ -74,7 +74,7 @@ namespace Modules
     /// <summary>
     /// Each call returns a new config with the default pool values, never a shared one.
     /// </summary>
-    public IHandler CreateModuleConfig(HttpContextInfo context)
+    public Core.IPolicy Build(Core.IUrlContext context)
     {
       return new DbdConfig();
     }
@@ -90,16 +90,16 @@ namespace Modules
     /// The names here repeat the directive constants above and must stay in step with them; every
     /// entry is allowed in any scope and overridable per directory.
     /// </summary>
-    private readonly DirectiveInfo[] dbdOptions =
+    private readonly Core.ApeOption[] dbdOptions =
         {
-            new DirectiveInfo("dbdexptime", DirectiveType.TakeFlag, DirectiveScope.All, EAllowOverride.Directory,  "Defines keep-alive time for idle connections" ),
-            new DirectiveInfo("dbdkeep", DirectiveType.TakeFlag, DirectiveScope.All, EAllowOverride.Directory,  "Specifies maximum sustained number of connections" ),
-            new DirectiveInfo("dbdmax", DirectiveType.TakeFlag, DirectiveScope.All, EAllowOverride.Directory,  "Sets maximum number of connections" ),
-            new DirectiveInfo("dbdmin", DirectiveType.TakeFlag, DirectiveScope.All, EAllowOverride.Directory,  "Sets minimum number of connections" ),
-            new DirectiveInfo("dbdparams", DirectiveType.TakeFlag, DirectiveScope.All, EAllowOverride.Directory,  "Stores parameters for database connection" ),
-            new DirectiveInfo("dbdpersist", DirectiveType.OnOff, DirectiveScope.All, EAllowOverride.Directory,  "Tells whether to use persistent connections" ),
-            new DirectiveInfo("dbdpreparesql", DirectiveType.TakeFss, DirectiveScope.All, EAllowOverride.Directory,  "Defines an SQL prepared statement" ),
-            new DirectiveInfo("dbdriver", DirectiveType.TakeFs, DirectiveScope.All, EAllowOverride.Directory,  "Specifies an SQL driver" ),
+            new Core.ApeOption("dbdexptime", Core.ContentCategory.TakeFlag, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Defines keep-alive time for idle connections" ),
+            new Core.ApeOption("dbdkeep", Core.ContentCategory.TakeFlag, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Specifies maximum sustained number of connections" ),
+            new Core.ApeOption("dbdmax", Core.ContentCategory.TakeFlag, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Sets maximum number of connections" ),
+            new Core.ApeOption("dbdmin", Core.ContentCategory.TakeFlag, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Sets minimum number of connections" ),
+            new Core.ApeOption("dbdparams", Core.ContentCategory.TakeFlag, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Stores parameters for database connection" ),
+            new Core.ApeOption("dbdpersist", Core.ContentCategory.OnOff, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Tells whether to use persistent connections" ),
+            new Core.ApeOption("dbdpreparesql", Core.ContentCategory.TakeFss, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Defines an SQL prepared statement" ),
+            new Core.ApeOption("dbdriver", Core.ContentCategory.TakeFs, Core.FileAccessFlags.All, EAllowOverride.Directory,  "Specifies an SQL driver" ),
         };
   }
 
@@ -107,7 +107,7 @@ namespace Modules
   /// Holds one context's pool settings; defaults are a 300-second idle expiry, 2 kept connections,
   /// a minimum of 1 and a maximum of 10.
   /// </summary>
-  internal sealed class DbdConfig : ModuleBase, IHandler
+  internal sealed class DbdConfig : ApeModules.LoggerBase, Core.IPolicy
   {
     private const int DefaultExpirationSeconds = 300;
     private const int DefaultKeepAliveConnections = 2;
@@ -122,13 +122,13 @@ namespace Modules
 
     public string Parameters
     {
-      get { return SignatureValue.GetValue(parameters); }
+      get { return Http.StringBox.GetValue(parameters); }
       set { parameters.Value = value; }
     }
 
     public bool PersistEnabled
     {
-      get { return FlagHolder.GetValue(persist); }
+      get { return Http.BoolBox.GetValue(persist); }
       set { persist.Value = value; }
     }
 
@@ -147,32 +147,32 @@ namespace Modules
 
     public int ExpirationSeconds
     {
-      get { return ExpiresValue.GetValue(expiration); }
+      get { return Http.IntBox.GetValue(expiration); }
       set { expiration.Value = value; }
     }
 
     public int KeepAliveConnections
     {
-      get { return ExpiresValue.GetValue(keepAlive); }
+      get { return Http.IntBox.GetValue(keepAlive); }
       set { keepAlive.Value = value; }
     }
 
     public int MaxConnections
     {
-      get { return ExpiresValue.GetValue(maxConnections); }
+      get { return Http.IntBox.GetValue(maxConnections); }
       set { maxConnections.Value = value; }
     }
 
     public int MinConnections
     {
-      get { return ExpiresValue.GetValue(minConnections); }
+      get { return Http.IntBox.GetValue(minConnections); }
       set { minConnections.Value = value; }
     }
 
     /// <summary>
     /// This type only carries settings, so asking it to process a request always throws.
     /// </summary>
-    public ModuleResult ProcessRequest(IRequestContext context)
+    public Core.Verdict Evaluate(IRequestContext context)
     {
       throw new NotSupportedException();
     }
@@ -185,13 +185,13 @@ namespace Modules
     /// <summary>
     /// The holders are readonly and only their Value changes, so references to them stay valid.
     /// </summary>
-    private readonly ObjectHolder owner = new ObjectHolder(null);
-    private readonly SignatureValue parameters = new SignatureValue(string.Empty);
-    private readonly FlagHolder persist = new FlagHolder(true);
-    private readonly ExpiresValue expiration = new ExpiresValue(DefaultExpirationSeconds);
-    private readonly ExpiresValue keepAlive = new ExpiresValue(DefaultKeepAliveConnections);
-    private readonly ExpiresValue minConnections = new ExpiresValue(DefaultMinConnections);
-    private readonly ExpiresValue maxConnections = new ExpiresValue(DefaultMaxConnections);
+    private readonly Http.ObjectBox owner = new Http.ObjectBox(null);
+    private readonly Http.StringBox parameters = new Http.StringBox(string.Empty);
+    private readonly Http.BoolBox persist = new Http.BoolBox(true);
+    private readonly Http.IntBox expiration = new Http.IntBox(DefaultExpirationSeconds);
+    private readonly Http.IntBox keepAlive = new Http.IntBox(DefaultKeepAliveConnections);
+    private readonly Http.IntBox minConnections = new Http.IntBox(DefaultMinConnections);
+    private readonly Http.IntBox maxConnections = new Http.IntBox(DefaultMaxConnections);
     private readonly NameValueCollection extraSettings = new NameValueCollection();
     private readonly NameValueCollection driverSettings = new NameValueCollection();
   }

@@ -4,6 +4,9 @@ namespace Ape.Web
 {
 	internal partial class BaseHandler : IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		public void Attach(IPolicy parent)
 		{
 		}

@@ -71,6 +71,14 @@ namespace Ape.Web
             return encoding != null && encoding.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
+        public string GetServerVariable(string name)
+        {
+            return _httpApp.Request.ServerVariables[name];
+        }
+
+        // Not in the first commit: the dbd module's connection pool gives it.
+        public System.Data.Common.DbConnection AccessDatabaseConnection() { throw new NotImplementedException(); }
+
         private bool IsHeadersSent()
         {
             return _httpApp.Response.HeadersWritten;

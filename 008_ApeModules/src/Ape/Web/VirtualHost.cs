@@ -8,7 +8,7 @@ using Http;
 
 
 namespace Ape.Web {
-	internal class VirtualHost: ConfigBlock {
+	internal partial class VirtualHost: ConfigBlock {
 		private readonly List<UrlPattern> patterns = new List<UrlPattern>();
 		private ConfigBlock parent;
 		private RequestPhase phase;

@@ -8,7 +8,7 @@ namespace Ape.Web {
 /// Holds per-request rule sets and named resolvers. Resolver names are stored lower-cased with
 /// invariant culture.
 /// </summary>
-internal class RequestContext2 {
+internal partial class RequestContext2 {
 	private readonly List<IRuleSet> ruleSets = new List<IRuleSet>();
 	private readonly Dictionary<string, ApeOption> options = new Dictionary<string, ApeOption>();
 	private readonly Dictionary<string, IResolver> resolvers = new Dictionary<string, IResolver>();

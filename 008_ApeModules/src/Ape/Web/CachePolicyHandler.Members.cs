@@ -1,0 +1,10 @@
+namespace Ape.Web
+{
+    internal partial class CachePolicyHandler
+    {
+        public static CachePolicyHandler CreateOutputWriter(RequestContext request)
+        {
+            return new CachePolicyHandler(request);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Core;
+
+namespace ApeCache
+{
+	/// <summary>Where the cache keeps its entries.</summary>
+	internal enum AccessDecision
+	{
+		None,
+		Disk,
+		Memory,
+	}
+
+	/// <summary>A cache store (disk or memory).</summary>
+	internal interface IAccessChecker
+	{
+		IRuleResult GetRule(IRequestContext context, string key);
+		bool IsAllowed(IRequestContext context, string key);
+	}
+
+	/// <summary>A cached entry.</summary>
+	internal interface IRuleResult
+	{
+		int GetDataLength();
+		bool IsEnabled();
+	}
+
+	internal class CacheBackend
+	{
+	}
+}
