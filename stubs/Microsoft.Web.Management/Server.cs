@@ -6,38 +6,12 @@ namespace Microsoft.Web.Management.Server
 {
     public enum ConfigurationPathType { Server, Site, Application, Folder, File }
 
-    public enum ManagementScope { Server, Site, Application }
-
-    public interface IManagementContext { }
-
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ModuleServiceMethodAttribute : Attribute { }
-
-    public sealed class ModuleDefinition
-    {
-        public ModuleDefinition(string name, string clientModuleTypeName)
-        {
-            Name = name;
-            ClientModuleTypeName = clientModuleTypeName;
-        }
-        public string Name { get; private set; }
-        public string ClientModuleTypeName { get; private set; }
-    }
-
-    public abstract class ModuleProvider
-    {
-        public string Name { get; set; }
-        public abstract Type ServiceType { get; }
-        public abstract ModuleDefinition GetModuleDefinition(IManagementContext context);
-        public abstract bool SupportsScope(ManagementScope scope);
-    }
 
     public sealed class ManagementConfigurationPath
     {
         public ConfigurationPathType PathType { get; set; }
-        public string SiteName { get; set; }
-        public string ApplicationPath { get; set; }
-        public string FolderPath { get; set; }
     }
 
     public sealed class ManagementUnit

@@ -12,7 +12,6 @@ using Talvotra.Ape.Editor.IIS;
 using Licensing.Core;
 using LicenseManager = Licensing.Core.LicenseManager;
 using Microsoft.Web.Administration;
-using Microsoft.Web.Management.Client;
 using Microsoft.Web.Management.Server;
 using Microsoft.Win32;
 
