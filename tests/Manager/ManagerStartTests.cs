@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using App.SiteTree;
@@ -45,6 +46,7 @@ namespace Talvotra.Tests.Manager
                 TreeNode shared = s.Node("Default Web Site", "shared");
                 Assert.NotNull(shared);
                 Assert.Equal(4, shared.ImageIndex);
+                Assert.Contains(s.Node("Default Web Site").Nodes.Cast<TreeNode>(), n => n.ImageIndex == 2);
                 TreeNode site = s.Node("Second Site");
                 s.Select(site);
                 Assert.Equal(Red, site.ForeColor);
@@ -86,17 +88,20 @@ namespace Talvotra.Tests.Manager
         }
 
         [Fact]
-        public void SelectingNodeWithStatusErrorShowsWarning()
+        public void SelectingSiteWithBrokenConfigurationShowsWarning()
         {
             using (ManagerSession s = new ManagerSession())
             {
+                File.WriteAllText(Path.Combine(s.Site("second"), "web.config"), "<configuration>\n<system.webServer>\n</configuration>\n");
                 s.StartTree();
-                s.Select(s.Tree.Nodes[0]);
+                TreeNode site = s.Node("Second Site");
+                s.Select(site);
 
-                Assert.False(string.IsNullOrEmpty(TreeHelper.NodeTools.GetApeRegistration((TreeNode2)s.Tree.Nodes[0].Tag).Error));
+                Assert.Contains("not well-formed", TreeHelper.NodeTools.GetApeRegistration((TreeNode2)site.Tag).Error);
                 EditorTab tab = (EditorTab)s.Editor.Tabs.SelectedTab;
                 Control info = (Control)typeof(EditorTab).GetField("_infoPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tab);
                 Assert.True(info.Visible);
+                Assert.Equal(Red, site.ForeColor);
             }
         }
 
