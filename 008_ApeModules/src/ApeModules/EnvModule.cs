@@ -49,16 +49,16 @@ namespace ApeModules
             // module's name like the other two cache directives.
             replacementMap[ApeCache.CacheModule.ClearDirective] = ApeCache.MemCacheModule.DefaultName;
 
-            replacementMap[ServerModuleNames.DirectiveName] = ServerModuleNames.ModuleName;
+            replacementMap[Modules.GzipModule.gzipName] = Modules.GzipModule.moduleName;
 
-            replacementMap[LinkFreezeModule.ModuleKey] = LinkFreezeModule.ModuleIdentifier;
+            replacementMap[Modules.LinkFreezeModule.ModuleFileName] = Modules.LinkFreezeModule.ModuleKey;
 
-            replacementMap[ModuleStrings.DirectiveName] = ModuleStrings.ModuleName;
-            replacementMap[ModuleStrings.AliasDirectiveName] = ModuleStrings.ModuleName;
+            replacementMap[Modules.HotlinkModule.SimpleModTag] = Modules.HotlinkModule.ModuleTag;
+            replacementMap[Modules.HotlinkModule.ModTag] = Modules.HotlinkModule.ModuleTag;
 
             replacementMap["proxy-pass"] = Balancer.ProxyModule.ModuleName;
 
-            replacementMap[CgiModuleNames.DirectiveName] = CgiModuleNames.ModuleName;
+            replacementMap[Modules.ExpiresModule.ExpiryDeltaKey] = Modules.ExpiresModule.moduleName;
 
             replacementMap[Capture.DeveloperModule.DebugKey] = Capture.DeveloperModule.ModuleIdentifier;
 

@@ -20,6 +20,56 @@ namespace ApeModules
 		protected override void ApplyToHeaders(string value, string substitution, IRequestContext context, System.Collections.Specialized.NameValueCollection headers) { throw new NotImplementedException(); }
 	}
 
+	internal partial class RewriteHandler
+	{
+		// Not in the first commit: written with the module.
+		protected override void Finish() { throw new NotImplementedException(); }
+	}
+
+	internal partial class RewriteRule
+	{
+		/// <summary>
+		/// The rule's RewriteCond lines.
+		/// </summary>
+		protected string ConditionsToConfigString()
+		{
+			var builder = new System.Text.StringBuilder();
+			foreach (RewriteCond condition in Conditions)
+			{
+				builder.AppendLine(condition.ToConfigString());
+			}
+			return builder.ToString();
+		}
+	}
+
+	// Obfuscated holders the first commit does not carry: blank placeholders.
+	internal static class ђ
+	{
+		internal static string hxj(RewriteRule rule) { return ""; }
+	}
+
+	internal static class RewriteMessages
+	{
+		internal static readonly string blq = "";
+	}
+
+	/// <summary>
+	/// RewriteMap int:slug and dbd: maps; not in the first commit.
+	/// </summary>
+	internal sealed class SlugMap : IPathResolver
+	{
+		public static readonly SlugMap Instance = new SlugMap();
+		// Not in the first commit: written with the rewrite engine.
+		public string RewritePath(IRequestContext context, string path) { throw new NotImplementedException(); }
+	}
+
+	internal sealed class DbdMap : IPathResolver
+	{
+		public DbdMap(string source, bool ignoreCase) { }
+		// Not in the first commit: written with the rewrite engine.
+		public string RewritePath(IRequestContext context, string path) { throw new NotImplementedException(); }
+	}
+
 	internal static partial class HeaderValueFormatter
 	{
 		/// <summary>

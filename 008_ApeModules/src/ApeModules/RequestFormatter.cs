@@ -10,14 +10,14 @@ namespace ApeModules
 	    /// </summary>
 	    static public string FormatDefault( IRequestContext context, RequestLevel level )
         {
-		    return FormatBytes( LogIoModule.InputSizeVariable, LogIoModule.RequestHeadersSizeVariable, context );
+		    return FormatBytes( Modules.LogIoModule.HttpInputSizeKey, Modules.LogIoModule.RequestHeadersSizeKey, context );
 	    }
 	    /// <summary>
 	    /// Response counterpart of FormatDefault: output size plus response header size.
 	    /// </summary>
 	    static public string FormatAlternate( IRequestContext context, RequestLevel level )
         {
-		    return FormatBytes( LogIoModule.OutputSizeVariable, LogIoModule.ResponseHeadersSizeVariable, context );
+		    return FormatBytes( Modules.LogIoModule.HttpOutputSizeKey, Modules.LogIoModule.ResponseHeadersSizeKey, context );
 	    }
 	    /// <summary>
 	    /// Fixed placeholder for fields with no value; context and level are ignored.

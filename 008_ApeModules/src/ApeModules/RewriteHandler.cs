@@ -5,7 +5,7 @@ namespace ApeModules {
     /// <summary>
     /// Buffered text stream that carries the link rewriting of a response.
     /// </summary>
-    internal class RewriteHandler : TextBufferedStream {
+    internal partial class RewriteHandler : TextBufferedStream {
         public RewriteHandler(IRequestContext ctx, long cost)
             : base(ctx, cost) {
         }

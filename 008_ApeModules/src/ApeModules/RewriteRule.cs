@@ -392,7 +392,7 @@ namespace ApeModules
 			StringBuilder sb = new StringBuilder();
 			if (this.Conditions.Count > 0)
 				sb.AppendLine();
-			sb.Append(bog());
+			sb.Append(ConditionsToConfigString());
             // Pattern and Negated are written in separate positions, so the '!' appears before the
             // substitution rather than before the pattern.
             sb.AppendFormat("RewriteRule {0} {1}{2} {3}{4}{5}", this.Pattern, this.Negated ? "!" : "", this.Substitution, hasFlags ? "[" : "", this.Flags != null ? this.Flags.ToUpper() : "", hasFlags ? "]" : "");

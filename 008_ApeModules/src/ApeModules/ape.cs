@@ -36,10 +36,10 @@ case"dbd":map=new DbdMap(source,ignoreCase);break;
 case"int":
 switch(source)
 {
-case "toupper":map =ToUpperMap.Instance;break;
-case "tolower":map=ToLowerMap.Instance;break;
-case "escape":map =EscapeMap.Instance;break;
-case "unescape":map=UnescapeMap.Instance;break;
+case "toupper":map =Modules.UpperCaseFilter.Instance;break;
+case "tolower":map=Modules.LowerCaseFilter.Instance;break;
+case "escape":map =Modules.UrlEncodeFilter.Instance;break;
+case "unescape":map=Modules.UrlDecodeFilter.Instance;break;
 case "slug":map =SlugMap.Instance;break;
 // An int map accepts only these exact lowercase function names.
 default:throw new App.Errors.ArgumentFormatException("Unsupported map type");

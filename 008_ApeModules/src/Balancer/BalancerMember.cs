@@ -7,7 +7,7 @@ namespace Balancer
     /// One member of a balancer pool. Its traffic counters and worker stats live only in this
     /// instance, and the member is shown by its name.
     /// </summary>
-    class BalancerMember : Workers.WorkerBase
+    partial class BalancerMember : Workers.WorkerBase
     {
         public int ActiveRequests
         {

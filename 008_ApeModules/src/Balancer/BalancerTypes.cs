@@ -53,7 +53,46 @@ namespace Balancer
 
 namespace Workers
 {
+	/// <summary>
+	/// A worker's parameters and byte counters, as BalancerMember reads them.
+	/// </summary>
 	internal abstract class WorkerBase
 	{
+		protected int loadFactor = 1;
+		protected Balancer.MatchFlags status;
+		protected string route;
+		protected string redirect;
+		protected long sent;
+		protected long received;
+	}
+}
+
+namespace Balancer
+{
+	partial class BalancerMember
+	{
+		public BalancerMember(BalancerPool pool, string url)
+		{
+			this.pool = pool;
+			this.name = url;
+			this.status = DefaultState;
+		}
+	}
+
+	internal partial class BalancerPool
+	{
+		// Not in the first commit: the member selection is written with the module.
+		private BalancerMember cpm(Core.IRequestContext context) { throw new NotImplementedException(); }
+		private BalancerMember cpm(string route, int limit) { throw new NotImplementedException(); }
+		private BalancerMember cpl() { throw new NotImplementedException(); }
+		private BalancerMember cpp() { throw new NotImplementedException(); }
+		private BalancerMember fgh() { throw new NotImplementedException(); }
+		private BalancerMember cpo() { throw new NotImplementedException(); }
+	}
+
+	partial class PassRule
+	{
+		// Not in the first commit: written with the module.
+		private string Describe() { throw new NotImplementedException(); }
 	}
 }

@@ -137,6 +137,7 @@ namespace Core
 		bool HasError();
 		bool __nd9b459ca68dcfe4f6cdab3d9();
 		string GetServerVariable(string name);
+		void Commit();
 		System.Data.Common.DbConnection AccessDatabaseConnection();
 	}
 }

@@ -5,7 +5,7 @@ namespace Http
 	using System.Net;
   using System.Diagnostics;
 
-  static class ServerTools
+  static partial class ServerTools
   {
     public	static readonly	char[]	WhitespaceChars					= { ' ', '\t' };
 

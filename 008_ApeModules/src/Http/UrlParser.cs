@@ -9,7 +9,7 @@ namespace Http
   /// Splits a link into protocol, credentials, host, path, query and anchor, and resolves relative
   /// paths.
   /// </summary>
-  internal class UrlParser
+  internal partial class UrlParser
   {
     private readonly string link;
 

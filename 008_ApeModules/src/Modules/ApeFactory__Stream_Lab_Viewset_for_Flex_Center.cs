@@ -88,7 +88,7 @@ namespace Modules
 		{
 			// Options are a comma-separated list. Each entry is trimmed and lowercased invariantly
 			// before matching, so " MoveExt " and "m" set the same flag.
-			string optionText = Http.ServerTools.bgj(options);
+			string optionText = Http.ServerTools.StripBrackets(options);
 			{
 				string[] parts = Helpers.SplitText(optionText, new char[] {
 					','
@@ -179,19 +179,19 @@ namespace Modules
 		/// The target is resolved and frozen first, then passed through the config parser before
 		/// the redirect is sent. Status 301 marks the redirect as permanent.
 		/// </summary>
-		private void RedirectPermanently(g.qo data, Core.IRequestContext context)
+		private void RedirectPermanently(Http.UrlParser data, Core.IRequestContext context)
 		{
-			g.qo target = ResolveTarget(data);
+			Http.UrlParser target = ResolveTarget(data);
 			string url = this.FreezeUrl(target);
 			url = Http.ServerTools.bgi(context, url);
-			context.__n05cb8c840f1f1a4d204eff75(301, url);
+			context.EndWithError(301, url);
 		}
 
 		/// <summary>
 		/// Every match of contentRegex in the content is rewritten by RebuildParameter. The whole
 		/// result is then handed back to data.
 		/// </summary>
-		private void ReplaceInContent(g.qo data, string content)
+		private void ReplaceInContent(Http.UrlParser data, string content)
 		{
 			string result = Helpers.ReplaceMatches(contentRegex, content, new MatchEvaluator(LinkFreezeRule.RebuildParameter));
 			data.eam(result);
@@ -374,7 +374,7 @@ namespace Modules
 
 			internal static string GetCaptureValue(object capture)
 			{
-				return ((Capture)capture).Value;
+				return ((System.Text.RegularExpressions.Capture)capture).Value;
 			}
 
 			internal static bool IsEmptyString(string value)
@@ -774,7 +774,7 @@ namespace Modules
 
 			internal static string GetCaptureText(object capture)
 			{
-				return ((Capture)capture).Value;
+				return ((System.Text.RegularExpressions.Capture)capture).Value;
 			}
 
 			internal static string ReplaceMatches(object regex, string input, MatchEvaluator evaluator)
@@ -849,7 +849,7 @@ namespace Modules
 
 			internal static string GetCaptureFirst(object capture)
 			{
-				return ((Capture)capture).Value;
+				return ((System.Text.RegularExpressions.Capture)capture).Value;
 			}
 
 			internal static GroupCollection GetMatchGroupsB(object match)
@@ -879,7 +879,7 @@ namespace Modules
 
 			internal static string GetCaptureThird(object capture)
 			{
-				return ((Capture)capture).Value;
+				return ((System.Text.RegularExpressions.Capture)capture).Value;
 			}
 
 			internal static GroupCollection GetMatchGroupsD(object match)
@@ -952,14 +952,16 @@ namespace Modules
 	}
 	internal class FreezeRuleAdapter : Core.IResolver
 	{
+		// Not in the first commit: written with the module.
+		public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
 	}
-	internal class FreezeTagHandler:g.bn
+	internal class FreezeTagHandler:Http.TextBufferedStream
 	{
 		public FreezeTagHandler(Core.IRequestContext context, long size):base(context, size)
 		{
 		}
 
-		public override string Label
+		public override string ModuleName
 		{
 			get
 			{
@@ -967,7 +969,7 @@ namespace Modules
 			}
 		}
 
-		public override int Priority
+		public override int ModuleVersion
 		{
 			get
 			{
@@ -975,9 +977,15 @@ namespace Modules
 				return 5;
 			}
 		}
+
+		// Not in the first commit: written with the module.
+		protected override void Finish() { throw new System.NotImplementedException(); }
 	}
 	internal class FreezeConfig:ApeModules.LoggerBase, Core.IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private readonly Http.BoolBox enabled = new Http.BoolBox(true);
 		private List < LinkFreezeRule > rules = new List < LinkFreezeRule >();
 		/// <summary>
@@ -988,11 +996,11 @@ namespace Modules
 		{
 			get
 			{
-				return Http.BoolBox.vc(enabled);
+				return ((bool)enabled);
 			}
 			set
 			{
-				enabled.efm = value;
+				enabled.Value = value;
 			}
 		}
 
@@ -1008,11 +1016,11 @@ namespace Modules
 		{
 			get
 			{
-				return Http.LongBox.vf(maxSize);
+				return ((long)maxSize);
 			}
 			set
 			{
-				maxSize.efp = value;
+				maxSize.Value = value;
 			}
 		}
 
@@ -1020,11 +1028,11 @@ namespace Modules
 		/// The source must be a FreezeConfig, or the cast throws InvalidCastException. The rule
 		/// list is shared by reference, so later changes to either config's Rules are seen by both.
 		/// </summary>
-		public void CopyFrom(Core.IPolicy source)
+		public void Attach(Core.IPolicy source)
 		{
 			FreezeConfig other = (FreezeConfig)source;
-			enabled.uu(other.enabled);
-			maxSize.uu(other.maxSize);
+			enabled.CopyFrom(other.enabled);
+			maxSize.CopyFrom(other.maxSize);
 			rules = other.rules;
 		}
 
@@ -1131,12 +1139,14 @@ namespace Modules
 		Normal = 1,
 		High = 2,
 		Critical = 3,
+		URI,
 	}
 
 	internal interface IFreezeHandler
 	{
 		void Prepare(Core.IRequestContext context);
 		bool Handle(Core.IRequestContext context, int status, string source, string target, long length);
+		void Protect(Core.IRequestContext context);
 	}
 
 	internal interface IFreezeRegistrar
@@ -1176,13 +1186,15 @@ namespace Modules
 		Always = 0,
 		OnlyIfChanged = 1,
 		Never = 2,
+		On,
+		Off,
 	}
 
 	internal interface IRuleSettings
 	{
-		double Weight { get; set; }
-		MatchMode Mode { get; set; }
-		Regex Pattern { get; set; }
+		double Delta { get; set; }
+		MatchMode Kind { get; set; }
+		Regex Pattern2 { get; set; }
 	}
 
 	internal enum PositionKind
@@ -1208,6 +1220,8 @@ namespace Modules
 		None = 0,
 		Moved = 1,
 		Redirected = 2,
+		NotSet = -1,
+		Moderate = 6,
 	}
 
 	internal enum ErrorKind
@@ -1218,6 +1232,11 @@ namespace Modules
 		Permission = 3,
 		Timeout = 4,
 		Internal = 5,
+		RequestHeader,
+		Uri,
+		File,
+		Mime,
+		ResponseHeader,
 	}
 
 	internal struct ErrorInfo

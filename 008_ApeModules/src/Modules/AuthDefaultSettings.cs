@@ -36,13 +36,13 @@ namespace Modules
             {
                 return;
             }
-            authoritative.Merge(other.authoritative);
+            authoritative.CopyFrom(other.authoritative);
         }
 
         public string Describe(bool verbose)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("AuthDefaultAuthoritative {0}", Http.BoolBox.IsOn(authoritative) ? "On" : "Off").AppendLine();
+            sb.AppendFormat("AuthDefaultAuthoritative {0}", ((bool)authoritative) ? "On" : "Off").AppendLine();
             return sb.ToString();
         }
     }

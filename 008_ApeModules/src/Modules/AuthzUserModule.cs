@@ -102,7 +102,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 			public bool Authoritative
 			{
 				get { return _authoritative.efm; }
-				set { _authoritative.efm = value; }
+				set { _authoritative.Value = value; }
 			}
 			public override string ToString()
 			{
@@ -119,7 +119,7 @@ EAllowOverride.OR_AUTHCFG, @"Sets whether authorization will be passed on to low
 				{
 					return;
 				}
-				@_authoritative.uu(@base._authoritative);
+				@_authoritative.CopyFrom(@base._authoritative);
 			}
 			public string ToConfigString(bool compact)
 			{

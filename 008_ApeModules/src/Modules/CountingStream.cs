@@ -99,7 +99,7 @@ namespace Modules
 			}
 		}
 
-		public override void __nc52b3d78ec3284197055593d(Stream stream)
+		public override void SetInnerStream(Stream stream)
 		{
 			_wraped = stream;
 		}
@@ -112,7 +112,7 @@ namespace Modules
 		/// <summary>
 		/// Position among stream filters; this one uses 10, while the hotlink rewriters use 5.
 		/// </summary>
-		public override int Order
+		public override int ModuleVersion
 		{
 			get
 			{

@@ -6,6 +6,9 @@ namespace Modules
 {
     internal sealed partial class DirectoryConfig : ApeModules.LoggerBase, Core.IPolicy
     {
+        // Not in the first commit: written with the module.
+        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         private IRuleSettings defaultItemOverride;
 
         private bool loaded;

@@ -35,7 +35,7 @@ namespace Modules
                 case "second":
                     return amount;
                 default:
-                    throw new UnknownUnitException(unit);
+                    throw new App.Errors.ArgumentFormatException(unit);
             }
         }
 
@@ -47,11 +47,11 @@ namespace Modules
             }
             catch (FormatException)
             {
-                throw new FormatParseException(value);
+                throw new App.Errors.WrongNumericFormatException(value);
             }
             catch (OverflowException)
             {
-                throw new OverflowParseException(value);
+                throw new App.Errors.ValueOutOfRangeException(value);
             }
         }
     }

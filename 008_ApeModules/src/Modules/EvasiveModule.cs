@@ -141,7 +141,7 @@ namespace Modules {
 			}
 
 			set {
-				this.totalHits.efp = value;
+				this.totalHits.Value = value;
 			}
 		}
 
@@ -151,7 +151,7 @@ namespace Modules {
 			}
 
 			set {
-				this.windowHits.efp = value;
+				this.windowHits.Value = value;
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace Modules {
 			}
 
 			set {
-				this.blocked.efm = value;
+				this.blocked.Value = value;
 			}
 		}
 

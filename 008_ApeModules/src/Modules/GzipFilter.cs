@@ -7,7 +7,7 @@ using j;
 
 namespace Modules
 {
-  internal sealed partial class GzipFilter : StreamFilterBase
+  internal sealed partial class GzipFilter : Core.ModuleStream
   {
     public static string FilterName = @"gzip_filter";
 

@@ -12,6 +12,8 @@ namespace Modules
 	/// Declares the link-freeze directives. Each call to CreateHandler returns a new FreezeConfig.
 	/// </summary>
 	internal class LinkFreezeModule : ApeModules.LoggerBase, Core.IRuleSet {
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// Default page size ceiling, 2 MiB (2 * 1024 * 1024 bytes).
 		/// </summary>

@@ -5,6 +5,8 @@ namespace Modules
 {
 	internal sealed class LogIoEntry : ApeModules.LoggerBase, Core.IPolicy
 	{
+		// Not in the first commit: written with the module.
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		public string Describe(bool bCompact)
 		{
 			return string.Empty;

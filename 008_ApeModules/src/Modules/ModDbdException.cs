@@ -1,5 +1,5 @@
 namespace Modules {
-	internal sealed class ModDbdException : l.ModuleException {
+	internal sealed class ModDbdException : App.Errors.ApeException {
 
 		public ModDbdException() : base("mod_dbd exception") { }
 		public ModDbdException(string message) : base(message) { }

@@ -41,7 +41,7 @@ namespace Modules
       }
       else
       {
-        throw new l.UnknownUnitException("Unsupported map type");
+        throw new App.Errors.ArgumentFormatException("Unsupported map type");
       }
 
       // Substring test: any flags text containing "nc" in any case turns on case-insensitive
@@ -122,7 +122,7 @@ namespace Modules
         }
       }
 
-      throw new l.UnknownUnitException("Unsupported map type");
+      throw new App.Errors.ArgumentFormatException("Unsupported map type");
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ namespace Modules
     /// </summary>
     public string Rewrite(Core.IRequestContext context, string value)
     {
-      return transform.Transform(context, value);
+      return transform.RewritePath(context, value);
     }
 
     public string DescribeMap()
@@ -143,6 +143,6 @@ namespace Modules
     private readonly string source;
     private readonly string mapSource;
     private readonly bool ignoreCase;
-    private ValueTransform transform;
+    private ApeModules.IPathResolver transform;
   };
 }

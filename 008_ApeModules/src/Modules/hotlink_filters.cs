@@ -7,12 +7,14 @@ namespace Modules
 {
 	internal partial class ContentTypeFilter : Core.IResolver
 	{
+		// Not in the first commit: written with the module.
+		public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
 		public ContentTypeFilter()
 		{
 		}
 	}
 
-	internal partial class ResponseRewriter : g.bn
+	internal partial class ResponseRewriter : Http.TextBufferedStream
 	{
 		public ResponseRewriter(IRequestContext context, long flags)
 			: base(context, flags)
@@ -24,18 +26,18 @@ namespace Modules
 			get { return HotlinkModule.BaseTag; }
 		}
 
-		public override int Order
+		public override int ModuleVersion
 		{
 			get { return 5; }
 		}
 
 		private string ReplaceMatch(Match match)
 		{
-			return RewriteMatch(match, aio);
+			return RewriteMatch(match, context);
 		}
 	}
 
-	internal class ContentRewriter : g.bn
+	internal class ContentRewriter : Http.TextBufferedStream
 	{
 		public ContentRewriter(IRequestContext context, long flags)
 			: base(context, flags)
@@ -47,22 +49,22 @@ namespace Modules
 			get { return HotlinkModule.SimpleTag; }
 		}
 
-		public override int Order
+		public override int ModuleVersion
 		{
 			get { return 5; }
 		}
 
-		protected override void ApplyRewrite()
+		protected override void Finish()
 		{
 			// Nothing is rewritten when this value is zero; the content is left as it is.
-			if (aiq.etj == 0)
+			if (buffer.Length == 0)
 			{
 				return;
 			}
-			string content = aix();
+			string content = ReadText();
 			// Every match of the pattern is replaced with the same text built from aio.
-			content = Http.DirectivePatterns.chq.Replace(content, HotlinkModule.bnx(aio));
-			aiw(content);
+			content = Http.DirectivePatterns.ContentRewriteRegex.Replace(content, HotlinkModule.bnx(context));
+			WriteText(content);
 		}
 	}
 }

@@ -21,7 +21,9 @@ namespace Modules {
 		/// HotlinkExpires <number of seconds>
 		/// HotlinkInvolveIP On|Off
 		///  </summary>
-		internal class HotlinkModule : Core.IRuleSet {
+		internal partial class HotlinkModule : Core.IRuleSet {
+			// Not in the first commit: written with the module.
+			public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 
 			internal const string SignatureKey = "HOTLINKBLOCKER_SIGNATURE";
 			internal const string ModuleName = "HotlinkBlocker";
@@ -104,7 +106,10 @@ namespace Modules {
 		} 
 
 
-		internal class HotlinkContext : Core.IPolicy {
+		internal partial class HotlinkContext : Core.IPolicy {
+			// Not in the first commit: written with the module.
+			public string Describe(bool html) { throw new System.NotImplementedException(); }
+			public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 
 			private readonly List<IFreezeFilter> rules = new List<IFreezeFilter>();
 			public List<IFreezeFilter> Rules { get { return rules; } }
@@ -112,11 +117,11 @@ namespace Modules {
 			public List<ProtectRule> Protections { get { return protections; } }
 
 			private readonly Http.StringBox signature = new Http.StringBox(HotlinkModule.GetSignature());
-			public string Signature { get { return Http.StringBox.ValueOf(signature); } set { signature.Value = value; } }
+			public string Signature { get { return ((string)signature); } set { signature.Value = value; } }
 			private readonly Http.IntBox expiration = new Http.IntBox(HotlinkModule.SignatureLifetime);
-			public int Expiration { get { return Http.IntBox.ValueOf(expiration); } set { expiration.Value = value; } }
+			public int Expiration { get { return ((int)expiration); } set { expiration.Value = value; } }
 			private readonly Http.BoolBox involveIp = new Http.BoolBox(true);
-			public bool InvolveIp { get { return Http.BoolBox.ValueOf(involveIp); } set { involveIp.Value = value; } }
+			public bool InvolveIp { get { return ((bool)involveIp); } set { involveIp.Value = value; } }
 
 
 			public void Attach(Core.IPolicy parent) {
@@ -128,8 +133,8 @@ namespace Modules {
 					protections.AddRange(other.protections);
 				}
 
-				signature.Merge(other.signature);
-				involveIp.Merge(other.involveIp);
+				signature.CopyFrom(other.signature);
+				involveIp.CopyFrom(other.involveIp);
 			}
 		} 
 
@@ -164,9 +169,9 @@ namespace Modules {
 			private readonly string arguments;
 
 			public ProtectRule(Http.StringBox signatureValue, Http.IntBox expiresValue, Http.BoolBox involveIpValue) {
-				secret = new Http.StringBox(Http.StringBox.ValueOf(signatureValue));
-				expires = new Http.IntBox(Http.IntBox.ValueOf(expiresValue));
-				involveIp = new Http.BoolBox(Http.BoolBox.ValueOf(involveIpValue));
+				secret = new Http.StringBox(((string)signatureValue));
+				expires = new Http.IntBox(((int)expiresValue));
+				involveIp = new Http.BoolBox(((bool)involveIpValue));
 			}
 
 			public void CopyFrom(ProtectRule other) {
@@ -174,10 +179,10 @@ namespace Modules {
 				handler = other.handler;
 				mode = other.mode;
 				parameter = other.parameter;
-				signatureName.Merge(other.signatureName);
-				secret.Merge(other.secret);
-				expires.Merge(other.expires);
-				involveIp.Merge(other.involveIp);
+				signatureName.CopyFrom(other.signatureName);
+				secret.CopyFrom(other.secret);
+				expires.CopyFrom(other.expires);
+				involveIp.CopyFrom(other.involveIp);
 			}
 
 			public string Describe() {
@@ -198,20 +203,20 @@ namespace Modules {
 
 			public string Signature {
 				get {
-					return Http.StringBox.ValueOf(signatureName);
+					return ((string)signatureName);
 				}
 			}
 
 			public Core.Verdict Execute(Core.IRequestContext context, List<IFreezeFilter> rules) {
 
 				if (null != handler) {
-					context.DisableIndexing();
+					context.Commit();
 
 					// Client IP is acquired
-					long address = HotlinkModule.ClientAddressOf(context, Http.BoolBox.ValueOf(involveIp));
+					long address = HotlinkModule.ClientAddressOf(context, ((bool)involveIp));
 
 					// Check if the request has valid signature, date and IP
-					if (!handler.Handle(context, Http.IntBox.ValueOf(expires), Http.StringBox.ValueOf(secret), Http.StringBox.ValueOf(signatureName), address)) {
+					if (!handler.Handle(context, ((int)expires), ((string)secret), ((string)signatureName), address)) {
 						// Check white and black lists. Hotlink protection won't be enabled if passes tests
 						if (ShouldProtect(context, rules)) {
 							// Execute protection action

@@ -9,12 +9,12 @@ namespace Modules
 	internal class HotlinkRule : IFreezeFilter
 	{
 		private readonly bool allow;
-		private readonly Http.IPatternMatcher matcher;
+		private readonly IMatcher matcher;
 
 		public HotlinkRule(bool allow, string mask)
 		{
 			this.allow = allow;
-			matcher = Http.HandlerFactory.buw(mask);
+			matcher = MatcherFactory.buw(mask);
 		}
 
 		/// <summary>
@@ -42,9 +42,9 @@ namespace Modules
 		}
 	}
 
-	internal class NoOpDirective : IFreezeHandler
+	internal partial class NoOpDirective : IFreezeHandler
 	{
-		public void __nc30924b84faab2dbef7d374f(IRequestContext context)
+		public void Prepare(IRequestContext context)
 		{
 		}
 
@@ -66,7 +66,7 @@ namespace Modules
 
 	internal partial class QueryStringMatcher : IFreezeHandler
 	{
-		public void __nc30924b84faab2dbef7d374f(IRequestContext context)
+		public void Prepare(IRequestContext context)
 		{
 		}
 

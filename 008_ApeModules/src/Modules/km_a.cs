@@ -5,6 +5,8 @@ using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_seo/worker.cs
 	sealed class SeoModule:ApeModules.LoggerBase,Core.IRuleSet{
+		// Not in the first commit: written with the module.
+		public Core.IPolicy Build(Core.IUrlContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// 2*0x400*0x400 is 2,097,152 bytes, i.e. 2 MB.
 		/// </summary>
@@ -80,7 +82,7 @@ namespace Modules {
 			this.substitution=substitution;
 			// Flags are lower-cased once here, so every check below compares against lower-case
 			// names.
-			this.flags=Http.ServerTools.bgj(flags).ToLowerInvariant();
+			this.flags=Http.ServerTools.StripBrackets(flags).ToLowerInvariant();
 			foreach (var s in this.flags.Split(',')){
 				var part=s.Trim();
 				if (Http.DirectivePatterns.cgc.IsMatch(part)){
@@ -171,7 +173,7 @@ namespace Modules {
 		}
 		public bool TryRewriteUrl(Core.IRequestContext c,List<RewriteMapEntry>maps,string uri,out string newUri)
 		{
-			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"url {0} Applying rule {1}",new object[]{uri,pattern});
+			c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"url {0} Applying rule {1}",new object[]{uri,pattern});
 			var m=regex.Match(uri);
 			if (m.Success){
 				Http.GroupList match=new Http.GroupList(m);
@@ -179,7 +181,7 @@ namespace Modules {
 				if (ApplyConditions(c,match,matchCond,maps)){
 					bool absoluteUri=false;
 					newUri=ProxyRewriter.bqo(c,absoluteUri,substitution,match,matchCond,maps);
-					c.__n62146ec7b2382040160e89fe(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_URL]",new object[]{m.Groups[0].Value,newUri});
+					c.Log(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_URL]",new object[]{m.Groups[0].Value,newUri});
 					return true;
 				}
 			}
@@ -196,7 +198,7 @@ namespace Modules {
 			bool groupDone=false;
 			for (int i=0;i<conditions.Count;i++){
 				var cond=conditions[i];
-				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond {0}",new object[]{cond.ato()});
+				c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond {0}",new object[]{cond.ato()});
 				// Conditions flagged OR form a group where one match is enough; plain conditions
 				// must each match, or the rule fails at once.
 				if (cond.atl()){
@@ -218,8 +220,8 @@ namespace Modules {
 						// a configuration error and fails the whole rule rather than letting it
 						// pass.
 						if (-1==i){
-							c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,RewriteModule.ModuleIdentifier,"Error RewriteCond expected after [OR] flag",new object[0]);
-							c.__naa7c30646e641975f3309b76();
+							c.Log(ape::ELogLevel.debug,RewriteModule.ModuleIdentifier,"Error RewriteCond expected after [OR] flag",new object[0]);
+							c.SetStatus(500);
 							return false;
 						}
 					}
@@ -232,19 +234,19 @@ namespace Modules {
 				else{
 					done&=cond.atm(c,groupDone,match,matchCond,maps);
 					if (!done){
-						c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond Fail",new object[0]);
+						c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond Fail",new object[0]);
 						return false;
 					}
 				}
 			}
-			c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond OK",new object[0]);
+			c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"Applying SeoCond OK",new object[0]);
 			return true;
 		}
 		public bool TryRewriteLink(Core.IRequestContext c,Core.IUrlContext info,List<RewriteMapEntry>maps,Match match,out string newUri)
 		{
 			try {
-				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"link {0} Applying rule {1}",new object[]{match.Groups[0].Value,pattern});
-				string value=g.qo.eaa(match);
+				c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"link {0} Applying rule {1}",new object[]{match.Groups[0].Value,pattern});
+				string value=Http.UrlParser.eaa(match);
 				// Links in HTML carry &amp; for &; the rule is matched against the decoded form
 				// and the result is encoded again before it goes back into the page.
 				string s=value.Replace("&amp;","&");
@@ -256,7 +258,7 @@ namespace Modules {
 						bool absoluteUri=false;
 						string uri=ProxyRewriter.bqo(c,absoluteUri,substitution,match0,matchCond,maps);
 						uri=uri.Replace("&","&amp;");
-						c.__n62146ec7b2382040160e89fe(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_LINK]",new object[]{m.Groups[0].Value,uri});
+						c.Log(ape::ELogLevel.info,SeoModule.moduleName,"{0} --> {1} [REWRITE_LINK]",new object[]{m.Groups[0].Value,uri});
 						// Only the link value inside the matched markup is swapped, so the tag and
 						// its other attributes stay as written.
 						newUri=match.Value.Replace(value,uri);
@@ -265,7 +267,7 @@ namespace Modules {
 				}
 			}
 			catch (Exception ee) {
-				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.notice,SeoModule.moduleName,"Exception while applying rule {0}",new object[]{ee});
+				c.Log(ape::ELogLevel.notice,SeoModule.moduleName,"Exception while applying rule {0}",new object[]{ee});
 			}
 			newUri="";
 			return false;
@@ -282,6 +284,9 @@ namespace Modules {
 #endregion
 #region /modules/mod_seo/engine.cs
 	class RuleSet:ApeModules.LoggerBase,Core.IPolicy {
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new System.NotImplementedException(); }
+		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private string type;
 		private RewriteRule rule;
 		public RuleSet(string path,string type){
@@ -322,15 +327,15 @@ namespace Modules {
 #region /modules/mod_seo/providers.cs
 	class SeoFilterFactory:Core.IResolver {
 		#region FilterDirectiveProvider Members
-		public Core.ModuleStream CreateFilter(Core.IRequestContext c,string provider){
+		public Core.ModuleStream Resolve(Core.IRequestContext c,string provider){
 			// Links are rewritten only in HTML bodies; gzip-encoded output is left alone because
 			// the filter cannot read its text.
-			if (!c.__nadcd788ec74dfc497caee93b()){
-				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' is not TextHtm",new object[]{c.__n59a8d40345a5383673df7357()});
+			if (!c.IsValid()){
+				c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' is not TextHtm",new object[]{c.Response.ContentType});
 				return null;
 			}
-			if (c.__na6af3d1e1f0f20d91384761a()){
-				c.__n62146ec7b2382040160e89fe(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' Gzip encoding",new object[]{c.__n59a8d40345a5383673df7357()});
+			if (c.HasBody()){
+				c.Log(ape::ELogLevel.debug,SeoModule.moduleName,"Can't create SeoFilter '{0}' Gzip encoding",new object[]{c.Response.ContentType});
 				return null;
 			}
 			// Zero is passed as the content length because the filter does not know it in advance.
@@ -340,7 +345,7 @@ namespace Modules {
 	}
 #endregion
 #region /filters/f_seo.cs
-	class SeoFilter:g.bn {
+	class SeoFilter:Http.TextBufferedStream {
 		public SeoFilter(Core.IRequestContext c,long contentLength):base(c,contentLength){}
 		public override string FilterName { get { return SeoModule.moduleKey;}}
 		public override int Priority {get {return 5;}}

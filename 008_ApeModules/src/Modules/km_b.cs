@@ -5,6 +5,8 @@ using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_expires/worker.cs
 	sealed class ExpiresModule:ApeModules.LoggerBase,Core.IRuleSet {
+		// Not in the first commit: written with the module.
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
 		internal const string ActiveDirective="expiresactive";
 		internal const string DefaultDirective="expiresdefault";
 		internal const string ByTypeDirective="expiresbytype";
@@ -38,7 +40,7 @@ namespace Modules {
 	}
 #endregion
 #region /modules/mod_expires/config.cs
-	sealed partial class ExpiresDirective:bu {
+	sealed partial class ExpiresDirective:ApeModules.ArgumentList {
 		public ExpiresDirective(IList<string>v,string b):base(v,b){}
 		/// <summary>
 		/// Both methods build a rule through the same routine, which only the flag tells apart:
@@ -57,14 +59,14 @@ namespace Modules {
 		{
 			// Only "on" or "off" is accepted, in any case and with surrounding spaces; any other
 			// value throws.
-			string v=ang[0].Trim().ToLowerInvariant();
+			string v=arguments[0].Trim().ToLowerInvariant();
 			switch (v){
 				case "on":
 					return RefreshMode.On;
 				case "off":
 					return RefreshMode.Off;
 				default:
-					throw new l.UnknownUnitException(v);
+					throw new App.Errors.ArgumentFormatException(v);
 			}
 		}
 	}

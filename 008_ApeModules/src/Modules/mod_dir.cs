@@ -47,7 +47,7 @@ namespace Modules {
 		}
 
 		public bool SlashRedirect {
-			get { return Http.BoolBox.IsOn(_dirSlash); }
+			get { return ((bool)_dirSlash); }
 			set { _dirSlash.Enabled = value; }
 		}
 
@@ -57,7 +57,7 @@ namespace Modules {
 		/// </summary>
 		public void MergeFrom(Core.IPolicy perDirConf) {
 			DirectoryIndexSettings to = (DirectoryIndexSettings)perDirConf;
-			_dirSlash.MergeWith(to._dirSlash);
+			_dirSlash.CopyFrom(to._dirSlash);
 			_indexNames.AddRange(to._indexNames);
 			_indexNames.Sort();
 		}

@@ -5,12 +5,14 @@ namespace Modules
 {
   internal class GzipModule : ApeModules.LoggerBase, Core.IRuleSet
   {
+      // Not in the first commit: written with the module.
+      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
     public virtual Core.ApeOption[] Directives { get { return directives; } }
     public virtual string ModuleName { get { return moduleName; } }
     public virtual string SourceFile { get { return "modules/mod_gzip.c"; } }
 
     public Core.CachePolicyFlags Kind { get { return Core.CachePolicyFlags.Flag; } }
-    internal static f.IContentPolicy Handler { get { return handler; } }
+    internal static IContentPolicy Handler { get { return handler; } }
 
     public Core.IPolicy Build(Core.IUrlContext context)
     {
@@ -26,7 +28,7 @@ namespace Modules
       return moduleName;
     }
 
-    internal static f.IContentPolicy handler = new GzipAcceptPolicy();
+    internal static IContentPolicy handler = new GzipAcceptPolicy();
 
     private readonly Core.ApeOption[] directives = new[]{
 new Core.ApeOption(OnDirective, Core.ContentCategory.Flag, Core.FileAccessFlags.Core, EAllowOverride.Options, "Enables mod_gzip for the current context"),
@@ -70,7 +72,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     internal const string AddOutputFilterDirective = "addoutputfilterbytype";
   }
 
-  internal sealed class FilterDirective : ArgumentDirective
+  internal sealed class FilterDirective : ApeModules.ArgumentList
   {
     private readonly string argument;
 
@@ -93,11 +95,11 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
       }
       catch (System.FormatException)
       {
-        throw new l.FormatParseException(argument);
+        throw new App.Errors.WrongNumericFormatException(argument);
       }
       catch (System.OverflowException)
       {
-        throw new l.OverflowParseException(argument);
+        throw new App.Errors.ValueOutOfRangeException(argument);
       }
     }
     public string GetArgument() { return argument; }
@@ -124,7 +126,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
           item.Kind = ErrorKind.File;
           break;
         case "handler":
-          throw new l.UnsupportedFilterException("handler");
+          throw new App.Errors.FilterException("handler");
         case "mime":
           item.Kind = ErrorKind.Mime;
           break;
@@ -132,16 +134,19 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
           item.Kind = ErrorKind.ResponseHeader;
           break;
         default:
-          throw new l.DirectiveException("Unknown filter '{0}'", argument);
+          throw new App.Errors.ParseException("Unknown filter '{0}'", argument);
       }
 
-      item.Detail = Arguments[1].Trim();
+      item.Detail = arguments[1].Trim();
       items.Add(item);
     }
   }
 
   internal sealed class GzipConfig : ApeModules.LoggerBase, Core.IPolicy
   {
+      // Not in the first commit: written with the module.
+      public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
     public System.Collections.Generic.IList<ErrorInfo> IncludeItems { get { return includeItems; } }
     public System.Collections.Generic.IList<ErrorInfo> ExcludeItems { get { return excludeItems; } }
 
@@ -221,7 +226,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     private readonly Http.LongBox maximumFileSize = new Http.LongBox();
   }
 
-  internal sealed class GzipAcceptPolicy : f.IContentPolicy
+  internal sealed class GzipAcceptPolicy : IContentPolicy
   {
     /// <summary>
     /// Returns false when the header is absent or empty; the regex is a fixed literal, so the

@@ -3,46 +3,46 @@ namespace Modules {
 	using System.Collections.Generic;
 	using System.Reflection.Emit;
 
-	internal class UpperCaseFilter : ValueTransform {
+	internal class UpperCaseFilter : ApeModules.IPathResolver {
 
 		private UpperCaseFilter() { }
-		public string Transform(Core.IRequestContext context, string value) {
+		public string RewritePath(Core.IRequestContext context, string value) {
 			return value.ToUpperInvariant();
 		}
-		public static ValueTransform Instance { get { return instance; } }
+		public static ApeModules.IPathResolver Instance { get { return instance; } }
 		private static readonly UpperCaseFilter instance = new UpperCaseFilter();
 	}
 
-	internal class LowerCaseFilter : ValueTransform {
+	internal class LowerCaseFilter : ApeModules.IPathResolver {
 
 		private LowerCaseFilter() { }
-		public string Transform(Core.IRequestContext context, string value) {
+		public string RewritePath(Core.IRequestContext context, string value) {
 			return value.ToLowerInvariant();
 		}
-		public static ValueTransform Instance { get { return instance; } }
+		public static ApeModules.IPathResolver Instance { get { return instance; } }
 		private static readonly LowerCaseFilter instance = new LowerCaseFilter();
 	}
 
-	internal class UrlEncodeFilter : ValueTransform {
-		public string Transform(Core.IRequestContext context, string value) {
+	internal class UrlEncodeFilter : ApeModules.IPathResolver {
+		public string RewritePath(Core.IRequestContext context, string value) {
 			return System.Web.HttpContext.Current.Server.UrlEncode(value);
 		}
-		public static ValueTransform Instance { get { return instance; } }
+		public static ApeModules.IPathResolver Instance { get { return instance; } }
 		public UrlEncodeFilter() { }
 		private static readonly UrlEncodeFilter instance = new UrlEncodeFilter();
 	}
 
-	internal class UrlDecodeFilter : ValueTransform {
-		public string Transform(Core.IRequestContext context, string value) {
+	internal class UrlDecodeFilter : ApeModules.IPathResolver {
+		public string RewritePath(Core.IRequestContext context, string value) {
 			return System.Web.HttpContext.Current.Server.UrlDecode(value);
 		}
-		public static ValueTransform Instance { get { return instance; } }
+		public static ApeModules.IPathResolver Instance { get { return instance; } }
 		public UrlDecodeFilter() { }
 		private static readonly UrlDecodeFilter instance = new UrlDecodeFilter();
 	}
 
-	internal partial class HtmlDecodeFilter : ValueTransform {
-		public static ValueTransform Instance { get { return instance; } }
+	internal partial class HtmlDecodeFilter : ApeModules.IPathResolver {
+		public static ApeModules.IPathResolver Instance { get { return instance; } }
 		public HtmlDecodeFilter() { }
 		private static readonly HtmlDecodeFilter instance = new HtmlDecodeFilter();
 	}

@@ -125,6 +125,8 @@ namespace Modules
 
   internal class AuthzDefaultConfig : Core.IPolicy
   {
+      // Not in the first commit: written with the module.
+      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
     public bool Authoritative
     {
       get { return authoritativeFlag_x.Value; }
@@ -150,7 +152,7 @@ namespace Modules
         return;
       }
 
-      authoritativeFlag_x.Assign(config.authoritativeFlag_x);
+      authoritativeFlag_x.CopyFrom(config.authoritativeFlag_x);
     }
 
     /// <summary>
@@ -161,7 +163,7 @@ namespace Modules
     {
       var stringBuilder = new StringBuilder();
 
-      stringBuilder.AppendFormat("AuthzDefaultAuthoritative {0}", Http.BoolBox.GetValue(authoritativeFlag_x) ? "On" : "Off");
+      stringBuilder.AppendFormat("AuthzDefaultAuthoritative {0}", ((bool)authoritativeFlag_x) ? "On" : "Off");
       stringBuilder.AppendLine();
 
       return stringBuilder.ToString();

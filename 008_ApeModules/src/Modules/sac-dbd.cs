@@ -20,6 +20,8 @@ namespace Modules
   /// </summary>
   internal sealed class DbdModule : ApeModules.LoggerBase, Core.IRuleSet
   {
+      // Not in the first commit: written with the module.
+      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
     internal const string ExpTimeDirective = "dbdexptime";
     internal const string KeepDirective = "dbdkeep";
     internal const string MaxDirective = "dbdmax";
@@ -109,6 +111,9 @@ namespace Modules
   /// </summary>
   internal sealed class DbdConfig : ApeModules.LoggerBase, Core.IPolicy
   {
+      // Not in the first commit: written with the module.
+      public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
+      public string Describe(bool html) { throw new System.NotImplementedException(); }
     private const int DefaultExpirationSeconds = 300;
     private const int DefaultKeepAliveConnections = 2;
     private const int DefaultMinConnections = 1;
@@ -122,13 +127,13 @@ namespace Modules
 
     public string Parameters
     {
-      get { return Http.StringBox.GetValue(parameters); }
+      get { return ((string)parameters); }
       set { parameters.Value = value; }
     }
 
     public bool PersistEnabled
     {
-      get { return Http.BoolBox.GetValue(persist); }
+      get { return ((bool)persist); }
       set { persist.Value = value; }
     }
 
@@ -147,25 +152,25 @@ namespace Modules
 
     public int ExpirationSeconds
     {
-      get { return Http.IntBox.GetValue(expiration); }
+      get { return ((int)expiration); }
       set { expiration.Value = value; }
     }
 
     public int KeepAliveConnections
     {
-      get { return Http.IntBox.GetValue(keepAlive); }
+      get { return ((int)keepAlive); }
       set { keepAlive.Value = value; }
     }
 
     public int MaxConnections
     {
-      get { return Http.IntBox.GetValue(maxConnections); }
+      get { return ((int)maxConnections); }
       set { maxConnections.Value = value; }
     }
 
     public int MinConnections
     {
-      get { return Http.IntBox.GetValue(minConnections); }
+      get { return ((int)minConnections); }
       set { minConnections.Value = value; }
     }
 

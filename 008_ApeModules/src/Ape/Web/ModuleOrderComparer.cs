@@ -24,10 +24,10 @@ namespace Ape.Web
             ModuleRanks.Add( SpellingModule.ModuleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EnvModule.EnvModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "filter_module", ModuleRanks.Count + 1 );
-            ModuleRanks.Add( LogIoModule.ModuleIdentifier, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.LogIoModule.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( SslModuleNames.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "developer_module", ModuleRanks.Count + 1 );
-            ModuleRanks.Add( AuthModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.DbdModule.ModuleNameValue, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "rewrite_module", ModuleRanks.Count + 1 );
             ModuleRanks.Add( "authz_host_module", ModuleRanks.Count + 1 );
             ModuleRanks.Add( "auth_basic_module", ModuleRanks.Count + 1 );
@@ -46,12 +46,12 @@ namespace Ape.Web
             ModuleRanks.Add( NegotiationModuleNames.ModuleIdentifier, ModuleRanks.Count + 1 );
             ModuleRanks.Add( ExpiresModuleNames.moduleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( UserTrackModule.ModuleName, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( CgiModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.ExpiresModule.moduleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( "hotlink_module", ModuleRanks.Count + 1 );
-            ModuleRanks.Add( LinkFreezeModule.ModuleIdentifier, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.LinkFreezeModule.ModuleKey, ModuleRanks.Count + 1 );
             ModuleRanks.Add( ReplaceModule.moduleIdentifier, ModuleRanks.Count + 1 );
             ModuleRanks.Add( SeoModule.ModuleTag, ModuleRanks.Count + 1 );
-            ModuleRanks.Add( ServerModuleNames.ModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.GzipModule.moduleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( CacheModule.CacheModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( MemCacheModule.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( DiskCacheModule.ModuleId, ModuleRanks.Count + 1 );

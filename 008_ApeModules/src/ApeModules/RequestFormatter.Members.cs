@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using System.Web;
+using Core;
+using Http;
+
+namespace ApeModules
+{
+    /// <summary>
+    /// The log format items (mod_log_config) the format table names.
+    /// </summary>
+    static partial class RequestFormatter
+    {
+        static TimeSpan Elapsed()
+        {
+            return DateTime.Now - HttpContext.Current.Timestamp;
+        }
+
+        static public string RemoteIPAddress( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.UserHostAddress;
+        }
+
+        static public string LocalIPAddress( IRequestContext context, RequestLevel level )
+        {
+            return context.GetServerVariable( "LOCAL_ADDR" );
+        }
+
+        static public string ExecutionTimeInMicroseconds( IRequestContext context, RequestLevel level )
+        {
+            return ( Elapsed().Ticks / 10 ).ToString( CultureInfo.InvariantCulture );
+        }
+
+        static public string ExecutionTimeInSecondFrac( IRequestContext context, RequestLevel level )
+        {
+            return Elapsed().TotalSeconds.ToString( CultureInfo.InvariantCulture );
+        }
+
+        static public string ExecutionTimeInSeconds( IRequestContext context, RequestLevel level )
+        {
+            return ( (long)Elapsed().TotalSeconds ).ToString( CultureInfo.InvariantCulture );
+        }
+
+        static public string Filename( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.PhysicalPath;
+        }
+
+        static public string RemoteHost( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.UserHostName;
+        }
+
+        static public string ProtocolOfTheRequest( IRequestContext context, RequestLevel level )
+        {
+            return context.GetServerVariable( "SERVER_PROTOCOL" );
+        }
+
+        static public string RequestMethod( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.HttpMethod;
+        }
+
+        static public string ServerPort( IRequestContext context, RequestLevel level )
+        {
+            return context.GetServerVariable( "SERVER_PORT" );
+        }
+
+        static public string ProcessIDAndThreadID( IRequestContext context, RequestLevel level )
+        {
+            return Process.GetCurrentProcess().Id.ToString( CultureInfo.InvariantCulture ) + ":" + Thread.CurrentThread.ManagedThreadId.ToString( CultureInfo.InvariantCulture );
+        }
+
+        static public string QueryString( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.Url.Query;
+        }
+
+        static public string RedirectedStatus( IRequestContext context, RequestLevel level )
+        {
+            return context.Response.StatusCode.ToString( CultureInfo.InvariantCulture );
+        }
+
+        static public string RemoteUser( IRequestContext context, RequestLevel level )
+        {
+            return context.GetServerVariable( "REMOTE_USER" );
+        }
+
+        static public string RequestURLPath( IRequestContext context, RequestLevel level )
+        {
+            return context.Request.Path;
+        }
+
+        static public string ServerName( IRequestContext context, RequestLevel level )
+        {
+            return context.GetServerVariable( "SERVER_NAME" );
+        }
+
+        // Not in the first commit: written with the module.
+        static string FormatBytes( string bodyKey, string headersKey, IRequestContext context ) { throw new NotImplementedException(); }
+        static string FormatFlag( IRequestContext context, bool flagged ) { throw new NotImplementedException(); }
+        static public string ase( IRequestContext context, RequestLevel level ) { throw new NotImplementedException(); }
+    }
+}

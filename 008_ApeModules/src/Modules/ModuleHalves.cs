@@ -1,0 +1,150 @@
+using System;
+using Core;
+
+// Members the first commit calls but does not hold, in Modules/ classes whose other half is
+// missing.
+namespace Modules
+{
+	/// <summary>
+	/// The gzip module's accept policy (GzipAcceptPolicy); no member of it is called yet.
+	/// </summary>
+	internal interface IContentPolicy
+	{
+	}
+
+	internal partial class RefererRule
+	{
+		// Not in the first commit: written with the module.
+		public bool TryApply(IRequestContext context, ref bool handled) { throw new NotImplementedException(); }
+	}
+
+	internal partial class AgentRule
+	{
+		// Not in the first commit: written with the module.
+		public bool TryApply(IRequestContext context, ref bool handled) { throw new NotImplementedException(); }
+	}
+
+	internal partial class RequestPathRewriter
+	{
+		// Not in the first commit: written with the module.
+		public void Prepare(IRequestContext context) { throw new NotImplementedException(); }
+		public bool Handle(IRequestContext context, int status, string name, string value, long flags) { throw new NotImplementedException(); }
+	}
+
+	internal partial class QueryStringMatcher
+	{
+		// Not in the first commit: written with the module.
+		public bool Handle(IRequestContext context, int status, string name, string value, long flags) { throw new NotImplementedException(); }
+	}
+
+	internal partial class HtmlDecodeFilter
+	{
+		// Not in the first commit: written with the module.
+		public string RewritePath(IRequestContext context, string value) { throw new NotImplementedException(); }
+	}
+
+	internal partial class ResponseRewriter
+	{
+		// Not in the first commit: written with the module.
+		protected override void Finish() { throw new NotImplementedException(); }
+	}
+
+	internal partial class NoOpDirective
+	{
+		// Not in the first commit: written with the module.
+		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	internal partial class RequestPathRewriter
+	{
+		// Not in the first commit: written with the module.
+		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	internal partial class QueryStringMatcher
+	{
+		// Not in the first commit: written with the module.
+		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	internal partial class ResponseRewriter
+	{
+		// Not in the first commit: written with the module.
+		private string RewriteMatch(System.Text.RegularExpressions.Match match, IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	internal partial class HotlinkModule
+	{
+		// Not in the first commit: written with the module.
+		internal static string bnx(IRequestContext context) { throw new NotImplementedException(); }
+		internal static bool bnu(string host, long policy, int rule, string value) { throw new NotImplementedException(); }
+	}
+
+	internal partial class ProtectRule
+	{
+		// Not in the first commit: written with the module.
+		private bool ShouldProtect(IRequestContext context, System.Collections.Generic.List<IFreezeFilter> rules) { throw new NotImplementedException(); }
+		private void PassThrough(IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	/// <summary>
+	/// A request matcher of the hotlink rules (obfuscated names as the code calls them); not in
+	/// the first commit.
+	/// </summary>
+	internal interface IMatcher
+	{
+		bool __n6165dd9a1c6d7d9033a056ca(IRequestContext context);
+	}
+
+	internal static class MatcherFactory
+	{
+		// Not in the first commit: written with the module.
+		public static IMatcher buw(string mask) { throw new NotImplementedException(); }
+	}
+
+	internal partial class LinkFreezeRule
+	{
+		// Not in the first commit: written with the module.
+		private Http.UrlParser ResolveTarget(Http.UrlParser data) { throw new NotImplementedException(); }
+		private string FreezeUrl(Http.UrlParser target) { throw new NotImplementedException(); }
+		private string ApplyReplacement(string text, char replacement) { throw new NotImplementedException(); }
+	}
+
+	partial class ClientRecord
+	{
+		// Not in the first commit: written with the module.
+		private static string FormatRecord(ClientRecord record) { throw new NotImplementedException(); }
+	}
+
+	sealed partial class ExpiresDirective
+	{
+		// Not in the first commit: written with the module.
+		private ExpiryRule cnx(bool relative) { throw new NotImplementedException(); }
+	}
+
+	internal static partial class ValueAccessor
+	{
+		// Not in the first commit: written with the module.
+		public static void SetValue(IUrlContext context, string name, string value, bool secure) { throw new NotImplementedException(); }
+		public static string GetValue(IRequestContext context, string name, bool secure) { throw new NotImplementedException(); }
+	}
+
+	internal abstract partial class ProviderBase
+	{
+		/// <summary>
+		/// A connection type loaded by name from the named assembly.
+		/// </summary>
+		protected ProviderBase(string assemblyName, string typeName)
+			: this(System.Reflection.Assembly.Load(assemblyName).GetType(typeName, true))
+		{
+		}
+
+		/// <summary>
+		/// A connection type given by its assembly-qualified name.
+		/// </summary>
+		protected ProviderBase(string typeName)
+			: this(Type.GetType(typeName, true))
+		{
+		}
+	}
+}
