@@ -3,7 +3,7 @@ namespace ApeModules
   /// <summary>
   /// Buffered response stream bound to one rule group, limited to maxSize bytes.
   /// </summary>
-  internal class ReplaceFilter : Http.TextBufferedStream
+  internal partial class ReplaceFilter : Http.TextBufferedStream
   {
     private readonly RuleGroup ruleGroup;
 

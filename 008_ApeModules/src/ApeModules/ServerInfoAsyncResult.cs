@@ -14,7 +14,7 @@ namespace ApeModules
     /// <summary>
     /// Server-info response state.
     /// </summary>
-    internal sealed class ServerInfoAsyncResult : HandlerBase
+    internal sealed partial class ServerInfoAsyncResult : HandlerBase
     {
         public ServerInfoAsyncResult(HttpContext context, AsyncCallback cb) : base(cb)
         {

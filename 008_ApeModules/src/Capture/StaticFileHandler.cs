@@ -3,7 +3,7 @@ using System.Web;
 using Talvotra.Ape;
 
 namespace Capture {
-	internal sealed class StaticFileHandler : Http.HandlerBase {
+	internal sealed partial class StaticFileHandler : Http.HandlerBase {
 		private readonly HttpContext httpContext;
 
 		private readonly Core.IRequestContext requestContext;

@@ -34,6 +34,13 @@ namespace Http
         /// It will call callback provided to constructor.
         /// This method will be called from derived classes.
         /// </summary>
+        /// <summary>
+        /// Releases what a handler holds; the base holds nothing of its own.
+        /// </summary>
+        protected virtual void InternalCleanup()
+        {
+        }
+
         protected virtual void SignalRequestComplete()
         {
             _manualResetEvent.Set();

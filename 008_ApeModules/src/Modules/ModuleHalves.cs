@@ -147,4 +147,10 @@ namespace Modules
 		{
 		}
 	}
+
+	internal sealed partial class SendAsIsModule
+	{
+		// Not in the first commit: written with the module.
+		public override void Execute() { throw new NotImplementedException(); }
+	}
 }

@@ -6,7 +6,7 @@ using Http;
 
 namespace Modules
 {
-  internal sealed class SendAsIsModule : AsyncResultBase
+  internal sealed partial class SendAsIsModule : HandlerBase
   {
     internal const string HandlerName = "send-as-is";
 

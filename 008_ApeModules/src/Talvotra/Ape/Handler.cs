@@ -58,7 +58,7 @@ namespace Talvotra.Ape
 					
 					case EHandlerType.ApacheModule:
 						{
-							ScriptHandler apacheModule = new ScriptHandler(context, cb);
+							Modules.SendAsIsModule apacheModule = new Modules.SendAsIsModule(context, cb);
 							apacheModule.Start();
 							return apacheModule;
 						}
