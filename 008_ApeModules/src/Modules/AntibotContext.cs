@@ -1,4 +1,5 @@
 using System;
+using Core;
 using System.Collections.Generic;
 
 namespace Modules

@@ -24,7 +24,7 @@ namespace Modules
             }
         }
 
-        public string ModuleIdentifier
+        string Core.IRuleSet.ModuleName
         {
             get
             {

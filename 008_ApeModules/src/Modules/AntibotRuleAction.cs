@@ -3,11 +3,11 @@ namespace Modules
     /// <summary>
     /// Marker actions with no members of their own in this file.
     /// </summary>
-    class RequestPathAction : IFreezeRegistrar
+    partial class RequestPathAction : IFreezeRegistrar
     {
     }
 
-    class DebugHeaderAction : IFreezeRegistrar
+    partial class DebugHeaderAction : IFreezeRegistrar
     {
         private string reactionScript;
 

@@ -153,4 +153,31 @@ namespace Modules
 		// Not in the first commit: written with the module.
 		public override void Execute() { throw new NotImplementedException(); }
 	}
+
+	/// <summary>
+	/// Where the antibot module writes its log lines (a log file by name).
+	/// </summary>
+	internal interface ILogSink
+	{
+		void WriteEntryWithSeparator(string fileName, bool separator, string source, string format, params object[] args);
+	}
+
+	partial class AntibotContext
+	{
+		// Not in the first commit: written with the module.
+		public string Describe(bool html) { throw new NotImplementedException(); }
+		public Verdict Evaluate(IRequestContext context) { throw new NotImplementedException(); }
+	}
+
+	partial class RequestPathAction
+	{
+		// Not in the first commit: written with the module.
+		public void Register(IRequestContext context, ClientRecord record) { throw new NotImplementedException(); }
+	}
+
+	partial class DebugHeaderAction
+	{
+		// Not in the first commit: written with the module.
+		public void Register(IRequestContext context, ClientRecord record) { throw new NotImplementedException(); }
+	}
 }
