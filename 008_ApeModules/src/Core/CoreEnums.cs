@@ -5,8 +5,8 @@ namespace Core
 	/// <summary>
 	/// Request events, one bit each in HttpApplication order (RequestContext.Advance compares them
 	/// as numbers); a module's mask names the events it works in. The other names are aliases.
+	/// Not marked [Flags]: with its zero-valued aliases Mono's ToString would list them all.
 	/// </summary>
-	[Flags]
 	internal enum CachePolicyFlags
 	{
 		None = 0,
