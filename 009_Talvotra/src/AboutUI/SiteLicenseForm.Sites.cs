@@ -60,7 +60,7 @@ namespace AboutUI
 			lvSites.Items.Clear();
 			foreach (SiteInfo site in _sites.Values)
 			{
-				ListViewItem item = new ListViewItem(site.Name);
+				ListViewItem item = new ListViewItem(site.Name, 0);
 				item.Tag = site;
 				ListViewItem.ListViewSubItem license = item.SubItems.Add(site.IsFree ? "Free" : (site.Registration != null && site.Registration.Valid ? site.Registration.Name : "Not registered"));
 				license.Tag = site.Registration;

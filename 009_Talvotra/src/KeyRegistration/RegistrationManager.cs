@@ -228,38 +228,6 @@ namespace KeyRegistration
 
 		}
 
-		/// <summary>
-		/// Rewrites the site part of the file read by ApplySiteRegistrations: the other lines stay,
-		/// then one [Site:N] block per registered site and one freeTrialSiteIds line per free site.
-		/// </summary>
-		public static void SaveSiteRegistrations(Dictionary<long, SiteInfo> listSites)
-		{
-			string path = EnsureLicenseFilePath();
-			List<string> lines = new List<string>();
-			bool isInSite = false;
-			foreach (string line in File.ReadAllLines(path))
-			{
-				if (regex_SiteBegin.IsMatch(line)) { isInSite = true; continue; }
-				if (regex_SiteEnd.IsMatch(line)) { isInSite = false; continue; }
-				if (!isInSite && !regex_TrialSites.IsMatch(line)) lines.Add(line);
-			}
-			foreach (SiteInfo site in listSites.Values)
-			{
-				if (site.IsFree)
-					lines.Add("freeTrialSiteIds=" + site.ID);
-				else if (site.Registration != null)
-				{
-					lines.Add("[Site:" + site.ID + "]");
-					lines.Add("userEmail=" + site.Registration.Name);
-					lines.Add("licenseKey=" + site.Registration.Code);
-					lines.Add("[/Site:" + site.ID + "]");
-				}
-			}
-			new FileInfo(path).Attributes = FileAttributes.Normal;
-			File.WriteAllLines(path, lines.ToArray());
-			new FileInfo(path).Attributes = FileAttributes.Hidden;
-		}
-
 		public static void ApplySiteRegistrations(Dictionary<long, SiteInfo> listSites)
 		{
 			string path = EnsureLicenseFilePath();

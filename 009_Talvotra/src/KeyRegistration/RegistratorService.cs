@@ -6,8 +6,8 @@ using Talvotra.Ape.HardKey;
 namespace KeyRegistration
 {
 	/// <summary>
-	/// Thin adapter. Each member forwards to RegistrationHelper, RegistrationManager or
-	/// SiteDictionaryFile.
+	/// Thin adapter. Each member forwards to RegistrationHelper, LicensesConf (licenses.conf, the
+	/// file the web module reads) or SiteDictionaryFile.
 	/// </summary>
 	internal class RegistratorService : IRegistratorService
 	{
@@ -51,12 +51,12 @@ namespace KeyRegistration
 
 		public string GetServerRegistartion()
 		{
-			return RegistrationManager.LoadRegistrationData().ToString();
+			return LicensesConf.GetServerRegistration().ToString();
 		}
 
 		public void SaveServerRegistration(string name, string code)
 		{
-			RegistrationManager.WriteRegistration(name, code);
+			LicensesConf.SaveServerRegistration(name, code);
 		}
 
 		/// <summary>
@@ -66,14 +66,14 @@ namespace KeyRegistration
 		public string GetSitesRegistartion(string xmlSites)
 		{
 			Dictionary<long, SiteInfo> sites = SiteDictionaryFile.LoadSites(xmlSites);
-			RegistrationManager.ApplySiteRegistrations(sites);
+			LicensesConf.GetSitesRegistration(sites);
 			return SiteDictionaryFile.SaveSites(sites);
 		}
 
 		public void SaveSitesRegistartion(string xmlSites)
 		{
 			Dictionary<long, SiteInfo> sites = SiteDictionaryFile.LoadSites(xmlSites);
-			RegistrationManager.SaveSiteRegistrations(sites);
+			LicensesConf.SaveSitesRegistration(sites);
 		}
 
 		/// <summary>

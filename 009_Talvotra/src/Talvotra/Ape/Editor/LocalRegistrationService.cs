@@ -51,7 +51,7 @@ namespace Talvotra.Ape.Editor
             else return 0;
         }
 
-        public string GetServerRegistration()
+        public string GetServerRegistartion()
         {
             return LicensesConf.GetServerRegistration().ToString();
         }
@@ -65,14 +65,14 @@ namespace Talvotra.Ape.Editor
         /// The site dictionary is filled in place by the licence configuration and then serialized
         /// back.
         /// </summary>
-        public string GetSitesRegistration(string xmlSites)
+        public string GetSitesRegistartion(string xmlSites)
         {
             Dictionary<long, SiteInfo> sites = SerializatorHelper.XmlToSitesDict(xmlSites);
             LicensesConf.GetSitesRegistration(sites);
             return SerializatorHelper.SitesDictToXml(sites);
         }
 
-        public void SaveSitesRegistration(string xmlSites)
+        public void SaveSitesRegistartion(string xmlSites)
         {
             Dictionary<long, SiteInfo> sites = SerializatorHelper.XmlToSitesDict(xmlSites);
             LicensesConf.SaveSitesRegistration(sites);

@@ -12,8 +12,8 @@ namespace Talvotra.Ape.Editor.Controls
             { "Is", "is" },
             { "SiteRegistration_Title", "Register {0} site{1}" },
             { "SiteRegistration_NotEnoughSlots", "You are registering {0} site{1}, but this licence has {2} slot{3} left ({4} site{5} {6} already registered)." },
-            { "SiteRegistration_Licensed", "This licence covers {0} site{1}; {2} site{3} will be registered." },
-            { "SiteRegistration_NeedSite", "Check at least one site to register." },
+            { "SiteRegistration_Licensed", "This licence covers {0} site{1}; {2} site{3} checked." },
+            { "SiteRegistration_NeedSite", "Sites are registered with a site licence only." },
         };
 
         public static string Get(string key)

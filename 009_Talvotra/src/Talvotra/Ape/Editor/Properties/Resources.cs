@@ -1,16 +1,16 @@
 namespace Talvotra.Ape.Editor.Properties
 {
-    /// <summary>Texts of the upgrade dialog (plain resource; the product's text and address are not in the repo).</summary>
+    /// <summary>Texts of the upgrade dialog (plain resource: the dialog's own label text and the developer's site of FormAbout).</summary>
     internal static class Resources
     {
         internal static string Upgrade_Label
         {
-            get { return "The free edition allows up to 3 sites. Please upgrade to use more."; }
+            get { return "Please accept our thanks and upgrade your copy"; }
         }
 
         internal static string Talvotra_Website
         {
-            get { return ""; }
+            get { return "http://www.vendor.example/"; }
         }
     }
 }
