@@ -5,7 +5,8 @@ namespace Licensing.Core
 {
 	/// <summary>
 	/// The key and trial checks whose algorithm and tables are not in the repo: every key is
-	/// refused and the trial reads as over. No key algorithm is designed here.
+	/// refused and the trial reads as over. The trial's length and the format of its first-run
+	/// entries are not in the repo either, and the entries' registry paths are hidden strings.
 	/// </summary>
 	internal partial class LicenseManager
 	{
