@@ -9,8 +9,74 @@ namespace ApeModules
 {
     class CoreModuleNames : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// The registration and free sites of the server configuration, read by the licence gate.
+        /// </summary>
+        internal static string RegistrationName = "", RegistrationCode = "";
+        internal static List<string> FreeSites = new List<string>();
+
+        internal static void ResetRegistration()
+        {
+            RegistrationName = RegistrationCode = "";
+            FreeSites = new List<string>();
+        }
+
+        public bool HandleDirective(IUrlContext context, IPolicy policy, string directive, List<string> arguments, ELimit limit)
+        {
+            DirectoryConfig config = (DirectoryConfig)policy;
+            switch (directive)
+            {
+                case "loglevel":
+                    config.LogLevel = ParseLogLevel(arguments[0]);
+                    return true;
+                case "errorlog":
+                    config.PrimaryPath = arguments[0];
+                    return true;
+                case "accessfilename":
+                    config.SecondaryPath = arguments[0];
+                    return true;
+                case "allowoverride":
+                    config.AllowOverride = ParseAllowOverride(arguments);
+                    return true;
+                case "setinputfilter":
+                    config.RewriteRules.AddRange(arguments[0].Split(';'));
+                    return true;
+                case "setoutputfilter":
+                    config.Handlers.AddRange(arguments[0].Split(';'));
+                    return true;
+                case "registrationname=":
+                    RegistrationName = arguments[0];
+                    return true;
+                case "registrationcode=":
+                    RegistrationCode = arguments[0];
+                    return true;
+                case "freesites":
+                    FreeSites.AddRange(arguments);
+                    return true;
+                case "errordocument":
+                    config.AddErrorDocument(int.Parse(arguments[0]), arguments[1]);
+                    return true;
+                case "options":
+                    foreach (string option in arguments[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+                        config.ApplyOptions(option);
+                    return true;
+                case "sethandler":
+                    config.HandlerKind = ParseHandlerType(arguments[0]);
+                    return true;
+                case "adddefaultcharset":
+                    config.ExtraPath = arguments[0];
+                    return true;
+            }
+            return false;
+        }
+
+        private static EAllowOverride ParseAllowOverride(List<string> names)
+        {
+            EAllowOverride result = EAllowOverride.None;
+            foreach (string name in names)
+                result |= (EAllowOverride)Enum.Parse(typeof(EAllowOverride), name, true);
+            return result;
+        }
         public ApeOption[] Directives
         {
             get { return this.directives; }

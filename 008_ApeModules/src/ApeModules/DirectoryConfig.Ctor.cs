@@ -28,6 +28,9 @@ namespace ApeModules
             _isEnabled = new BoolBox();
             _handlerKind = new ObjectBox( EHandlerType.Default );
             _extraPath = new StringBox();
+            _handlers = new List<string>();
+            _rewriteRules = new List<string>();
+            _allowOverride = EAllowOverride.All;
         }
     }
 }

@@ -10,9 +10,82 @@ namespace ApeModules
 {
     internal partial class DirectoryConfig : IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// The settings made in this context, one directive a line.
+        /// </summary>
+        public string Describe(bool html)
+        {
+            var text = new System.Text.StringBuilder();
+            if (_options.IsSet) text.AppendLine("Options " + Options);
+            if (_handlerKind.IsSet) text.AppendLine("SetHandler " + HandlerKind);
+            if (_extraPath.IsSet) text.AppendLine("AddDefaultCharset " + ExtraPath);
+            if (_errorDocumentMap.Entries != null)
+                foreach (var entry in _errorDocumentMap.Entries) text.AppendLine("ErrorDocument " + entry.Key + " " + entry.Value);
+            return html ? System.Web.HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+        }
+
+        /// <summary>
+        /// Input filters at the start; before the handler SetHandler's handler, the ErrorDocument of
+        /// a missing file (not an embedded resource) and Options -Indexes for a folder without an index page; filters and the
+        /// default charset on the output.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            RequestContext request = (RequestContext)context;
+            switch (request.State2)
+            {
+                case CachePolicyFlags.BeginRequest:
+                    foreach (string name in _rewriteRules) request.Session.Contains(name);
+                    break;
+                case CachePolicyFlags.PostResolveRequestCache:
+                    string path = context.Request.PhysicalPath;
+                    if (HandlerKind != EHandlerType.Default) context.SetHandlerType(HandlerKind);
+                    else if (!System.IO.File.Exists(path) && !System.IO.Directory.Exists(path) && _errorDocumentMap.Entries != null
+                        && _errorDocumentMap.Entries.ContainsKey(404) && !context.IsDebug()) return SendError(request, 404);
+                    else if (System.IO.Directory.Exists(path) && (_removedOptions.Options & EOptions.Indexes) != 0
+                        && System.IO.Directory.GetFiles(path, "index.*").Length == 0 && System.IO.Directory.GetFiles(path, "default.*").Length == 0)
+                        return SendError(request, 403);
+                    break;
+                case CachePolicyFlags.PostReleaseRequestState:
+                    foreach (string name in _handlers) request.Session.Exists(name);
+                    string type = context.Response.ContentType ?? "";
+                    if (_extraPath.IsSet && string.Compare(ExtraPath, "off", true) != 0 && (type.StartsWith("text/html") || type.StartsWith("text/plain")))
+                        context.Response.Charset = string.Compare(ExtraPath, "on", true) == 0 ? "ISO-8859-1" : ExtraPath;
+                    break;
+            }
+            return Verdict.Continue;
+        }
+
+        /// <summary>
+        /// Answers with the status: the ErrorDocument set for it (a text message, a redirect to a
+        /// full URL, or a local page), else the standard page.
+        /// </summary>
+        private Verdict SendError(RequestContext request, int status)
+        {
+            string document = null;
+            if (_errorDocumentMap.Entries == null || !_errorDocumentMap.Entries.TryGetValue(status, out document))
+                request.EndWithError(status, "");
+            else if (!document.StartsWith("/") && !Uri.IsWellFormedUriString(document, UriKind.Absolute))
+            {
+                request.Response.Clear();
+                request.Response.StatusCode = status;
+                request.Response.Write(document.Trim('"'));
+                request.End();
+            }
+            else if (Uri.IsWellFormedUriString(document, UriKind.Absolute))
+                request.EndWithError(302, document);
+            else
+            {
+                string file = request.Request.MapPath(document);
+                if (!System.IO.File.Exists(file)) { request.EndWithError(status, ""); return Verdict.Done; }
+                request.Response.Clear();
+                request.Response.StatusCode = status;
+                request.Response.ContentType = System.Web.MimeMapping.GetMimeMapping(file);
+                request.Response.WriteFile(file);
+                request.End();
+            }
+            return Verdict.Done;
+        }
         readonly StringBox _rootPath;
         List<long> _numericSettings;
         List<KeyValueBox<string, ELimit>> _limits;

@@ -30,6 +30,14 @@ namespace Http
         }
 
         /// <summary>
+        /// Runs Execute, which signals the completion (at once or when its own asynchronous work ends).
+        /// </summary>
+        public void Start()
+        {
+            Execute();
+        }
+
+        /// <summary>
         /// Signals completion of resource request processing.
         /// It will call callback provided to constructor.
         /// This method will be called from derived classes.

@@ -69,12 +69,82 @@ namespace Ape.Web
             string value1 = "";
             // try some known directives
             if (this.htaccessProcessor.ProcessDirective(directive, ref value1)) return true;
+            LogError(value1);
             return false;
         }
 
-        protected virtual RequestPhase OnPath()
+        protected virtual RequestPhase GetPhase()
         {
             return RequestPhase.All;
+        }
+
+        /// <summary>
+        /// A section opens: &lt;IfModule&gt; and &lt;Limit&gt; are entered (IfModule only for a loaded
+        /// module); any other section is not allowed here. False skips the section's lines.
+        /// </summary>
+        protected virtual bool OnSection(string name, string argument)
+        {
+            if (name == "ifmodule")
+            {
+                bool negate = argument.StartsWith("!");
+                return htaccessProcessor.GetProvider().IsLoaded(argument.TrimStart('!')) != negate;
+            }
+            if (name == "limit" || name == "limitexcept") return true;
+            LogError("<" + name + "> not allowed here");
+            return false;
+        }
+
+        protected virtual void OnSectionEnd(string name)
+        {
+        }
+
+        /// <summary>
+        /// Reads a configuration file: joins continued lines, skips comments, follows Include and
+        /// sections, and hands each directive on. False when the file cannot be read.
+        /// </summary>
+        public bool Accepts(string file)
+        {
+            string error = "";
+            StringBuilder content = new StringBuilder();
+            this.configFileName = file;
+            if (!isNotCircular(file)) return false;
+            addToLoadedIncludedFiles(file);
+            if (!ServerTools.ReadFileContent(file, content, ref error))
+            {
+                LogError(error);
+                return false;
+            }
+            int lineNumber = 0, skipped = 0;
+            StringBuilder line = new StringBuilder();
+            foreach (string physical in ServerTools.SplitLines(content))
+            {
+                lineNumber++;
+                line.Append(physical.Trim());
+                if (IsLineMultiline(line)) continue;
+                string text = line.ToString().Trim();
+                line.Length = 0;
+                this.currentLine = lineNumber;
+                this.configFileName = file;
+                if (text.Length == 0 || text[0] == '#') continue;
+                if (text.StartsWith("</"))
+                {
+                    if (skipped > 0) skipped--;
+                    else OnSectionEnd(text.Substring(2).TrimEnd('>').Trim().ToLowerInvariant());
+                    continue;
+                }
+                if (text[0] == '<')
+                {
+                    string tag = text.Substring(1).TrimEnd('>').Trim();
+                    int space = tag.IndexOfAny(new[] { ' ', '\t' });
+                    string name = (space < 0 ? tag : tag.Substring(0, space)).ToLowerInvariant();
+                    string argument = space < 0 ? "" : ServerTools.TrimQuotes(tag.Substring(space).Trim());
+                    if (skipped > 0 || !OnSection(name, argument)) skipped++;
+                    continue;
+                }
+                if (skipped > 0 || HandleInclude(text)) continue;
+                OnDirective(text, lineNumber, "");
+            }
+            return true;
         }
 
         #endregion
@@ -129,7 +199,7 @@ namespace Ape.Web
             {
                 // handle the wildcard characters
                 // get the directory name
-                int separatorPos = fileName.LastIndexOf('\\');
+                int separatorPos = fileName.LastIndexOfAny(new[] { '\\', '/' });
                 // A wildcard name without a backslash leaves the list empty, so the include is
                 // reported as handled while loading nothing.
                 if (-1 != separatorPos)

@@ -13,7 +13,9 @@ using Microsoft.Win32;
 
 using ApeModules;
 using App.Errors;
+using App.States;
 using Core;
+using Talvotra.Ape;
 
 #endregion
 
@@ -73,6 +75,154 @@ namespace Ape.Web
 		public override String ToString()
 		{
 			return "ApeCore";
+		}
+
+		/// <summary>
+		/// Finds the root folder and starts the log writer and the watcher that drops the
+		/// configuration when a file of it changes; httpd.conf is read on the next request.
+		/// </summary>
+		private ApeModuleHost()
+		{
+			LicenseManager.RequireEula();
+			try
+			{
+				// Starts the trial on a fresh install; after it only the free sites run (IsLicensed).
+				int daysLeft;
+				LicenseManager.CheckTrialPeriod(out daysLeft);
+			}
+			catch (ConfigurationException)
+			{
+			}
+			_rootPath = LoadRootDir();
+			_itemCache = new ItemCache();
+			_dispatcher = new BufferDispatcher();
+			_dispatcher.Start2();
+			_watcher = new ConfigWatcher();
+			_watcher.Changed += FileChanged;
+		}
+
+		public string Source
+		{
+			get { return ToString(); }
+		}
+
+		/// <summary>
+		/// Writes the message to the error log of the install root (ErrorLog) when its level is
+		/// within the server's LogLevel.
+		/// </summary>
+		public void Log(ELogLevel level, object source, string format, params object[] args)
+		{
+			GlobalConfigFile configuration = _configuration;
+			DirectoryConfig core = configuration == null ? null : configuration.Server.LoadedModule;
+			if (level > (core == null ? ELogLevel.warn : core.LogLevel)) return;
+			string file = core == null || string.IsNullOrEmpty(core.PrimaryPath) ? CoreModuleNames.ErrorLogFileName : core.PrimaryPath;
+			_dispatcher.Write(Path.Combine(_rootPath, file), false, null, "[{0:ddd MMM dd HH:mm:ss yyyy}] [{1}] {2}: {3}",
+				DateTime.Now, level, source, args.Length == 0 ? format : string.Format(format, args));
+		}
+
+		/// <summary>
+		/// Runs the modules for the request's current event. At the start of the request it
+		/// checks the licence, picks the virtual host and merges its sections and each folder's
+		/// access file along the path into the request's configuration.
+		/// </summary>
+		public void ProcessHTTPModuleOrder(RequestContext context)
+		{
+			if (context.IsFinalized) return;
+			if (context.State2 == CachePolicyFlags.Received)
+			{
+				GlobalConfigFile configuration = LoadConfiguration(context);
+				VirtualHost host = configuration.ResolveNode(context);
+				if (host == null || !IsLicensed(context))
+				{
+					context.Dispose();
+					return;
+				}
+				// The sections of the main server apply first, then those of the virtual host.
+				VirtualHost server = configuration.Server;
+				VirtualHost local = host == server ? null : host;
+				ConfigBlock items = MergeSearchPaths(null, host);
+				items = GetItems(context, items, server, local);
+				items = LoadAccessFiles(context, items, host, server, local);
+				items = GetItems(new List<string> { Path.GetFileName(context.GetFilePath()) }, items, server, local);
+				items = GetItems(items, server, local, context.Request.FilePath);
+				context.Renderer = host;
+				context.Primary = items;
+			}
+			ApplyVerdict(context, context.Primary);
+			if (context.IsHandled()) context.Application2.CompleteRequest();
+		}
+
+		/// <summary>
+		/// The configuration, read from httpd.conf in the root folder when there is none (at the
+		/// first request and after a change), with a new module registry.
+		/// </summary>
+		private GlobalConfigFile LoadConfiguration(RequestContext context)
+		{
+			lock (_lock)
+			{
+				if (_configuration == null)
+				{
+					CoreModuleNames.ResetRegistration();
+					GlobalConfigFile configuration = new GlobalConfigFile(new RequestContext2(), this);
+					ServerBlock server = new ServerBlock(configuration.Owner, _rootPath, "*");
+					configuration.AddNode(server);
+					new PatternMatcher(context, configuration, server, server.LowerName).Accepts(server.LowerName);
+					_watcher.Watch(server, server.LowerName);
+					foreach (string name in server.GetNames()) _watcher.Watch(server, name);
+					_configuration = configuration;
+				}
+				return _configuration;
+			}
+		}
+
+		/// <summary>
+		/// Reads the access file (.htaccess or AccessFileName) of each folder from the application
+		/// root down to the requested file's folder, each with the AllowOverride that the server
+		/// configuration gives that folder, and merges them in that order.
+		/// </summary>
+		private ConfigBlock LoadAccessFiles(RequestContext context, ConfigBlock items, VirtualHost host, VirtualHost server, VirtualHost local)
+		{
+			string root = context.Request.PhysicalApplicationPath.TrimEnd(Path.DirectorySeparatorChar);
+			string path = context.GetFilePath();
+			string accessFileName = items.LoadedModule.SecondaryPath;
+			if (string.IsNullOrEmpty(accessFileName)) accessFileName = Http.ServerInfo.AccessFileName;
+			List<string> folders = new List<string>();
+			for (string folder = Directory.Exists(path) ? path.TrimEnd(Path.DirectorySeparatorChar) : Path.GetDirectoryName(path);
+				folder != null && folder.Length >= root.Length; folder = Path.GetDirectoryName(folder))
+				folders.Insert(0, folder);
+			foreach (string folder in folders)
+			{
+				string file = Path.Combine(folder, accessFileName);
+				if (!File.Exists(file)) continue;
+				ConfigBlock scope = GetItemsForPath(MergeSearchPaths(null, host), server, local, folder.ToLowerInvariant() + "/");
+				ConfigBlock block = new ConfigBlock(host.GetProvider(), file, file, folder + Path.DirectorySeparatorChar,
+					FileAccessFlags.Htaccess, scope.LoadedModule.AllowOverride, "", RequestPhase.All);
+				new HtaccessConfigLoader(context, block).Accepts(file);
+				items = MergeSearchPaths(items, block);
+			}
+			return items;
+		}
+
+		/// <summary>
+		/// The licence gate: a registered site licence (the key check refuses every key), else the
+		/// trial, else only the free sites (FreeSites, or the free sites of the registry) run.
+		/// </summary>
+		private static bool IsLicensed(RequestContext context)
+		{
+			if (LicenseManager.IsFullLicensed(CoreModuleNames.RegistrationName, CoreModuleNames.RegistrationCode)) return true;
+			int daysLeft = 0;
+			if (LicenseManager.TryCheckTrial(ref daysLeft)) return true;
+			string site = context.Request.ServerVariables["INSTANCE_ID"];
+			if (site != null && CoreModuleNames.FreeSites.Contains(site)) return true;
+			try
+			{
+				ComCategoryRegistrar.CheckBlockedSite(System.Web.Hosting.HostingEnvironment.SiteName);
+				return true;
+			}
+			catch (BlockedSiteException)
+			{
+				return false;
+			}
 		}
 
 		#region Static constructors and root directory getter
@@ -222,7 +372,7 @@ namespace Ape.Web
 
 			// Error answers with status 500 and Stop disposes the context. Any other verdict
 			// leaves the request as it is.
-			Verdict verdict = block.AddChild(context);
+			Verdict verdict = block.HandleRequest(context);
 			switch (verdict)
 			{
 			case Verdict.Error:

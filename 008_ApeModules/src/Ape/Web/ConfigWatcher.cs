@@ -25,6 +25,19 @@ namespace Ape.Web {
 
         private readonly Dictionary<string, FilesWatcher> mWatchers = new Dictionary<string, FilesWatcher>();
 
+        /// <summary>
+        /// Raises Changed when the file changes.
+        /// </summary>
+        public void Watch(ConfigBlock key, string file) {
+            string root = GetWatchRoot(key, file);
+            FilesWatcher watcher;
+            if(! mWatchers.TryGetValue(root, out watcher)) {
+                watcher = new FilesWatcher(this, root);
+                mWatchers[root] = watcher;
+            }
+            watcher.Subscribe(file, key.LowerName);
+        }
+
         public void ClearEntries() {
             mWatchers.Clear();
         }

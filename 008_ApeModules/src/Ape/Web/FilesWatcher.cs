@@ -21,6 +21,28 @@ namespace Ape.Web {
         }
 
         /// <summary>
+        /// Watches the folder and its subfolders; a change of a subscribed path is passed to the
+        /// config watcher.
+        /// </summary>
+        public FilesWatcher(ConfigWatcher configWatcher, string root) {
+            mConfigWatcher = configWatcher;
+            mFiles = new Dictionary<string, FileNameList>();
+            mWatcher = new FileSystemWatcher(root);
+            mWatcher.IncludeSubdirectories = true;
+            mWatcher.Changed += OnChanged;
+            mWatcher.Created += OnChanged;
+            mWatcher.Deleted += OnChanged;
+            mWatcher.Renamed += OnChanged;
+            mWatcher.EnableRaisingEvents = true;
+        }
+
+        private void OnChanged(object sender, FileSystemEventArgs e) {
+            if(mFiles.ContainsKey(e.FullPath)) {
+                mConfigWatcher.RaiseChanged(new FileChangedArgs(e.FullPath));
+            }
+        }
+
+        /// <summary>
         /// Repeated subscriptions of the same id under the same path are stored once.
         /// </summary>
         public void Subscribe(string path, string fileId) {

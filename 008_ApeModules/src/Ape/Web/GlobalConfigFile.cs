@@ -12,6 +12,21 @@ namespace Ape.Web
 		private bool isMatched;
 		private string matchedName;
 
+		public GlobalConfigFile(RequestContext2 owner, ILogger logger)
+		{
+			this.owner = owner;
+			this.logger = logger;
+			hosts = new List<VirtualHost>();
+		}
+
+		/// <summary>
+		/// The server's own block (the main part of httpd.conf), added first.
+		/// </summary>
+		public VirtualHost Server
+		{
+			get { return hosts[0]; }
+		}
+
 		public RequestContext2 Owner
 		{
 			get { return owner; }

@@ -31,6 +31,25 @@ namespace Ape.Web
 		}
 		
 		public static void Warmup() { }
+
+		/// <summary>
+		/// Appends each buffer's pending text to the file its tag names, twice a second; text that
+		/// cannot be written goes back to the front of its buffer.
+		/// </summary>
+		void OutputThread(object tracers)
+		{
+			Dictionary<string, TextBuffer> buffers = (Dictionary<string, TextBuffer>)tracers;
+			while (!m_stop.WaitOne(500))
+			{
+				List<TextBuffer> list;
+				lock (m_synch) list = new List<TextBuffer>(buffers.Values);
+				foreach (TextBuffer buffer in list)
+				{
+					StringBuilder pending = buffer.TakePending();
+					if (pending.Length > 0 && !Http.ServerTools.AppendToFile(buffer.Name, pending)) buffer.Append2(pending);
+				}
+			}
+		}
 		/// <summary>
 		/// Throws if Start2 was never called, because the thread field is still null.
 		/// </summary>
@@ -94,6 +113,17 @@ namespace Ape.Web
 				// meanwhile.
 				m_current.Insert(0, sbLocal);
 				m_busyCount++;
+			}
+		}
+
+		/// <summary>
+		/// Queues one formatted line.
+		/// </summary>
+		public void QueueString(bool limited, object LOG_LIMITED, string format, object[] args)
+		{
+			lock (m_synch)
+			{
+				m_current.AppendFormat(format, args).AppendLine();
 			}
 		}
 

@@ -2,8 +2,15 @@ using Core;
 
 namespace Ape.Web {
 	internal partial class LoadModuleHandler {
-		// Not in the first commit: the module registry ([core-start]) writes it.
-		private bool RegisterModule(string name, string path, ConfigBlock context) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Loads the built-in module of that name (the path is not read: the modules are in this
+		/// assembly); the context then takes the new module's directives.
+		/// </summary>
+		private bool RegisterModule(string name, string path, ConfigBlock context) {
+			if (!provider.Load(name)) return false;
+			if (context != null) context.LoadEntries();
+			return true;
+		}
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ namespace Ape.Web
 
         public void SetItem(string itemName, object itemValue)
         {
-            if (_appModeChecked)
+            if (!_appModeChecked)
                 return;
             _itemTable.Add(itemName, itemValue);
         }

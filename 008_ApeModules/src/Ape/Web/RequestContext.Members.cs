@@ -22,21 +22,37 @@ namespace Ape.Web
         }
 
         /// <summary>
-        /// Adds the message to this request's log (Log2).
+        /// Adds the message to this request's log (Log2) and hands it to the server's error log.
         /// </summary>
         public void Log(ELogLevel level, object source, string format, params object[] args)
         {
             _log.AppendFormat("[{0}] {1}: ", level, source);
             _log.AppendFormat(format, args);
             _log.AppendLine();
+            if (ApeModuleHost.Instance != null) ApeModuleHost.Instance.Log(level, source, format, args);
         }
 
         /// <summary>
-        /// Stores the handler type that Handler dispatches on.
+        /// Stores the handler type that Handler dispatches on and maps the request to Handler
+        /// through its extension (.apehandler).
         /// </summary>
         public void SetHandlerType(EHandlerType type)
         {
             _httpApp.Context.Items[ServerInfo.HandlerTypeVariable] = type;
+            _httpApp.Context.RewritePath(_httpApp.Request.FilePath + ServerInfo.HandlerExtension, "", _httpApp.Request.QueryString.ToString(), false);
+        }
+
+        /// <summary>
+        /// Ends the module processing of this request; the request itself goes on.
+        /// </summary>
+        public void Dispose()
+        {
+            _finalized = true;
+        }
+
+        public string GetFilePath()
+        {
+            return _httpApp.Request.PhysicalPath;
         }
 
         public void InitRequestedFile()

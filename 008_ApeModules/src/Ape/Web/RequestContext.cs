@@ -13,7 +13,7 @@ namespace Ape.Web
         private const string FORWARDED_URL_HEADER = "X-REQUEST-URI";
         private const string IIS_RQ_REWRITE_FORWARDED_URL_HEADER = "X-Rewrite-Url";
 
-        private const string REQUEST_CONTEXT_KEY = "[[RequestContext_ID]]";
+        private static readonly string REQUEST_CONTEXT_KEY = Balancer.EnvironmentKeys.RequestContextKey;
 
         private RequestContext2 _wrapper;
 
@@ -128,6 +128,7 @@ namespace Ape.Web
             // null.
             if (state == CachePolicyFlags.Received)
             {
+                _body = application.Request.FilePath;
                 InitQueryParams();
                 InitRequestHeaders();
                 InitConfiguration();

@@ -1,9 +1,60 @@
+using System;
 using System.Collections.Generic;
+using ApeModules;
 using Core;
 using Talvotra.Ape;
 
 namespace Ape.Web {
 internal partial class RequestContext2 {
+	/// <summary>
+	/// The modules LoadModule can pick by name; the core, so and embedded modules are always loaded.
+	/// </summary>
+	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
+		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+	};
+
+	public RequestContext2() {
+		Add(new CoreModuleNames());
+		Add(new LoadModuleHandler(this));
+		Add(new EmbeddedModule());
+	}
+
+	/// <summary>
+	/// Loads the built-in module of the given id; false for an unknown id.
+	/// </summary>
+	public bool Load(string moduleName) {
+		Func<RequestContext2, IRuleSet> create;
+		if (!BuiltIn.TryGetValue(moduleName, out create)) return false;
+		if (GetRuleSet(moduleName) == null) Add(create(this));
+		return true;
+	}
+
+	void Add(IRuleSet ruleSet) {
+		ruleSets.Add(ruleSet);
+		foreach (ApeOption option in ruleSet.Directives) options[option.Name] = option;
+	}
+
+	/// <summary>
+	/// The descriptor of a directive that a loaded module declares.
+	/// </summary>
+	public ApeOption GetOption(string directive) {
+		return options[directive];
+	}
+
+	public bool IsKnown(string directive) {
+		return options.ContainsKey(directive);
+	}
+
+	/// <summary>
+	/// True when a loaded module has the given id or source file (the argument of &lt;IfModule&gt;).
+	/// </summary>
+	public bool IsLoaded(string name) {
+		foreach (IRuleSet ruleSet in ruleSets) {
+			if (ruleSet.ModuleName == name || ruleSet.SourceFile.EndsWith(name, StringComparison.OrdinalIgnoreCase)) return true;
+		}
+		return false;
+	}
+
 	/// <summary>
 	/// The module with the given id, or null.
 	/// </summary>

@@ -33,3 +33,59 @@ namespace Ape.Web {
 		}
 	}
 }
+
+namespace Ape.Web {
+	using System.Collections.Generic;
+
+	internal partial class VirtualHost {
+		/// <summary>
+		/// Adds a section of the given kind (directory, directorymatch, location, locationmatch,
+		/// files, filesmatch) to this host.
+		/// </summary>
+		public void AddBlock(string kind, ConfigBlock block) {
+			switch (kind) {
+			case "directory": directoryBlocks.Add(block); break;
+			case "directorymatch": directoryMatchBlocks.Add(block); break;
+			case "location": locationBlocks.Add(block); break;
+			case "locationmatch": locationMatchBlocks.Add(block); break;
+			default: filesBlocks.Add(block); break;
+			}
+		}
+
+		/// <summary>
+		/// The &lt;Location&gt; and &lt;LocationMatch&gt; sections matching the URL path, merged in order.
+		/// </summary>
+		public ConfigBlock GetItems(string path) {
+			ConfigBlock items = Merge(null, locationBlocks, path);
+			return Merge(items, locationMatchBlocks, path);
+		}
+
+		/// <summary>
+		/// The &lt;Files&gt; and &lt;FilesMatch&gt; sections matching the file name.
+		/// </summary>
+		public ConfigBlock GetItemsByWildcard(string name) {
+			return Merge(null, filesBlocks, name);
+		}
+
+		/// <summary>
+		/// The &lt;Directory&gt; sections (shortest first) and then the &lt;DirectoryMatch&gt; ones
+		/// matching the file path.
+		/// </summary>
+		public ConfigBlock GetItemsForPath(string path) {
+			return Merge(GetItemsSorted(path), directoryMatchBlocks, path);
+		}
+
+		public ConfigBlock GetItemsSorted(string path) {
+			var blocks = new List<ConfigBlock>(directoryBlocks);
+			blocks.Sort((a, b) => a.Pattern.Length - b.Pattern.Length);
+			return Merge(null, blocks, path);
+		}
+
+		private static ConfigBlock Merge(ConfigBlock items, List<ConfigBlock> blocks, string name) {
+			foreach (ConfigBlock block in blocks) {
+				if (block.MatchesName(name)) items = ApeModuleHost.MergeSearchPaths(items, block);
+			}
+			return items;
+		}
+	}
+}

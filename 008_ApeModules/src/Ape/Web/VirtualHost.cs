@@ -23,7 +23,7 @@ namespace Ape.Web {
 		/// The file path is name plus "httpd.conf" appended directly, so name must end with a
 		/// separator; the empty pattern matches every name.
 		/// </summary>
-		public VirtualHost(RequestContext2 context, string name, string hosts, FileAccessFlags flags): base(context, name, name, name + "httpd.conf", flags, EAllowOverride.AllowAll, "", RequestPhase.None) {
+		public VirtualHost(RequestContext2 context, string name, string hosts, FileAccessFlags flags): base(context, name, name + "httpd.conf", name, flags, EAllowOverride.AllowAll, "", RequestPhase.None) {
 			hostSpec = hosts;
 			// Each comma-style entry becomes one UrlPattern, including entries the HostEntry
 			// pattern fails to match, whose selector is then empty.

@@ -4,6 +4,8 @@ namespace App.States
     {
         Off = 0,
         On = 1,
+        Free = 2,
+        Full = 3,
     }
 
     /// <summary>

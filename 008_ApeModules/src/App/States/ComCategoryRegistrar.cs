@@ -209,9 +209,13 @@ namespace App.States {
 
 			// Expects a bare drive letter, so "C" becomes "C:\".
 			lpRootPathName+=@":\";
+			try {
 			NativeMethods.GetVolumeInformation(lpRootPathName, lpFileSystemNameBuffer_, (UInt32)lpFileSystemNameBuffer_.Capacity,
 								ref lpVolumeSerialNumber, ref lpMaximumComponentLength, ref lpFileSystemFlags,
 								lpVolumeNameBuffer_, (UInt32)lpVolumeNameBuffer_.Capacity);
+			} catch (DllNotFoundException) {
+			} catch (EntryPointNotFoundException) {
+			}
 
 			// The native return value is not checked; on failure the serial stays 0. Serials above
 			// int.MaxValue become negative.
@@ -232,7 +236,8 @@ namespace App.States {
 		}
 
 		static int GetSystemVolumeSerial() {
-			return GetVolumeSerial(new string(Environment.SystemDirectory[ 0],1));
+			// Mono on Linux has no system directory (and no volume serial): the serial stays 0.
+			return GetVolumeSerial(Environment.SystemDirectory.Length == 0 ? "" : new string(Environment.SystemDirectory[ 0],1));
 		}
 		private static int GetVolumeSeed() {
 			int nr = 0;

@@ -10,6 +10,6 @@ namespace App.States {
 		public static string[] Labels;
 		public static int Offset;
 		public static long[] Timestamps;
-		public static byte[] Payload;
+		public static byte[] Payload = new byte[32];
 	}
 }

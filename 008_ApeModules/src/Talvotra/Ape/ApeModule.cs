@@ -65,6 +65,26 @@ namespace Talvotra.Ape
         }
 
         /// <summary>
+        /// A new runner per request, moved to its first stage; failures leave the request to pass
+        /// through unprocessed.
+        /// </summary>
+        private void OnBeginRequest(Object source, EventArgs e)
+        {
+            try
+            {
+                this.m_Runner = new RequestContext();
+                m_Runner.Advance( CachePolicyFlags.Received, source as HttpApplication );
+                if( m_Services != null )
+                {
+                    m_Services.ProcessHTTPModuleOrder( m_Runner );
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// Authentication and authorization are the only stages whose errors end the request with
         /// 500. All later stages swallow errors and let the request continue.
         /// </summary>

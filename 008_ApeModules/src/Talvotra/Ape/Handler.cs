@@ -82,6 +82,14 @@ namespace Talvotra.Ape
 			return null;
 		}
 		/// <summary>
+		/// The synchronous form: starts the worker and waits for it.
+		/// </summary>
+		public void ProcessRequest(HttpContext context)
+		{
+			IAsyncResult result = BeginProcessRequest(context, delegate { }, null);
+			if (result != null) result.AsyncWaitHandle.WaitOne();
+		}
+		/// <summary>
 		/// Left empty; each worker above owns its own completion.
 		/// </summary>
 		public void EndProcessRequest(IAsyncResult result)

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body>Page at <%= DateTime.Now %></body></html>
