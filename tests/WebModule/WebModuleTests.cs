@@ -112,10 +112,10 @@ namespace Talvotra.Tests.WebModule
             using (WebHost host = new WebHost())
             {
                 host.AddApp("/second", Path.Combine(host.Root, "second"));
-                host.WriteConf("<VirtualHost />\nErrorDocument 404 \"first\"\n</VirtualHost>\n<VirtualHost /second>\nErrorDocument 404 \"second\"\n</VirtualHost>\n");
+                host.WriteConf("ErrorDocument 404 \"server\"\n<VirtualHost /second>\nErrorDocument 404 \"second\"\n</VirtualHost>\n");
                 host.Start();
 
-                Assert.Equal("first", host.Body("/nothere"));
+                Assert.Equal("server", host.Body("/nothere"));
                 Assert.Equal("second", host.Body("/second/nothere"));
             }
         }

@@ -137,10 +137,10 @@ namespace Ape.Web
 					context.Dispose();
 					return;
 				}
-				// The sections of the main server apply first, then those of the virtual host.
+				// The main server's settings and sections apply first, then those of the virtual host.
 				VirtualHost server = configuration.Server;
 				VirtualHost local = host == server ? null : host;
-				ConfigBlock items = MergeSearchPaths(null, host);
+				ConfigBlock items = MergeSearchPaths(MergeSearchPaths(null, server), local);
 				items = GetItems(context, items, server, local);
 				items = LoadAccessFiles(context, items, host, server, local);
 				items = GetItems(new List<string> { Path.GetFileName(context.GetFilePath()) }, items, server, local);
@@ -194,7 +194,7 @@ namespace Ape.Web
 			{
 				string file = Path.Combine(folder, accessFileName);
 				if (!File.Exists(file)) continue;
-				ConfigBlock scope = GetItemsForPath(MergeSearchPaths(null, host), server, local, folder.ToLowerInvariant() + "/");
+				ConfigBlock scope = GetItemsForPath(MergeSearchPaths(MergeSearchPaths(null, server), local), server, local, folder.ToLowerInvariant() + "/");
 				ConfigBlock block = new ConfigBlock(host.GetProvider(), file, file, folder + Path.DirectorySeparatorChar,
 					FileAccessFlags.Htaccess, scope.LoadedModule.AllowOverride, "", RequestPhase.All);
 				new HtaccessConfigLoader(context, block).Accepts(file);

@@ -84,15 +84,12 @@ namespace Ape.Web
 				}
 			}
 
-			// Returns null when no host matches in either way. An exact match gets the fallback
-			// merged into it.
+			// Returns null when no host matches in either way. The caller merges an exact match
+			// over a copy of the fallback (merging into the host itself changed it at every request
+			// and let the fallback's settings win).
 			if (exact == null)
 			{
 				return fallback;
-			}
-			if (fallback != null)
-			{
-				exact.MergeFrom(fallback);
 			}
 			return exact;
 		}
