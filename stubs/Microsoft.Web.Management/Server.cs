@@ -12,6 +12,9 @@ namespace Microsoft.Web.Management.Server
     public sealed class ManagementConfigurationPath
     {
         public ConfigurationPathType PathType { get; set; }
+        public string SiteName { get; set; }
+        public string ApplicationPath { get; set; }
+        public string FolderPath { get; set; }
     }
 
     public sealed class ManagementUnit

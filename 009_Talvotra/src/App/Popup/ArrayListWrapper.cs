@@ -107,4 +107,22 @@ namespace App.Popup
             return items.GetEnumerator();
 		}
 	}
+
+	/// <summary>
+	/// The word separator characters of the code text box.
+	/// </summary>
+	internal class ArrayListWrapper2
+	{
+		private System.Collections.ArrayList items = new System.Collections.ArrayList();
+
+		public int Add(char item)
+		{
+			return items.Add(item);
+		}
+
+		public char[] ToCharArray()
+		{
+			return (char[])items.ToArray(typeof(char));
+		}
+	}
 }

@@ -213,7 +213,7 @@ namespace App.Popup
         while (Helper.MoveNextEnumerator3((object) ruleEnumerator))
         {
           style = (TokenStyle) Helper.GetEnumeratorCurrent2((object) ruleEnumerator);
-          if (style.Role == Status.Pattern)
+          if (style.Role == Talvotra.Ape.Editor.RichEditor.DescriptorRecognition.RegEx)
           {
             // Compiled regexes are cached by their pattern text, so each distinct pattern is built
             // once per control. Two rules with the same pattern share one Regex.
@@ -329,7 +329,7 @@ namespace App.Popup
         CodeTextBox.AddFontTableEntry(this.fontTableBuilder, font, fonts);
       }
       Helper.AppendString10((object) Helper.AppendInt((object) Helper.AppendString9((object) rtf, (string) StringTable.DecodeAt8256Len4()), fontIndex), (string) StringTable.DecodeAt72Len2());
-      Helper.AppendString11((object) rtf, this.fontTable.qq(font));
+      Helper.AppendString11((object) rtf, this.fontTable.GetFontCodes(font));
     }
     /// <summary>
     /// Each new entry takes the current Count as its index before being added, so indexes run 0, 1,
@@ -363,7 +363,7 @@ namespace App.Popup
       {
         this.AppendFont(rtf, font, fonts);
         CodeTextBox.AppendFontSize(rtf, (int) Helper.GetFontSize2((object) font));
-        Helper.AppendString18((object) rtf, this.fontTable.qq(font));
+        Helper.AppendString18((object) rtf, this.fontTable.GetFontCodes(font));
       }
       CodeTextBox.AppendSpace(rtf);
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Talvotra.Ape.Editor.RichEditor;
 
 namespace App.Popup
 {
@@ -12,14 +13,14 @@ namespace App.Popup
 		public readonly Font Font;
 		public readonly string Token;
 		public readonly string CloseToken;
-		public readonly Stage DescriptorType;
-		public readonly Status Role;
+		public readonly DescriptorType DescriptorType;
+		public readonly DescriptorRecognition Role;
 		public readonly bool UseForAutoComplete;
 
-		public TokenStyle(string token, Color color, Font font, Stage descriptorType, Status dr, bool useForAutoComplete)
+		public TokenStyle(string token, Color color, Font font, DescriptorType descriptorType, DescriptorRecognition dr, bool useForAutoComplete)
 		{
 			// A token style cannot describe a section.
-			if(descriptorType == Stage.Section)
+			if(descriptorType == DescriptorType.ToCloseToken)
 				throw new ArgumentException((string)StringTable.ReadSegment17432Len156());
 
 			this.Color = color;
@@ -35,14 +36,14 @@ namespace App.Popup
 		public TokenStyle(
 			string token,
 			string closeToken,
-			Stage descriptorType,
-			Status dr,
+			DescriptorType descriptorType,
+			DescriptorRecognition dr,
 			Color color,
 			Font font,
 			bool useForAutoComplete)
 		{
-			// A paired token style cannot use the SuppressAll role.
-			if(dr == Status.SuppressAll)
+			// A paired token style cannot be a regular expression.
+			if(dr == DescriptorRecognition.RegEx)
 				throw new ArgumentException((string)StringTable.ReadSegment15908Len116());
 
 			this.Color = color;

@@ -41,7 +41,7 @@ namespace Talvotra.Ape.Editor
 				// a shorter prefix cannot claim it first.
 				if(data[0]==0xef && data[1]==0xbb && data[2]==0xbf)
 					enc=Encoding.UTF8;
-				else if(data[0]==0xfe && data[1]==0xff)
+				else if(data[0]==0xff && data[1]==0xfe)
 					enc=Encoding.Unicode;
 				else if(data[0]==0 && data[1]==0 && data[2]==0xfe && data[3]==0xff)
 					enc=Encoding.UTF32;

@@ -79,6 +79,18 @@ namespace Talvotra.Ape.Editor.RichEditor {
 						if (log != null) DeleteFile(log);
 					}
 					break;
+				case Keys.Control | Keys.Z:
+					if (ActiveCodeBox != null) ActiveCodeBox.Undo();
+					break;
+				case Keys.Control | Keys.Y:
+					if (ActiveCodeBox != null) ActiveCodeBox.Redo();
+					break;
+				case Keys.Control | Keys.Shift | Keys.OemQuestion:
+					if (ActiveCodeBox != null) ActiveCodeBox.CommentSelection();
+					break;
+				case Keys.Control | Keys.Shift | Keys.OemPipe:
+					if (ActiveCodeBox != null) ActiveCodeBox.UncommentSelection();
+					break;
 				case Keys.Control | Keys.F:
 					if (tab != null) tab.showFindPanel();
 					break;

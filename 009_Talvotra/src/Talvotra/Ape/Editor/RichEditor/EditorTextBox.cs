@@ -1,82 +1,73 @@
-using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using App.Popup;
 using KeyRegistration;
 
 namespace Talvotra.Ape.Editor.RichEditor
 {
     /// <summary>
-    /// Base of the .htaccess, httpd.conf and XML text boxes: text loading, the saved flag, comment
-    /// commands, line jumps and the highlight descriptors the subclasses register. The highlighting
-    /// pass, autocomplete and own undo list are CodeTextBox's work, which is not built yet.
+    /// Base of the .htaccess, httpd.conf and XML text boxes: the names these boxes, EditorTab and
+    /// ServicePanel use, over CodeTextBox, which does the work (highlighting, undo, autocomplete).
     /// </summary>
-    internal class EditorTextBox : RichTextBox
+    internal class EditorTextBox : CodeTextBox
     {
         protected bool _isDebuggerAllowed;
-        private readonly List<char> separators = new List<char>();
-        private readonly List<object[]> descriptors = new List<object[]>();
-        private readonly ToolTip toolTip = new ToolTip();
-        private bool enableHighlighting;
-        private int savedTextHash;
-        private IntPtr eventMask = IntPtr.Zero;
 
-        public List<char> Separators
+        public ArrayListWrapper2 Separators
         {
-            get { return separators; }
+            get { return Tokens; }
         }
 
         public bool EnableHighlighting
         {
-            get { return enableHighlighting; }
-            set { enableHighlighting = value; }
+            get { return Highlighting; }
+            set { Highlighting = value; }
         }
 
         /// <summary>True while the text equals what was last loaded or saved.</summary>
         public bool IsTextSaved
         {
-            get { return savedTextHash == Text.GetHashCode(); }
-            set { savedTextHash = value ? Text.GetHashCode() : 0; }
+            get { return IsModified; }
+            set { IsModified = value; }
         }
 
         public void AddHighlightDescriptor(DescriptorRecognition recognition, string token, DescriptorType type, Color color, Font font, bool useForAutoComplete)
         {
-            AddHighlightDescriptor(recognition, token, type, null, color, font, useForAutoComplete);
+            Rules.Add2(new TokenStyle(token, color, font, type, recognition, useForAutoComplete));
         }
 
         public void AddHighlightDescriptor(DescriptorRecognition recognition, string token, DescriptorType type, string closeToken, Color color, Font font, bool useForAutoComplete)
         {
-            descriptors.Add(new object[] { recognition, token, type, closeToken, color, font, useForAutoComplete });
+            Rules.Add2(new TokenStyle(token, closeToken, type, recognition, color, font, useForAutoComplete));
+        }
+
+        /// <summary>Selects the text found, as .NET's RichTextBox.Find does (Mono's does not).</summary>
+        public new int Find(string str, int start, int end, RichTextBoxFinds options)
+        {
+            int index = base.Find(str, start, end, options);
+            if (index >= 0)
+                Select(index, str.Length);
+            return index;
         }
 
         public void LoadText(string text)
         {
-            Text = text;
+            SetText(text);
         }
 
         public void PostReHighLightMessage()
         {
+            SuspendRefresh();
         }
 
         public void startTimer()
         {
-        }
-
-        public string GetCurrentLineText()
-        {
-            if (TextLength == 0)
-                return "";
-            return Lines[GetLineFromCharIndex(SelectionStart)];
+            StartRefreshWait();
         }
 
         public string GetWordAtCursor()
         {
-            string text = Text;
-            int start = Math.Min(SelectionStart, text.Length);
-            int end = start;
-            while (start > 0 && !separators.Contains(text[start - 1])) start--;
-            while (end < text.Length && !separators.Contains(text[end])) end++;
-            return text.Substring(start, end - start);
+            return GetCurrentWord();
         }
 
         public void GotoLine(int line)
@@ -88,67 +79,32 @@ namespace Talvotra.Ape.Editor.RichEditor
 
         public void ShowToolTip(string text, Color color, int timeInterval)
         {
-            toolTip.BackColor = color;
-            toolTip.Show(text, this, 0, 0, timeInterval);
+            ShowTooltip(text, color, timeInterval);
         }
 
         public void MoveAutocompleteForm()
         {
+            ResetCompletion();
         }
 
         public void LockRedrawing()
         {
-            NativeMethods.SendMessage(Handle, NativeMethods.WmSetRedraw, 0, IntPtr.Zero);
-            eventMask = NativeMethods.SendMessage(Handle, 1083, 0, IntPtr.Zero);
+            SaveViewState();
         }
 
         public void UnlockRedrawing()
         {
-            NativeMethods.SendMessage(Handle, 1093, 0, eventMask);
-            NativeMethods.SendMessage(Handle, NativeMethods.WmSetRedraw, 1, IntPtr.Zero);
+            RestoreViewState();
         }
 
         public NativeMethods.NativePoint GetScrollPos()
         {
-            NativeMethods.NativePoint position = new NativeMethods.NativePoint();
-            NativeMethods.SendMessage(Handle, 1245, 0, ref position);
-            return position;
+            return GetScrollPosition();
         }
 
         public void SetScrollPos(NativeMethods.NativePoint position)
         {
-            NativeMethods.SendMessage(Handle, 1246, 0, ref position);
-        }
-
-        public void CommentSelection()
-        {
-            if (doCommentSelection())
-                OnTextChanged(EventArgs.Empty);
-        }
-
-        public void UncommentSelection()
-        {
-            if (doUncommentSelection())
-                OnTextChanged(EventArgs.Empty);
-        }
-
-        protected virtual bool doCommentSelection()
-        {
-            return false;
-        }
-
-        protected virtual bool doUncommentSelection()
-        {
-            return false;
-        }
-
-        protected virtual string CorrectAutoCompleteItem(string item)
-        {
-            return item;
-        }
-
-        protected virtual void CorrectCursorPosition()
-        {
+            SetScrollPosition(position);
         }
     }
 }

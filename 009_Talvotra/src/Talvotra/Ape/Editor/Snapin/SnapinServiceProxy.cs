@@ -12,7 +12,7 @@ namespace Talvotra.Ape.Editor.Snapin
     /// by name still resolve.
     /// </summary>
     [NotObfuscate]
-    class SnapinServiceProxy : ModuleServiceProxy, ISnapinService, IFileSystemWorker, IRegistratorService, zoo.IZooWorker, zoo.IZooEngineWorker
+    class SnapinServiceProxy : ModuleServiceProxy, ISnapinService, IFileSystemWorker, IRegistratorService, zoo.IZooEngineWorker
     {
         #region Public Members
 
@@ -25,7 +25,7 @@ namespace Talvotra.Ape.Editor.Snapin
         #endregion
 
         #region IFileSystemWorker Members
-        public bool IsEnabled
+        public bool IsLocal
         {
             // This always reports false, whatever the server state.
             get { return false; }
