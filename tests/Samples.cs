@@ -10,16 +10,9 @@ namespace Talvotra.Tests
     /// <summary>Copies of the shipped samples in a temporary folder, so tests change no tracked file.</summary>
     static class Samples
     {
-        public static string RepoRoot
-        {
-            get
-            {
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(dir, "Directory.Build.props")))
-                    dir = Path.GetDirectoryName(dir);
-                return dir;
-            }
-        }
+        public static string RepoRoot { get { return Path.GetDirectoryName(Path.GetDirectoryName(SourceFile())); } }
+
+        static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = null) { return path; }
 
         /// <summary>A fresh copy of samples/ and TALVOTRA_APPHOST_CONFIG pointed at its applicationHost.config.</summary>
         public static string Copy()
