@@ -189,6 +189,8 @@ namespace Talvotra.Ape.Editor.Snapin
             return this.fileWorker.GetFileEncoding(filename);
         }
 
+        [NotObfuscate]
+        [ModuleServiceMethod()]
         public long GetFileSize(string filname)
         {
             return this.fileWorker.GetFileSize(filname);
@@ -307,6 +309,8 @@ namespace Talvotra.Ape.Editor.Snapin
             return this.pyWorker.GetPythonInstallations();
         }
 
+        [NotObfuscate]
+        [ModuleServiceMethod()]
         public string GetPythonEngines()
         {
             return this.pyWorker.GetPythonEngines();
