@@ -72,7 +72,10 @@ namespace Http
             }
         }
 
-        protected System.Text.Encoding Encoding { get; }
+        protected System.Text.Encoding Encoding
+        {
+            get { return this._outputEncoding ?? (this._outputEncoding = this.context.Response.ContentEncoding); }
+        }
 
         public override void Flush()
         {
@@ -124,16 +127,36 @@ namespace Http
         }
 
         /// <summary>
-        /// Writes and closes go straight to the inner stream and bypass the buffer.
+        /// Holds the output up to the size limit (none when not positive); past it, what was held
+        /// and the rest go out unchanged.
         /// </summary>
         public override void Write(byte[] buffer, int offset, int count)
         {
+            if (!this._outputHasBeenReceived && (this._outputSize <= 0L || this.buffer.Length + count <= this._outputSize))
+            {
+                this.buffer.AppendRange(buffer, offset, count);
+                return;
+            }
+            this.WriteHeld();
             this.baseStream.Write(buffer, offset, count);
         }
 
+        /// <summary>
+        /// Finish turns the held output into the response; what it leaves goes out as it was.
+        /// </summary>
         public override void Close()
         {
+            if (!this._outputHasBeenReceived) this.Finish();
+            this.WriteHeld();
             this.baseStream.Close();
+        }
+
+        private void WriteHeld()
+        {
+            this._outputHasBeenReceived = true;
+            byte[] held = this.buffer.csn();
+            if (held.Length > 0) this.baseStream.Write(held, 0, held.Length);
+            this.buffer.Reset();
         }
 
         public override void SetInnerStream(System.IO.Stream listener)

@@ -63,7 +63,7 @@ namespace Modules
 
       // The gzip trailer needs the CRC-32 and size of the uncompressed input; High keeps the
       // running CRC and Low the byte count.
-      _copyInfo.High = Crc32.UpdateCrc(_copyInfo.High, buffer, count);
+      _copyInfo.High = Crc32.UpdateCrc(_copyInfo.High, buffer, offset, count);
       _copyInfo.Low += (ulong)count;
 
       _zlib.Write(buffer, offset, count);
@@ -76,7 +76,7 @@ namespace Modules
       _parent.Close();
     }
 
-    public override void Attach(Stream parent)
+    public override void SetInnerStream(Stream parent)
     {
       if(parent == null)
         throw new ArgumentNullException("parent");
@@ -96,7 +96,7 @@ namespace Modules
       return FilterName;
     }
 
-    public override string Name
+    public override string ModuleName
     {
       get
       {
@@ -104,7 +104,7 @@ namespace Modules
       }
     }
 
-    public override int FilterId
+    public override int ModuleVersion
     {
       get
       {

@@ -5,8 +5,49 @@ namespace Modules
 {
   internal class GzipModule : ApeModules.LoggerBase, Core.IRuleSet
   {
-      // Not in the first commit: written with the module.
-      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// Registers the gzip and deflate output filters with the module registry.
+    /// </summary>
+    public GzipModule(Ape.Web.RequestContext2 owner)
+    {
+      owner.SetEntry(gzipName, filters);
+      owner.SetEntry(deflateFilterName, filters);
+    }
+
+    /// <summary>
+    /// mod_gzip_item_include/exclude take a kind and a pattern; AddOutputFilterByType filters and
+    /// content types; the others one value. mod_gzip_add_header_count and mod_gzip_handle_methods
+    /// are taken, but nothing in the code reads them.
+    /// </summary>
+    public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+    {
+      GzipConfig config = (GzipConfig)policy;
+      if (directive == ItemIncludeDirective || directive == ItemExcludeDirective)
+      {
+        System.Collections.Generic.List<string> values = new System.Collections.Generic.List<string>();
+        Http.ServerTools.ExtractQuotedValues(arguments[0], values);
+        new FilterDirective(values, directive).ParseFilter(directive == ItemIncludeDirective ? config.IncludeItems : config.ExcludeItems);
+        return true;
+      }
+      if (directive == DeflateModule.AddOutputFilterDirective)
+      {
+        for (int i = 1; i < arguments.Count; i++) config.OutputFilters.Add(new System.Collections.Generic.KeyValuePair<string, string>(arguments[i], arguments[0]));
+        return arguments.Count > 1;
+      }
+      FilterDirective value = new FilterDirective(arguments, directive);
+      switch (directive)
+      {
+        case OnDirective: config.IsIncludeEnabled = value.IsEnabled(); return true;
+        case SendVaryDirective: config.SendVaryEnabled = value.IsEnabled(); return true;
+        case MinimumFileSizeDirective: config.MinimumFileSize = value.GetInt(); return true;
+        case MaximumFileSizeDirective: config.MaximumFileSize = value.GetInt(); return true;
+        case CompressionLevelDirective: config.CompressionLevel = (FreezeFlags)value.GetInt(); return true;
+        case DeflateCompressionLevelDirective: config.DeflateLevel = value.GetInt(); return true;
+        case AddHeaderCountDirective:
+        case HandleMethodsDirective: return true;
+      }
+      return false;
+    }
     public virtual Core.ApeOption[] Directives { get { return directives; } }
     public virtual string ModuleName { get { return moduleName; } }
     public virtual string SourceFile { get { return "modules/mod_gzip.c"; } }
@@ -22,6 +63,8 @@ namespace Modules
     static internal readonly string moduleName = "gzip_module";
     static internal readonly string gzipName = "gzip";
     static internal readonly string textHtmlOnlyName = "gzip-only-text/html";
+    static internal readonly string deflateFilterName = "deflate";
+    static readonly Core.IResolver filters = new GzipFilterFactory();
 
     public override string ToString()
     {
@@ -56,6 +99,10 @@ new Core.ApeOption(DeflateCompressionLevelDirective, Core.ContentCategory.Flag, 
 
   internal sealed class DeflateModule : GzipModule
   {
+    public DeflateModule(Ape.Web.RequestContext2 owner) : base(owner)
+    {
+    }
+
     public override string ToString()
     {
       return deflateModuleName;
@@ -109,7 +156,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     /// arguments are required. "handler" is recognized but rejected as unsupported, while unknown
     /// kinds raise a DirectiveException.
     /// </summary>
-    private void ParseFilter(System.Collections.Generic.ICollection<ErrorInfo> items)
+    internal void ParseFilter(System.Collections.Generic.ICollection<ErrorInfo> items)
     {
       ErrorInfo item = new ErrorInfo();
 
@@ -144,9 +191,67 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
 
   internal sealed class GzipConfig : ApeModules.LoggerBase, Core.IPolicy
   {
-      // Not in the first commit: written with the module.
-      public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+    public void Attach(Core.IPolicy parent)
+    {
+      GzipConfig other = (GzipConfig)parent;
+      includeEnabled.CopyFrom(other.includeEnabled);
+      excludeEnabled.CopyFrom(other.excludeEnabled);
+      sendVary.CopyFrom(other.sendVary);
+      deflateLevel.CopyFrom(other.deflateLevel);
+      minimumFileSize.CopyFrom(other.minimumFileSize);
+      maximumFileSize.CopyFrom(other.maximumFileSize);
+      CompressionLevel = other.compressionLevel;
+      includeItems.AddRange(other.includeItems);
+      excludeItems.AddRange(other.excludeItems);
+      outputFilters.AddRange(other.outputFilters);
+    }
+
+    /// <summary>
+    /// At the output: the filters AddOutputFilterByType names for the response's type; gzip when
+    /// mod_gzip is on, an include item matches, no exclude item does and the file's size is within
+    /// the limits.
+    /// </summary>
+    public Core.Verdict Evaluate(Core.IRequestContext context)
+    {
+      Core.IBodyBuffer session = ((Ape.Web.RequestContext)context).Session;
+      string type = (context.Response.ContentType ?? "").Split(';')[0].Trim();
+      foreach (System.Collections.Generic.KeyValuePair<string, string> filter in outputFilters)
+      {
+        if (string.Equals(filter.Key, type, System.StringComparison.OrdinalIgnoreCase))
+          foreach (string name in filter.Value.Split(';')) session.Exists(name);
+      }
+      string path = context.Request.PhysicalPath;
+      if (IsIncludeEnabled && Matches(includeItems, context) && !Matches(excludeItems, context)
+          && (!System.IO.File.Exists(path) || IsSizeAccepted(path)))
+        session.Exists(GzipModule.gzipName);
+      return Core.Verdict.Continue;
+    }
+
+    /// <summary>
+    /// True when an item's pattern (case-insensitive) matches its value; header items read "Name: pattern".
+    /// </summary>
+    private static bool Matches(System.Collections.Generic.List<ErrorInfo> items, Core.IRequestContext context)
+    {
+      foreach (ErrorInfo item in items)
+      {
+        string pattern = item.Detail, value = null;
+        int colon = pattern.IndexOf(':');
+        switch (item.Kind)
+        {
+          case ErrorKind.Uri: value = context.Request.Path; break;
+          case ErrorKind.File: value = context.Request.PhysicalPath; break;
+          case ErrorKind.Mime: value = context.Response.ContentType; break;
+          case ErrorKind.RequestHeader:
+          case ErrorKind.ResponseHeader:
+            if (colon < 0) continue;
+            value = (item.Kind == ErrorKind.RequestHeader ? context.Request.Headers : context.Response.Headers)[pattern.Substring(0, colon).Trim()];
+            pattern = pattern.Substring(colon + 1).Trim();
+            break;
+        }
+        if (value != null && System.Text.RegularExpressions.Regex.IsMatch(value, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase)) return true;
+      }
+      return false;
+    }
     public System.Collections.Generic.IList<ErrorInfo> IncludeItems { get { return includeItems; } }
     public System.Collections.Generic.IList<ErrorInfo> ExcludeItems { get { return excludeItems; } }
 
@@ -187,13 +292,13 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
       try
       {
         System.IO.FileInfo file = new System.IO.FileInfo(path);
-        // A file is rejected when it is larger than the value held in minimumFileSize or smaller
-        // than the value held in maximumFileSize; an unset limit skips its check.
-        if (minimumFileSize.IsSet && file.Length > (long)minimumFileSize)
+        // A file is rejected when it is smaller than the minimum or larger than the maximum; an
+        // unset limit skips its check.
+        if (minimumFileSize.IsSet && file.Length < (long)minimumFileSize)
         {
           return false;
         }
-        if (maximumFileSize.IsSet && file.Length < (long)maximumFileSize)
+        if (maximumFileSize.IsSet && file.Length > (long)maximumFileSize)
         {
           return false;
         }
@@ -208,6 +313,12 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     private readonly System.Collections.Generic.List<ErrorInfo> excludeItems = new System.Collections.Generic.List<ErrorInfo>();
 
     private readonly System.Collections.Generic.List<ErrorInfo> includeItems = new System.Collections.Generic.List<ErrorInfo>();
+
+    /// <summary>
+    /// AddOutputFilterByType: content type and its filter names (';' between them).
+    /// </summary>
+    internal System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> OutputFilters { get { return outputFilters; } }
+    private readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> outputFilters = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
     /// <summary>
     /// Both include and exclude filtering start disabled; Vary sending starts enabled.
     /// </summary>
@@ -215,7 +326,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     private readonly Http.BoolBox excludeEnabled = new Http.BoolBox(false);
     private readonly Http.BoolBox sendVary = new Http.BoolBox(true);
 
-    private FreezeFlags compressionLevel;
+    private FreezeFlags compressionLevel = FreezeFlags.NotSet;
     public const FreezeFlags DefaultLevel = FreezeFlags.Moderate;
     /// <summary>
     /// The deflate level starts at 6.
@@ -232,7 +343,7 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     /// Returns false when the header is absent or empty; the regex is a fixed literal, so the
     /// ArgumentException handler does not change the result for valid input.
     /// </summary>
-    private static bool AcceptsCompression(string headerName, System.Collections.Specialized.NameValueCollection headers)
+    internal static bool AcceptsCompression(string headerName, System.Collections.Specialized.NameValueCollection headers)
     {
       string value = headers[headerName];
       try
@@ -253,18 +364,35 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     }
   }
 
+  /// <summary>
+  /// Makes the gzip filter (gzip and deflate names) for a client that accepts it, with its
+  /// Content-Encoding and Vary headers; the level comes from the merged gzip_module settings.
+  /// </summary>
+  internal sealed class GzipFilterFactory : Core.IResolver
+  {
+    public Core.ModuleStream Resolve(Core.IRequestContext context, string name)
+    {
+      if (context.HasBody()) return null;
+      GzipConfig config = ((Ape.Web.RequestContext)context).Primary.GetNode(GzipModule.moduleName) as GzipConfig ?? new GzipConfig();
+      if (config.SendVaryEnabled) context.Response.AppendHeader("Vary", "Accept-Encoding");
+      if (!GzipAcceptPolicy.AcceptsCompression("Accept-Encoding", context.Request.Headers)) return null;
+      context.Response.AppendHeader("Content-Encoding", "gzip");
+      FreezeFlags level = config.CompressionLevel == FreezeFlags.NotSet ? GzipConfig.DefaultLevel : config.CompressionLevel;
+      return new GzipFilter(name.ToLowerInvariant() == GzipModule.gzipName ? (int)level : config.DeflateLevel, false, context);
+    }
+  }
+
   internal sealed class Crc32
   {
     /// <summary>
     /// Takes and returns a finalized CRC: the incoming value is inverted, bytes are folded in, and
-    /// the result is inverted again, so calls can be chained over consecutive chunks. Only the
-    /// first length bytes of data are read; length must not exceed data.Length.
+    /// the result is inverted again, so calls can be chained over consecutive chunks. Reads length bytes of data from offset.
     /// </summary>
-    public static ulong UpdateCrc(ulong crc, byte[] data, int length)
+    public static ulong UpdateCrc(ulong crc, byte[] data, int offset, int length)
     {
       ulong value = crc ^ 0xFFFFFFFFul;
 
-      for (int i = 0; length > i; i++)
+      for (int i = offset; offset + length > i; i++)
       {
         // Table-driven step for one byte: the low 8 bits of the running value, XORed with the
         // byte, select the table entry.
@@ -273,6 +401,21 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
 
       return value ^ 0xFFFFFFFFul;
     }
-    private static readonly ulong[] table;
+    private static readonly ulong[] table = MakeTable();
+
+    /// <summary>
+    /// The CRC-32 table of the gzip format (reflected polynomial 0xEDB88320).
+    /// </summary>
+    private static ulong[] MakeTable()
+    {
+      ulong[] result = new ulong[256];
+      for (ulong n = 0; n < 256; n++)
+      {
+        ulong c = n;
+        for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320ul ^ (c >> 1) : c >> 1;
+        result[n] = c;
+      }
+      return result;
+    }
   }
 }

@@ -149,6 +149,7 @@ namespace Ape.Web
 				context.Primary = items;
 			}
 			ApplyVerdict(context, context.Primary);
+			if (context.State2 == CachePolicyFlags.PostReleaseRequestState && !context.IsFinalized) ((FilterPipeline)context.Session).Install();
 			if (context.IsHandled()) context.Application2.CompleteRequest();
 		}
 

@@ -45,6 +45,23 @@ namespace Ape.Web
 		}
 
 		/// <summary>
+		/// Makes the recorded output filters through the resolvers the modules registered under
+		/// their names and puts their chain over the response.
+		/// </summary>
+		internal void Install()
+		{
+			if (primaryNames.Count == 0) return;
+			foreach (string name in new HashSet<string>(primaryNames, StringComparer.OrdinalIgnoreCase))
+			{
+				IResolver resolver = context.Primary.GetProvider().FindEntry(name.ToLowerInvariant());
+				ModuleStream stream = resolver == null ? null : resolver.Resolve(context, name);
+				if (stream != null) primaryStreams.Add(stream);
+			}
+			primaryNames.Clear();
+			if (primaryStreams.Count > 0) context.Response.Filter = ChainStreams(context.Response.Filter);
+		}
+
+		/// <summary>
 		/// Records the name and always reports true, whether or not it was seen before; duplicates
 		/// are kept.
 		/// </summary>

@@ -52,6 +52,7 @@ namespace Ape.Web
             ModuleRanks.Add( ReplaceModule.moduleIdentifier, ModuleRanks.Count + 1 );
             ModuleRanks.Add( SeoModule.ModuleTag, ModuleRanks.Count + 1 );
             ModuleRanks.Add( Modules.GzipModule.moduleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.DeflateModule.deflateModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( CacheModule.CacheModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( MemCacheModule.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( DiskCacheModule.ModuleId, ModuleRanks.Count + 1 );

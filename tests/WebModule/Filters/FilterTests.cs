@@ -1,0 +1,74 @@
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Text;
+using Xunit;
+
+namespace Talvotra.Tests.WebModule.Filters
+{
+    /// <summary>
+    /// Output filters of the web module (gzip/deflate, mod_filter, replace) through the host.
+    /// </summary>
+    public class FilterTests
+    {
+        const string Page = "<%@ Page Language=\"C#\" %><html><head><title>t</title></head><body>Hello world, hello filters</body></html>";
+        const string Html = "<html><head><title>t</title></head><body>Hello world, hello filters</body></html>";
+
+        static HttpWebResponse GetGzip(WebHost host, string path)
+        {
+            return host.Get(path, r => r.Headers["Accept-Encoding"] = "gzip");
+        }
+
+        /// <summary>The body as gzip -d gives it.</summary>
+        static string Gunzip(HttpWebResponse response)
+        {
+            MemoryStream body = new MemoryStream();
+            using (response) response.GetResponseStream().CopyTo(body);
+            ProcessStartInfo psi = new ProcessStartInfo("gzip", "-dc") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process gzip = Process.Start(psi))
+            {
+                gzip.StandardInput.BaseStream.Write(body.ToArray(), 0, (int)body.Length);
+                gzip.StandardInput.Close();
+                string text = gzip.StandardOutput.ReadToEnd();
+                gzip.WaitForExit();
+                Assert.Equal(0, gzip.ExitCode);
+                return text;
+            }
+        }
+
+        [Fact]
+        public void GzipCompressesIncludedTypesForClientsThatAcceptIt()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\nLoadModule deflate_module modules/mod_deflate.so\n");
+                host.Write(".htaccess", "mod_gzip_on Yes\nmod_gzip_item_include mime ^text/html\nmod_gzip_item_exclude uri skip\n");
+                host.Write("page.aspx", Page);
+                host.Write("skip.aspx", Page);
+                host.Write("plain/.htaccess", "mod_gzip_on No\nAddOutputFilterByType DEFLATE text/plain\nDeflateCompressionLevel 1\n");
+                host.Write("plain/a.aspx", "<%@ Page Language=\"C#\" ContentType=\"text/plain\" %>" + new string('x', 3000));
+                host.Write("plain/b.aspx", Page);
+                host.Start();
+
+                HttpWebResponse response = GetGzip(host, "/page.aspx");
+                Assert.Equal("gzip", response.Headers["Content-Encoding"]);
+                Assert.Contains("Accept-Encoding", response.Headers["Vary"]);
+                Assert.Equal(Html, Gunzip(response));
+
+                response = host.Get("/page.aspx");
+                Assert.Null(response.Headers["Content-Encoding"]);
+                Assert.Equal(Html, WebHost.Body(response));
+
+                response = GetGzip(host, "/skip.aspx");
+                Assert.Null(response.Headers["Content-Encoding"]);
+                Assert.Equal(Html, WebHost.Body(response));
+
+                response = GetGzip(host, "/plain/a.aspx");
+                Assert.Equal("gzip", response.Headers["Content-Encoding"]);
+                Assert.True(response.ContentLength < 3000);
+                Assert.Equal(new string('x', 3000), Gunzip(response));
+                Assert.Equal(Html, WebHost.Body(GetGzip(host, "/plain/b.aspx")));
+            }
+        }
+    }
+}
