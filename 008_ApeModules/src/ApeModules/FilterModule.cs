@@ -52,8 +52,7 @@ namespace ApeModules
                     // actually passed.
                     return loc.FilterDeclare(arguments[0], arguments[1]);
                 case "filterprovider":
-                    // The FilterProvider directive takes raw arguments, so the count of four is
-                    // checked here before any indexing.
+                    // The count of four is checked here before any indexing.
                     return 4 == arguments.Count && loc.AddProvider(arguments[0], arguments[1], arguments[2], arguments[3]);
                 case "filterchain":
                     return loc.SetChain(arguments);
@@ -75,8 +74,8 @@ namespace ApeModules
         private readonly ApeOption[] directives = new ApeOption[]
         {
             new ApeOption("FilterDeclare", ContentCategory.Take12, FileAccessFlags.All, EAllowOverride.Options, "Declares a filter"),
-            new ApeOption("FilterProvider", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Options, "Registers a content filter"),
-            new ApeOption("FilterChain", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Options, "Configures the filter chain"),
+            new ApeOption("FilterProvider", ContentCategory.Iterate, FileAccessFlags.All, EAllowOverride.Options, "Registers a content filter"),
+            new ApeOption("FilterChain", ContentCategory.Iterate, FileAccessFlags.All, EAllowOverride.Options, "Configures the filter chain"),
             new ApeOption("FilterTrace", ContentCategory.Take2, FileAccessFlags.All, EAllowOverride.Options, "Gets debug/diagnostic information from mod_filter"),
             new ApeOption("FilterProtocol", ContentCategory.Take23, FileAccessFlags.All, EAllowOverride.Options, "Deals with correct HTTP protocol handling"),
         };
@@ -86,9 +85,6 @@ namespace ApeModules
 
     partial class FilterConfig : IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         #region Methods
 
         /// <summary>
@@ -215,7 +211,7 @@ namespace ApeModules
         EModFilterType type;
     }
 
-    class FilterProviders
+    partial class FilterProviders
     {
         #region Methods
 
@@ -363,8 +359,9 @@ namespace ApeModules
         public Boolean Matches(IRequestContext context)
         {
             String s = this.accessor(context);
-            // XOR with the negation flag, so "!" inverts whatever the comparer returns.
-            return (this.negated ^ this.comparer(s));
+            // XOR with the negation flag, so "!" inverts whatever the comparer returns; a value
+            // that is not there matches nothing.
+            return s == null ? this.negated : (this.negated ^ this.comparer(s));
         }
 
         public String Describe()

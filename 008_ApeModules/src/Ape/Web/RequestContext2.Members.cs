@@ -13,6 +13,7 @@ internal partial class RequestContext2 {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
 		{ Modules.GzipModule.moduleName, r => new Modules.GzipModule(r) },
 		{ Modules.DeflateModule.deflateModuleName, r => new Modules.DeflateModule(r) },
+		{ FilterModule.DefaultName, r => new FilterModule() },
 	};
 
 	public RequestContext2() {
