@@ -1,12 +1,6 @@
 // Request-time halves the first commit lacks, in handlers and filters: placeholders.
 namespace ApeModules
 {
-    internal sealed partial class ServerInfoAsyncResult
-    {
-        // Not in the first commit: written with the module.
-        public override void Execute() { throw new System.NotImplementedException(); }
-    }
-
     internal partial class ReplaceFilter
     {
         // Not in the first commit: written with the module.

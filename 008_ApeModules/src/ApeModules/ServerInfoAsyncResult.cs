@@ -74,6 +74,47 @@ namespace ApeModules
             return originalHtml;
         }
         
+        /// <summary>
+        /// The page: each loaded module with its source file, the request events it works in,
+        /// the merged configuration of this request and each module's directives.
+        /// </summary>
+        public override void Execute()
+        {
+            ConfigBlock block = _requestContext.Primary;
+            RequestContext2 registry = block.GetProvider();
+            var modules = new StringBuilder();
+            var config = new StringBuilder();
+            var details = new StringBuilder();
+            var pipeline = new SortedDictionary<int, string>();
+            for (int i = 0; i < registry.ItemCount; i++)
+            {
+                IRuleSet module = registry.GetItem(i);
+                var rows = new StringBuilder();
+                foreach (ApeOption option in module.Directives)
+                    rows.AppendFormat(DirectiveRowTemplate, option.Name, option.Scope, option.Kind);
+                modules.AppendFormat(KeyValueRowTemplate, module.ModuleName, module.SourceFile);
+                details.AppendFormat(ModuleInfoTemplate, module.ModuleName, rows, module.SourceFile);
+                config.Append(GetModuleInfoHtml(module.ModuleName, module.SourceFile, block, true));
+                for (int bit = 1; bit <= (int)CachePolicyFlags.PreSendRequestContent; bit <<= 1)
+                {
+                    if (((int)module.Kind & bit) == 0) continue;
+                    string items;
+                    pipeline.TryGetValue(bit, out items);
+                    pipeline[bit] = items + String.Format(ListItemTemplate, module.ModuleName);
+                }
+            }
+            string page = "<html><head><title>Server Information</title></head><body><h1>Server Information</h1>"
+                + "<h2>Modules</h2><table><% modules %></table><h2>Pipeline</h2><% pipeline %>"
+                + "<h2>Configuration</h2><pre><% config %></pre><% details %></body></html>";
+            page = FormatDirectivesModal(page, "modules", modules.ToString());
+            page = FormatDirectivesModal(page, "pipeline", FormatHandlers(pipeline));
+            page = FormatDirectivesModal(page, "config", config.ToString());
+            page = FormatDirectivesModal(page, "details", details.ToString());
+            _context.Response.ContentType = "text/html";
+            _context.Response.Write(page);
+            SignalRequestComplete();
+        }
+
         internal const string ServerInfoId = "server-info";
     
         

@@ -1,0 +1,56 @@
+using System.Net;
+using Xunit;
+
+namespace Talvotra.Tests.WebModule.Developer
+{
+    /// <summary>
+    /// The developer module, the embedded resources and server-info through the host.
+    /// </summary>
+    public class DeveloperTests
+    {
+        [Fact]
+        public void EmbeddedResourcesAreServedWithTheirTypesAndCacheHeaders()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.Start();
+
+                HttpWebResponse response = host.Get("/_ape_embedded_/ape_debugger.min.css");
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.StartsWith("text/css", response.ContentType);
+                Assert.Equal("public, max-age=3600", response.Headers["Cache-Control"]);
+                Assert.Contains("#ape-debugger", WebHost.Body(response));
+
+                response = host.Get("/_ape_embedded_/ape_debugger_bootstrap.min.js");
+                Assert.StartsWith("application/x-javascript", response.ContentType);
+                Assert.Contains("ape_debugger_ui.min.js", WebHost.Body(response));
+                Assert.StartsWith("text/html", host.Get("/_ape_embedded_/ape_debugger.html").ContentType);
+
+                response = host.Get("/_ape_embedded_/nothing.js");
+                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void ServerInfoListsTheLoadedModulesTheirDirectivesAndThePipeline()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\n<Location /server-info>\nSetHandler server-info\n</Location>\n");
+                host.Write(".htaccess", "mod_gzip_on Yes\n");
+                host.Start();
+
+                HttpWebResponse response = host.Get("/server-info");
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.StartsWith("text/html", response.ContentType);
+                string page = WebHost.Body(response);
+                Assert.Contains("<td class=\"key\" id=\"gzip_module_key\">gzip_module</td><td class=\"value\" id=\"gzip_module_value\">modules/mod_gzip.c</td>", page);
+                Assert.Contains("<strong>mod_gzip_on</strong>", page);
+                Assert.Contains("<strong>sethandler</strong>", page);
+                Assert.Contains("id=\"pipe_", page);
+                Assert.Contains("<li>gzip_module</li>", page);
+                Assert.Contains("# modules/mod_ape.c\nSetHandler ", page);
+            }
+        }
+    }
+}
