@@ -206,6 +206,67 @@ namespace Talvotra.Tests.Editor
             }
         }
 
+        /// <summary>Types at the end of the text, as the keyboard would into the focused box.</summary>
+        static EditorTextBox Type(EditorTab tab, string text)
+        {
+            tab.TextBox.Focus();
+            tab.TextBox.Select(tab.TextBox.TextLength, 0);
+            tab.TextBox.SelectedText = text;
+            ManagerSession.Pump(() => false, 300);
+            return tab.TextBox;
+        }
+
+        /// <summary>A key as the window receives it (posted WM_KEYDOWN).</summary>
+        static void Key(EditorTextBox box, Keys key)
+        {
+            KeyRegistration.NativeMethods.PostMessage(box.Handle, KeyRegistration.NativeMethods.WmKeyDown, (int)key, null);
+            ManagerSession.Pump(() => false, 300);
+        }
+
+        [Fact]
+        public void TypedDirectiveIsCompletedFromTheList()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                EditorTextBox box = Type(Open(s, File(s, ".htaccess", "Allow from a\n")), "Rewr");
+                Assert.True(box.CompletionActive);
+
+                Key(box, Keys.Down);
+                Key(box, Keys.Enter);
+
+                Assert.Equal("Allow from a\nRewriteCond", box.Text);
+                Assert.False(box.CompletionActive);
+            }
+        }
+
+        [Fact]
+        public void CompletedContainerGetsItsBracketBehindTheCaret()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                EditorTextBox box = Type(Open(s, File(s, ".htaccess", "")), "<Fil");
+
+                Key(box, Keys.Enter);
+
+                Assert.Equal("<Files >", box.Text);
+                Assert.Equal(7, box.SelectionStart);
+            }
+        }
+
+        [Fact]
+        public void EscapeClosesTheCompletionList()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                EditorTextBox box = Type(Open(s, File(s, ".htaccess", "")), "Rewr");
+
+                Key(box, Keys.Escape);
+
+                Assert.False(box.CompletionActive);
+                Assert.Equal("Rewr", box.Text);
+            }
+        }
+
         [Fact]
         public void FindReplaceAllAndGoToLine()
         {
