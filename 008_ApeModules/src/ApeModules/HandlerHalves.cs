@@ -8,16 +8,6 @@ namespace ApeModules
     }
 }
 
-namespace Balancer
-{
-    partial class ResourceHandler
-    {
-        // Not in the first commit: written with the module.
-        public override void Execute() { throw new System.NotImplementedException(); }
-        private void logMessage( Http.HttpStatus status ) { throw new System.NotImplementedException(); }
-    }
-}
-
 namespace Capture
 {
     internal sealed partial class StaticFileHandler

@@ -151,7 +151,6 @@ namespace Balancer
 {
 	internal partial class ProxyConfig
 	{
-		// Not in the first commit: written with the module.
-		public void SetProxyPass(string value) { throw new NotImplementedException(); }
+		public void SetProxyPass(string value) { SetProxyPass(value, false); }
 	}
 }

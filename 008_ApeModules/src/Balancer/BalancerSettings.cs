@@ -38,7 +38,7 @@ namespace Balancer
          /// <summary>
          /// Starts with no flags set. Only the "status" parameter changes it.
          /// </summary>
-         protected MatchFlags StatusFlags;
+         internal MatchFlags StatusFlags;
 
          /// <summary>Processes service control parameters</summary>
          /// <returns>null if the parameters are acceptable, error description if not.</returns>

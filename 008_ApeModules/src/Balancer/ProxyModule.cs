@@ -12,8 +12,68 @@ namespace Balancer
     /// </summary>
     internal class ProxyModule : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        public ProxyModule()
+        {
+            _logger = Ape.Web.ApeModuleHost.Instance;
+            const FileAccessFlags all = FileAccessFlags.All;
+            const EAllowOverride info = EAllowOverride.FileInfo;
+            _init = new ApeOption[] {
+                new ApeOption("ProxyPass", ContentCategory.RawArgs, all, info, "Maps a path to a backend URL or balancer: ProxyPass path url|! [key=value]"),
+                new ApeOption("ProxyPassMatch", ContentCategory.RawArgs, all, info, "ProxyPass with a regular expression: ProxyPassMatch regex url|!"),
+                new ApeOption("ProxyPassReverse", ContentCategory.Take2, all, info, "Maps backend Location, Content-Location and URI headers back: ProxyPassReverse path url"),
+                new ApeOption("ProxyPassReverseCookieDomain", ContentCategory.Take2, all, info, "Maps the domain of backend cookies: internal public"),
+                new ApeOption("ProxyPassReverseCookiePath", ContentCategory.Take2, all, info, "Maps the path of backend cookies: internal public"),
+                new ApeOption("ProxyRemote", ContentCategory.Take2, all, info, "Forward proxy for URLs starting with a prefix (or *)"),
+                new ApeOption("ProxyRemoteMatch", ContentCategory.Take2, all, info, "Forward proxy for URLs matching a regular expression"),
+                new ApeOption("NoProxy", ContentCategory.Iterate, all, info, "Hosts reached directly, without ProxyRemote"),
+                new ApeOption("BalancerMember", ContentCategory.TakeOneOrMore, all, info, "Adds a member to a balancer: BalancerMember balancer://name url [key=value]"),
+                new ApeOption("ProxyPreserveHost", ContentCategory.Flag, all, info, "Passes the client's Host header to the backend"),
+                new ApeOption("ProxyTimeout", ContentCategory.Take1, all, info, "Backend timeout in seconds"),
+                new ApeOption("ProxyIOBufferSize", ContentCategory.Take1, all, info, "Buffer size of the body copy"),
+                new ApeOption("ProxyMaxForwards", ContentCategory.Take1, all, info, "Max-Forwards sent to the backend"),
+            };
+        }
+
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            ProxyConfig config = (ProxyConfig)policy;
+            switch (directive)
+            {
+                case "proxypass":
+                    return SetProxyPass(config, arguments);
+                case "proxypassmatch":
+                    config.SetProxyPass(arguments[0], true);
+                    return true;
+                case "proxypassreverse":
+                    config.AddForwardRule(new ForwardRule(arguments[1], arguments[0]));
+                    return true;
+                case "proxypassreversecookiepath":
+                    return SetDirBestMatch(config, arguments);
+                case "proxypassreversecookiedomain":
+                    return SetDirRxMatch(config, arguments);
+                case "proxyremote":
+                    return SetProxyRemote(config, arguments, false);
+                case "proxyremotematch":
+                    return SetProxyRemote(config, arguments, true);
+                case "noproxy":
+                    return SetNoProxy(config, arguments);
+                case "balancermember":
+                    return config.AddBalancerMember(arguments);
+                case "proxypreservehost":
+                    config.PreserveHost = string.Compare(arguments[0], "on", true) == 0;
+                    return true;
+                case "proxytimeout":
+                    config.TimeoutSeconds = int.Parse(arguments[0]);
+                    return true;
+                case "proxyiobuffersize":
+                    config.BufferSize = int.Parse(arguments[0]);
+                    return true;
+                case "proxymaxforwards":
+                    config.MaxForwards = int.Parse(arguments[0]);
+                    return true;
+            }
+            return false;
+        }
         private readonly ApeOption[] _init;
         private readonly ILogger _logger;
         

@@ -14,6 +14,7 @@ namespace Ape.Web
 		private readonly VirtualHost m_server;
 		private ConfigBlock m_block;
 		private readonly string m_file;
+		private string m_proxy;
 
 		/// <summary>
 		/// Loads httpd.conf into the server's block; &lt;VirtualHost&gt; sections become hosts of the
@@ -36,6 +37,9 @@ namespace Ape.Web
 		protected override bool OnDirective(string directive, long lineNumber, string value)
 		{
 			string error = "";
+			// Inside <Proxy balancer://name> a BalancerMember line names its balancer.
+			if (m_proxy != null && directive.StartsWith("BalancerMember ", System.StringComparison.OrdinalIgnoreCase) && directive.IndexOf("balancer://", System.StringComparison.OrdinalIgnoreCase) < 0)
+				directive = directive.Substring(0, 15) + m_proxy + " " + directive.Substring(15);
 			if (m_block.ProcessDirective(directive, ref error)) return true;
 			LogError(error);
 			return false;
@@ -58,6 +62,9 @@ namespace Ape.Web
 			case "locationmatch":
 				if (!regex && !name.EndsWith("match")) pattern = "^" + Wildcard(pattern.TrimEnd('/')) + (name == "directory" ? "(/|$)" : "");
 				return Open(name, argument, regex ? name + "match" : name, pattern, name.StartsWith("location") ? FileAccessFlags.Location : FileAccessFlags.Directory);
+			case "proxy":
+				m_proxy = argument;
+				return true;
 			case "files":
 			case "filesmatch":
 				if (!regex && name == "files") pattern = "^" + Wildcard(pattern) + "$";
@@ -76,6 +83,7 @@ namespace Ape.Web
 		protected override void OnSectionEnd(string name)
 		{
 			if (name == "virtualhost") m_host = m_server;
+			if (name == "proxy") m_proxy = null;
 			if (name != "ifmodule" && name != "limit" && name != "limitexcept") m_block = m_host;
 		}
 

@@ -11,6 +11,7 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ Balancer.ProxyModule.ModuleName, r => new Balancer.ProxyModule() },
 		{ Modules.GzipModule.moduleName, r => new Modules.GzipModule(r) },
 		{ Modules.DeflateModule.deflateModuleName, r => new Modules.DeflateModule(r) },
 		{ FilterModule.DefaultName, r => new FilterModule() },
