@@ -196,7 +196,8 @@ namespace App.Popup
       /// <summary>
       /// A change the box makes itself (highlighting) is not passed on. Otherwise the state before
       /// the change goes to the front of the undo list and the redo states are dropped, unless Undo
-      /// or Redo made the change; the next refresh tick highlights again.
+      /// or Redo made the change, and typing in the focused box updates the completion list; the
+      /// next refresh tick highlights again.
       /// </summary>
       internal static void TextChangedHandler(object target, EventArgs e)
       {
@@ -235,7 +236,8 @@ namespace App.Popup
         if (m.Msg == NativeMethods.WmChar && box.completionRequested)
         {
           box.completionRequested = false;
-          return;
+          if (ToIntFromPtr(m.WParam) == '\r' || ToIntFromPtr(m.WParam) == '\t')
+            return;
         }
         if (m.Msg == NativeMethods.WmKeyDown && box.CompletionActive)
         {
