@@ -6,8 +6,31 @@ namespace ApeModules
 {
     class AuthBasicModule : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// AuthBasicProvider takes provider names (file, dbd); AuthBasicAuthoritative On or Off.
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            AuthBasicConfig config = (AuthBasicConfig)policy;
+            switch (directive)
+            {
+                case "authbasicprovider":
+                    foreach (string provider in arguments)
+                    {
+                        if (!AuthConstants.AuthValueMap.ContainsKey(provider)) return false;
+                        config.AddProvider(provider);
+                    }
+                    return true;
+                case "authbasicauthoritative":
+                    switch (arguments[0].ToLowerInvariant())
+                    {
+                        case "on": config.IsEnabled = true; return true;
+                        case "off": config.IsEnabled = false; return true;
+                    }
+                    return false;
+            }
+            return false;
+        }
         /// <summary>
         /// In Basic credentials the user id and password are split at the first colon.
         /// </summary>

@@ -9,8 +9,19 @@ namespace ApeModules
     /// </summary>
     internal partial class AuthDefaultConfig : IPolicy
     {
-        // Not in the first commit: written with the module.
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// Reached with an AuthType, requirements in force and no user that an authentication
+        /// module accepted: 401 when authoritative.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+            if (!AuthoritativeEnabled || string.IsNullOrEmpty(request.Primary.LoadedModule.ContextRoot)
+                || !AuthConstants.IsAuthRequired(request) || AuthConstants.GetUser(request) != null) return Verdict.Continue;
+            context.Log(Talvotra.Ape.ELogLevel.Error, this, "access to {0} failed, reason: verification of user id '{1}' not configured",
+                context.Request.RawUrl, AuthConstants.GetUser(request));
+            return AuthConstants.Unauthorized(request);
+        }
         #region public
 
         /// <summary>

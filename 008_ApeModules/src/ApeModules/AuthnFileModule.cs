@@ -9,13 +9,32 @@ namespace ApeModules
     /// </summary>
     internal class AuthnFileModule : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// AuthUserFile: reads an htpasswd (user:hash) or htdigest (user:realm:hash) file; the
+        /// lines are kept under "user:" and "user:realm".
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            if (directive != "authuserfile") return false;
+            CredentialStore store = (CredentialStore)policy;
+            store.credentials = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (string line in System.IO.File.ReadAllLines(context.Resolve(arguments[0])))
+            {
+                int first = line.IndexOf(Separator), last = line.LastIndexOf(Separator);
+                if (first <= 0 || line.StartsWith("#")) continue;
+                store.credentials[first == last ? line.Substring(0, first + 1) : line.Substring(0, last)] = line.Substring(last + 1).Trim();
+            }
+            store.IsEnabled = true;
+            return true;
+        }
         public static readonly string ModuleKey = "authn_file_module";
         public static readonly string FileKind = "file";
 		public const char Separator = ':';
 
-        ApeOption[] parameters;
+        ApeOption[] parameters = {
+            new ApeOption("AuthUserFile", ContentCategory.TakeOneArgument, FileAccessFlags.DirectoryAny, Talvotra.Ape.EAllowOverride.AuthConfig,
+                "A file containing authentication user ids and passwords"),
+        };
         public ApeOption[] Directives
         {
             get
@@ -33,7 +52,7 @@ namespace ApeModules
             }
         }
 
-        string kind;
+        string kind = "modules/mod_authn_file.c";
         public string SourceFile
         {
             get

@@ -6,9 +6,21 @@ namespace ApeModules
 {
     internal partial class AuthzConfig
     {
-        // Not in the first commit: written with the module.
-        private void avz(StringBuilder builder) { throw new System.NotImplementedException(); }
-        private void avz(StringBuilder builder, string name, List<RuleEntry> rules) { throw new System.NotImplementedException(); }
-        private bool avz(IRequestContext request, List<RuleEntry> rules) { throw new System.NotImplementedException(); }
+        /// <summary>The Order line (of GET).</summary>
+        private void avz(StringBuilder builder) { builder.AppendLine(OrderLine(orders[0])); }
+
+        private void avz(StringBuilder builder, string name, List<RuleEntry> rules)
+        {
+            foreach (RuleEntry rule in rules) builder.AppendLine(name + " from " + rule);
+        }
+
+        /// <summary>Whether a rule for the request's method matches it.</summary>
+        private bool avz(IRequestContext request, List<RuleEntry> rules)
+        {
+            int method = Http.HttpResponses.HttpMethods.IndexOf(request.Request.HttpMethod);
+            foreach (RuleEntry rule in rules)
+                if ((method < 0 || ((int)rule.Limit & (1 << method)) != 0) && rule.Matches(request)) return true;
+            return false;
+        }
     }
 }

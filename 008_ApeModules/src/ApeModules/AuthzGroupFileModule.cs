@@ -8,8 +8,25 @@ namespace ApeModules
     /// </summary>
     internal class AuthzGroupFileModule : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// AuthGroupFile: reads "group: user user ..." lines.
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            if (directive != "authgroupfile") return false;
+            GroupFileConfig config = (GroupFileConfig)policy;
+            config.GroupFilePath = context.Resolve(arguments[0]);
+            config.Groups = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
+            foreach (string line in File.ReadAllLines(config.GroupFilePath))
+            {
+                int separator = line.IndexOf(GroupSeparator);
+                if (separator <= 0 || line.StartsWith("#")) continue;
+                config.Groups[line.Substring(0, separator).Trim()] = new System.Collections.Generic.List<string>(
+                    line.Substring(separator + 1).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            config.EnableGroupCheck = false;
+            return true;
+        }
         const CachePolicyFlags Feature = CachePolicyFlags.AuthorizeRequest;
 
         public ApeOption[] Directives { get { return m_DirectivesInfo; } }
@@ -20,7 +37,10 @@ namespace ApeModules
 
         private ILogger m_Logger;
 
-        private readonly ApeOption[] m_DirectivesInfo;
+        private readonly ApeOption[] m_DirectivesInfo = {
+            new ApeOption("AuthGroupFile", ContentCategory.TakeOneArgument, FileAccessFlags.DirectoryAny, Talvotra.Ape.EAllowOverride.AuthConfig,
+                "text file containing group names and member user IDs"),
+        };
 
 
         public override string ToString()

@@ -9,8 +9,35 @@ namespace ApeModules
 {
 internal class AuthzModule : IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// Order allow,deny | deny,allow; Allow from and Deny from a list of hosts, networks,
+        /// env=NAME or all; each for the methods of the enclosing limit.
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+        AuthzConfig config = (AuthzConfig)policy;
+        logger = Ape.Web.ApeModuleHost.Instance;
+        config.Inherit = false;
+        switch (directive)
+            {
+            case "order":
+                switch (arguments[0].ToLowerInvariant())
+                    {
+                    case "allow,deny":
+                        config.SetOrder(MergeMode.allow, limit);
+                        return true;
+                    case "deny,allow":
+                        config.SetOrder(MergeMode.deny, limit);
+                        return true;
+                    }
+                return false;
+            case "allow":
+                return ParseRules(arguments, directive, config.AllowRules, limit);
+            case "deny":
+                return ParseRules(arguments, directive, config.DenyRules, limit);
+            }
+        return false;
+        }
     private const CachePolicyFlags DefaultAccessMode = CachePolicyFlags.Access;
 
     public ApeOption[] Directives { get { return options; } }
@@ -21,9 +48,13 @@ internal class AuthzModule : IRuleSet
 
     public string SourceFile { get { return description; } }
 
-    private readonly ApeOption[] options;
+    private readonly ApeOption[] options = {
+        new ApeOption("Order", ContentCategory.Take1, FileAccessFlags.DirectoryAny, Talvotra.Ape.EAllowOverride.Limit, "'allow,deny' or 'deny,allow'"),
+        new ApeOption("Allow", ContentCategory.TakeOneOrMore, FileAccessFlags.DirectoryAny, Talvotra.Ape.EAllowOverride.Limit, "'from' followed by hostnames or IP-address wildcards"),
+        new ApeOption("Deny", ContentCategory.TakeOneOrMore, FileAccessFlags.DirectoryAny, Talvotra.Ape.EAllowOverride.Limit, "'from' followed by hostnames or IP-address wildcards"),
+    };
 
-    private readonly string description;
+    private readonly string description = "modules/mod_authz_host.c";
 
     private ILogger logger;
 
@@ -71,8 +102,31 @@ internal class AuthzModule : IRuleSet
 
     internal partial class AuthzConfig : IPolicy
     {
-        // Not in the first commit: written with the module.
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// A host the rules refuse gets 403, unless Satisfy any leaves it to authentication; with
+        /// Satisfy any an allowed host needs no further authorization.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+        Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+        bool any = AuthConstants.SatisfyAny(request) && AuthConstants.Requires(request).Count > 0;
+        if (Allows(request))
+            return any ? Verdict.Done : DefaultVerdict();
+        if (any)
+            return DefaultVerdict();
+        context.Log(Talvotra.Ape.ELogLevel.Error, this, "client denied by server configuration: {0}", context.Request.PhysicalPath);
+        context.EndWithError(403, "");
+        return Verdict.Done;
+        }
+
+        /// <summary>Order deny,allow: allowed unless denied and not allowed; allow,deny: allowed and not denied.</summary>
+        public bool Allows(IRequestContext request)
+        {
+        int method = HttpResponses.HttpMethods.IndexOf(request.Request.HttpMethod);
+        if ((method < 0 ? MergeMode.deny : orders[method]) == MergeMode.deny)
+            return !IsDenied(request) || IsAllowed(request);
+        return IsAllowed(request) && !IsDenied(request);
+        }
         public bool Inherit
         {
             get { return inherit; }
@@ -223,6 +277,25 @@ internal class AuthzModule : IRuleSet
     pattern = Http.HandlerFactory.Create(rule);
         kind = ScopeKind.name;
     return true;
+    }
+
+    /// <summary>Whether the request's environment has the variable, or the client address matches.</summary>
+    public bool Matches(IRequestContext request)
+    {
+    switch (kind)
+        {
+        case ScopeKind.env:
+            return ((Ape.Web.RequestContext)request).Store.Has(envName);
+        case ScopeKind.all:
+            return true;
+        }
+    string address = request.Request.UserHostAddress;
+    if (pattern is DomainSuffixMatcher)
+        {
+        try { address = System.Net.Dns.GetHostEntry(address).HostName; }
+        catch (System.Net.Sockets.SocketException) { }
+        }
+    return pattern.Matches(address);
     }
     }
   }

@@ -24,7 +24,7 @@ namespace ApeModules
 
         private readonly ApeOption[] directives = new ApeOption[]
         {
-            new ApeOption("AuthzUserAuthoritative", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location, EAllowOverride.AuthConfig, "Sets whether authorization will be passed on to lower level modules"),
+            new ApeOption("AuthzUserAuthoritative", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location | FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Sets whether authorization will be passed on to lower level modules"),
         };
 
         public ApeOption[] Directives
@@ -91,8 +91,29 @@ namespace ApeModules
 
         internal class Configuration : IPolicy
         {
-            // Not in the first commit: written with the module.
-            public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+            /// <summary>
+            /// Require valid-user, or Require user naming the authenticated user, grants access;
+            /// when Require user lines name others and the module is authoritative, 401.
+            /// </summary>
+            public Core.Verdict Evaluate(Core.IRequestContext context)
+            {
+                Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+                string user = AuthConstants.GetUser(request);
+                if (user == null) return Verdict.Continue;
+                bool required = false;
+                foreach (string line in AuthConstants.Requires(request))
+                {
+                    List<string> words = new List<string>(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+                    if (words.Count == 0) continue;
+                    if (words[0].Equals(RequireValidUser, StringComparison.OrdinalIgnoreCase)) return Verdict.Done;
+                    if (!words[0].Equals(RequireUser, StringComparison.OrdinalIgnoreCase)) continue;
+                    required = true;
+                    if (words.IndexOf(user, 1) > 0) return Verdict.Done;
+                }
+                if (!required || !Authoritative) return Verdict.Continue;
+                context.Log(ELogLevel.Error, this, "access to {0} failed, reason: user '{1}' does not meet 'require'ments for user/valid-user to be allowed access", context.Request.RawUrl, user);
+                return AuthConstants.Unauthorized(request);
+            }
             public Boolean Authoritative
             {
                 // Reads through the box, which starts as true, so authorization is authoritative

@@ -66,6 +66,23 @@ namespace ApeModules
                 case "adddefaultcharset":
                     config.ExtraPath = arguments[0];
                     return true;
+                case "authtype":
+                    config.SetDocumentRoot(arguments[0], context);
+                    context.Find(AuthDefaultModule.ModuleIdentifier);
+                    return true;
+                case "authname":
+                    config.Alias = arguments[0];
+                    return true;
+                case "require":
+                    config.Limits.Add(new Ape.Web.KeyValueBox<string, ELimit>(arguments[0], limit));
+                    context.Find(AuthzUserModule.DefaultName);
+                    context.Find(AuthzGroupFileModule.DefaultModuleName);
+                    context.Find(Modules.AuthzDefaultModule.ModuleNameText);
+                    return true;
+                case "satisfy":
+                    if (string.Compare(arguments[0], "any", true) != 0 && string.Compare(arguments[0], "all", true) != 0) return false;
+                    config.SetLimitFlags(string.Compare(arguments[0], "any", true) == 0, limit);
+                    return true;
             }
             return false;
         }
@@ -98,10 +115,10 @@ namespace ApeModules
 
         private readonly ApeOption[] directives = new ApeOption[]
         {
-            new ApeOption("AuthName", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location, EAllowOverride.AuthConfig, "Sets authorization realm for use in HTTP authentication"),
-            new ApeOption("AuthType", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location, EAllowOverride.AuthConfig, "Specifies the type of user authentication"),
-            new ApeOption("Require", ContentCategory.RawArgs, FileAccessFlags.Directory | FileAccessFlags.Location, EAllowOverride.AuthConfig, "Selects which authenticated users can access a resource"),
-            new ApeOption("Satisfy", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location, EAllowOverride.AuthConfig, "Interaction between host-level access control and user authentication"),
+            new ApeOption("AuthName", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location | FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Sets authorization realm for use in HTTP authentication"),
+            new ApeOption("AuthType", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location | FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Specifies the type of user authentication"),
+            new ApeOption("Require", ContentCategory.RawArgs, FileAccessFlags.Directory | FileAccessFlags.Location | FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Selects which authenticated users can access a resource"),
+            new ApeOption("Satisfy", ContentCategory.Take1, FileAccessFlags.Directory | FileAccessFlags.Location | FileAccessFlags.Htaccess, EAllowOverride.AuthConfig, "Interaction between host-level access control and user authentication"),
 
             new ApeOption("LogLevel", ContentCategory.Take1, FileAccessFlags.Main | FileAccessFlags.VirtualHost, EAllowOverride.All, "Controls the verbosity of the ErrorLog"),
             new ApeOption("ErrorLog", ContentCategory.Take1, FileAccessFlags.Main | FileAccessFlags.VirtualHost, EAllowOverride.All, "Sets the location for server log file"),

@@ -12,9 +12,19 @@ namespace ApeModules
     /// </summary>
     internal class CredentialStore : IPolicy, IMatcher
     {
-        // Not in the first commit: written with the module.
-        public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
+        /// <summary>A loaded file of the other context replaces this one's (the map is not changed).</summary>
+        public void Attach(Core.IPolicy parent)
+        {
+            CredentialStore other = parent as CredentialStore;
+            if (other == null || !other.loaded) return;
+            credentials = other.credentials;
+            loaded = true;
+        }
+
+        public string Describe(bool html)
+        {
+            return string.Empty;
+        }
         string realm = "";
         public string Realm
         {

@@ -10,9 +10,34 @@ namespace ApeModules
     /// </summary>
     class GroupFileConfig : IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public string Describe(bool html)
+        {
+            return string.IsNullOrEmpty(m_GroupFilePath) ? "" : "AuthGroupFile " + m_GroupFilePath + Environment.NewLine;
+        }
+
+        /// <summary>
+        /// Require group grants access to a member of a listed group of the group file; when the
+        /// user is in none of them, 401.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            RequestContext request = (RequestContext)context;
+            string user = AuthConstants.GetUser(request);
+            if (user == null) return Verdict.Continue;
+            bool required = false;
+            foreach (string line in AuthConstants.Requires(request))
+            {
+                string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || !words[0].Equals(AuthzGroupFileModule.GroupKey, StringComparison.OrdinalIgnoreCase)) continue;
+                required = true;
+                List<string> members;
+                for (int i = 1; i < words.Length; i++)
+                    if (Groups.TryGetValue(words[i], out members) && members.Contains(user)) return Verdict.Done;
+            }
+            if (!required) return Verdict.Continue;
+            context.Log(Talvotra.Ape.ELogLevel.Error, this, "Authorization of user {0} to access {1} failed, reason: user is not part of the 'require'ed group(s).", user, context.Request.RawUrl);
+            return AuthConstants.Unauthorized(request);
+        }
         /// <summary>
         /// Maps a group name to its member list. It starts empty and may later be shared with a
         /// parent config by Attach.

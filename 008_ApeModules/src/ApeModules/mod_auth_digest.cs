@@ -6,8 +6,38 @@ using Http;
 
 namespace ApeModules {
 	internal class DigestAuthModule : IRuleSet {
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Providers, nonce lifetime and domain are kept; the algorithm (MD5) and qop (auth) are the
+		/// only ones served; the nonce-count check, nonce format and shared memory size are accepted
+		/// and not used.
+		/// </summary>
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+			DigestAuthContext config = (DigestAuthContext)policy;
+			switch (directive) {
+				case "authdigestprovider":
+					foreach (string provider in arguments) {
+						if (!AuthConstants.AuthValueMap.ContainsKey(provider)) return false;
+						config.AddRealm(provider);
+					}
+					return true;
+				case "authdigestnoncelifetime":
+					config.NonceLifetime = int.Parse(arguments[0]);
+					return true;
+				case "authdigestdomain":
+					foreach (string uri in arguments) config.AddAllowed(uri);
+					return true;
+				case "authdigestalgorithm":
+					return string.Compare(arguments[0], "MD5", true) == 0;
+				case "authdigestqop":
+					foreach (string qop in arguments) if (qop != "auth" && qop != "none") return false;
+					return true;
+				case "authdigestnccheck":
+				case "authdigestnonceformat":
+				case "authdigestshmemsize":
+					return true;
+			}
+			return false;
+		}
 		private const CachePolicyFlags ModuleKind = CachePolicyFlags.Request;
 		public const int DefaultTimeout = 300;
 
@@ -58,9 +88,96 @@ namespace ApeModules {
 	}
 
 	internal class DigestAuthContext : IPolicy, IModule {
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) {
+			return "AuthDigestProvider " + string.Join(" ", providers.ToArray()) + Environment.NewLine
+				+ "AuthDigestNonceLifetime " + NonceLifetime + Environment.NewLine;
+		}
+
+		/// <summary>
+		/// With AuthType Digest and requirements in force: 401 with a challenge until the
+		/// Authorization header holds a response for this realm and URI, on an unexpired nonce of
+		/// this server, that matches the provider's user:realm hash.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context) {
+			Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+			if (string.Compare(request.Primary.LoadedModule.ContextRoot, DigestAuthModule.SchemeLower, true) != 0
+				|| !AuthConstants.IsAuthRequired(request)) return Verdict.Continue;
+			string credentials = GetDigestCredentials(request.Application2);
+			if (credentials == null) return AuthConstants.Unauthorized(request);
+			Dictionary<string, string> values = new Dictionary<string, string>();
+			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(credentials, @"(\w+)\s*=\s*(?:""([^""]*)""|([^,\s]*))"))
+				values[m.Groups[1].Value.ToLowerInvariant()] = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
+			string user, nonce, uri, response, realmValue, ha1;
+			values.TryGetValue("username", out user);
+			values.TryGetValue("nonce", out nonce);
+			values.TryGetValue("uri", out uri);
+			values.TryGetValue("response", out response);
+			values.TryGetValue("realm", out realmValue);
+			if (user == null || nonce == null || uri == null || response == null || realmValue != request.Primary.LoadedModule.Alias
+				|| uri != context.Request.RawUrl) {
+				context.Log(Talvotra.Ape.ELogLevel.Error, this, "Digest: invalid Authorization header for {0}", context.Request.RawUrl);
+				return AuthConstants.Unauthorized(request);
+			}
+			if (!IsNonceValid(nonce, realmValue)) {
+				request.EndWithError(401, "");
+				Challenge(request, true);
+				return Verdict.Done;
+			}
+			ResultCode found = ResultCode.NotFound;
+			ha1 = null;
+			foreach (string provider in GetRealms()) {
+				string module;
+				IMatcher matcher = AuthConstants.AuthValueMap.TryGetValue(provider, out module) ? request.Primary.GetNode(module) as IMatcher : null;
+				if (matcher == null) continue;
+				found = matcher.TryMatch(context, user, realmValue, out ha1);
+				if (found == ResultCode.Found || found == ResultCode.Success) break;
+			}
+			if (found != ResultCode.Found && found != ResultCode.Success) {
+				context.Log(Talvotra.Ape.ELogLevel.Error, this, "Digest: user `{0}' in realm `{1}' not found: {2}", user, realmValue, uri);
+				return AuthConstants.Unauthorized(request);
+			}
+			string ha2 = Md5Hex(context.Request.HttpMethod + ":" + uri);
+			string qop, nc, cnonce;
+			values.TryGetValue("qop", out qop);
+			values.TryGetValue("nc", out nc);
+			values.TryGetValue("cnonce", out cnonce);
+			string expected = qop == null ? Md5Hex(ha1 + ":" + nonce + ":" + ha2)
+				: Md5Hex(ha1 + ":" + nonce + ":" + nc + ":" + cnonce + ":" + qop + ":" + ha2);
+			if (expected != response) {
+				context.Log(Talvotra.Ape.ELogLevel.Error, this, "Digest: user {0}: password mismatch: {1}", user, uri);
+				request.ContextItems[AuthConstants.AuthFailedUsernameKey] = user;
+				return AuthConstants.Unauthorized(request);
+			}
+			request.ContextItems[AuthConstants.AuthUsernameKey] = user;
+			return Verdict.Continue;
+		}
+
+		private static readonly string Secret = Guid.NewGuid().ToString("N");
+
+		/// <summary>The nonce: its time and a hash of the time, realm and this server's secret.</summary>
+		private static string MakeNonce(long time, string realm) {
+			return time.ToString("x") + Md5Hex(time + ":" + realm + ":" + Secret);
+		}
+
+		private bool IsNonceValid(string nonce, string realm) {
+			long time;
+			if (nonce.Length <= 32 || !long.TryParse(nonce.Substring(0, nonce.Length - 32), System.Globalization.NumberStyles.HexNumber, null, out time)) return false;
+			return nonce == MakeNonce(time, realm) && DateTime.UtcNow.Ticks - time < TimeSpan.TicksPerSecond * NonceLifetime;
+		}
+
+		private static string Md5Hex(string text) {
+			byte[] hash = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(text));
+			return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+		}
+
+		public void Challenge(Ape.Web.RequestContext request, bool stale) {
+			string realmName = request.Primary.LoadedModule.Alias;
+			string header = DigestAuthModule.AuthScheme + " realm=\"" + realmName + "\", nonce=\"" + MakeNonce(DateTime.UtcNow.Ticks, realmName)
+				+ "\", algorithm=MD5, qop=\"auth\"";
+			if (allowed.Count > 0) header += ", domain=\"" + string.Join(" ", allowed.ToArray()) + "\"";
+			if (stale) header += ", stale=true";
+			request.Response.AddHeader(AuthConstants.AuthenticateHeader, header);
+		}
 		public static readonly string DefaultFile = "file";
 
 		private BoolBox enabled = new BoolBox(true);

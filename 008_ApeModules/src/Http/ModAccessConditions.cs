@@ -153,9 +153,9 @@ namespace Http
                 byte[] bytes = addr.GetAddressBytes();
                 if (bytes.Length == 4)
                 {
-                    // Packs the four bytes with the first octet in the lowest byte. Both the
-                    // client and the mask must use this same order for the comparison to hold.
-                    UInt32 x = (UInt32)(bytes[0] | ((UInt32)bytes[1] << 8) | ((UInt32)bytes[2] << 16) | ((UInt32)bytes[3] << 24));
+                    // Packs the four bytes with the first octet in the highest byte, as
+                    // ParseIpv4ToUInt packs the address and the mask.
+                    UInt32 x = (UInt32)(((UInt32)bytes[0] << 24) | ((UInt32)bytes[1] << 16) | ((UInt32)bytes[2] << 8) | bytes[3]);
                     x &= _net;
                     if (x == _address)
                         return true;
@@ -203,7 +203,7 @@ namespace Http
                 byte[] bytes = addr.GetAddressBytes();
                 if (bytes.Length == 4)
                 {
-                    UInt32 x = (UInt32)(bytes[0] | ((UInt32)bytes[1] << 8) | ((UInt32)bytes[2] << 16) | ((UInt32)bytes[3] << 24));
+                    UInt32 x = (UInt32)(((UInt32)bytes[0] << 24) | ((UInt32)bytes[1] << 16) | ((UInt32)bytes[2] << 8) | bytes[3]);
                     x &= _netMask;
                     if (x == _net)
                         return true;

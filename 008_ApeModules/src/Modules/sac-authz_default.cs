@@ -27,7 +27,7 @@ namespace Modules
 
     readonly Table[] optionTable =
   {
-    new Table( "AuthzDefaultAuthoritative",   Core.ContentCategory.TakeFlag, Core.FileAccessFlags.Directory, 
+    new Table( "AuthzDefaultAuthoritative",   Core.ContentCategory.TakeFlag, Core.FileAccessFlags.Directory | Core.FileAccessFlags.Htaccess, 
       EAllowOverride.Authoritative, 
     "Sets whether authentication is passed to lower level modules" ),
   };
@@ -125,8 +125,17 @@ namespace Modules
 
   internal class AuthzDefaultConfig : Core.IPolicy
   {
-      // Not in the first commit: written with the module.
-      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// Reached when no authorization module granted access: with requirements in force and
+    /// authoritative, 401.
+    /// </summary>
+    public Core.Verdict Evaluate(Core.IRequestContext context)
+    {
+      var request = (Ape.Web.RequestContext)context;
+      if (!Authoritative || ApeModules.AuthConstants.Requires(request).Count == 0) return Core.Verdict.Continue;
+      context.Log(Talvotra.Ape.ELogLevel.Error, this, "access to {0} failed, reason: require directives present and no Authoritative handler.", context.Request.RawUrl);
+      return ApeModules.AuthConstants.Unauthorized(request);
+    }
     public bool Authoritative
     {
       get { return authoritativeFlag_x.Value; }

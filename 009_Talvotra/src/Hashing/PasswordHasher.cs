@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Security.Cryptography;
+using Http;
 
 namespace Hashing
 {
@@ -13,11 +14,11 @@ namespace Hashing
 		
 		static PasswordHasher ()
 		{
-			Md5Prefix = (string)App.Popup.StringTable.ReadSegment8262Len12 ();
-			ShaPrefix  = (string)App.Popup.StringTable.ReadSegment8214Len10 ();
+			Md5Prefix = "$apr1$";
+			ShaPrefix  = "{SHA}";
 		}
 		
-		private static readonly string Alphabet = (string)App.Popup.StringTable.ReadSegment7990Len128 ();
+		private static readonly string Alphabet = "./0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
 		
 		public static string EncodeRadix64 (ulong value, int count)
 		{
@@ -53,7 +54,7 @@ namespace Hashing
 				if (plainText == true) computed = password;
 				else 
 				{
-					computed = Talvotra.Ape.Common.UnixCrypt.Crypt (hashString, password);
+					computed = Http.UnixCrypt.Crypt (hashString, password);
 				}
 			}
 			return computed.Equals (hashString);
@@ -84,18 +85,18 @@ namespace Hashing
 			HashBuilder outer = new HashBuilder ();
 			HashBuilder inner = new HashBuilder ();
 	
-			outer.Append3 (password);
-			outer.Append3 (Md5Prefix);
-			outer.Append3 (salt);
+			outer.AppendText (password);
+			outer.AppendText (Md5Prefix);
+			outer.AppendText (salt);
 
-			inner.Append3 (password);
-			inner.Append3 (salt);
-			inner.Append3 (password);
+			inner.AppendText (password);
+			inner.AppendText (salt);
+			inner.AppendText (password);
 			digest = inner.ComputeHash2 ();
 
             for (int j = password.Length; j > 0; j -= MaxBlockLength)
             {
-                outer.Append4 (digest, 0, (j > MaxBlockLength) ? MaxBlockLength : j);
+                outer.AppendRange (digest, 0, (j > MaxBlockLength) ? MaxBlockLength : j);
             }
 
 			for (int j = 0; j < digest.Length; j++) digest [j] = 0;
@@ -103,11 +104,11 @@ namespace Hashing
 			{
                 if ((j & 1) == 1)
                 {
-                    outer.Append4 (digest, 0, 1);
+                    outer.AppendRange (digest, 0, 1);
                 }
                 else
                 {
-					outer.Append3 (password.Substring (0, 1));
+					outer.AppendText (password.Substring (0, 1));
                 }
             }
 
@@ -119,26 +120,26 @@ namespace Hashing
 
                 if ((j & 1) != 0)
                 {
-					inner.Append3(password);
+					inner.AppendText(password);
                 }
                 else
                 {
-                    inner.Append5(digest);
+                    inner.Append3(digest);
                }
 
 				if (j % 3 != 0) {
-					inner.Append3(salt);
+					inner.AppendText(salt);
 				}
 
                 if (j % 7 != 0) {
-					inner.Append3(password);
+					inner.AppendText(password);
 				}
 
 				if ((j & 1) != 0) {
-					inner.Append5(digest);
+					inner.Append3(digest);
 				}
                 else {
-					inner.Append3(password);
+					inner.AppendText(password);
 				}
 
                 digest = inner.ComputeHash2 ();
@@ -158,7 +159,7 @@ namespace Hashing
 			bits = digest [11];
 			result = result + EncodeRadix64 (bits, 2);
 
-			result = String.Format ((string)App.Popup.StringTable.ReadSegment6728Len20 (), Md5Prefix, salt, result);
+			result = String.Format ("{0}{1}${2}", Md5Prefix, salt, result);
 
             return result;
         }
@@ -192,10 +193,10 @@ namespace Hashing
 		{
 			MD5 md5 = MD5.Create();
 
-			byte[] hash = md5.ComputeHash (Encoding.ASCII.GetBytes(String.Format((string)App.Popup.StringTable.ReadSegment6448Len22 (), first, second, hostName)));
+			byte[] hash = md5.ComputeHash (Encoding.ASCII.GetBytes(String.Format("{0}:{1}:{2}", first, second, hostName)));
 			StringBuilder s = new StringBuilder (hash.Length * 2);
 			for (int i = 0; i < hash.Length; i++) 
-				s.Append (String.Format ((string)App.Popup.StringTable.ReadSegment6176Len12 (), hash [i]));
+				s.Append (String.Format ("{0:x2}", hash [i]));
 			return s.ToString ();
 		}
 	}
