@@ -38,8 +38,21 @@ namespace ApeModules
 			get { return patterns; }
 		}
 
-		// Not in the first commit: written with the module.
-		public bool TryEvaluate(IRequestContext context, out IList<string> results) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// True when the conditions hold; results gets the groups of the regex matches ($1...).
+		/// </summary>
+		public bool TryEvaluate(IRequestContext context, out IList<string> results)
+		{
+			results = new List<string>();
+			if (!new ExpressionEvaluator(patterns, context).Evaluate()) return false;
+			foreach (ICondition p in patterns)
+			{
+				ComparisonCondition condition = p as ComparisonCondition;
+				if (condition == null || condition.Match2 == null || !condition.Match2.Success) continue;
+				for (int i = 1; i < condition.Match2.Groups.Count; i++) results.Add(condition.Match2.Groups[i].Value);
+			}
+			return true;
+		}
 
 		public CachePolicyFlags Rank
 		{

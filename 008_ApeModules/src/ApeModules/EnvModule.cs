@@ -6,8 +6,31 @@ namespace ApeModules
 {
     internal sealed class EnvModule: LoggerBase, Core.IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// SetEnv name [value]; PassEnv names (values from the server's environment); UnsetEnv names.
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            DirectiveMap map = (DirectiveMap)policy;
+            if (arguments.Count == 0 || (directive == SetEnvDirective && arguments.Count > 2)) return false;
+            for (int i = 0; i < arguments.Count; i++)
+            {
+                DirectiveSetting setting = new DirectiveSetting();
+                setting.Value2 = arguments[i];
+                setting.Enabled = directive != UnsetEnvDirective;
+                if (directive == SetEnvDirective)
+                {
+                    if (arguments.Count > 1) setting.Limit = arguments[1];
+                    i = arguments.Count;
+                }
+                else if (directive == PassEnvDirective)
+                {
+                    setting.Limit = System.Environment.GetEnvironmentVariable(arguments[i]) ?? DefaultValue;
+                }
+                map.Settings[setting.Value2] = setting;
+            }
+            return true;
+        }
         #region Defines
 
         internal const string SetEnvDirective = "setenv";
@@ -117,9 +140,30 @@ namespace ApeModules
 
     internal sealed class DirectiveMap: LoggerBase, Core.IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public string Describe(bool html)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            foreach (INamedValue setting in settings.Values)
+                text.AppendFormat(setting.Enabled ? "SetEnv {0} {1}" : "UnsetEnv {0}", setting.Value2, setting.Limit).Append(html ? "<br/>" : "\n");
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// Sets or removes the request's variables; a variable of the replacement map switches its
+        /// module on for the request.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+            foreach (INamedValue setting in settings.Values)
+            {
+                string module;
+                if (!setting.Enabled) request.Store.Remove(setting.Value2);
+                else if (request.Store.TrySet(setting.Value2, setting.Limit) && EnvModule.ReplacementMap.TryGetValue(setting.Value2, out module))
+                    request.Primary.Find(module);
+            }
+            return Core.Verdict.Continue;
+        }
         readonly Dictionary<string, INamedValue> settings = new Dictionary<string, INamedValue>();
 
         public Dictionary<string, INamedValue> Settings

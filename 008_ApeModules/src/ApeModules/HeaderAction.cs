@@ -103,8 +103,21 @@ namespace ApeModules {
 			return MatchScope.OnSuccess != condition ? true : 199 < statusCode && 300 > statusCode;
 		}
 
-		// Not in the first commit: written with the module.
-		public void Configure(Core.IRequestContext context, Http.TemplateProcessor processor) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Applies the action to the request or response headers unless its env= condition fails;
+		/// the value (not an edit pattern) and the replacement are rendered first.
+		/// </summary>
+		public void Configure(Core.IRequestContext context, Http.TemplateProcessor processor) {
+			if (!string.IsNullOrEmpty(pattern)) {
+				bool negated = pattern[0] == '!';
+				if (((Ape.Web.RequestContext)context).Store.Has(negated ? pattern.Substring(1) : pattern) == negated) return;
+			}
+			string value = isRegex ? headerValue : processor.RenderTemplate(headerValue, context);
+			NameValueCollection headers = mode == HandlerMode.Request ? context.Request.Headers : context.Response.Headers;
+			// The classic pipeline's request headers are read-only to modules; they are opened for the change.
+			if (mode == HandlerMode.Request) typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(headers, false, null);
+			ApplyToHeaders(value, processor.RenderTemplate(replacement, context), context, headers);
+		}
 
 		protected abstract void ApplyToHeaders(string value, string substitution, Core.IRequestContext context, NameValueCollection headers);
 

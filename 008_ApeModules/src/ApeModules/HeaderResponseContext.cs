@@ -4,9 +4,25 @@ using System.Web;
 
 namespace ApeModules {
 	internal sealed partial class HeaderResponseContext : LoggerBase, Core.IPolicy {
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) {
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			foreach (IHandlerConfig action in actions) {
+				text.AppendFormat("{0} {1} {2} {3}", action.Mode2 == HandlerMode.Request ? "RequestHeader" : "Header", action, action.HeaderName, action.Value);
+				text.Append(html ? "<br/>" : "\n");
+			}
+			return text.ToString();
+		}
+
+		/// <summary>
+		/// Runs the actions that work in the request's current event and allow its status.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context) {
+			Core.CachePolicyFlags state = ((Ape.Web.RequestContext)context).State2;
+			foreach (IHandlerConfig action in actions) {
+				if (action.Matches(state) && action.IsStatusAllowed(context.Response.StatusCode)) action.Configure(context, templates);
+			}
+			return Core.Verdict.Continue;
+		}
 		/// <summary>
 		/// Registers the 'D' and 't' formatters and the 'e' handler on this policy's own template
 		/// processor.

@@ -10,14 +10,49 @@ namespace ApeModules
 {
 	internal sealed partial class HeaderRule
 	{
-		// Not in the first commit: written with the module.
-		private HeaderAction CreateAction(HandlerMode mode) { throw new NotImplementedException(); }
+		/// <summary>
+		/// [onsuccess|always] action header [value] [replacement] [env=[!]variable]; a request
+		/// action runs at the start of the request.
+		/// </summary>
+		private HeaderAction CreateAction(HandlerMode mode)
+		{
+			int i = 0;
+			MatchScope scope = ParseMatchScope(arguments[i]);
+			if (scope != MatchScope.None) i++;
+			HeaderAction action = CreateAction(arguments[i++]);
+			action.Mode2 = mode;
+			if (scope != MatchScope.None) action.Condition = scope;
+			if (mode == HandlerMode.Request) action.Capabilities = CachePolicyFlags.BeginRequest;
+			if (i >= arguments.Count) throw new App.Errors.NotEnoughArgumentsException();
+			action.HeaderName = arguments[i++];
+			if (action.IsPersistent)
+			{
+				if (i >= arguments.Count) throw new App.Errors.NotEnoughArgumentsException();
+				action.Value = arguments[i++];
+			}
+			if (action.IsRegex)
+			{
+				if (i >= arguments.Count) throw new App.Errors.NotEnoughArgumentsException();
+				action.Replacement = arguments[i++];
+			}
+			if (i < arguments.Count && arguments[i].StartsWith("env=", StringComparison.OrdinalIgnoreCase)) action.Pattern2 = arguments[i].Substring(4);
+			return action;
+		}
 	}
 
 	internal sealed partial class EchoHeaderAction
 	{
-		// Not in the first commit: written with the module.
-		protected override void ApplyToHeaders(string value, string substitution, IRequestContext context, System.Collections.Specialized.NameValueCollection headers) { throw new NotImplementedException(); }
+		/// <summary>
+		/// Copies each request header whose name matches the action's pattern into the response.
+		/// </summary>
+		protected override void ApplyToHeaders(string value, string substitution, IRequestContext context, System.Collections.Specialized.NameValueCollection headers)
+		{
+			System.Text.RegularExpressions.Regex names = new System.Text.RegularExpressions.Regex(headerName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+			foreach (string name in context.Request.Headers.AllKeys)
+			{
+				if (names.IsMatch(name)) headers[name] = context.Request.Headers[name];
+			}
+		}
 	}
 
 	internal partial class RewriteHandler
@@ -122,8 +157,29 @@ namespace ApeModules
 
 	partial class BrowserMatchRule
 	{
-		// Not in the first commit: written with the module.
-		public IConditionSet ParseDirective() { throw new NotImplementedException(); }
+		/// <summary>
+		/// The condition (attribute regex, or the expression form) and then the variables:
+		/// name (set to 1), name=value, or !name (unset).
+		/// </summary>
+		public IConditionSet ParseDirective()
+		{
+			int lastIndex;
+			ICollection<ICondition> conditions = FilterParser.Parse(source, new ConditionFactory(GetOptions()), out lastIndex);
+			List<string> variables = new List<string>();
+			Http.ServerTools.ExtractQuotedValues(source.Substring(lastIndex + 1), variables);
+			if (conditions.Count == 0 || variables.Count == 0) throw new App.Errors.NotEnoughArgumentsException();
+			ConditionSet set = new ConditionSet(conditions);
+			foreach (string variable in variables)
+			{
+				int equals = variable.IndexOf('=');
+				DirectiveSetting setting = new DirectiveSetting();
+				setting.Enabled = variable[0] != '!';
+				setting.Value2 = (equals < 0 ? variable : variable.Substring(0, equals)).TrimStart('!');
+				setting.Limit = equals < 0 ? "1" : variable.Substring(equals + 1);
+				set.NamedConditions[setting.Value2] = setting;
+			}
+			return set;
+		}
 	}
 }
 

@@ -10,9 +10,29 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceRuleSet : LoggerBase, Core.IPolicy
   {
-      // Not in the first commit: written with the module.
-      public string Describe(bool html) { throw new System.NotImplementedException(); }
-      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+      public string Describe(bool html)
+      {
+        return this.rules.Count + " rule(s)";
+      }
+
+      /// <summary>
+      /// Each rule of the current stage whose conditions hold sets (or unsets) its variables.
+      /// </summary>
+      public Core.Verdict Evaluate(Core.IRequestContext context)
+      {
+        Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+        foreach (IConditionSet rule in this.rules)
+        {
+          IList<string> results;
+          if (rule.Rank != request.State2 || !rule.TryEvaluate(context, out results)) continue;
+          foreach (INamedValue variable in rule.NamedConditions.Values)
+          {
+            if (variable.Enabled) request.Store.TrySet(variable.Value2, this.templateProcessor.RenderTemplate(ReplaceGroupReferences(results, variable.Limit), context));
+            else request.Store.Remove(variable.Value2);
+          }
+        }
+        return Core.Verdict.Continue;
+      }
     private readonly Http.TemplateProcessor templateProcessor;
 
     private readonly List<IConditionSet> rules = new List<IConditionSet>();

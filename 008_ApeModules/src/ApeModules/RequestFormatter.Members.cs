@@ -98,9 +98,35 @@ namespace ApeModules
             return context.GetServerVariable( "SERVER_NAME" );
         }
 
-        // Not in the first commit: written with the module.
-        static string FormatBytes( string bodyKey, string headersKey, IRequestContext context ) { throw new NotImplementedException(); }
-        static string FormatFlag( IRequestContext context, bool flagged ) { throw new NotImplementedException(); }
-        static public string ase( IRequestContext context, RequestLevel level ) { throw new NotImplementedException(); }
+        /// <summary>
+        /// %{NAME}e: the request's environment variable, empty when unset.
+        /// </summary>
+        static public string ase( IRequestContext context, RequestLevel level )
+        {
+            string value;
+            ( (Ape.Web.RequestContext)context ).Store.TryGet( level.Name, out value );
+            return value ?? "";
+        }
+
+        /// <summary>
+        /// Sum of the two byte counts logio_module stored for the request; "-" without them.
+        /// </summary>
+        static string FormatBytes( string bodyKey, string headersKey, IRequestContext context )
+        {
+            System.Collections.Generic.Dictionary<string, object> items = ( (Ape.Web.RequestContext)context ).ContextItems;
+            if( !items.ContainsKey( bodyKey ) ) return "-";
+            return ( Convert.ToInt64( items[bodyKey] ) + Convert.ToInt64( items[headersKey] ) ).ToString( CultureInfo.InvariantCulture );
+        }
+
+        /// <summary>
+        /// %B/%b: bytes of the response body (logio_module's count); %b gives "-" for none.
+        /// </summary>
+        static string FormatFlag( IRequestContext context, bool flagged )
+        {
+            object size;
+            ( (Ape.Web.RequestContext)context ).ContextItems.TryGetValue( Modules.LogIoModule.HttpOutputSizeKey, out size );
+            long bytes = Convert.ToInt64( size );
+            return flagged && bytes == 0 ? "-" : bytes.ToString( CultureInfo.InvariantCulture );
+        }
     }
 }

@@ -84,13 +84,13 @@ namespace ApeModules
 		}
 
 		/// <summary>
-		/// The cast assumes policy was produced by Build. Only args[0] is passed on, and every
-		/// directive reports success.
+		/// The cast assumes policy was produced by Build. The arguments go on as one line, and
+		/// every directive reports success.
 		/// </summary>
 		public bool HandleDirective(IUrlContext context, IPolicy policy, string name, List<string> args, Talvotra.Ape.ELimit limit)
 		{
 			ReplaceRuleSet state = (ReplaceRuleSet)policy;
-			BrowserMatchRule t = new BrowserMatchRule(args[0], name, context);
+			BrowserMatchRule t = new BrowserMatchRule(string.Join(" ", args), name, context);
 			state.Rules.Add(t.ParseDirective());
 			return true;
 		}

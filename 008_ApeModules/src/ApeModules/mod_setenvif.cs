@@ -41,7 +41,7 @@ namespace ApeModules
 		private string operand;
 		private long longPatternValue;
 
-		public ComparisonCondition() : base(ComparisonKind.None)
+		public ComparisonCondition() : base(ComparisonKind.Operand)
 		{
 		}
 

@@ -49,8 +49,11 @@ namespace Http
 		All = all,
 	}
 
-	internal enum RequestLevel
+	/// <summary>The {name} of a %{name}x item (null for a %x item).</summary>
+	internal sealed class RequestLevel
 	{
+		public readonly string Name;
+		public RequestLevel(string name) { Name = name; }
 	}
 
 	/// <summary>Gives the value of a %x item of a template.</summary>

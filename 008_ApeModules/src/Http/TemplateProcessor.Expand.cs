@@ -12,7 +12,7 @@ namespace Http
       if (match.Groups[1].Success)
       {
         VariableResolver handler;
-        if (handlers.TryGetValue(key, out handler)) return handler(context, default(RequestLevel));
+        if (handlers.TryGetValue(key, out handler)) return handler(context, new RequestLevel(match.Groups[1].Value));
       }
       else
       {

@@ -52,17 +52,20 @@ namespace Ape.Web
 
 		/// <summary>
 		/// Runs, in module order, the configuration of each module that works in the request's
-		/// current event; the first verdict other than Continue ends the round.
+		/// current event; the first verdict other than Continue ends the round. A module switched
+		/// on during the round (env's map) runs in it when it ranks after the one that switched it on.
 		/// </summary>
 		public virtual Verdict HandleRequest(RequestContext request)
 		{
-			foreach (KeyValuePair<string, IPolicy> pair in entries)
+			for (int i = 0; i < entries.Count; i++)
 			{
-				IRuleSet ruleSet = provider.GetRuleSet(pair.Key);
+				string key = entries.Keys[i];
+				IRuleSet ruleSet = provider.GetRuleSet(key);
 				if (ruleSet == null || (ruleSet.Kind & request.State2) == 0) continue;
-				request.ResultType = pair.Value;
-				Verdict verdict = pair.Value.Evaluate(request);
+				request.ResultType = entries.Values[i];
+				Verdict verdict = entries.Values[i].Evaluate(request);
 				if (verdict != Verdict.Continue) return verdict;
+				i = entries.IndexOfKey(key);
 			}
 			return Verdict.Continue;
 		}

@@ -11,6 +11,9 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ NegotiationModuleNames.ModuleIdentifier, r => new NegotiationModuleNames() },
+		{ EnvModule.EnvModuleName, r => new EnvModule() },
+		{ SslModuleNames.ModuleName, r => new SslModuleNames() },
 		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
 		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
 		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },

@@ -12,9 +12,12 @@ namespace Ape.Web
             _context = o;
         }
         
+        /// <summary>
+        /// A variable set on this wrapper, else the host's server variable.
+        /// </summary>
         public override string Get(string name)
         {
-            return _context.Request.ServerVariables.Get(name);
+            return base.Get(name) ?? _context.Request.ServerVariables.Get(name);
         }
     }
 }
