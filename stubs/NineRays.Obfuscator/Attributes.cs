@@ -8,4 +8,10 @@ namespace NineRays.Obfuscator
 
     [AttributeUsage(AttributeTargets.All, Inherited = false)]
     public sealed class NotObfuscateAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All, Inherited = false)]
+    public sealed class DontAnonymizeAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All, Inherited = false)]
+    public sealed class DontStubAttribute : Attribute { }
 }

@@ -61,28 +61,7 @@ namespace ApeModules
 		protected override void Finish() { throw new NotImplementedException(); }
 	}
 
-	internal partial class RewriteRule
-	{
-		/// <summary>
-		/// The rule's RewriteCond lines.
-		/// </summary>
-		protected string ConditionsToConfigString()
-		{
-			var builder = new System.Text.StringBuilder();
-			foreach (RewriteCond condition in Conditions)
-			{
-				builder.AppendLine(condition.ToConfigString());
-			}
-			return builder.ToString();
-		}
-	}
-
 	// Obfuscated holders the first commit does not carry: blank placeholders.
-	internal static class ђ
-	{
-		internal static string hxj(RewriteRule rule) { return ""; }
-	}
-
 	internal static class RewriteMessages
 	{
 		internal static readonly string blq = "";
@@ -144,15 +123,22 @@ namespace ApeModules
 	}
 
 	/// <summary>
-	/// The rewrite engine's helpers (log, proxy start, substitution); not in the first commit.
+	/// The rewrite engine's helpers under their 008 names: Talvotra.Ape.Mod.RewriteHelper's.
 	/// </summary>
 	internal static class RewriteFlagResolver
 	{
-		// Not in the first commit: the rewrite engine writes these.
-		public static string blj(IRequestContext context, string text, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> maps) { throw new NotImplementedException(); }
-		public static void blj(IRequestContext context, int level, string format, object[] args) { throw new NotImplementedException(); }
+		public static string blj(IRequestContext context, string text, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> maps) { return Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, true, text, Groups(ruleGroups), Groups(condGroups), maps); }
+		public static void blj(IRequestContext context, int level, string format, object[] args) { Talvotra.Ape.Mod.RewriteHelper.WriteLog(context, level, format, args); }
+		// Not in the first commit: only the 008 rule (out of the build, second copy of 009's) calls it.
 		public static int blj(IRequestContext context, Balancer.ScanFlags flags, string url) { throw new NotImplementedException(); }
-		public static int ProcessProxy(IRequestContext context, Balancer.ScanFlags flags, string url) { throw new NotImplementedException(); }
+		public static int ProcessProxy(IRequestContext context, Balancer.ScanFlags flags, string url) { return Talvotra.Ape.Mod.RewriteHelper.DoRewriteProxy(context, (Talvotra.Ape.Mod.EProxyOptions)flags, url); }
+
+		static Talvotra.Ape.Common.TalvotraGroupCollection Groups(GroupList groups)
+		{
+			var collection = new Talvotra.Ape.Common.TalvotraGroupCollection();
+			for (int i = 0; i < groups.GetGroupCount(); i++) collection.Add(groups[i]);
+			return collection;
+		}
 	}
 
 	partial class BrowserMatchRule

@@ -16,7 +16,7 @@ if("txt"==mapType||"txt_rev"==mapType||"rnd"==mapType){source=context.Resolve(gr
 else if("dbd"==mapType){source=groups[2].Value;}
 else{source=groups[2].Value;}
 }else{throw new App.Errors.ArgumentFormatException("Unsupported map type");}
-if(flags.IndexOf("nc",StringComparison.OrdinalIgnoreCase)!=0){ignoreCase =true;}
+if(flags.IndexOf("nc",StringComparison.OrdinalIgnoreCase)>=0){ignoreCase =true;}
 // The map is built in the constructor, so a file that cannot be read or an unknown type fails at
 // definition time rather than at the first lookup.
 CreateMap();}
@@ -66,14 +66,14 @@ return String.Format("RewriteMap {0} {1}:{2}",this.name,this.mapType,this.source
 #endregion
 #endregion
 }
-internal class RewriteProxy:RewriteRule{private Balancer.ScanFlags proxyFlags;
+internal class RewriteProxy:Talvotra.Ape.Mod.RewriteRule{private Balancer.ScanFlags proxyFlags;
 #region RewriteProxy
-public RewriteProxy(string pattern,string substitution,string flags):base(pattern,substitution,flags){proxyFlags =0;IsProxy=true;}
+public RewriteProxy(string pattern,string substitution,string flags):base(pattern,substitution,flags){proxyFlags =0;IsNeedProxy=true;}
 
-protected override bool ParseFlags()
+protected override bool CompliteFlags()
 {
-base.ParseFlags();
-string[] parts=Flags.Split(new char[]{','});
+base.CompliteFlags();
+string[] parts=Options.Split(new char[]{','});
 foreach(string key in parts)
 {
 string flag=key.Trim();
@@ -86,33 +86,33 @@ else if("p".Equals(flag) || "proxy".Equals(flag))return false;
 return true;
 }
 
-protected override int Execute(Core.IRequestContext ctx,string data)
+protected override int DoProxy(Core.IRequestContext ctx,string data)
 {
-return RewriteFlagResolver.ProcessProxy(ctx,proxyFlags,data);
+return Talvotra.Ape.Mod.RewriteHelper.DoRewriteProxy(ctx,(Talvotra.Ape.Mod.EProxyOptions)proxyFlags,data);
 }
 
 public override string ToString()
 {
-return String.Format("<code>RewriteProxy {0} {1}{2} {3}{4}{5}</code>",Pattern,Negated ? "!":"",Substitution,IsProxy ?"[":"",Flags ??"",IsProxy ?"]":"");
+return String.Format("<code>RewriteProxy {0} {1}{2} {3}{4}{5}</code>",Pattern,_isNonMatchingPattern ? "!":"",Substitution,IsNeedProxy ?"[":"",Options ??"",IsNeedProxy ?"]":"");
 }
 
-public override string ToConfigString ()
+public override string GetTextView ()
 {
-bool hasFlags=!String.IsNullOrEmpty(Flags);
+bool hasFlags=!String.IsNullOrEmpty(Options);
 System.Text.StringBuilder builder=new System.Text.StringBuilder();
 // A rule that has conditions gets a blank line before and after it, so the conditions stay grouped
 // with their rule in the output.
-if(Conditions.Count > 0){builder.AppendLine();}
-builder.Append(ConditionsToConfigString());
+if(HasConds()){builder.AppendLine();}
+builder.Append(GetTextViewOfRewriteConds());
 // Flags are written in uppercase, and the brackets are left out when there are no flags.
-builder.AppendFormat("RewriteProxy {0} {1}{2} {3}{4}{5}",Pattern,Negated ? "!":"",Substitution,hasFlags ?"[":"",(Flags ??"").ToUpper(),hasFlags ?"]":"");
-if(Conditions.Count>0){builder.AppendLine();}
+builder.AppendFormat("RewriteProxy {0} {1}{2} {3}{4}{5}",Pattern,_isNonMatchingPattern ? "!":"",Substitution,hasFlags ?"[":"",(Options ??"").ToUpper(),hasFlags ?"]":"");
+if(HasConds()){builder.AppendLine();}
 builder.AppendLine();
 return builder.ToString();
 }
 #endregion
 }
-internal class RewriteHeader:RewriteRule{
+internal class RewriteHeader:Talvotra.Ape.Mod.RewriteRule{
 #region RewriteHeader
 protected readonly string headerName;
 
@@ -121,24 +121,51 @@ public RewriteHeader(string header,string pattern,string substitution,string fla
 headerName=header;
 // Only one trailing colon is removed: "Host::" becomes "Host:".
 if(headerName.EndsWith(":")){headerName =headerName.Substring(0,headerName.Length -1);}
-Pattern=pattern;Substitution=substitution;Flags=Http.ServerTools.StripBrackets (flags).ToLowerInvariant();
+Pattern=pattern;Substitution=substitution;_options=Http.ServerTools.StripBrackets (flags).ToLowerInvariant();
 // A leading '!' marks the pattern as negated and is removed from the stored pattern.
-if(Pattern.Length>0 && '!'==Pattern[0]){Negated=true;Pattern=Pattern.Substring(1);}
+if(Pattern.Length>0 && '!'==Pattern[0]){_isNonMatchingPattern=true;Pattern=Pattern.Substring(1);}
+}
+
+/// <summary>
+/// Matches the pattern (and the conditions) against the header's value and sets the expanded
+/// substitution as its new value; the URL is left as it is.
+/// </summary>
+public override int ApplyRule(Core.IRequestContext ctx,string rewriteBase,List<RewriteMap> maps,ref string resultUrl)
+{
+Talvotra.Ape.Common.TalvotraGroupCollection grRule=new Talvotra.Ape.Common.TalvotraGroupCollection(),grCond=new Talvotra.Ape.Common.TalvotraGroupCollection();
+if(!IsMatch(GetValue(ctx)??"",grRule) || !IsCond(ctx,grRule,grCond,maps))return 0;
+SetValue(ctx,Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(ctx,false,Substitution,grRule,grCond,maps));
+return 1;
+}
+
+protected virtual string GetValue(Core.IRequestContext ctx)
+{
+return ctx.Request.Headers[headerName];
+}
+
+/// <summary>
+/// The classic pipeline's request headers are read-only to modules; they are opened for the change.
+/// </summary>
+protected virtual void SetValue(Core.IRequestContext ctx,string value)
+{
+System.Collections.Specialized.NameValueCollection headers=ctx.Request.Headers;
+typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly",System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).SetValue(headers,false,null);
+headers[headerName]=value;
 }
 
 public override string ToString()
 {
-return String.Format("<code>RewriteHeader {0} {1} {2}{3} {4}{5}{6}</code>",headerName,Pattern,Negated ? "!":"",Substitution,this.IsProxy ?"[":"",this.Flags ??"",this.IsProxy ?"]":"");
+return String.Format("<code>RewriteHeader {0} {1} {2}{3} {4}{5}{6}</code>",headerName,Pattern,_isNonMatchingPattern ? "!":"",Substitution,this.IsNeedProxy ?"[":"",this.Options ??"",this.IsNeedProxy ?"]":"");
 }
 
-public override string ToConfigString ()
+public override string GetTextView ()
 {
-bool hasFlags=!String.IsNullOrEmpty(this.Flags);
+bool hasFlags=!String.IsNullOrEmpty(this.Options);
 System.Text.StringBuilder builder=new System.Text.StringBuilder();
-if(Conditions.Count > 0){builder.AppendLine();}
-builder.Append(ConditionsToConfigString());
-builder.AppendFormat("RewriteHeader {0} {1} {2}{3} {4}{5}{6}",headerName,Pattern,Negated ? "!":"",Substitution,hasFlags ?"[":"",(Flags ??"").ToUpper(),hasFlags ?"]":"");
-if(Conditions.Count>0){builder.AppendLine();}
+if(HasConds()){builder.AppendLine();}
+builder.Append(GetTextViewOfRewriteConds());
+builder.AppendFormat("RewriteHeader {0} {1} {2}{3} {4}{5}{6}",headerName,Pattern,_isNonMatchingPattern ? "!":"",Substitution,hasFlags ?"[":"",(Options ??"").ToUpper(),hasFlags ?"]":"");
+if(HasConds()){builder.AppendLine();}
 builder.AppendLine();
 return builder.ToString();
 }
@@ -148,19 +175,29 @@ internal class RewriteServerVariable:RewriteHeader{
 #region RewriteServerVariable
 public RewriteServerVariable(string variable,string pattern,string substitution,string flags):base(variable,pattern,substitution,flags){}
 
-public override string ToString()
+protected override string GetValue(Core.IRequestContext ctx)
 {
-return String.Format("<code>RewriteServerVariable {0} {1} {2}{3} {4}{5}{6}</code>",base.headerName,base.Pattern,Negated ? "!":"",Substitution,base.IsProxy ?"[":"",base.Flags ??"",base.IsProxy ?"]":"");
+return ((Ape.Web.RequestContext)ctx).RequestHeaders[headerName];
 }
 
-public override string ToConfigString ()
+protected override void SetValue(Core.IRequestContext ctx,string value)
 {
-bool hasFlags=!String.IsNullOrEmpty(base.Flags);
+((Ape.Web.RequestContext)ctx).RequestHeaders[headerName]=value;
+}
+
+public override string ToString()
+{
+return String.Format("<code>RewriteServerVariable {0} {1} {2}{3} {4}{5}{6}</code>",base.headerName,base.Pattern,_isNonMatchingPattern ? "!":"",Substitution,base.IsNeedProxy ?"[":"",base.Options ??"",base.IsNeedProxy ?"]":"");
+}
+
+public override string GetTextView ()
+{
+bool hasFlags=!String.IsNullOrEmpty(base.Options);
 System.Text.StringBuilder builder=new System.Text.StringBuilder();
-if(Conditions.Count > 0){builder.AppendLine();}
-builder.Append(ConditionsToConfigString());
-builder.AppendFormat("RewriteServerVariable {0} {1} {2}{3} {4}{5}{6}",headerName,Pattern,Negated ? "!":"",Substitution,hasFlags ?"[":"",(Flags ??"").ToUpper(),hasFlags ?"]":"");
-if(Conditions.Count>0){builder.AppendLine();}
+if(HasConds()){builder.AppendLine();}
+builder.Append(GetTextViewOfRewriteConds());
+builder.AppendFormat("RewriteServerVariable {0} {1} {2}{3} {4}{5}{6}",headerName,Pattern,_isNonMatchingPattern ? "!":"",Substitution,hasFlags ?"[":"",(Options ??"").ToUpper(),hasFlags ?"]":"");
+if(HasConds()){builder.AppendLine();}
 builder.AppendLine();
 return builder.ToString();
 }

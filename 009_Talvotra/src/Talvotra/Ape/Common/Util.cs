@@ -17,7 +17,7 @@ using System.Xml.Serialization;
 
 using Microsoft.Win32;
 
-using Talvotra.Ape.Exceptions;
+using IRequestContext = Core.IRequestContext;
 
 namespace Talvotra.Ape.Common
 {
@@ -26,6 +26,14 @@ namespace Talvotra.Ape.Common
     /// </summary>
     static class Util
     {
+        /// <summary>
+        /// The shared patterns Util reads.
+        /// </summary>
+        static class Regexp
+        {
+            public static readonly System.Text.RegularExpressions.Regex reEmail = new System.Text.RegularExpressions.Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        }
+
         #region Network methods
         /// <summary>
         /// Returns true only when the whole address text matches the shared email pattern in
@@ -525,7 +533,7 @@ namespace Talvotra.Ape.Common
                     if (int.TryParse(s, out interval))
                         isNumber = true;
                     else
-                        throw new ParsingException("Bad interval string: " + timeString);
+                        throw new App.Errors.ParseException("Bad interval string: " + timeString);
                     continue;
                 }
 
@@ -556,7 +564,7 @@ namespace Talvotra.Ape.Common
                 case "hours": return TimeSpan.FromHours(number);
                 case "day":
                 case "days": return TimeSpan.FromDays(number);
-                default: throw new ParsingException("Unknown time unit: " + unit);
+                default: throw new App.Errors.ParseException("Unknown time unit: " + unit);
             }
         }
 
@@ -569,7 +577,7 @@ namespace Talvotra.Ape.Common
         public static long GetRequestProcessingDuration(IRequestContext requestContext)
         {
             // For some reason unknown to me, Context.Timestamp is always less then DateTime.Now by about 2/3 secs.
-            double microseconds = requestContext.HttpApplication.Context.Timestamp.Subtract(System.DateTime.Now).TotalMilliseconds * 1000;
+            double microseconds = HttpContext.Current.Timestamp.Subtract(System.DateTime.Now).TotalMilliseconds * 1000;
             // The subtraction is Timestamp minus Now, which is negative, so the absolute value
             // turns it into the elapsed time.
             return Math.Abs(Convert.ToInt64(microseconds));
@@ -582,7 +590,7 @@ namespace Talvotra.Ape.Common
         public static string GetFirstRequestLine(IRequestContext requestContext)
         {
             HttpRequest request = Util.getRequest(requestContext);
-            return string.Format("{0} {1} {2}", request.HttpMethod, requestContext.GetRequestUri(), request.ServerVariables["SERVER_PROTOCOL"]);
+            return string.Format("{0} {1} {2}", request.HttpMethod, request.RawUrl, request.ServerVariables["SERVER_PROTOCOL"]);
         }
 
         #endregion
@@ -656,9 +664,9 @@ namespace Talvotra.Ape.Common
         public static bool IIS6Check(IRequestContext requestContext, string moduleName)
         {
             // Logs an error on IIS 6 so callers can just return when this reports true.
-            if (EIIsType.IIS6 == requestContext.IISType)
+            if (HttpRuntime.IISVersion != null && HttpRuntime.IISVersion.Major == 6)
             {
-                requestContext.WriteServerLog(ELogLevel.error, moduleName, "Functionality is not available under IIS6");
+                requestContext.Log(ELogLevel.error, moduleName, "Functionality is not available under IIS6");
                 return true;
             }
             return false;
@@ -683,13 +691,20 @@ namespace Talvotra.Ape.Common
 
         #region Get real asp.net-related objects from request_context
 
+        /// <summary>
+        /// The web module makes no subrequests, so every request is at level 0.
+        /// </summary>
+        public static int SubrequestLevel(IRequestContext request_context) {
+            return 0;
+        }
+
         public static HttpRequest getRequest(IRequestContext request_context) {
             // Requires the concrete RequestContext; any other implementation makes the cast yield
             // null and the member access throw.
-            return (request_context as RequestContext)._HttpRequest;
+            return request_context.Request;
         }
         public static HttpResponse getResponse(IRequestContext request_context) {
-            return (request_context as RequestContext)._HttpResponse;
+            return request_context.Response;
         }
 
         #endregion

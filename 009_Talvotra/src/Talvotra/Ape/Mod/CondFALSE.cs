@@ -1,5 +1,4 @@
 using Talvotra.Ape.Common;
-using Talvotra.Ape.Exceptions;
 
 namespace Talvotra.Ape.Mod
 {

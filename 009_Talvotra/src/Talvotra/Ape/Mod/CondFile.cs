@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Talvotra.Ape.Common;
-using Talvotra.Ape.Exceptions;
 
 namespace Talvotra.Ape.Mod
 {

@@ -1,6 +1,5 @@
 using System;
 using Talvotra.Ape.Common;
-using Talvotra.Ape.Exceptions;
 
 namespace Talvotra.Ape.Mod
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using Talvotra.Ape.Common;
-using Talvotra.Ape.Exceptions;
 
 namespace Talvotra.Ape.Mod
 {
@@ -31,7 +30,7 @@ namespace Talvotra.Ape.Mod
             } catch (ArgumentException e) {
                 // An invalid pattern surfaces as RegexException carrying the pattern, not as a
                 // false result.
-                throw new RegexException(pattern, e);
+                throw new App.Errors.RegexCompileException(pattern, e);
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using IRequestContext = Core.IRequestContext;
 
 
 namespace Talvotra.Ape.Mod
@@ -18,7 +19,7 @@ namespace Talvotra.Ape.Mod
 			string variable = m.Groups[1].Value;
 			// The result is whatever GetEnv assigns to the out parameter. Its return value is not
 			// checked.
-			_requestContext.ENV.GetEnv(variable, out value);
+			((global::Ape.Web.RequestContext)_requestContext).Store.TryGet(variable, out value);
 			return value;
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.Text.RegularExpressions;
 using Talvotra.Ape.Common;
+using IRequestContext = Core.IRequestContext;
 
 namespace Talvotra.Ape.Mod
 {
@@ -23,7 +24,7 @@ namespace Talvotra.Ape.Mod
 			string headerName = m.Groups[1].Value.ToUpperInvariant();
 			if(_affectCache)
 			{
-				_requestContext.IISCache.AddVaryByHeaders(headerName);
+				Util.getResponse(_requestContext).Cache.VaryByHeaders[headerName] = true;
 			}
 			HttpRequest request = Util.getRequest(_requestContext);
 			// This is null when the request has no such header.

@@ -5,9 +5,10 @@ using System.Collections.Generic;
 
 
 
-using Talvotra.Ape.Editor;
 
 using Talvotra.Ape.Common;
+using IRequestContext = Core.IRequestContext;
+using RewriteMap = ApeModules.RewriteMap;
 
 
 
@@ -29,6 +30,22 @@ namespace Talvotra.Ape.Mod
         private bool _isNormalize;
 
         private ICondFunctcion _pfCondFunction;
+
+        /// <summary>
+        /// A leading '!' on the pattern is removed and kept as the inverted-match flag; options are
+        /// stored lowercase without brackets, as RewriteRule does.
+        /// </summary>
+        public RewriteCond(string testString, string condPattern, string options)
+        {
+            _testString = testString;
+            _condPattern = condPattern;
+            _options = Util.RemoveBrackets(options).ToLowerInvariant();
+            if (_condPattern.Length > 0 && '!' == _condPattern[0])
+            {
+                _isNonMatchingPattern = true;
+                _condPattern = _condPattern.Substring(1);
+            }
+        }
 
         // Compile condition pattern and options.
         public bool Compile()
@@ -120,7 +137,7 @@ namespace Talvotra.Ape.Mod
             string testStr = RewriteHelper.SubstituteVariables(requestContext, affectCache, _testString, grRule, grCond, maps);
             if (_isNormalize)
             {
-                testStr = requestContext.NormalizeUrl(testStr);
+                testStr = requestContext.GetHeader(testStr);
             }
             // XOR with the negation flag inverts the match result for a "!" pattern.
             bool ret = _isNonMatchingPattern ^ _pfCondFunction.IsMatch(testStr, _condPattern, grCond);

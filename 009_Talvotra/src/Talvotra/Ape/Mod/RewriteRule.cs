@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using IRequestContext = Core.IRequestContext;
+using RewriteMap = ApeModules.RewriteMap;
 
 namespace Talvotra.Ape.Mod
 {
@@ -296,7 +298,7 @@ namespace Talvotra.Ape.Mod
 
             // With the NS flag the rule does nothing inside subrequests; only the top-level
             // request (level 0) is processed.
-            if (_isNotForSubrequests && requestContext.SubrequestLevel > 0)
+            if (_isNotForSubrequests && Util.SubrequestLevel(requestContext) > 0)
             {
                 RewriteHelper.WriteLog(requestContext, 3, "rule skip {0} due to NS flag", urlForReplace);
                 return 0;
@@ -304,7 +306,7 @@ namespace Talvotra.Ape.Mod
 
             // The O flag turns this normalization off and matches the raw URL.
             if (_isNormalize)
-                urlForReplace = requestContext.NormalizeUrl(urlForReplace);
+                urlForReplace = requestContext.GetHeader(urlForReplace);
 
             RewriteHelper.WriteLog(requestContext, 3, "applying pattern {0} to uri {1}", Pattern, urlForReplace);
 
@@ -316,7 +318,7 @@ namespace Talvotra.Ape.Mod
                 // Rewrites and proxies answered without a redirect change per request, so the
                 // kernel cache is disabled for them.
                 if (isNeedAffectCache())
-                    requestContext.DisableKernelCache();
+                    requestContext.Commit();
 
                 if (IsCond(requestContext, grRule, grCond, maps))
                 {
@@ -509,17 +511,17 @@ namespace Talvotra.Ape.Mod
                 string f = flag.Trim();/*remove spaces*/
                 int iii;
 
-                if (Regexp.reRedirectFlag.IsMatch(f))
+                if (Http.DirectivePatterns.bbu.IsMatch(f))
                 {
                     // A bare R flag means a 302 redirect. An explicit code goes through Int16, so
                     // a value above 32767 throws.
-                    if (Regexp.reRedirectFlag.Match(f).Groups[1].Success)
-                        RedirectCode = Convert.ToInt16(Regexp.reRedirectFlag.Match(f).Groups[1].Value);
+                    if (Http.DirectivePatterns.bbu.Match(f).Groups[1].Success)
+                        RedirectCode = Convert.ToInt16(Http.DirectivePatterns.bbu.Match(f).Groups[1].Value);
                     else
                         RedirectCode = 302;
                 }
-                else if (Regexp.reStatusCodeFlag.IsMatch(f)
-                    && int.TryParse(Regexp.reStatusCodeFlag.Match(f).Groups[1].Value, out iii))
+                else if (Http.DirectivePatterns.bch.IsMatch(f)
+                    && int.TryParse(Http.DirectivePatterns.bch.Match(f).Groups[1].Value, out iii))
                 {
                     // An SC flag also ends rule processing, the same way L does.
                     StatusCode = iii;
@@ -548,22 +550,22 @@ namespace Talvotra.Ape.Mod
                         _isQsappend = true;
                     else if ("ne" == f || "noescape" == f)
                         _isNoescape = true;
-                    else if (Regexp.reEnvFlag.IsMatch(f))
+                    else if (Http.DirectivePatterns.bbw.IsMatch(f))
                     {
                         if (_envs == null)
                             _envs = new Dictionary<string, string>();
-                        System.Text.RegularExpressions.GroupCollection groups = Regexp.reEnvFlag.Match(f).Groups;
+                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.bbw.Match(f).Groups;
                         _envs[groups[1].Value] = groups[2].Value;
                     }
-                    else if (Regexp.reSkipFlag.IsMatch(f))
+                    else if (Http.DirectivePatterns.bbv.IsMatch(f))
                     {
                         // This is the number of following rules to skip. A value above 32767
                         // throws when converted to Int16.
-                        this._skipRules = Convert.ToInt16(Regexp.reSkipFlag.Match(f).Groups[1].Value);
+                        this._skipRules = Convert.ToInt16(Http.DirectivePatterns.bbv.Match(f).Groups[1].Value);
                     }
-                    else if (Regexp.reSetCookieFlag.IsMatch(f))
+                    else if (Http.DirectivePatterns.bbx.IsMatch(f))
                     {
-                        System.Text.RegularExpressions.GroupCollection groups = Regexp.reSetCookieFlag.Match(f).Groups;
+                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.bbx.Match(f).Groups;
                         _cookieName = groups[1].Value;
                         _cookieVal = groups[2].Value;
                         if (groups[3].Success)
@@ -625,8 +627,8 @@ namespace Talvotra.Ape.Mod
                         }
                         if (-1 == i)
                         {
-                            requestContext.WriteServerLog(ELogLevel.debug, mod_rewrite.IDENTIFIER, "Error RewriteCond expected after [OR] flag");
-                            requestContext.SetRequestError();
+                            requestContext.Log(ELogLevel.debug, mod_rewrite.IDENTIFIER, "Error RewriteCond expected after [OR] flag");
+                            requestContext.SetStatus(500);
                             return false;
                         }
                     }
@@ -683,9 +685,9 @@ namespace Talvotra.Ape.Mod
         {
             // The U flag records the URL from before the rewrite in a request header, and does so
             // only on the top-level request.
-            if (_isUnmangleLog && 0 == requestContext.SubrequestLevel)
+            if (_isUnmangleLog && 0 == Util.SubrequestLevel(requestContext))
             {
-                string origUrl = requestContext.OriginalUrl;
+                string origUrl = Util.getRequest(requestContext).RawUrl;
                 Util.getRequest(requestContext).Headers[mod_rewrite.LOGHEADERNAME] = origUrl;
             }
 
@@ -717,7 +719,7 @@ namespace Talvotra.Ape.Mod
                 {
                     string name = env.Key;
                     string value = RewriteHelper.SubstituteVariables(requestContext, isNeedAffectCache(), env.Value, grRule, grCond, maps);
-                    requestContext.ENV.SetEnv(name, value);
+                    ((global::Ape.Web.RequestContext)requestContext).Store.TrySet(name, value);
                 }
             }
 
@@ -795,9 +797,9 @@ namespace Talvotra.Ape.Mod
                 // Makes the kernel cache keep separate entries for each original URL, because the
                 // rewritten path depends on it.
                 if (isNeedAffectCache())
-                    requestContext.IISCache.AddVaryByHeaders("Original-Url");
+                    Util.getResponse(requestContext).Cache.VaryByHeaders["Original-Url"] = true;
 
-                requestContext.RewritePath(resultUrl);
+                System.Web.HttpContext.Current.RewritePath(resultUrl);
                 RewriteHelper.WriteLog(requestContext, 1, "Rewrite URL to >> {0} [REWRITE]", resultUrl);
 
             }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Talvotra.Ape.Common;
+using IRequestContext = Core.IRequestContext;
 
 namespace Talvotra.Ape.Mod
 {
@@ -33,7 +34,7 @@ namespace Talvotra.Ape.Mod
 				// fall through to IIS.
 				if(_affectCache)
 				{
-					_requestContext.IISCache.SetNoServerCaching();
+					Util.getResponse(_requestContext).Cache.SetNoServerCaching();
 				}
 
 				switch(variable.ToUpperInvariant())
@@ -43,7 +44,7 @@ namespace Talvotra.Ape.Mod
 					case "QUERY_STRING":
 						// The whole query string shapes the result, so the cache must vary by
 						// every parameter.
-						_requestContext.IISCache.AddVaryByParams("*");
+						Util.getResponse(_requestContext).Cache.VaryByParams["*"] = true;
 						return _requestContext.GetServerVariable("QUERY_STRING");
 					case "REQUEST_FILENAME":
 					case "SCRIPT_FILENAME":
@@ -54,10 +55,10 @@ namespace Talvotra.Ape.Mod
 						// Example: "GET /a?b=1 HTTP/1.1".
 						return string.Format("{0} {1} {2}",
 						                     Util.getRequest(_requestContext).HttpMethod,
-						                     _requestContext.GetRequestUri(),
+						                     Util.getRequest(_requestContext).RawUrl,
 						                     _requestContext.GetServerVariable("SERVER_PROTOCOL"));
 					case "REQUEST_URI":
-						return _requestContext.GetRequestUri();
+						return Util.getRequest(_requestContext).RawUrl;
 					case "REQUEST_VERSION":
 						return Util.getRequest(_requestContext).Headers["VERSION"];
 					case "REQUEST_METHOD":
@@ -68,7 +69,7 @@ namespace Talvotra.Ape.Mod
 						return "0";
 					case "IS_SUBREQ":
 						// Any non-zero subrequest level counts as a subrequest.
-						return _requestContext.SubrequestLevel != 0? "true" : "false";
+						return Util.SubrequestLevel(_requestContext) != 0? "true" : "false";
 					case "DOCUMENT_ROOT":
                         return _requestContext.GetServerVariable("APPL_PHYSICAL_PATH");
 					case "SERVER_ADMIN":
@@ -95,11 +96,11 @@ namespace Talvotra.Ape.Mod
 			}
 			catch(PathTooLongException ex)
 			{
-				_requestContext.WriteServerLog(ELogLevel.warn, this, "{0}", ex.Message);
+				_requestContext.Log(ELogLevel.warn, this, "{0}", ex.Message);
 			}
 			catch(Exception ex)
 			{
-				_requestContext.WriteServerLog(ELogLevel.warn, this, "{0}", ex.Message);
+				_requestContext.Log(ELogLevel.warn, this, "{0}", ex.Message);
 			}
 
 			// Null is returned for unlisted names and after a logged failure, so the caller falls

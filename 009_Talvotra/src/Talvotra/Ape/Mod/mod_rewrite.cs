@@ -1,16 +1,17 @@
 using System.Web;
 using Talvotra.Ape.Common;
+using IRequestContext = Core.IRequestContext;
 
 namespace Talvotra.Ape.Mod
 {
-	/// <summary>
-	/// A query of "" means no query is extracted in this context.
-	/// </summary>
 	class mod_rewrite
 	{
+		/// <summary>
+		/// The request's query with its leading '?', or "" without one.
+		/// </summary>
 		public static string extractQuery(IRequestContext requestContext)
 		{
-			return "";
+			return requestContext.Request.Url.Query;
 		}
 
 		public static string IDENTIFIER = "rewrite_module";
