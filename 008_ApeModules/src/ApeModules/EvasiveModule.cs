@@ -5,8 +5,67 @@ namespace ApeModules
 {
 	internal sealed class EvasiveModule: LoggerBase, IRuleSet
 	{
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		public EvasiveModule()
+		{
+			const FileAccessFlags all = FileAccessFlags.All;
+			const Talvotra.Ape.EAllowOverride limit = Talvotra.Ape.EAllowOverride.Limit;
+			handlers = new ApeOption[] {
+				new ApeOption(DosHashTableSize, ContentCategory.Take1, all, limit, "Size of the client table"),
+				new ApeOption(DosPageCount, ContentCategory.Take1, all, limit, "Requests for one page in the page interval before a client is blocked"),
+				new ApeOption(DosSiteCount, ContentCategory.Take1, all, limit, "Requests in the site interval before a client is blocked"),
+				new ApeOption(DosPageInterval, ContentCategory.Take1, all, limit, "Page interval in seconds"),
+				new ApeOption(DosSiteInterval, ContentCategory.Take1, all, limit, "Site interval in seconds"),
+				new ApeOption(DosBlockingPeriod, ContentCategory.Take1, all, limit, "Seconds a blocked client is refused"),
+				new ApeOption(DosWhitelist, ContentCategory.Iterate, all, limit, "Clients never blocked"),
+				new ApeOption(DosLogDir, ContentCategory.Take1, all, limit, "Folder of mod_evasive.log"),
+				new ApeOption(DosCloseSocket, ContentCategory.Flag, all, limit, "Closes the connection of a refused request"),
+				new ApeOption(DosEmailNotify, ContentCategory.Take1, all, limit, "E-mail notification (not sent by this module)"),
+				new ApeOption(DosSystemCommand, ContentCategory.Take1, all, limit, "Command run when a client is blocked; %s is its address"),
+			};
+		}
+
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+		{
+			RequestHandler config = (RequestHandler)policy;
+			switch (directive)
+			{
+				case DosHashTableSize:
+					config.BufferLimit = ModuleConverter.ParseInt(arguments[0]);
+					ClientTable.SetCapacity(config.BufferLimit);
+					return true;
+				case DosPageCount:
+					config.HitCount = ModuleConverter.ParseIntValue(arguments[0]);
+					return true;
+				case DosSiteCount:
+					config.ByteCount = ModuleConverter.ParseIntField(arguments[0]);
+					return true;
+				case DosPageInterval:
+					config.MeanRate = ModuleConverter.ParseDouble(arguments[0]);
+					return true;
+				case DosSiteInterval:
+					config.PeakRate = ModuleConverter.ParseDoubleValue(arguments[0]);
+					return true;
+				case DosBlockingPeriod:
+					config.RollingRate = ModuleConverter.ParseDoubleField(arguments[0]);
+					return true;
+				case DosWhitelist:
+					foreach (string client in arguments) config.Events.Add(Http.HandlerFactory.Create(client));
+					return true;
+				case DosLogDir:
+					moduleTag = context.Resolve(arguments[0]);
+					return true;
+				case DosCloseSocket:
+					config.Enabled = ModuleConverter.AreEqual(ModuleConverter.ToLowerText(arguments[0]), "on");
+					return true;
+				case DosEmailNotify:
+					return true;
+				case DosSystemCommand:
+					config.Label = arguments[0];
+					return true;
+			}
+			return false;
+		}
+
 		/// <summary>
 		/// Keys are lowercase directive names, so lookups compare against lowercased directive
 		/// text.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Core;
 using Http;
@@ -6,10 +7,103 @@ namespace ApeModules
 {
 	internal sealed class RequestHandler: LoggerBase, IPolicy
 	{
-		// Not in the first commit: written with the module.
-		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public void Attach(Core.IPolicy parent)
+		{
+			RequestHandler other = (RequestHandler)parent;
+			events.AddRange(other.events);
+			hitCount.CopyFrom(other.hitCount);
+			byteCount.CopyFrom(other.byteCount);
+			meanRate.CopyFrom(other.meanRate);
+			peakRate.CopyFrom(other.peakRate);
+			rollingRate.CopyFrom(other.rollingRate);
+			bufferLimit.CopyFrom(other.bufferLimit);
+			enabled.CopyFrom(other.enabled);
+			label.CopyFrom(other.label);
+		}
+
+		public string Describe(bool html)
+		{
+			string text = string.Format("DOSPageCount {0}\nDOSSiteCount {1}\nDOSPageInterval {2}\nDOSSiteInterval {3}\nDOSBlockingPeriod {4}\nDOSHashTableSize {5}\nDOSCloseSocket {6}\nDOSWhitelist {7}\nDOSSystemCommand {8}\n",
+				HitCount, ByteCount, MeanRate, PeakRate, RollingRate, BufferLimit, Enabled ? "On" : "Off", events.Count, Label);
+			return html ? System.Web.HttpUtility.HtmlEncode(text).Replace("\n", "<br/>") : text;
+		}
+
+		/// <summary>
+		/// Counts the client's hits on the page (DOSPageCount in DOSPageInterval) and on the site
+		/// (DOSSiteCount in DOSSiteInterval); over either it is blocked: refused with 403 while it
+		/// keeps asking within DOSBlockingPeriod. Works only with all five set; whitelisted
+		/// clients pass.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context)
+		{
+			if (!HasAllStatistics()) return Verdict.Continue;
+			string address = context.Request.UserHostAddress;
+			foreach (IPatternMatcher matcher in events)
+				if (matcher.Matches(address)) return Verdict.Continue;
+			long key = ServerTools.IpToNumber(address);
+			DateTime now = DateTime.Now;
+			ClientRecord record;
+			if (!ClientTable.TryGetRecord(key, out record))
+			{
+				record = new ClientRecord(now);
+				ClientTable.StoreRecord(key, record);
+			}
+			lock (record)
+			{
+				if (record.Blocked && (now - record.LastSeen).TotalSeconds < RollingRate)
+				{
+					record.LastSeen = now;
+					return Refuse(context);
+				}
+				record.Blocked = false;
+				record.LastSeen = now;
+				if (!Hit(record, context.Request.Path, now, MeanRate, HitCount) & !Hit(record, string.Empty, now, PeakRate, ByteCount)) return Verdict.Continue;
+				record.Blocked = true;
+			}
+			Block(context, address);
+			return Refuse(context);
+		}
+
+		/// <summary>
+		/// One more hit in the window of the key (a page, or "" for the site); true when over the count.
+		/// </summary>
+		private static bool Hit(ClientRecord record, string key, DateTime now, double interval, long count)
+		{
+			IntervalRecord window;
+			if (!record.Pages.TryGetValue(key, out window) || (now - window.WindowStart).TotalSeconds > interval)
+			{
+				window = new IntervalRecord { WindowStart = now };
+				record.Pages[key] = window;
+			}
+			return ++window.Count > count;
+		}
+
+		/// <summary>
+		/// A newly blocked client: logged, written to DOSLogDir's mod_evasive.log and handed to DOSSystemCommand.
+		/// </summary>
+		private void Block(IRequestContext context, string address)
+		{
+			context.Log(Talvotra.Ape.ELogLevel.warn, this, "client {0} blocked for {1} s", address, RollingRate);
+			try
+			{
+				if (!string.IsNullOrEmpty(EvasiveModule.ModuleTag))
+					System.IO.File.AppendAllText(System.IO.Path.Combine(EvasiveModule.ModuleTag, EvasiveModule.LogFileName),
+						string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} blocked {2}\n", DateTime.Now, address, context.Request.RawUrl));
+				if (!string.IsNullOrEmpty(Label)) ServerTools.RunCommandOutput(Label.Replace("%s", address));
+			}
+			catch (Exception e)
+			{
+				context.Log(Talvotra.Ape.ELogLevel.error, this, "{0}", e.Message);
+			}
+		}
+
+		private Verdict Refuse(IRequestContext context)
+		{
+			context.EndWithError(403, "");
+			if (Enabled) context.Response.Close();
+			return Verdict.Done;
+		}
+
 		/// <summary>
 		/// Matches the initial value passed to bufferLimit below.
 		/// </summary>

@@ -1,0 +1,67 @@
+using System.IO;
+using System.Net;
+using System.Threading;
+using Xunit;
+
+namespace Talvotra.Tests.WebModule.Protection
+{
+    /// <summary>
+    /// evasive (DoS), antibot and hotlink protection through the host.
+    /// </summary>
+    public class ProtectionTests
+    {
+        static HttpStatusCode Status(WebHost host, string path)
+        {
+            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
+        }
+
+        [Fact]
+        public void EvasiveBlocksAClientOverThePageCountForTheBlockingPeriodButNeverAWhitelistedOne()
+        {
+            using (WebHost host = new WebHost())
+            {
+                string logs = Path.Combine(host.Root, "dos");
+                Directory.CreateDirectory(logs);
+                host.WriteConf("LoadModule evasive_module modules/mod_evasive.so\nDOSHashTableSize 3097\nDOSPageCount 2\nDOSSiteCount 50\nDOSPageInterval 1\n"
+                    + "DOSSiteInterval 1\nDOSBlockingPeriod 2\nDOSLogDir " + logs + "\nDOSEmailNotify root@localhost\nDOSSystemCommand \"touch " + logs + "/cmd-%s\"\n");
+                host.Write("index.html", "index");
+                host.Write("other.html", "other");
+                host.Write("free/.htaccess", "DOSWhitelist 10.1.1.1 127.0.0.\n");
+                host.Write("free/a.html", "free");
+                host.Start();
+
+                Assert.Equal("index", host.Body("/index.html"));
+                Assert.Equal("index", host.Body("/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/other.html"));
+                for (int i = 0; i < 5; i++) Assert.Equal("free", host.Body("/free/a.html"));
+                Assert.Contains("127.0.0.1 blocked /index.html", File.ReadAllText(Path.Combine(logs, "mod_evasive.log")));
+                Assert.True(File.Exists(Path.Combine(logs, "cmd-127.0.0.1")));
+                Assert.Contains("client 127.0.0.1 blocked", host.ErrorLog("client 127.0.0.1 blocked"));
+
+                Thread.Sleep(2200);
+                Assert.Equal("index", host.Body("/index.html"));
+            }
+        }
+
+        [Fact]
+        public void EvasiveCountsHitsOnTheSiteAndWorksOnlyWithAllFiveLimits()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule evasive_module modules/mod_evasive.so\nDOSPageCount 10\nDOSSiteCount 3\nDOSPageInterval 10\nDOSSiteInterval 10\n");
+                host.Write("a.html", "a");
+                host.Write("on/.htaccess", "DOSBlockingPeriod 10\n");
+                foreach (string name in new[] { "a", "b", "c", "d" }) host.Write("on/" + name + ".html", name);
+                host.Start();
+
+                for (int i = 0; i < 5; i++) Assert.Equal("a", host.Body("/a.html"));
+                Assert.Equal("a", host.Body("/on/a.html"));
+                Assert.Equal("b", host.Body("/on/b.html"));
+                Assert.Equal("c", host.Body("/on/c.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/on/d.html"));
+                Assert.Equal("a", host.Body("/a.html"));
+            }
+        }
+    }
+}
