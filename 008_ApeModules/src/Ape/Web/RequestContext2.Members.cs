@@ -11,6 +11,18 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ Modules.RewriteModule.ModuleIdentifier, r => new Modules.RewriteModule() },
+		{ NegotiationModuleNames.ModuleIdentifier, r => new NegotiationModuleNames() },
+		{ EnvModule.EnvModuleName, r => new EnvModule() },
+		{ SslModuleNames.ModuleName, r => new SslModuleNames() },
+		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
+		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
+		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },
+		{ AuthDefaultModule.ModuleIdentifier, r => new AuthDefaultModule() },
+		{ AuthzModule.ModuleName, r => new AuthzModule() },
+		{ AuthzUserModule.DefaultName, r => new AuthzUserModule() },
+		{ AuthzGroupFileModule.DefaultModuleName, r => new AuthzGroupFileModule() },
+		{ Modules.AuthzDefaultModule.ModuleNameText, r => new Modules.AuthzDefaultModule() },
 		{ Balancer.ProxyModule.ModuleName, r => new Balancer.ProxyModule() },
 		{ EvasiveModule.DefaultModuleName, r => new EvasiveModule() },
 		{ Modules.GzipModule.moduleName, r => new Modules.GzipModule(r) },
