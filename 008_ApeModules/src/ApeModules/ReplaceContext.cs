@@ -9,18 +9,41 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceContext : LoggerBase, Core.IPolicy
   {
-      // Not in the first commit: written with the module.
-      public string Describe(bool html) { throw new System.NotImplementedException(); }
-      public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+    public string Describe(bool html)
+    {
+      System.Text.StringBuilder text = new System.Text.StringBuilder();
+      foreach (RuleGroup group in this.ruleGroups.Values)
+      {
+        text.AppendLine("ReplaceFilterDefine " + group.Name + (group.Enabled ? " CaseIgnore" : ""));
+        foreach (ReplaceRule rule in group.Rules) text.AppendLine("ReplacePattern " + group.Name + " \"" + rule.Pattern + "\" \"" + rule.Replacement + "\"");
+        foreach (HeaderReplaceRule rule in group.HeaderRules) text.AppendLine("HeaderReplacePattern " + group.Name + " " + rule.HeaderName + " \"" + rule.Pattern + "\" \"" + rule.Replacement + "\"");
+      }
+      foreach (HeaderReplaceRule rule in this.headerRules) text.AppendLine("RequestHeaderPattern " + rule.HeaderName + " \"" + rule.Pattern + "\" \"" + rule.Replacement + "\"");
+      if (this.bufferSize.IsSet) text.AppendLine("ReplacePageSizeLimit " + this.BufferSize);
+      return html ? HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+    }
+
+    /// <summary>
+    /// The RequestHeaderPattern rules on the request's headers (at the module's stage, the output).
+    /// </summary>
+    public Core.Verdict Evaluate(Core.IRequestContext context)
+    {
+      foreach (HeaderReplaceRule rule in this.headerRules)
+      {
+        string value = context.Request.Headers[rule.HeaderName];
+        if (value != null) context.Request.Headers[rule.HeaderName] = rule.ApplyToText(value, new List<RewriteMap>(), context);
+      }
+      return Core.Verdict.Continue;
+    }
     public void Attach(Core.IPolicy policy)
     {
       ReplaceContext other = (ReplaceContext)policy;
-      // Rule groups and header rules are shared by reference with the other context, not copied,
-      // so later changes to either show in both.
-      this.ruleGroups = other.ruleGroups;
+      // Rule groups and header rules are shared by reference with the other context, not copied;
+      // a context that defines none keeps those it has (a size limit alone kept no filter).
+      if (other.ruleGroups.Count > 0) this.ruleGroups = other.ruleGroups;
       // The size is copied into this context's own box instead of sharing the other box.
       this.bufferSize.CopyFrom(other.bufferSize);
-      this.headerRules = other.headerRules;
+      if (other.headerRules.Count > 0) this.headerRules = other.headerRules;
     }
 
     public override string ToString()

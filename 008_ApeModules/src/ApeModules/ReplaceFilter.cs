@@ -12,6 +12,17 @@ namespace ApeModules
       this.ruleGroup = ruleGroup;
     }
 
+    /// <summary>
+    /// The group's body rules over the held page text, in order.
+    /// </summary>
+    protected override void Finish()
+    {
+      if (this.buffer.Length == 0L) return;
+      string text = this.ReadText();
+      foreach (ReplaceRule rule in this.ruleGroup.Rules) text = rule.ApplyToText(text, new System.Collections.Generic.List<RewriteMap>(), this.context);
+      this.WriteText(text);
+    }
+
     public override string ModuleName
     {
       get

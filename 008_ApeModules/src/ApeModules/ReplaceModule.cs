@@ -8,8 +8,47 @@ namespace ApeModules
   /// </summary>
   internal sealed class ReplaceModule : LoggerBase, Core.IRuleSet
   {
-      // Not in the first commit: written with the module.
-      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// ReplaceFilterDefine name [CaseIgnore] (the name becomes an output filter);
+    /// ReplacePattern name pattern replacement; HeaderReplacePattern name header pattern
+    /// replacement; RequestHeaderPattern header pattern replacement; ReplacePageSizeLimit bytes.
+    /// </summary>
+    public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+    {
+      ReplaceContext config = (ReplaceContext)policy;
+      System.Collections.Generic.List<string> args = new System.Collections.Generic.List<string>();
+      if (!Http.ServerTools.ExtractQuotedValues(arguments[0], args) || args.Count == 0) return false;
+      RuleGroup group;
+      switch (directive)
+      {
+        case "replacefilterdefine":
+          config.RuleGroups[args[0].ToLowerInvariant()] = new RuleGroup(args.Count > 1 && string.Compare(args[1], "CaseIgnore", true) == 0, args[0]);
+          ((Ape.Web.ConfigBlock)context).GetProvider().SetEntry(args[0], ResponseFilterInstance);
+          return true;
+        case "replacepattern":
+          if (args.Count != 3 || !config.RuleGroups.TryGetValue(args[0].ToLowerInvariant(), out group)) return false;
+          ReplaceRule rule = new ReplaceRule(args[1], args[2]);
+          rule.Compile(group.Enabled);
+          group.Rules.Add(rule);
+          return true;
+        case "headerreplacepattern":
+          if (args.Count != 4 || !config.RuleGroups.TryGetValue(args[0].ToLowerInvariant(), out group)) return false;
+          HeaderReplaceRule headerRule = new HeaderReplaceRule(args[1], args[2], args[3]);
+          headerRule.Compile(group.Enabled);
+          group.HeaderRules.Add(headerRule);
+          return true;
+        case "requestheaderpattern":
+          if (args.Count != 3) return false;
+          HeaderReplaceRule requestRule = new HeaderReplaceRule(args[0], args[1], args[2]);
+          requestRule.Compile(false);
+          config.HeaderRules.Add(requestRule);
+          return true;
+        case "replacepagesizelimit":
+          config.BufferSize = long.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture);
+          return true;
+      }
+      return false;
+    }
     public Core.ApeOption[] Directives
     {
       get

@@ -6,6 +6,13 @@ namespace Capture {
 	/// The developer module in Ape provides information that can be useful during development of web applications.
 	/// </summary>
 	internal sealed class DeveloperModule : Core.IRuleSet {
+		/// <summary>
+		/// Registers the script filter ("developer") with the module registry.
+		/// </summary>
+		public DeveloperModule(Ape.Web.RequestContext2 owner) {
+			owner.SetEntry(DeveloperScriptStream.FilterKey, new DeveloperFilterProvider());
+		}
+
 		public Core.ApeOption[] Directives {
 			get {
 				return directives;

@@ -37,6 +37,18 @@ namespace Capture {
 		}
 
 		/// <summary>
+		/// The snapshots captured for the request's debug session since the last call, as JSON.
+		/// </summary>
+		public override void Execute() {
+			object session;
+			((Ape.Web.RequestContext) requestContext).ContextItems.TryGetValue(DeveloperModule.LibraryName, out session);
+			System.Collections.Generic.List<RequestSnapshot> snapshots = session == null ? null : TakeSnapshots((string) session);
+			httpContext.Response.ContentType = "application/json";
+			httpContext.Response.Write(ToJson(snapshots ?? new System.Collections.Generic.List<RequestSnapshot>()).ToString());
+			SignalRequestComplete();
+		}
+
+		/// <summary>
 		/// Construction fails if the request context is absent from Items or is of the wrong type.
 		/// </summary>
 		public StaticFileHandler(HttpContext context, AsyncCallback callback) : base(callback) {

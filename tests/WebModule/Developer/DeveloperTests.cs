@@ -52,5 +52,32 @@ namespace Talvotra.Tests.WebModule.Developer
                 Assert.Contains("# modules/mod_ape.c\nSetHandler ", page);
             }
         }
+
+        [Fact]
+        public void DebugSessionWithTheConfiguredKeyGetsTheScriptAndItsSnapshotsAsJson()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule env_module modules/mod_env.so\nLoadModule developer_module modules/mod_developer.so\n");
+                host.Write(".htaccess", "SetEnv ape_debug on\nSetEnv mod_developer secure-key-123\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><html><HEAD><title>t</title></HEAD><body>b</body></html>");
+                host.Start();
+
+                HttpWebResponse response = host.Get("/page.aspx?ape_debug=secure-key-123_s1");
+                Assert.Contains("mod_developer=secure-key-123_s1", response.Headers["Set-Cookie"]);
+                Assert.Equal("<html><title>t</title>\r\n<script src=\"/_ape_embedded_/ape_debugger_bootstrap.min.js\" type=\"text/javascript\"></script>\r\n</head><body>b</body></html>",
+                    WebHost.Body(response).Replace("<HEAD>", ""));
+                Assert.Equal("<html><HEAD><title>t</title></HEAD><body>b</body></html>", host.Body("/page.aspx?ape_debug=secure-key-999_s1"));
+
+                response = host.Get("/getDeveloperInfo", r => { r.CookieContainer = new CookieContainer(); r.CookieContainer.Add(new Cookie("mod_developer", "secure-key-123_s1", "/", "127.0.0.1")); });
+                Assert.StartsWith("application/json", response.ContentType);
+                Newtonsoft.Json.Linq.JArray snapshots = Newtonsoft.Json.Linq.JArray.Parse(WebHost.Body(response));
+                Assert.Single(snapshots);
+                Assert.Equal("/page.aspx?ape_debug=secure-key-123_s1", (string)snapshots[0]["General"]["Url"]);
+                Assert.Equal("200", (string)snapshots[0]["General"]["Status"]);
+                Assert.Equal("[]", WebHost.Body(host.Get("/getDeveloperInfo?ape_debug=secure-key-123_s1")).Trim());
+                Assert.Equal(HttpStatusCode.NotFound, host.Get("/getDeveloperInfo?ape_debug=secure-key-999_s1").StatusCode);
+            }
+        }
     }
 }

@@ -97,5 +97,26 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.Equal("plain text", Gunzip(response));
             }
         }
+
+        [Fact]
+        public void ReplaceFiltersRewriteBodyAndHeadersByRegexWithinThePageSizeLimit()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule replace_module modules/mod_replace.so\n");
+                host.Write(".htaccess", "ReplaceFilterDefine fix CaseIgnore\nReplacePattern fix \"hello (\\w+)\" \"bye \\1\"\n"
+                    + "HeaderReplacePattern fix X-Test \"^old-(\\d)$\" \"new-$1\"\nReplacePattern nothere a b\nSetOutputFilter fix\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><% Response.AddHeader(\"X-Test\", \"old-7\"); %>Hello world, hello filters");
+                host.Write("small/.htaccess", "ReplacePageSizeLimit 10\nSetOutputFilter fix\n");
+                host.Write("small/page.aspx", "<%@ Page Language=\"C#\" %>Hello world, hello filters");
+                host.Start();
+
+                HttpWebResponse response = host.Get("/page.aspx");
+                Assert.Equal("new-7", response.Headers["X-Test"]);
+                Assert.Equal("bye world, bye filters", WebHost.Body(response));
+                Assert.Equal("Hello world, hello filters", host.Body("/small/page.aspx"));
+                Assert.Contains(host.Site + "/.htaccess(4): replacepattern: invalid arguments", host.ErrorLog("replacepattern"));
+            }
+        }
     }
 }

@@ -11,6 +11,8 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ Capture.DeveloperModule.ModuleIdentifier, r => new Capture.DeveloperModule(r) },
+		{ ReplaceModule.moduleIdentifier, r => new ReplaceModule() },
 		{ Modules.RewriteModule.ModuleIdentifier, r => new Modules.RewriteModule() },
 		{ NegotiationModuleNames.ModuleIdentifier, r => new NegotiationModuleNames() },
 		{ EnvModule.EnvModuleName, r => new EnvModule() },
