@@ -15,6 +15,7 @@ namespace ApeCache
 	{
 		IRuleResult GetRule(IRequestContext context, string key);
 		bool IsAllowed(IRequestContext context, string key);
+		bool CheckAccess(IRequestContext context, string key, IRuleResult entry, int timeout);
 	}
 
 	/// <summary>A cached entry.</summary>

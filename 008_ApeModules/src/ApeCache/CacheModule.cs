@@ -8,8 +8,42 @@ namespace ApeCache
 {
     internal partial class CacheModule: IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            CacheConfig config = (CacheConfig)policy;
+            switch(directive)
+            {
+            case "cacheenable":
+                AccessDecision storeType;
+                if(!TryGetStoreType(arguments[0], out storeType)) return false;
+                ValidateStore(storeType, context);
+                config.Enabled.Add(new KeyValuePair<string, AccessDecision>(arguments[1], storeType));
+                return true;
+            case "cachedisable": config.Disabled.Add(arguments[0]); return true;
+            case "cachedefaultexpire": config.DefaultExpire.Value = int.Parse(arguments[0]); return true;
+            case "cachemaxexpire": config.MaxExpire.Value = int.Parse(arguments[0]); return true;
+            case "cachelastmodifiedfactor": config.LastModifiedFactor.Value = double.Parse(arguments[0], System.Globalization.CultureInfo.InvariantCulture); return true;
+            case "cacheignorecachecontrol": return SetFlag(config.IgnoreCacheControl, arguments[0]);
+            case "cacheignorenolastmod": return SetFlag(config.IgnoreNoLastMod, arguments[0]);
+            case "cachestorenostore": return SetFlag(config.StoreNoStore, arguments[0]);
+            case "cachestoreprivate": return SetFlag(config.StorePrivate, arguments[0]);
+            case "cacheignorequerystring": return SetFlag(config.IgnoreQueryString, arguments[0]);
+            case "cachedebugheader": return SetFlag(config.DebugHeader, arguments[0]);
+            case "cachevarybyparams": config.VaryByParams.AddRange(arguments); return true;
+            case "cachevarybyheaders": config.VaryByHeaders.AddRange(arguments); return true;
+            }
+            return false;
+        }
+
+        static bool SetFlag(Http.BoolBox box, string value)
+        {
+            switch(value.ToLowerInvariant())
+            {
+            case "on": box.Value = true; return true;
+            case "off": box.Value = false; return true;
+            }
+            return false;
+        }
         #region Defines
 
         public static readonly string CacheModuleName = "cache_module";

@@ -1,7 +1,16 @@
 namespace ApeCache {
   internal class DiskCacheModule: Core.IRuleSet {
-      // Not in the first commit: written with the module.
-      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+        DiskCacheModule2 config = (DiskCacheModule2)policy;
+        switch (directive) {
+          case "cachedirlength": config.CacheDirLength = int.Parse(arguments[0]); return true;
+          case "cachedirlevels": config.CacheDirLevels = int.Parse(arguments[0]); return true;
+          case "cacheminfilesize": config.CacheMinFileSize = int.Parse(arguments[0]); return true;
+          case "cachemaxfilesize": config.CacheMaxFileSize = System.Math.Min(int.Parse(arguments[0]), MaxFileSize); return true;
+          case "cacheroot": config.CacheRoot = context.Resolve(arguments[0]); return true;
+        }
+        return false;
+      }
     /// <summary>
     /// 100 * 1024 * 1024 = 104857600 bytes.
     /// </summary>

@@ -14,8 +14,20 @@ namespace ApeCache
 	/// </summary>
 	class MemCacheModule : IRuleSet
 	{
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+		{
+			MemCacheConfig config = (MemCacheConfig)policy;
+			switch (directive)
+			{
+				case "mcachemaxobjectcount": config.MaxObjectCount = int.Parse(arguments[0]); return true;
+				case "mcachemaxobjectsize": config.MaxObjectSize = int.Parse(arguments[0]); return true;
+				case "mcachemaxstreamingbuffer": config.MaxStreamingBuffer = int.Parse(arguments[0]); return true;
+				case "mcacheminobjectsize": config.MinObjectSize = int.Parse(arguments[0]); return true;
+				case "mcacheremovalalgorithm": config.RemovalAlgorithm = arguments[0]; return true;
+				case "mcachesize": config.CacheSize = int.Parse(arguments[0]); return true;
+			}
+			return false;
+		}
 		#region Member Functions
 
 		public ApeOption[] Directives { get { return this.commands; } }
@@ -42,7 +54,15 @@ namespace ApeCache
 
 		#region Fields
 
-		private readonly ApeOption[] commands;
+		private readonly ApeOption[] commands =
+		{
+			new ApeOption("MCacheMaxObjectCount", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "The maximum number of objects allowed to be placed in the cache"),
+			new ApeOption("MCacheMaxObjectSize", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "The maximum size (in bytes) of an object to be placed in the cache"),
+			new ApeOption("MCacheMaxStreamingBuffer", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "Maximum amount of a streamed response to buffer in memory before declaring the response uncacheable"),
+			new ApeOption("MCacheMinObjectSize", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "The minimum size (in bytes) of an object to be placed in the cache"),
+			new ApeOption("MCacheRemovalAlgorithm", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "The algorithm used to select documents for removal from the cache"),
+			new ApeOption("MCacheSize", ContentCategory.TakeArg, FileAccessFlags.RSRC_CONF, Talvotra.Ape.EAllowOverride.RSRC_CONF, "The maximum amount of memory used by the cache in KBytes"),
+		};
 		private readonly ILogger commandhandler;
 
 		#endregion
@@ -186,6 +206,20 @@ namespace ApeCache
 			string cacheKey = CacheKeyPrefix + key;
 
 			return null != HttpRuntime.Cache.Remove(cacheKey);
+		}
+
+		/// <summary>
+		/// Puts the entry in the ASP.NET cache for the timeout when its size is within
+		/// MCacheMinObjectSize and MCacheMaxObjectSize.
+		/// </summary>
+		public bool CheckAccess(IRequestContext request, string key, IRuleResult entry, int timeout)
+		{
+			int size = entry.GetDataLength();
+			if (string.IsNullOrEmpty(key) || size < mcacheMinSize.Value || size > mcacheMaxSize.Value)
+				return false;
+			HttpRuntime.Cache.Insert(CacheKeyPrefix + key, entry, null, DateTime.UtcNow.AddSeconds(timeout),
+				Cache.NoSlidingExpiration, CacheItemPriority.Normal, OnEntryRemoved);
+			return true;
 		}
 
 		#endregion

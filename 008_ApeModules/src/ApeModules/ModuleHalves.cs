@@ -169,26 +169,6 @@ namespace ApeModules
 	}
 }
 
-namespace ApeCache
-{
-	internal partial class CacheModule
-	{
-		// Not in the first commit: written with the module.
-		void Initialize() { throw new NotImplementedException(); }
-	}
-
-	/// <summary>
-	/// cache_module's configuration in a context; not in the first commit.
-	/// </summary>
-	internal class CacheConfig : IPolicy
-	{
-		// Not in the first commit: written with the module.
-		public void Attach(IPolicy parent) { throw new NotImplementedException(); }
-		public Verdict Evaluate(IRequestContext context) { throw new NotImplementedException(); }
-		public string Describe(bool html) { throw new NotImplementedException(); }
-	}
-}
-
 namespace Balancer
 {
 	internal partial class ProxyConfig

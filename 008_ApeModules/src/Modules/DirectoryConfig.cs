@@ -6,9 +6,49 @@ namespace Modules
 {
     internal sealed partial class DirectoryConfig : ApeModules.LoggerBase, Core.IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public string Describe(bool html)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            sb.AppendLine("ExpiresActive " + (State == RefreshMode.On ? "On" : "Off"));
+            IRuleSettings item = defaultItemOverride ?? DefaultItem;
+            if (item != null) sb.AppendLine("ExpiresDefault " + Code(item));
+            foreach (KeyValuePair<string, IRuleSettings> pair in items) sb.AppendLine("ExpiresByType " + pair.Key + " " + Code(pair.Value));
+            return sb.ToString();
+        }
+
+        static string Code(IRuleSettings item)
+        {
+            return (item.Kind == MatchMode.Exact ? "A" : "M") + item.Delta;
+        }
+
+        /// <summary>
+        /// With ExpiresActive On, sets Expires and Cache-Control max-age from the rule of the
+        /// requested file's MIME type (else the response's), or ExpiresDefault.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            if (State != RefreshMode.On || IsErrorStatus(context.Response.StatusCode)) return Core.Verdict.Continue;
+            string path = context.Request.PhysicalPath;
+            string type = System.Web.MimeMapping.GetMimeMapping(path);
+            if (type == "application/octet-stream") type = context.Response.ContentType;
+            IRuleSettings rule = defaultItemOverride ?? DefaultItem;
+            foreach (IRuleSettings item in items.Values)
+            {
+                if (item.Pattern2 != null && item.Pattern2.IsMatch(type)) rule = item;
+            }
+            if (rule == null) return Core.Verdict.Continue;
+            System.DateTime start = System.DateTime.UtcNow;
+            if (rule.Kind != MatchMode.Exact)
+            {
+                if (!System.IO.File.Exists(path)) return Core.Verdict.Continue;
+                start = System.IO.File.GetLastWriteTimeUtc(path);
+            }
+            System.DateTime expires = start.AddSeconds(rule.Delta);
+            System.TimeSpan maxAge = expires - System.DateTime.UtcNow;
+            context.Response.Cache.SetExpires(expires);
+            context.Response.Cache.SetMaxAge(maxAge < System.TimeSpan.Zero ? System.TimeSpan.Zero : maxAge);
+            return Core.Verdict.Continue;
+        }
         private IRuleSettings defaultItemOverride;
 
         private bool loaded;

@@ -116,12 +116,6 @@ namespace Modules
 		private static string FormatRecord(ClientRecord record) { throw new NotImplementedException(); }
 	}
 
-	sealed partial class ExpiresDirective
-	{
-		// Not in the first commit: written with the module.
-		private ExpiryRule cnx(bool relative) { throw new NotImplementedException(); }
-	}
-
 	internal static partial class ValueAccessor
 	{
 		// Not in the first commit: written with the module.

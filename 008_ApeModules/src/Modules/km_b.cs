@@ -5,8 +5,22 @@ using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_expires/worker.cs
 	sealed class ExpiresModule:ApeModules.LoggerBase,Core.IRuleSet {
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+			DirectoryConfig config=(DirectoryConfig)policy;
+			ExpiresDirective parser=new ExpiresDirective(arguments,directive);
+			switch (directive){
+				case ActiveDirective:
+					config.State=parser.ParseActiveState();
+					return true;
+				case DefaultDirective:
+					config.DefaultItem=parser.CreateRule();
+					return true;
+				case ByTypeDirective:
+					config.ItemMap[arguments[0].ToLowerInvariant()]=parser.CreateRelativeRule();
+					return true;
+			}
+			return false;
+		}
 		internal const string ActiveDirective="expiresactive";
 		internal const string DefaultDirective="expiresdefault";
 		internal const string ByTypeDirective="expiresbytype";
@@ -54,6 +68,39 @@ namespace Modules {
 		/// </summary>
 		public ExpiryRule CreateRelativeRule(){
 			return cnx(true);
+		}
+		/// <summary>
+		/// "A&lt;seconds&gt;"/"M&lt;seconds&gt;" or "access|now|modification [plus] {&lt;n&gt; &lt;unit&gt;}*"; the relative
+		/// rule (ExpiresByType) takes it after the MIME type, whose '*' matches anything. Kind is
+		/// Exact for a time from the access, PrefixMatch for one from the file's modification.
+		/// </summary>
+		private ExpiryRule cnx(bool relative){
+			List<string> words=new List<string>();
+			for (int i=relative?1:0;i<arguments.Count;i++) words.AddRange(arguments[i].ToLowerInvariant().Split(new[]{' ','\t'},StringSplitOptions.RemoveEmptyEntries));
+			if (words.Count==0) throw new App.Errors.NotEnoughArgumentsException();
+			ExpiryRule rule=new ExpiryRule();
+			if (relative) rule.Pattern2=new Regex("^"+Regex.Escape(arguments[0]).Replace("\\*",".*")+"$",RegexOptions.IgnoreCase);
+			string first=words[0];
+			if (words.Count==1&&first.Length>1&&(first[0]=='a'||first[0]=='m')){
+				rule.Kind=first[0]=='a'?MatchMode.Exact:MatchMode.PrefixMatch;
+				rule.Delta=DurationParser.ParseDuration(first.Substring(1));
+				return rule;
+			}
+			switch (first){
+				case "access":
+				case "now":
+					rule.Kind=MatchMode.Exact;
+					break;
+				case "modification":
+					rule.Kind=MatchMode.PrefixMatch;
+					break;
+				default:
+					throw new App.Errors.ArgumentFormatException(first);
+			}
+			int next=words.Count>1&&words[1]=="plus"?2:1;
+			for (;next+1<words.Count;next+=2) rule.Delta+=DurationParser.ToSeconds(words[next+1],DurationParser.ParseDuration(words[next]));
+			if (next<words.Count) throw new App.Errors.ArgumentFormatException(words[next]);
+			return rule;
 		}
 		public RefreshMode ParseActiveState()
 		{

@@ -11,6 +11,10 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ ApeCache.CacheModule.CacheModuleName, r => new ApeCache.CacheModule() },
+		{ ApeCache.DiskCacheModule.ModuleId, r => new ApeCache.DiskCacheModule() },
+		{ ApeCache.MemCacheModule.DefaultName, r => new ApeCache.MemCacheModule() },
+		{ Modules.ExpiresModule.moduleName, r => new Modules.ExpiresModule() },
 		{ Capture.DeveloperModule.ModuleIdentifier, r => new Capture.DeveloperModule(r) },
 		{ ReplaceModule.moduleIdentifier, r => new ReplaceModule() },
 		{ Modules.RewriteModule.ModuleIdentifier, r => new Modules.RewriteModule() },
