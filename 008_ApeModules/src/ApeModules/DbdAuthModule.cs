@@ -53,10 +53,10 @@ namespace ApeModules
             DbdAuthHandler info = (DbdAuthHandler)module;
             switch (directives)
             {
-                case "AuthDBDUserPWQuery":
+                case "authdbduserpwquery":
                     info.UserPasswordQuery = args[0];
                     return true;
-                case "AuthDBDUserRealmQuery":
+                case "authdbduserrealmquery":
                     info.UserRealmQuery = args[0];
                     return true;
                 default:
@@ -116,7 +116,8 @@ namespace ApeModules
                     var cmd = conn.CreateCommand();
                     try
                     {
-                        cmd.CommandText = _pwRealmQuery.Value;
+                        // Basic asks without a realm: the password query.
+                        cmd.CommandText = string.IsNullOrEmpty(realm) ? _pwQuery.Value : _pwRealmQuery.Value;
                         cmd.CommandType = System.Data.CommandType.Text;
                         var par = cmd.CreateParameter();
                         par.DbType = System.Data.DbType.String;

@@ -69,7 +69,8 @@ namespace Modules {
 		protected ProviderBase(Type type) {
 			connectionType = type;
 		}
-		public string ProviderKey { get { return GetType().Name.Remove(GetType().Name.IndexOf('_')); } }
+		public string ProviderKey { get { return GetType().Name.Remove(GetType().Name.IndexOf("Provider")); } }
+		public System.Data.Common.DbConnection CreateConnection() { return (System.Data.Common.DbConnection)Activator.CreateInstance(connectionType); }
 		public string ConnectionTemplate { get { return connectionTemplate; } }
 	}
 

@@ -20,8 +20,47 @@ namespace Modules
   /// </summary>
   internal sealed class DbdModule : ApeModules.LoggerBase, Core.IRuleSet
   {
-      // Not in the first commit: written with the module.
-      public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// DBDriver takes a provider key (sql, oracle, odbc, oledb, mysql) or a connection type name;
+    /// DBDParams the connection string; DBDPrepareSQL a statement and its label.
+    /// </summary>
+    public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+    {
+      DbdConfig config = (DbdConfig)policy;
+      switch (directive)
+      {
+        case DriverDirective:
+          config.Owner = null;
+          foreach (ProviderBase provider in new ProviderBase[] { new SqlProvider(), new OracleProvider(), new OdbcProvider(), new OleDbProvider() })
+            if (string.Compare(provider.ProviderKey, arguments[0], true) == 0) config.Owner = provider;
+          if (config.Owner == null)
+            config.Owner = string.Compare(arguments[0], "mysql", true) == 0 ? new MySqlProvider(null) : (ProviderBase)new CustomProvider(arguments[0]);
+          return true;
+        case ParamsDirective:
+          config.Parameters = arguments[0];
+          return true;
+        case PersistDirective:
+          config.PersistEnabled = string.Compare(arguments[0], "on", true) == 0;
+          return config.PersistEnabled || string.Compare(arguments[0], "off", true) == 0;
+        case ExpTimeDirective:
+          config.ExpirationSeconds = int.Parse(arguments[0]);
+          return true;
+        case KeepDirective:
+          config.KeepAliveConnections = int.Parse(arguments[0]);
+          return true;
+        case MaxDirective:
+          config.MaxConnections = int.Parse(arguments[0]);
+          return true;
+        case MinDirective:
+          config.MinConnections = int.Parse(arguments[0]);
+          return true;
+        case PrepareSqlDirective:
+          if (arguments.Count != 2) return false;
+          config.ExtraSettings[arguments[1]] = arguments[0];
+          return true;
+      }
+      return false;
+    }
     internal const string ExpTimeDirective = "dbdexptime";
     internal const string KeepDirective = "dbdkeep";
     internal const string MaxDirective = "dbdmax";
@@ -111,9 +150,47 @@ namespace Modules
   /// </summary>
   internal sealed class DbdConfig : ApeModules.LoggerBase, Core.IPolicy
   {
-      // Not in the first commit: written with the module.
-      public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-      public string Describe(bool html) { throw new System.NotImplementedException(); }
+    public void Attach(Core.IPolicy parent)
+    {
+      DbdConfig other = parent as DbdConfig;
+      if (other == null) return;
+      owner.CopyFrom(other.owner);
+      parameters.CopyFrom(other.parameters);
+      persist.CopyFrom(other.persist);
+      expiration.CopyFrom(other.expiration);
+      keepAlive.CopyFrom(other.keepAlive);
+      minConnections.CopyFrom(other.minConnections);
+      maxConnections.CopyFrom(other.maxConnections);
+      extraSettings.Add(other.extraSettings);
+    }
+
+    public string Describe(bool html)
+    {
+      return string.Format("DBDPersist {0}\nDBDMin {1}\nDBDKeep {2}\nDBDMax {3}\nDBDExptime {4}\n",
+        PersistEnabled ? "On" : "Off", MinConnections, KeepAliveConnections, MaxConnections, ExpirationSeconds);
+    }
+
+    /// <summary>
+    /// An open connection of the driver with DBDParams. The driver's own pool keeps the
+    /// connections: pooled (DBDPersist) with DBDMin..DBDMax connections that live DBDExptime
+    /// seconds; ODBC and OLE DB keep their own pool settings.
+    /// </summary>
+    public System.Data.Common.DbConnection OpenConnection()
+    {
+      System.Data.Common.DbConnection connection = Owner.CreateConnection();
+      System.Data.Common.DbConnectionStringBuilder builder = new System.Data.Common.DbConnectionStringBuilder();
+      builder.ConnectionString = Parameters;
+      if (!(Owner is OdbcProvider) && !(Owner is OleDbProvider) && !builder.ContainsKey("Pooling"))
+      {
+        builder["Pooling"] = PersistEnabled;
+        builder["Min Pool Size"] = MinConnections;
+        builder["Max Pool Size"] = MaxConnections;
+        builder["Connection Lifetime"] = ExpirationSeconds;
+      }
+      connection.ConnectionString = builder.ConnectionString;
+      connection.Open();
+      return connection;
+    }
     private const int DefaultExpirationSeconds = 300;
     private const int DefaultKeepAliveConnections = 2;
     private const int DefaultMinConnections = 1;

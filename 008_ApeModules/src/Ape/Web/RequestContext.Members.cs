@@ -92,8 +92,13 @@ namespace Ape.Web
             return _httpApp.Request.ServerVariables[name];
         }
 
-        // Not in the first commit: the dbd module's connection pool gives it.
-        public System.Data.Common.DbConnection AccessDatabaseConnection() { throw new NotImplementedException(); }
+        /// <summary>
+        /// An open connection of the dbd module's configuration (DBDriver, DBDParams) for this request.
+        /// </summary>
+        public System.Data.Common.DbConnection AccessDatabaseConnection()
+        {
+            return ((Modules.DbdConfig)_primary.GetNode(Modules.DbdModule.ModuleNameValue)).OpenConnection();
+        }
 
         private bool IsHeadersSent()
         {
