@@ -159,6 +159,8 @@ namespace Talvotra.Manager.ZooEditor
 
 		public void Save() {
 			if ( HasChanges ) {
+				// The watcher is paused so the panel's own write is not taken for an outside change.
+				_fileWatcherNotificator.Stop();
 				// Engines are saved first; if that fails, the console status is not written, the
 				// list is not reloaded and Apply stays enabled.
 				if ( SaveEngines() && SaveConsoleStatus() ) {
@@ -166,6 +168,7 @@ namespace Talvotra.Manager.ZooEditor
 					ShowServerEngines();
 					HasChanges = false;
 				}
+				_fileWatcherNotificator.Start();
 			}
 		}
 

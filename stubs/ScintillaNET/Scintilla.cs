@@ -33,6 +33,8 @@ namespace ScintillaNET
             _box.TextChanged += BoxTextChanged;
             _box.KeyDown += BoxKeyDown;
             _box.VScroll += delegate { _margin.Invalidate(); };
+            // Colours given before the box is shown are lost when it is created.
+            _box.VisibleChanged += delegate { if (_box.Visible) Colourise(); };
 
             _margin = new Panel();
             _margin.Dock = DockStyle.Left;

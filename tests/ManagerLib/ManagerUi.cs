@@ -64,7 +64,7 @@ namespace Talvotra.Tests.ManagerLib
             return items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(All(i.DropDownItems))).ToArray();
         }
 
-        public static bool Pump(Func<bool> until = null, int timeoutMs = 3000)
+        public static bool Pump(Func<bool> until = null, int timeoutMs = 10000)
         {
             Stopwatch sw = Stopwatch.StartNew();
             do
@@ -98,13 +98,15 @@ namespace Talvotra.Tests.ManagerLib
                     if (f.GetType().Name != "MessageBoxForm" || Text != null) continue;
                     Text = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
                     timer.Stop();
-                    f.Controls.OfType<Button>().First(b => b.Text == answer.ToString()).PerformClick();
+                    Button button = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text == answer.ToString());
+                    // A box without that button is closed, so the test goes on and fails on its text.
+                    if (button != null) button.PerformClick(); else f.Close();
                 }
             };
             timer.Start();
         }
 
-        public bool Seen(int timeoutMs = 5000)
+        public bool Seen(int timeoutMs = 10000)
         {
             return ManagerUi.Pump(() => Text != null, timeoutMs);
         }

@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using ManagerExample;
 using ScintillaNET;
+using Talvotra.Manager.Lib;
 using Xunit;
 
 namespace Talvotra.Tests.ManagerLib
@@ -9,6 +11,11 @@ namespace Talvotra.Tests.ManagerLib
     /// <summary>The web.config plug-in (005) as the example manager loads it.</summary>
     public class WebConfigEditorTests
     {
+        static ITalvotraManagerPlugin WebConfig(MainForm form)
+        {
+            return form.Plugins.Single(p => p.GetType().Name == "WebConfigEditor");
+        }
+
         static Scintilla Editor(MainForm form)
         {
             return ManagerUi.Find<Scintilla>(ManagerUi.Tab(form, "web.config"));
@@ -96,7 +103,7 @@ namespace Talvotra.Tests.ManagerLib
                 Directory.Delete(dir, true);
                 Editor(form).Text = "<configuration />";
                 using (new MessageBoxAnswer(DialogResult.No))
-                    Assert.True(form.Plugins[0].TrySaveChanges());
+                    Assert.True(WebConfig(form).TrySaveChanges());
                 Assert.False(Directory.Exists(dir));
             }
             finally { ManagerUi.Close(form); }
@@ -160,7 +167,7 @@ namespace Talvotra.Tests.ManagerLib
                     Assert.Contains("deleted", box.Text);
                 }
                 Assert.Equal("", sci.Text);
-                Assert.False(form.Plugins[0].HasUnsavedChanges());
+                Assert.False(WebConfig(form).HasUnsavedChanges());
             }
             finally { ManagerUi.Close(form); }
         }

@@ -83,7 +83,7 @@ namespace Talvotra.Manager.ZooEditor.Controls
 
 		private void buttonRename_Click(object sender, EventArgs e)
 		{
-			string name = PromptForm.Show("New application name", "Rename application", _app.Name);
+			string name = EditCommandForm.Show("New application name", "Rename application", _app.Name);
 			// A null or empty answer keeps the current name.
 			if (!String.IsNullOrEmpty(name)) {
 				_app.Name = name;

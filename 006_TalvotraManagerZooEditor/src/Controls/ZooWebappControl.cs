@@ -623,7 +623,7 @@ namespace Talvotra.Manager.ZooEditor.Controls
         private void buttonAppNew_Click(object sender, EventArgs e)
         {
             // An empty name or a cancelled prompt adds nothing.
-            string name = PromptForm.Show("New application", "Application name", string.Empty);
+            string name = EditCommandForm.Show("New application", "Application name", string.Empty);
             if (!string.IsNullOrEmpty(name))
             {
                 ZooApp app = new ZooApp();

@@ -1,0 +1,206 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using ManagerExample;
+using Talvotra.Tests.ManagerLib;
+using Xunit;
+
+namespace Talvotra.Tests.Zoo
+{
+    /// <summary>The Zoo editor plug-in (006) over the server API (007), as the example manager loads it.</summary>
+    public class ZooEditorTests
+    {
+        [Fact]
+        public void ServerNodeListsTogglesDeletesEnginesAndApplyWritesTheConfiguration()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ManagerUi.Select(form, "");
+                TabPage tab = ZooUi.Tab(form);
+                ListView engines = ZooUi.List(tab, "_enginesListView");
+                Assert.Equal(new[] { "Python 3 WSGI", "Node.js HTTP" }, engines.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.All(engines.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
+
+                engines.Items[0].Checked = false;
+                engines.Items[1].Selected = true;
+                using (Dialogs dialogs = new Dialogs().Answer("Removing user engine", "Yes"))
+                {
+                    ZooUi.Click(tab, "buttonEngineDelete");
+                    Assert.True(dialogs.Done);
+                }
+                ZooUi.Named<CheckBox>(tab, "checkBoxConsole").Checked = false;
+                Assert.True(form.Plugins.Single(p => p.GetType().Name == "ZooEditorPlugin").HasUnsavedChanges());
+                ZooUi.Click(tab, "buttonSave");
+
+                XElement zoo = ZooUi.Zoo(ZooUi.AppHost(samples));
+                Assert.Equal("false", (string)zoo.Attribute("enableConsole"));
+                XElement engine = zoo.Element("engines").Elements("engine").Single();
+                Assert.Equal("python.3.wsgi", (string)engine.Attribute("name"));
+                Assert.Equal("true", (string)engine.Attribute("disabled"));
+                Assert.Equal("1", (string)engine.Element("environmentVariables").Element("add").Attribute("value"));
+                Assert.False(ZooUi.Named<Button>(tab, "buttonSave").Enabled);
+            }
+            finally { ManagerUi.Close(form); }
+        }
+
+        static ListView Apps(MainForm form, string node)
+        {
+            ManagerUi.Select(form, node);
+            return ZooUi.List(ZooUi.Tab(form), "listViewApps");
+        }
+
+        static string WebConfig(string samples, string folder)
+        {
+            return Path.Combine(samples, folder, "web.config");
+        }
+
+        [Fact]
+        public void ANewApplicationGetsNamePathsEngineVariablesAndIdeAndApplyWritesTheWebConfig()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ListView apps = Apps(form, "Default Web Site/app");
+                Assert.Empty(apps.Items);
+                TabPage tab = ZooUi.Tab(form);
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Application name", f => { ZooUi.Named<TextBox>(f, "textBox").Text = "blog"; ZooUi.ClickText(f, "Ok"); })
+                    .Then("Edit Zoo Application", f =>
+                    {
+                        ZooUi.Named<TextBox>(f, "ideCmd").Text = "/bin/sh ide.sh";
+                        ZooUi.Named<TextBox>(f, "textBoxPath").Text = "*.py, /static/*";
+                        ZooUi.Named<Button>(f, "buttonSelectEngine").PerformClick();
+                    })
+                    .Then("Select Zoo Engine", f =>
+                    {
+                        ZooUi.List(f, "listViewEngines").Items[0].Selected = true;
+                        ZooUi.Named<Button>(f, "buttonOk").PerformClick();
+                    })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonEnvNew").PerformClick())
+                    .Then("New environment variable", f =>
+                    {
+                        ZooUi.Named<TextBox>(f, "textBoxName").Text = "DEBUG";
+                        ZooUi.Named<TextBox>(f, "textBoxValue").Text = "1";
+                        ZooUi.ClickText(f, "Ok");
+                    })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSave").PerformClick()))
+                {
+                    ZooUi.Click(tab, "buttonAppNew");
+                    Assert.True(dialogs.Done);
+                }
+                Assert.Equal(new[] { "blog", "python.3.wsgi", "*.py,/static/*" }, apps.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+                ZooUi.Click(tab, "buttonSave");
+
+                XElement app = ZooUi.Zoo(WebConfig(samples, "sites/default/app")).Element("applications").Element("application");
+                Assert.Equal("blog", (string)app.Attribute("name"));
+                Assert.Equal("python.3.wsgi", (string)app.Attribute("engine"));
+                Assert.Equal("*.py,/static/*", (string)app.Attribute("path"));
+                // The engine's own PYTHONUNBUFFERED is inherited, not stored with the application.
+                Assert.Equal(new[] { "IDE=/bin/sh ide.sh", "DEBUG=1" },
+                    app.Element("environmentVariables").Elements("add").Select(e => (string)e.Attribute("name") + "=" + (string)e.Attribute("value")));
+            }
+            finally { ManagerUi.Close(form); }
+        }
+
+        [Fact]
+        public void EditRenamesAndDeleteRemovesOnApply()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ListView apps = Apps(form, "Default Web Site");
+                TabPage tab = ZooUi.Tab(form);
+                Assert.Equal("hello", apps.Items[0].Text);
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonRename").PerformClick())
+                    .Then("Rename application", f => { ZooUi.Named<TextBox>(f, "textBox").Text = "hello2"; ZooUi.ClickText(f, "Ok"); })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSave").PerformClick()))
+                {
+                    ZooUi.Click(tab, "buttonAppEdit");
+                    Assert.True(dialogs.Done);
+                }
+                Assert.Equal("hello2", apps.Items[0].Text);
+                ZooUi.Click(tab, "buttonSave");
+                Assert.Equal("hello2", (string)ZooUi.Zoo(WebConfig(samples, "sites/default")).Element("applications").Element("application").Attribute("name"));
+
+                apps.Items[0].Selected = true;
+                ZooUi.Click(tab, "buttonAppDelete");
+                Assert.Empty(apps.Items);
+                ZooUi.Click(tab, "buttonSave");
+                Assert.Empty(ZooUi.Zoo(WebConfig(samples, "sites/default")).Element("applications").Elements());
+            }
+            finally { ManagerUi.Close(form); }
+        }
+
+        [Fact]
+        public void TheSwitchboardSavesTheSitesEnginesAtOnceAndTheEngineChoiceFollowsIt()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                Apps(form, "Default Web Site");
+                TabPage tab = ZooUi.Tab(form);
+                using (Dialogs dialogs = new Dialogs().Then("Select allowed engines", f =>
+                {
+                    ZooUi.List(f, "listViewSwitchboard").Items[1].Checked = false;
+                    ZooUi.Named<Button>(f, "buttonSave").PerformClick();
+                }))
+                {
+                    ZooUi.Click(tab, "buttonSwitchboard");
+                    Assert.True(dialogs.Done);
+                }
+                XElement site = ZooUi.Zoo(ZooUi.AppHost(samples)).Element("sites").Element("site");
+                Assert.Equal("Default Web Site", (string)site.Attribute("name"));
+                Assert.Equal(new[] { "python.3.wsgi" }, site.Elements("engine").Select(e => (string)e.Attribute("name")));
+
+                string[] offered = null;
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSelectEngine").PerformClick())
+                    .Then("Select Zoo Engine", f =>
+                    {
+                        offered = ZooUi.List(f, "listViewEngines").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray();
+                        ZooUi.Named<Button>(f, "buttonCancel").PerformClick();
+                    })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonCancel").PerformClick()))
+                {
+                    ZooUi.Click(tab, "buttonAppEdit");
+                    Assert.True(dialogs.Done);
+                }
+                Assert.Equal(new[] { "python.3.wsgi" }, offered);
+            }
+            finally { ManagerUi.Close(form); }
+        }
+
+        [Fact]
+        public void OnANonApplicationNodeTheAppsHandlersAreTurnedOffAndOn()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ListView apps = Apps(form, "Default Web Site/shared");
+                TabPage tab = ZooUi.Tab(form);
+                Assert.Equal("hello", apps.Items[0].Text);
+                Button toggle = ZooUi.Named<Button>(tab, "buttonAppDelete");
+                Assert.Equal("Disable", toggle.Text);
+                Assert.False(ZooUi.Named<Button>(tab, "buttonAppNew").Enabled);
+
+                toggle.PerformClick();
+                Assert.Equal("Enable", toggle.Text);
+                XElement removal = ZooUi.Zoo(WebConfig(samples, "shared")).Element("handlers").Element("remove");
+                Assert.Equal("hello", (string)removal.Attribute("application"));
+
+                toggle.PerformClick();
+                Assert.Equal("Disable", toggle.Text);
+                Assert.Empty(ZooUi.Zoo(WebConfig(samples, "shared")).Element("handlers").Elements());
+            }
+            finally { ManagerUi.Close(form); }
+        }
+    }
+}
