@@ -55,12 +55,6 @@ namespace ApeModules
 		}
 	}
 
-	internal partial class RewriteHandler
-	{
-		// Not in the first commit: written with the module.
-		protected override void Finish() { throw new NotImplementedException(); }
-	}
-
 	// Obfuscated holders the first commit does not carry: blank placeholders.
 	internal static class RewriteMessages
 	{

@@ -7,9 +7,29 @@ namespace ApeModules {
     /// Holds the rewrite rules for one configuration scope.
     /// </summary>
     internal class RuleSet : LoggerBase, IPolicy {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public string Describe(bool html) {
+            var text = new System.Text.StringBuilder();
+            foreach (RewriteRule2 rule in Rules) text.AppendLine("SeoRule " + rule.Pattern + " " + rule.Replacement + (rule.Flags.Length > 0 ? " [" + rule.Flags + "]" : ""));
+            return html ? System.Web.HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+        }
+
+        /// <summary>
+        /// At the output: a request whose URL a redirecting rule matches is redirected to the new
+        /// URL; other pages get the link filter.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context) {
+            if (Rules.Count == 0) return Verdict.Continue;
+            Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+            foreach (RewriteRule2 rule in Rules) {
+                string url;
+                if (rule.RedirectStatus != 0 && rule.TryRewriteUrl(context, new List<RewriteMap>(), context.Request.RawUrl, out url)) {
+                    request.EndWithError(rule.RedirectStatus, url, "");
+                    return Verdict.Done;
+                }
+            }
+            request.Session.Exists(SeoModule.DefaultModuleName);
+            return Verdict.Continue;
+        }
         public override string ToString() {
             return SeoModule.ModuleTag;
         }

@@ -14,8 +14,19 @@ namespace ApeModules
 	/// </summary>
 	sealed class SeoModule : LoggerBase, IRuleSet
 	{
-		// Not in the first commit: written with the module.
-		public Core.IPolicy Build(Core.IUrlContext context) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Registers the link filter (mod_seo) with the module registry.
+		/// </summary>
+		public SeoModule(Ape.Web.RequestContext2 owner)
+		{
+			owner.SetEntry(DefaultModuleName, Rules2);
+		}
+
+		public Core.IPolicy Build(Core.IUrlContext context)
+		{
+			Ape.Web.ConfigBlock block = (Ape.Web.ConfigBlock)context;
+			return new RuleSet(block.BasePath, block.LowerName);
+		}
 		/// <summary>
 		/// Equals 2 * 1024 * 1024 bytes, which is 2 MiB.
 		/// </summary>
@@ -25,7 +36,7 @@ namespace ApeModules
 		
 		private readonly ApeOption[] commands = new ApeOption[]		
 		{
-			new ApeOption("SeoRule", ContentCategory.RootPerServerConfigOverride, FileAccessFlags.All, EAllowOverride.Indexes, "Defines the SEO rule for replasing links on the pages")
+			new ApeOption("SeoRule", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Indexes, "Defines the SEO rule for replasing links on the pages")
 		};
 
 		public ApeOption[] Directives { get { return commands; } }

@@ -118,5 +118,27 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.Contains(host.Site + "/.htaccess(4): replacepattern: invalid arguments", host.ErrorLog("replacepattern"));
             }
         }
+
+        [Fact]
+        public void SeoRulesRewriteLinksOfTheirTypesAndRedirectTheOldUrl()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule seo_module modules/mod_seo.so\n");
+                host.Write(".htaccess", "SeoRule ^/product\\.aspx\\?id=(\\d+)&p=(\\d+)$ /product/$1/$2\n"
+                    + "SeoRule ^/item\\.aspx\\?id=(\\d+)$ /item/$1 [R=301,NC,type=a|form]\n");
+                host.Write("links.aspx", "<%@ Page Language=\"C#\" %><html><body><a href=\"/product.aspx?id=5&amp;p=2\">p</a> <A HREF='/ITEM.aspx?id=7'>i</A>"
+                    + " <form action=/item.aspx?id=8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a></body></html>");
+                host.Write("item.aspx", "<%@ Page Language=\"C#\" %>item");
+                host.Start();
+
+                Assert.Equal("<html><body><a href=\"/product/5/2\">p</a> <A HREF='/item/7'>i</A>"
+                    + " <form action=/item/8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a></body></html>", host.Body("/links.aspx"));
+
+                HttpWebResponse response = host.Get("/item.aspx?id=7");
+                Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
+                Assert.EndsWith("/item/7", response.Headers["Location"]);
+            }
+        }
     }
 }
