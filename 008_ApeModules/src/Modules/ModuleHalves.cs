@@ -12,79 +12,10 @@ namespace Modules
 	{
 	}
 
-	internal partial class RefererRule
-	{
-		// Not in the first commit: written with the module.
-		public bool TryApply(IRequestContext context, ref bool handled) { throw new NotImplementedException(); }
-	}
-
-	internal partial class AgentRule
-	{
-		// Not in the first commit: written with the module.
-		public bool TryApply(IRequestContext context, ref bool handled) { throw new NotImplementedException(); }
-	}
-
-	internal partial class RequestPathRewriter
-	{
-		// Not in the first commit: written with the module.
-		public void Prepare(IRequestContext context) { throw new NotImplementedException(); }
-		public bool Handle(IRequestContext context, int status, string name, string value, long flags) { throw new NotImplementedException(); }
-	}
-
-	internal partial class QueryStringMatcher
-	{
-		// Not in the first commit: written with the module.
-		public bool Handle(IRequestContext context, int status, string name, string value, long flags) { throw new NotImplementedException(); }
-	}
-
 	internal partial class HtmlDecodeFilter
 	{
 		// Not in the first commit: written with the module.
 		public string RewritePath(IRequestContext context, string value) { throw new NotImplementedException(); }
-	}
-
-	internal partial class ResponseRewriter
-	{
-		// Not in the first commit: written with the module.
-		protected override void Finish() { throw new NotImplementedException(); }
-	}
-
-	internal partial class NoOpDirective
-	{
-		// Not in the first commit: written with the module.
-		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
-	}
-
-	internal partial class RequestPathRewriter
-	{
-		// Not in the first commit: written with the module.
-		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
-	}
-
-	internal partial class QueryStringMatcher
-	{
-		// Not in the first commit: written with the module.
-		public void Protect(IRequestContext context) { throw new NotImplementedException(); }
-	}
-
-	internal partial class ResponseRewriter
-	{
-		// Not in the first commit: written with the module.
-		private string RewriteMatch(System.Text.RegularExpressions.Match match, IRequestContext context) { throw new NotImplementedException(); }
-	}
-
-	internal partial class HotlinkModule
-	{
-		// Not in the first commit: written with the module.
-		internal static string bnx(IRequestContext context) { throw new NotImplementedException(); }
-		internal static bool bnu(string host, long policy, int rule, string value) { throw new NotImplementedException(); }
-	}
-
-	internal partial class ProtectRule
-	{
-		// Not in the first commit: written with the module.
-		private bool ShouldProtect(IRequestContext context, System.Collections.Generic.List<IFreezeFilter> rules) { throw new NotImplementedException(); }
-		private void PassThrough(IRequestContext context) { throw new NotImplementedException(); }
 	}
 
 	/// <summary>
@@ -94,12 +25,6 @@ namespace Modules
 	internal interface IMatcher
 	{
 		bool __n6165dd9a1c6d7d9033a056ca(IRequestContext context);
-	}
-
-	internal static class MatcherFactory
-	{
-		// Not in the first commit: written with the module.
-		public static IMatcher buw(string mask) { throw new NotImplementedException(); }
 	}
 
 	internal partial class LinkFreezeRule

@@ -22,8 +22,83 @@ namespace Modules {
 		/// HotlinkInvolveIP On|Off
 		///  </summary>
 		internal partial class HotlinkModule : Core.IRuleSet {
-			// Not in the first commit: written with the module.
-			public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+			/// <summary>
+			/// Registers the link-signing output filters (hotlink, hotlinksimple).
+			/// </summary>
+			public HotlinkModule(Ape.Web.RequestContext2 owner) {
+				owner.SetEntry(BaseTag, defaultHandler);
+				owner.SetEntry(SimpleTag, defaultHandler);
+			}
+
+			/// <summary>
+			/// HotlinkProtect location-regex [Param|Path|None]; HotlinkAllow/HotlinkDeny Referer|Agent|IP value.
+			/// </summary>
+			public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+				HotlinkContext config = (HotlinkContext)policy;
+				switch (directive) {
+					case "hotlinkprotect":
+						return config.AddProtection(arguments[0], arguments.Count > 1 ? arguments[1] : "param");
+					case "hotlinkallow":
+					case "hotlinkdeny":
+						if (arguments.Count != 2) return false;
+						bool allow = directive == "hotlinkallow";
+						IFreezeFilter rule;
+						switch (arguments[0].ToLowerInvariant()) {
+							case "referer": rule = new RefererRule(allow, arguments[1]); break;
+							case "agent": rule = new AgentRule(allow, arguments[1]); break;
+							case "ip": rule = new HotlinkRule(allow, arguments[1]); break;
+							default: return false;
+						}
+						if (!rule.IsActive()) return false;
+						config.Rules.Add(rule);
+						return true;
+					case "hotlinksignature":
+						config.Signature = arguments[0];
+						return true;
+					case "hotlinkexpires":
+						config.Expiration = int.Parse(arguments[0]);
+						return true;
+					case "hotlinkinvolveip":
+						config.InvolveIp = string.Compare(arguments[0], "on", true) == 0;
+						return true;
+				}
+				return false;
+			}
+
+			/// <summary>
+			/// A signature valid for the given seconds: the expiry time (hex) and the MD5 of the
+			/// secret, the expiry and the client address.
+			/// </summary>
+			internal static string Sign(string secret, int expires, long address) {
+				string time = ((long)(DateTime.UtcNow - Epoch).TotalSeconds + expires).ToString("x");
+				return time + Hash(secret, time, address);
+			}
+
+			private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+			private static string Hash(string secret, string time, long address) {
+				return BitConverter.ToString(ComputeHash2(secret + time + address)).Replace("-", "").ToLowerInvariant();
+			}
+
+			/// <summary>
+			/// The replacement of the simple filter: every link gets the request's signature parameter.
+			/// </summary>
+			internal static string bnx(Core.IRequestContext context) {
+				HotlinkContext config = HotlinkContext.Of(context);
+				if (config == null) return "$0";
+				return "$1$2?" + LogPrefix + "=" + Sign(config.Signature, config.Expiration, ClientAddressOf(context, config.InvolveIp));
+			}
+
+			/// <summary>
+			/// True for a signature of the secret and address that has not expired.
+			/// </summary>
+			internal static bool bnu(string host, long policy, int rule, string value) {
+				if (string.IsNullOrEmpty(value) || value.Length <= 32) return false;
+				string time = value.Substring(0, value.Length - 32);
+				long expiry;
+				if (!long.TryParse(time, System.Globalization.NumberStyles.HexNumber, null, out expiry)) return false;
+				return expiry >= (long)(DateTime.UtcNow - Epoch).TotalSeconds && Hash(host, time, policy) == value.Substring(time.Length);
+			}
 
 			internal const string SignatureKey = "HOTLINKBLOCKER_SIGNATURE";
 			internal const string ModuleName = "HotlinkBlocker";
@@ -107,9 +182,47 @@ namespace Modules {
 
 
 		internal partial class HotlinkContext : Core.IPolicy {
-			// Not in the first commit: written with the module.
-			public string Describe(bool html) { throw new System.NotImplementedException(); }
-			public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+			public string Describe(bool html) {
+				StringBuilder text = new StringBuilder();
+				foreach (ProtectRule protection in protections) text.AppendLine(protection.Describe());
+				foreach (IFreezeFilter rule in rules) text.AppendLine(rule.GetDescription());
+				text.AppendLine("HotlinkExpires " + Expiration);
+				text.AppendLine("HotlinkInvolveIP " + (InvolveIp ? "On" : "Off"));
+				return html ? System.Web.HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+			}
+
+			/// <summary>
+			/// Leaves this configuration for the link filter and asks for it; a request for a
+			/// protected location must carry a valid signature or pass the allow/deny rules.
+			/// </summary>
+			public Core.Verdict Evaluate(Core.IRequestContext context) {
+				System.Web.HttpContext.Current.Items[HotlinkModule.SignatureKey] = this;
+				if (protections.Count == 0) return Core.Verdict.Continue;
+				((Ape.Web.RequestContext)context).Session.Exists(HotlinkModule.BaseTag);
+				foreach (ProtectRule protection in protections) protection.Handler.Prepare(context);
+				string path = context.Request.Path;
+				foreach (ProtectRule protection in protections) {
+					if (protection.Matches(path)) return protection.Execute(context, rules);
+				}
+				return Core.Verdict.Continue;
+			}
+
+			/// <summary>
+			/// The configuration Evaluate left for the request, or null.
+			/// </summary>
+			internal static HotlinkContext Of(Core.IRequestContext context) {
+				return System.Web.HttpContext.Current == null ? null : System.Web.HttpContext.Current.Items[HotlinkModule.SignatureKey] as HotlinkContext;
+			}
+
+			/// <summary>
+			/// HotlinkProtect: the rule takes the signature settings made so far.
+			/// </summary>
+			public bool AddProtection(string location, string method) {
+				ProtectRule protection = new ProtectRule(signature, expiration, involveIp);
+				if (!protection.Configure(location, method)) return false;
+				protections.Add(protection);
+				return true;
+			}
 
 			private readonly List<IFreezeFilter> rules = new List<IFreezeFilter>();
 			public List<IFreezeFilter> Rules { get { return rules; } }
@@ -134,6 +247,7 @@ namespace Modules {
 				}
 
 				signature.CopyFrom(other.signature);
+				expiration.CopyFrom(other.expiration);
 				involveIp.CopyFrom(other.involveIp);
 			}
 		} 
@@ -207,6 +321,59 @@ namespace Modules {
 				}
 			}
 
+			private Regex pattern;
+
+			/// <summary>
+			/// The location (a regular expression on the path) and the method: Param (signature in
+			/// the query), Path (signature as the first path segment) or None (rules only).
+			/// </summary>
+			public bool Configure(string location, string method) {
+				this.location = location;
+				pattern = new Regex(location, RegexOptions.IgnoreCase);
+				switch (method.ToLowerInvariant()) {
+					case "param": handler = HotlinkModule.ProtectHandler; break;
+					case "path": handler = HotlinkModule.DenyHandler; break;
+					case "none": handler = HotlinkModule.AllowHandler; break;
+					default: return false;
+				}
+				return true;
+			}
+
+			public bool Matches(string path) {
+				return pattern != null && pattern.IsMatch(path);
+			}
+
+			public IFreezeHandler Handler {
+				get { return handler; }
+			}
+
+			/// <summary>
+			/// The link with this rule's signature: in the query (Param) or as its first path
+			/// segment (Path, root-relative links only).
+			/// </summary>
+			public string SignLink(Core.IRequestContext context, string link) {
+				string value = HotlinkModule.Sign((string)secret, (int)expires, HotlinkModule.ClientAddressOf(context, (bool)involveIp));
+				if (handler == HotlinkModule.ProtectHandler) return link + (link.IndexOf('?') < 0 ? "?" : "&") + Signature + "=" + value;
+				if (handler == HotlinkModule.DenyHandler && link.StartsWith("/")) return "/" + Signature + "=" + value + link;
+				return link;
+			}
+
+			/// <summary>
+			/// The rules decide in order; the first that matches allows or denies. A request no
+			/// rule allows is protected.
+			/// </summary>
+			private bool ShouldProtect(Core.IRequestContext context, List<IFreezeFilter> rules) {
+				bool allowed = false;
+				foreach (IFreezeFilter rule in rules) {
+					if (rule.TryApply(context, ref allowed)) break;
+				}
+				return !allowed;
+			}
+
+			private void PassThrough(Core.IRequestContext context) {
+				context.Log(ELogLevel.debug, HotlinkModule.ModuleName, "{0} allowed by the rules", context.Request.RawUrl);
+			}
+
 			public Core.Verdict Execute(Core.IRequestContext context, List<IFreezeFilter> rules) {
 
 				if (null != handler) {
@@ -263,6 +430,12 @@ namespace Modules {
 			public string GetDescription() {
 				return string.Format("{0} Referer {1}", (allow ? "HotlinkAllow" : "HotlinkDeny"), pattern);
 			}
+
+			public bool TryApply(Core.IRequestContext context, ref bool handled) {
+				if (!regex.IsMatch(context.Request.Headers["Referer"] ?? "")) return false;
+				handled = allow;
+				return true;
+			}
 		}
 
 		internal partial class AgentRule : IFreezeFilter {
@@ -293,6 +466,12 @@ namespace Modules {
 
 			public string GetDescription() {
 				return string.Format("{0} Agent {1}", (allow ? "HotlinkAllow" : "HotlinkDeny"), pattern);
+			}
+
+			public bool TryApply(Core.IRequestContext context, ref bool handled) {
+				if (!regex.IsMatch(context.Request.UserAgent ?? "")) return false;
+				handled = allow;
+				return true;
 			}
 		}
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -61,6 +62,43 @@ namespace Talvotra.Tests.WebModule.Protection
                 Assert.Equal("c", host.Body("/on/c.html"));
                 Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/on/d.html"));
                 Assert.Equal("a", host.Body("/a.html"));
+            }
+        }
+
+        [Fact]
+        public void HotlinkSignsLinksOfPagesAndRefusesUnsignedExpiredOrForeignRequests()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule hotlink_module modules/mod_hotlink.so\n");
+                host.Write(".htaccess", "HotlinkSignature s3cret\nHotlinkExpires 3\nHotlinkInvolveIP On\nHotlinkProtect \\.jpg$\nHotlinkProtect ^/files/ Path\n"
+                    + "HotlinkDeny Agent BadBot\nHotlinkAllow Referer ^http://good\\.example/\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><html><body><img src=\"/img/a.jpg\"><a href=\"/files/doc.txt\">d</a><a href=\"/other.html\">o</a></body></html>");
+                host.Write("img/a.jpg", "JPG");
+                host.Write("files/doc.txt", "DOC");
+                host.Start();
+
+                string page = host.Body("/page.aspx");
+                string image = Regex.Match(page, "src=\"(/img/a\\.jpg\\?HLB=[0-9a-f]+)\"").Groups[1].Value;
+                string file = Regex.Match(page, "href=\"(/HLB=[0-9a-f]+/files/doc\\.txt)\"").Groups[1].Value;
+                Assert.NotEqual("", image);
+                Assert.NotEqual("", file);
+                Assert.Contains("href=\"/other.html\"", page);
+
+                Assert.Equal("JPG", host.Body(image));
+                Assert.Equal("DOC", host.Body(file));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/img/a.jpg"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/files/doc.txt"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, image.Substring(0, image.Length - 1) + (image.EndsWith("0") ? "1" : "0")));
+
+                Assert.Equal("JPG", WebHost.Body(host.Get("/img/a.jpg", r => r.Referer = "http://good.example/page")));
+                using (HttpWebResponse response = host.Get("/img/a.jpg", r => { r.Referer = "http://good.example/page"; r.UserAgent = "BadBot/1.0"; }))
+                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                using (HttpWebResponse response = host.Get("/img/a.jpg", r => r.Referer = "http://evil.example/"))
+                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+
+                Thread.Sleep(4200);
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, image));
             }
         }
     }

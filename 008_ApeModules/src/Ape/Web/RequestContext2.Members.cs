@@ -35,6 +35,7 @@ internal partial class RequestContext2 {
 		{ DbdExecModule.ModuleName, r => new DbdExecModule() },
 		{ Balancer.ProxyModule.ModuleName, r => new Balancer.ProxyModule() },
 		{ EvasiveModule.DefaultModuleName, r => new EvasiveModule() },
+		{ Modules.HotlinkModule.ModuleTag, r => new Modules.HotlinkModule(r) },
 		{ Modules.GzipModule.moduleName, r => new Modules.GzipModule(r) },
 		{ Modules.DeflateModule.deflateModuleName, r => new Modules.DeflateModule(r) },
 		{ FilterModule.DefaultName, r => new FilterModule() },
