@@ -17,8 +17,8 @@ namespace Talvotra.Tests.WebModule.Auth
             + "LoadModule authn_file_module modules/mod_authn_file.so\nLoadModule authn_default_module modules/mod_authn_default.so\n"
             + "LoadModule authz_host_module modules/mod_authz_host.so\nLoadModule authz_user_module modules/mod_authz_user.so\n"
             + "LoadModule authz_groupfile_module modules/mod_authz_groupfile.so\nLoadModule authz_default_module modules/mod_authz_default.so\n";
-        // htpasswd -m (apr1) and -s (SHA) lines; the password of each is "pw".
-        const string Passwords = "bob:$apr1$Xb3kq9Zs$/FWoxI9/PpoqzyOGWzKp21\nsue:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\nalice:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\ncarol:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\n";
+        // htpasswd -m (apr1), -s (SHA), -d (crypt) lines; the password of each is "pw".
+        const string Passwords = "bob:$apr1$Xb3kq9Zs$/FWoxI9/PpoqzyOGWzKp21\nsue:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\ntom:abzlUXK5ed5rs\nalice:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\ncarol:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\n";
 
         static HttpStatusCode Status(WebHost host, string path, string user = null, string password = "pw")
         {
@@ -58,6 +58,8 @@ namespace Talvotra.Tests.WebModule.Auth
                     Assert.Equal("secret", WebHost.Body(response));
                 }
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/priv/index.html", "sue"));
+                Assert.Equal(HttpStatusCode.OK, Status(host, "/priv/index.html", "tom"));
+                Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/priv/index.html", "tom", "pv"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/priv/index.html", "bob", "bad"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/priv/index.html", "nobody"));
                 Assert.Contains("Password Mismatch", host.ErrorLog("Password Mismatch"));
