@@ -349,7 +349,7 @@ return value;
 }
 }
 internal class RandomTextMap:IPathResolver{
-private readonly bool ignoreCase;private static readonly Random random;private Dictionary<string,List<string>>alternatives=new Dictionary<string,List<string>>();
+private readonly bool ignoreCase;private static readonly Random random=new Random();private Dictionary<string,List<string>>alternatives=new Dictionary<string,List<string>>();
 #region RewriteMap
 public RandomTextMap(string input,bool ignoreKeyCase)
 {

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 using Xunit;
 
@@ -8,6 +9,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
     /// </summary>
     public class RewriteTests
     {
+        const string Mode = "<%@ Page Language=\"C#\" %>m=<%= Request.QueryString[\"m\"] %>";
         const string Query = "<%@ Page Language=\"C#\" %>id=<%= Request.QueryString[\"id\"] %>&a=<%= Request.QueryString[\"a\"] %>";
 
         [Fact]
@@ -37,6 +39,113 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/dir/secret"));
                 Assert.Equal(HttpStatusCode.Gone, Status(host, "/dir/gone"));
                 Assert.Equal("home", host.Body("/dir/HOME"));
+            }
+        }
+
+        [Fact]
+        public void ChainSkipNextEnvCookieFlagsAndARefusedRule()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^chain/(.*)$ - [C]\nRewriteRule ^chain/a$ /index.html [L]\n"
+                    + "RewriteRule ^skip$ - [S=1]\nRewriteRule ^skip$ - [G]\nRewriteRule ^skip$ /index.html [L]\n"
+                    + "RewriteRule ^next/(.*)$ /$1 [N]\n"
+                    + "RewriteRule ^env$ - [E=SEEN:yes]\nRewriteCond %{ENV:SEEN} =yes\nRewriteRule ^env$ /index.html [L]\n"
+                    + "RewriteRule ^cookie$ /index.html [CO=seen:yes:127.0.0.1:10:/,L]\n"
+                    + "RewriteProxy ^bad http://127.0.0.1:1/ [R]\n");
+                host.Write("index.html", "home");
+                host.Start();
+
+                Assert.Equal("home", host.Body("/chain/a"));
+                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/chain/b"));
+                Assert.Equal("home", host.Body("/skip"));
+                Assert.Equal("home", host.Body("/next/next/index.html"));
+                Assert.Equal("home", host.Body("/env"));
+                using (HttpWebResponse response = host.Get("/cookie"))
+                    Assert.StartsWith("seen=yes", response.Headers["Set-Cookie"]);
+                Assert.Contains(".htaccess(12): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
+            }
+        }
+
+        [Fact]
+        public void ConditionsTestVariablesHeadersCookiesQueryFilesAndBackReferences()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.Write(".htaccess", "RewriteEngine On\n"
+                    + "RewriteCond %{HTTP_USER_AGENT} CURL [NC]\nRewriteRule ^ua$ /page.aspx?m=ua [L]\n"
+                    + "RewriteCond %{HTTP:X-Mode} ^(on|yes)$\nRewriteRule ^hdr$ /page.aspx?m=%1 [L]\n"
+                    + "RewriteCond %{HTTP_COOKIE} (^|;\\s*)k=([^;]+)\nRewriteRule ^cookie$ /page.aspx?m=%2 [L]\n"
+                    + "RewriteCond %{QUERY_STRING} ^q=(\\d+)$\nRewriteRule ^query$ /page.aspx?m=%1 [L]\n"
+                    + "RewriteCond %{REQUEST_FILENAME} !-f\nRewriteCond %{REQUEST_FILENAME} !-d\nRewriteRule ^missing/(.*)$ /page.aspx?m=$1 [L]\n"
+                    + "RewriteCond %{REQUEST_FILENAME} -d\nRewriteRule ^folder/$ /page.aspx?m=dir [L]\n"
+                    + "RewriteCond %{TIME_YEAR} >2000\nRewriteCond %{TIME_YEAR} <3000\nRewriteRule ^time$ /page.aspx?m=now [L]\n"
+                    + "RewriteCond %{REMOTE_ADDR} =10.0.0.1 [OR]\nRewriteCond %{REMOTE_ADDR} =127.0.0.1\nRewriteRule ^or$ /page.aspx?m=or [L]\n");
+                host.Write("page.aspx", Mode);
+                host.Write("folder/a.txt", "a");
+                host.Start();
+
+                Assert.Equal("m=ua", WebHost.Body(host.Get("/ua", r => r.UserAgent = "curl/8")));
+                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/ua"));
+                Assert.Equal("m=yes", WebHost.Body(host.Get("/hdr", r => r.Headers["X-Mode"] = "yes")));
+                Assert.Equal("m=v1", WebHost.Body(host.Get("/cookie", r => r.Headers["Cookie"] = "a=0; k=v1")));
+                Assert.Equal("m=5", host.Body("/query?q=5"));
+                Assert.Equal("m=abc", host.Body("/missing/abc"));
+                Assert.Equal("m=dir", host.Body("/folder/"));
+                Assert.Equal("m=now", host.Body("/time"));
+                Assert.Equal("m=or", host.Body("/or"));
+            }
+        }
+
+        [Fact]
+        public void MapsOfTextRandomAndInternalKinds()
+        {
+            using (WebHost host = new WebHost())
+            {
+                File.WriteAllText(host.Install + "map.txt", "# fruits\napple fruit\nkale  veg\n");
+                File.WriteAllText(host.Install + "rnd.txt", "k a|b\n");
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteMap lc int:tolower\nRewriteMap esc int:escape\n"
+                    + "RewriteMap fruit txt:" + host.Install + "map.txt\nRewriteMap pick rnd:" + host.Install + "rnd.txt\n");
+                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^low/(.*)$ /page.aspx?m=${lc:$1} [L]\n"
+                    + "RewriteRule ^txt/(.*)$ /page.aspx?m=${fruit:$1|none} [L]\nRewriteRule ^rnd/(.*)$ /page.aspx?m=${pick:$1} [L]\n"
+                    + "RewriteRule ^esc/(.*)$ /page.aspx?m=${esc:$1} [L]\n");
+                host.Write("page.aspx", Mode);
+                host.Start();
+
+                Assert.Equal("m=abc", host.Body("/low/ABC"));
+                Assert.Equal("m=fruit", host.Body("/txt/apple"));
+                Assert.Equal("m=veg", host.Body("/txt/kale"));
+                Assert.Equal("m=none", host.Body("/txt/stone"));
+                Assert.Contains(host.Body("/rnd/k"), new[] { "m=a", "m=b" });
+                Assert.Equal("m=a b", host.Body("/esc/a%20b"));
+            }
+        }
+
+        [Fact]
+        public void HeaderServerVariableProxyInheritAndLogExtensions()
+        {
+            using (Proxy.Backend backend = new Proxy.Backend("b"))
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteLog " + host.Install + "rewrite.log\nRewriteLogLevel 2\n");
+                host.Write(".htaccess", "RewriteEngine On\nRewriteHeader X-Test ^(.*)$ v-$1\nRewriteServerVariable APE_SV ^$ sv\n"
+                    + "RewriteCond %{APE_SV} =sv\nRewriteRule ^hdr$ /page.aspx [L]\n"
+                    + "RewriteProxy ^api/(.*)$ " + backend.Url + "/$1\nRewriteRule ^parent$ /index.html [L]\n");
+                host.Write("sub/.htaccess", "RewriteEngine On\nRewriteOptions inherit\nRewriteRule ^own$ /index.html [L]\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><%= Request.Headers[\"X-Test\"] %>");
+                host.Write("index.html", "home");
+                host.Start();
+
+                Assert.Equal("v-t", WebHost.Body(host.Get("/hdr", r => r.Headers["X-Test"] = "t")));
+                Assert.StartsWith("b /x", host.Body("/api/x"));
+                Assert.Equal("home", host.Body("/sub/own"));
+                Assert.Equal("home", host.Body("/sub/parent"));
+                string log = File.ReadAllText(host.Install + "rewrite.log");
+                Assert.Contains("(1) go-ahead with proxy request " + backend.Url + "/x [OK]", log);
+                Assert.Contains("(1) Rewrite URL to >> /index.html [REWRITE]", log);
+                Assert.DoesNotContain("(3) applying pattern", log);
             }
         }
 

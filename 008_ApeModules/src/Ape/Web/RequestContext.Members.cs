@@ -87,9 +87,13 @@ namespace Ape.Web
             return encoding != null && encoding.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
+        /// <summary>
+        /// Read through the request's server variable collection, so that variables the modules set
+        /// (env, RewriteServerVariable) are seen.
+        /// </summary>
         public string GetServerVariable(string name)
         {
-            return _httpApp.Request.ServerVariables[name];
+            return _requestHeaders != null ? _requestHeaders[name] : _httpApp.Request.ServerVariables[name];
         }
 
         /// <summary>
