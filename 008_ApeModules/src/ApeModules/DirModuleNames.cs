@@ -5,8 +5,24 @@ namespace ApeModules
 {
     sealed class DirModuleNames : LoggerBase, IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// DirectoryIndex names...; DirectorySlash On|Off.
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            DirectoryConfig2 config = (DirectoryConfig2)policy;
+            if (arguments.Count == 0) return false;
+            switch (directive)
+            {
+                case DirectoryIndexDirective:
+                    config.Entries.AddRange(arguments);
+                    return true;
+                case DirectorySlashDirective:
+                    config.AllowDirectoryListing = string.Equals(arguments[0], "on", System.StringComparison.OrdinalIgnoreCase);
+                    return true;
+            }
+            return false;
+        }
         public ApeOption[] Directives
         {
             get

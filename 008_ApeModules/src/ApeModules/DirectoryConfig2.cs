@@ -9,9 +9,35 @@ namespace ApeModules
 {
     sealed class DirectoryConfig2 : LoggerBase, IPolicy
     {
-        // Not in the first commit: written with the module.
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public string Describe(bool html)
+        {
+            return "DirectoryIndex " + string.Join(" ", _indexNames.ToArray()) + (html ? "<br/>" : "\n") + "DirectorySlash " + (AllowDirectoryListing ? "On" : "Off");
+        }
+
+        /// <summary>
+        /// A folder asked without its trailing slash is redirected (301) to it when DirectorySlash
+        /// is on; a folder asked with it is served its first index file that exists.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+            HttpApplication app = request.Application2;
+            if (!isDirectory(app)) return Verdict.Continue;
+            string path = app.Request.FilePath;
+            if (!path.EndsWith("/"))
+            {
+                if (!AllowDirectoryListing) return Verdict.Continue;
+                request.EndWithError(301, path + "/" + app.Request.Url.Query, "");
+                return Verdict.Done;
+            }
+            foreach (string name in _indexNames)
+            {
+                if (!File.Exists(Path.Combine(app.Request.PhysicalPath, name))) continue;
+                app.Context.RewritePath(path + name, false);
+                break;
+            }
+            return Verdict.Continue;
+        }
         public List<string> Entries
         {
             get

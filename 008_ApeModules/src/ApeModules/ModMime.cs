@@ -16,8 +16,32 @@ namespace ApeModules
 	/// </summary>
 	sealed class MimeModule : LoggerBase, IRuleSet 
 	{
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// AddX value ext...; RemoveX ext... (marks the extension's rule as removed, so it also
+		/// hides a parent's rule); DefaultLanguage lang; ModMimeUsePathInfo On|Off.
+		/// </summary>
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+		{
+			MimeConfig config = (MimeConfig)policy;
+			if (arguments.Count == 0) return false;
+			switch (directive)
+			{
+				case "defaultlanguage": config.DefaultType = arguments[0]; return true;
+				case "modmimeusepathinfo": config.SendAsIs = string.Equals(arguments[0], "on", StringComparison.OrdinalIgnoreCase); return true;
+			}
+			bool add = directive.StartsWith("add");
+			if (add && arguments.Count < 2) return false;
+			string kind = directive.Substring(add ? 3 : 6);
+			Dictionary<string, MimeRule> rules;
+			if (!config.RuleTable.TryGetValue(kind, out rules)) config.RuleTable[kind] = rules = new Dictionary<string, MimeRule>();
+			for (int i = add ? 1 : 0; i < arguments.Count; i++)
+			{
+				MimeRule rule = add ? new MimeRule(arguments[0]) : new MimeRule();
+				if (!add) rule.MarkComplete();
+				rules[(arguments[i].StartsWith(".") ? "" : ".") + arguments[i].ToLowerInvariant()] = rule;
+			}
+			return true;
+		}
 		public MimeModule() { }
 
 		/// <summary>
@@ -107,10 +131,69 @@ namespace ApeModules
 
 	sealed class MimeConfig : LoggerBase, IPolicy
 	{
-		// Not in the first commit: written with the module.
-		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public void Attach(Core.IPolicy parent)
+		{
+			MimeConfig other = (MimeConfig)parent;
+			foreach (KeyValuePair<string, Dictionary<string, MimeRule>> kind in other.rmFltrs)
+			{
+				Dictionary<string, MimeRule> rules;
+				if (!rmFltrs.TryGetValue(kind.Key, out rules)) rmFltrs[kind.Key] = rules = new Dictionary<string, MimeRule>();
+				foreach (KeyValuePair<string, MimeRule> rule in kind.Value) rules[rule.Key] = rule.Value;
+			}
+			dfltLng.CopyFrom(other.dfltLng);
+			mmUsePthInf.CopyFrom(other.mmUsePthInf);
+		}
+
+		public string Describe(bool html)
+		{
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			foreach (KeyValuePair<string, Dictionary<string, MimeRule>> kind in rmFltrs)
+				foreach (KeyValuePair<string, MimeRule> rule in kind.Value)
+					text.AppendFormat(rule.Value.IsComplete ? "Remove{0} {1}" : "Add{0} {2} {1}", kind.Key, rule.Key, rule.Value.Pattern).Append(html ? "<br/>" : "\n");
+			return text.ToString();
+		}
+
+		/// <summary>
+		/// Each extension of the file name (all of them, as "a.html.fr"): handler, input filters,
+		/// type, charset, encoding and language at type checking (a page may set its own type
+		/// later); output filters at the output stage.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context)
+		{
+			Ape.Web.RequestContext request = (Ape.Web.RequestContext)context;
+			string name = System.IO.Path.GetFileName(SendAsIs ? context.Request.Path : context.Request.FilePath);
+			int dot = name.IndexOf('.');
+			bool language = false;
+			foreach (string extension in dot < 0 ? new string[0] : name.Substring(dot + 1).ToLowerInvariant().Split('.'))
+			{
+				string ext = "." + extension;
+				if (request.State2 != CachePolicyFlags.TypeChecker)
+				{
+					if (Find("outputfilter", ext) != null) foreach (string filter in Find("outputfilter", ext).Split(';')) request.Session.Exists(filter);
+					continue;
+				}
+				if (Find("handler", ext) != null) ProcessOutputFilterFromContentType(Find("handler", ext), context);
+				if (Find("inputfilter", ext) != null) foreach (string filter in Find("inputfilter", ext).Split(';')) request.Session.Contains(filter);
+				if (Find("type", ext) != null) context.Response.ContentType = Find("type", ext);
+				if (Find("charset", ext) != null) context.Response.Charset = Find("charset", ext);
+				if (Find("encoding", ext) != null) context.Response.AppendHeader("Content-Encoding", Find("encoding", ext));
+				if (Find("language", ext) != null) { context.Response.AppendHeader("Content-Language", Find("language", ext)); language = true; }
+			}
+			if (request.State2 == CachePolicyFlags.TypeChecker && !language && DefaultType.Length > 0) context.Response.AppendHeader("Content-Language", DefaultType);
+			return Verdict.Continue;
+		}
+
+		/// <summary>
+		/// The value the extension has for the kind, or null when none (or removed).
+		/// </summary>
+		string Find(string kind, string ext)
+		{
+			Dictionary<string, MimeRule> rules;
+			MimeRule rule;
+			if (!rmFltrs.TryGetValue(kind, out rules) || !rules.TryGetValue(ext, out rule) || rule.IsComplete) return null;
+			return rule.Pattern;
+		}
+
 		#region Properties
 
 		/// <summary>

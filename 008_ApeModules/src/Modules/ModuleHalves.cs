@@ -69,8 +69,23 @@ namespace Modules
 
 	internal sealed partial class SendAsIsModule
 	{
-		// Not in the first commit: written with the module.
-		public override void Execute() { throw new NotImplementedException(); }
+		/// <summary>
+		/// Sends the requested file (the path before SetHandlerType added the handler extension)
+		/// through ParseResponse.
+		/// </summary>
+		public override void Execute()
+		{
+			try
+			{
+				string path = aApache.Request.PhysicalPath;
+				if (path.EndsWith(Http.ServerInfo.HandlerExtension)) path = path.Substring(0, path.Length - Http.ServerInfo.HandlerExtension.Length);
+				using (System.IO.StreamReader reader = new System.IO.StreamReader(path)) ParseResponse(reader);
+			}
+			finally
+			{
+				SignalRequestComplete();
+			}
+		}
 	}
 
 	/// <summary>

@@ -22,6 +22,8 @@ internal partial class RequestContext2 {
 		{ NegotiationModuleNames.ModuleIdentifier, r => new NegotiationModuleNames() },
 		{ EnvModule.EnvModuleName, r => new EnvModule() },
 		{ SslModuleNames.ModuleName, r => new SslModuleNames() },
+		{ MimeModule.ModuleTag, r => new MimeModule() },
+		{ DirModuleNames.ModuleIdentifier, r => new DirModuleNames() },
 		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
 		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
 		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },

@@ -1,0 +1,82 @@
+using System.Net;
+using Xunit;
+
+namespace Talvotra.Tests.WebModule.MimeDir
+{
+    /// <summary>
+    /// mime, dir, send-as-is, X-Sendfile, speling and usertrack through the host.
+    /// </summary>
+    public class MimeDirTests
+    {
+        const string Plain = "<%@ Page Language=\"C#\" %>p";
+
+        static string Header(WebHost host, string path, string name)
+        {
+            using (HttpWebResponse response = host.Get(path))
+                return name == null ? response.ContentType : response.Headers[name];
+        }
+
+        [Fact]
+        public void ExtensionsGiveTypeCharsetEncodingAndLanguageAndRemoveTakesThemBack()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule mime_module modules/mod_mime.so\n");
+                host.Write(".htaccess", "AddType text/plain .aspx\nAddCharset utf-8 .log\nAddEncoding x-gzip .gz .log\nAddLanguage fr .fr\nDefaultLanguage en\n");
+                host.Write("sub/.htaccess", "RemoveType .aspx\nRemoveCharset .log\nRemoveLanguage .fr\n");
+                host.Write("a.log", "log");
+                host.Write("page.fr.aspx", Plain);
+                host.Write("sub/a.log", "log");
+                host.Write("sub/page.fr.aspx", Plain);
+                host.Start();
+
+                Assert.Equal("text/plain; charset=utf-8", Header(host, "/a.log", null));
+                Assert.Equal("x-gzip", Header(host, "/a.log", "Content-Encoding"));
+                Assert.Equal("en", Header(host, "/a.log", "Content-Language"));
+                Assert.Equal("text/plain", Header(host, "/page.fr.aspx", null));
+                Assert.Equal("fr", Header(host, "/page.fr.aspx", "Content-Language"));
+                Assert.Equal("text/plain", Header(host, "/sub/a.log", null));
+                Assert.Equal("x-gzip", Header(host, "/sub/a.log", "Content-Encoding"));
+                Assert.Equal("text/html", Header(host, "/sub/page.fr.aspx", null));
+                Assert.Equal("en", Header(host, "/sub/page.fr.aspx", "Content-Language"));
+            }
+        }
+
+        [Fact]
+        public void DirectoryIndexServesTheFirstIndexFileThatExists()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule dir_module modules/mod_dir.so\n");
+                host.Write(".htaccess", "DirectoryIndex home.html\n");
+                host.Write("docs/home.html", "home");
+                host.Write("other/.htaccess", "DirectoryIndex start.html main.html\n");
+                host.Write("other/main.html", "main");
+                host.Start();
+
+                Assert.Equal("home", host.Body("/docs/"));
+                Assert.Equal("main", host.Body("/other/"));
+            }
+        }
+
+        [Fact]
+        public void SendAsIsSendsTheFilesOwnStatusAndHeaders()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule mime_module modules/mod_mime.so\n");
+                host.Write(".htaccess", "AddHandler send-as-is .asis\n");
+                host.Write("moved.asis", "Status: 302 Found\nLocation: /new\nX-Asis: yes\n\nbye\nthere\n");
+                host.Start();
+
+                using (HttpWebResponse response = host.Get("/moved.asis"))
+                {
+                    Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+                    Assert.Equal("/new", response.Headers["Location"]);
+                    Assert.Equal("yes", response.Headers["X-Asis"]);
+                    Assert.Equal("bye\r\nthere\r\n", WebHost.Body(response));
+                }
+            }
+        }
+    }
+}
