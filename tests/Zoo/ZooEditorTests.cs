@@ -202,5 +202,29 @@ namespace Talvotra.Tests.Zoo
             }
             finally { ManagerUi.Close(form); }
         }
+
+        [Fact]
+        public void AnApplicationWithoutEngineIsRefusedAndTheFormStaysOpen()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ListView apps = Apps(form, "Default Web Site/app");
+                string refused = null;
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Application name", f => { ZooUi.Named<TextBox>(f, "textBox").Text = "blog"; ZooUi.ClickText(f, "Ok"); })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSave").PerformClick())
+                    .Then("Empty engine", f => { refused = f.Text; ZooUi.ClickText(f, "OK"); })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonCancel").PerformClick()))
+                {
+                    ZooUi.Click(ZooUi.Tab(form), "buttonAppNew");
+                    Assert.True(dialogs.Done);
+                }
+                Assert.Equal("Empty engine", refused);
+                Assert.Empty(apps.Items);
+            }
+            finally { ManagerUi.Close(form); }
+        }
     }
 }

@@ -255,7 +255,6 @@ namespace Talvotra.Manager.ZooEditor.Controls
 			this.buttonSave.Anchor = (System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right));
 			this.buttonSave.AutoSize = true;
 			this.buttonSave.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-			this.buttonSave.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonSave.Image = global::Talvotra.Manager.ZooEditor.Properties.Resources.check;
 			this.buttonSave.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.buttonSave.Location = new System.Drawing.Point(423, 6);
