@@ -22,6 +22,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                     + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\nRewriteRule ^gone - [G]\n"
                     + "RewriteRule ^Home$ /index.html [NC]\n");
                 host.Write("dir/page.aspx", Query);
+                host.Write("base/.htaccess", "RewriteEngine On\nRewriteBase /dir/\nRewriteRule ^/base/(.*)$ page.aspx?id=$1 [L]\n");
                 host.Write("index.html", "home");
                 host.Start();
 
@@ -39,6 +40,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/dir/secret"));
                 Assert.Equal(HttpStatusCode.Gone, Status(host, "/dir/gone"));
                 Assert.Equal("home", host.Body("/dir/HOME"));
+                Assert.Equal("id=9&a=", host.Body("/base/9"));
             }
         }
 
