@@ -14,7 +14,7 @@ namespace ApeModules {
         /// Link attributes (href, src, action) of the tags SeoRule's link types name: 1-3 the
         /// value in double, single or no quotes.
         /// </summary>
-        static readonly System.Text.RegularExpressions.Regex Links = new System.Text.RegularExpressions.Regex(
+        internal static readonly System.Text.RegularExpressions.Regex Links = new System.Text.RegularExpressions.Regex(
             "<(?<tag>a|area|base|form|frame|iframe|img|input|link|script|embed)\\b[^>]*?\\b(?:href|src|action)\\s*=\\s*(?:\"([^\"]*)\"|'([^']*)'|([^\\s\"'>]+))",
             System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
 

@@ -3,14 +3,23 @@ namespace Http
   // Members the first commit calls but does not hold (obfuscated names as the code calls them).
   static partial class ServerTools
   {
-    // Not in the first commit: written with the module.
-    public static string bgl(string text) { throw new System.NotImplementedException(); }
-    public static string bgi(Core.IRequestContext context, string url) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// The URL made absolute on the request's own server.
+    /// </summary>
+    public static string bgi(Core.IRequestContext context, string url)
+    {
+      return new System.Uri(context.Request.Url, url).ToString();
+    }
   }
 
   internal partial class UrlParser
   {
-    // Not in the first commit: written with the module.
-    public void eam(string value) { throw new System.NotImplementedException(); }
+    /// <summary>
+    /// Sets the query from its text.
+    /// </summary>
+    public void eam(string value)
+    {
+      this.QueryParameters = ParseQueryString(value);
+    }
   }
 }

@@ -146,7 +146,7 @@ namespace Modules
 								// The number 7 is the length of "params=". For "params=id|page"
 								// this leaves "id|page", which then splits into ["id", "page"].
 								string parameterList = Helpers.ToLowerText(Helpers.SubstringFrom(key, 7));
-								string[] names = Helpers.SplitOnChars(Http.ServerTools.bgl(parameterList), new char[] {
+								string[] names = Helpers.SplitOnChars(Http.ServerTools.TrimQuotes(parameterList), new char[] {
 									'|'
 								});
 								// A later params= entry replaces the earlier list instead of
@@ -952,8 +952,14 @@ namespace Modules
 	}
 	internal class FreezeRuleAdapter : Core.IResolver
 	{
-		// Not in the first commit: written with the module.
-		public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// The link filter for an HTML page that is not gzip-encoded, within the page size limit.
+		/// </summary>
+		public Core.ModuleStream Resolve(Core.IRequestContext context, string name)
+		{
+			FreezeConfig config = ((Ape.Web.RequestContext)context).Primary.GetNode(LinkFreezeModule.ModuleKey) as FreezeConfig;
+			return config == null || !context.IsValid() || context.HasBody() ? null : new FreezeTagHandler(context, config.MaxSize);
+		}
 	}
 	internal class FreezeTagHandler:Http.TextBufferedStream
 	{
@@ -978,14 +984,48 @@ namespace Modules
 			}
 		}
 
-		// Not in the first commit: written with the module.
-		protected override void Finish() { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Each link of the held page that a rule freezes takes its frozen form.
+		/// </summary>
+		protected override void Finish()
+		{
+			FreezeConfig config = ((Ape.Web.RequestContext)context).Primary.GetNode(LinkFreezeModule.ModuleKey) as FreezeConfig;
+			if (buffer.Length == 0L || config == null) return;
+			string text = ApeModules.RewriteHandler.Links.Replace(ReadText(), match => {
+				string value = Http.UrlParser.GetMatchedValue(match), frozen;
+				foreach (LinkFreezeRule rule in config.Rules)
+				{
+					if (rule.LinksEnabled && (frozen = rule.FreezeLink(value)) != null) return match.Value.Replace(value, frozen);
+				}
+				return match.Value;
+			});
+			WriteText(text);
+		}
 	}
 	internal class FreezeConfig:ApeModules.LoggerBase, Core.IPolicy
 	{
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public string Describe(bool html)
+		{
+			StringBuilder text = new StringBuilder("LinkFreezeEngine " + (Enabled ? "On" : "Off") + "\n");
+			foreach (LinkFreezeRule rule in rules) text.Append(rule.Describe()).Append("\n");
+			if (maxSize.IsSet) text.Append("LinkFreezePageSizeLimit " + MaxSize + "\n");
+			return html ? HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+		}
+
+		/// <summary>
+		/// At the start: a frozen (or, with redirect, dynamic) request is handled by the first rule
+		/// that takes it; pages get the link filter.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context)
+		{
+			if (!Enabled) return Core.Verdict.Continue;
+			foreach (LinkFreezeRule rule in rules)
+			{
+				if (rule.RequestsEnabled && rule.Thaw(context)) break;
+			}
+			if (rules.Exists(rule => rule.LinksEnabled)) ((Ape.Web.RequestContext)context).Session.Exists(LinkFreezeModule.ConfigPrefix);
+			return Core.Verdict.Continue;
+		}
 		private readonly Http.BoolBox enabled = new Http.BoolBox(true);
 		private List < LinkFreezeRule > rules = new List < LinkFreezeRule >();
 		/// <summary>
@@ -1033,7 +1073,8 @@ namespace Modules
 			FreezeConfig other = (FreezeConfig)source;
 			enabled.CopyFrom(other.enabled);
 			maxSize.CopyFrom(other.maxSize);
-			rules = other.rules;
+			// A context without rules keeps those it has (a size limit alone kept no rule).
+			if (other.rules.Count > 0) rules = other.rules;
 		}
 
 		internal class Helpers

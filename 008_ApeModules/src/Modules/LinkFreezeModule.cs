@@ -12,8 +12,34 @@ namespace Modules
 	/// Declares the link-freeze directives. Each call to CreateHandler returns a new FreezeConfig.
 	/// </summary>
 	internal class LinkFreezeModule : ApeModules.LoggerBase, Core.IRuleSet {
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		/// <summary>
+		/// Registers the link filter (linkfreeze) with the module registry.
+		/// </summary>
+		public LinkFreezeModule(Ape.Web.RequestContext2 owner) {
+			owner.SetEntry(ConfigPrefix, Engine);
+		}
+
+		/// <summary>
+		/// LinkFreezeEngine On|Off; LinkFreezePageSizeLimit bytes; LinkFreezeRule chars expression [options].
+		/// </summary>
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+			FreezeConfig config = (FreezeConfig)policy;
+			switch (directive) {
+				case "linkfreezeengine":
+					config.Enabled = string.Compare(arguments[0], "on", true) == 0;
+					return true;
+				case "linkfreezepagesizelimit":
+					config.MaxSize = long.Parse(arguments[0], System.Globalization.CultureInfo.InvariantCulture);
+					return true;
+				case "linkfreezerule":
+					if (arguments.Count < 2 || arguments.Count > 3 || arguments[0].Length != 3) return false;
+					LinkFreezeRule rule = new LinkFreezeRule(arguments[0], arguments.Count > 2 ? arguments[2] : null, arguments[1]);
+					rule.Compile();
+					config.Rules.Add(rule);
+					return true;
+			}
+			return false;
+		}
 		/// <summary>
 		/// Default page size ceiling, 2 MiB (2 * 1024 * 1024 bytes).
 		/// </summary>

@@ -27,14 +27,6 @@ namespace Modules
 		bool __n6165dd9a1c6d7d9033a056ca(IRequestContext context);
 	}
 
-	internal partial class LinkFreezeRule
-	{
-		// Not in the first commit: written with the module.
-		private Http.UrlParser ResolveTarget(Http.UrlParser data) { throw new NotImplementedException(); }
-		private string FreezeUrl(Http.UrlParser target) { throw new NotImplementedException(); }
-		private string ApplyReplacement(string text, char replacement) { throw new NotImplementedException(); }
-	}
-
 	partial class ClientRecord
 	{
 		// Not in the first commit: written with the module.

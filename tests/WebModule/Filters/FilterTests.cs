@@ -140,5 +140,30 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.EndsWith("/item/7", response.Headers["Location"]);
             }
         }
+
+        [Fact]
+        public void LinkFreezeShowsDynamicLinksAsStaticUrlsThatMapBack()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule linkfreeze_module modules/mod_linkfreeze.so\n");
+                host.Write(".htaccess", "LinkFreezeEngine On\nLinkFreezeRule ~-. ^/cat\\.aspx$ [r]\nLinkFreezeRule ~- ^/x\n");
+                host.Write("cat.aspx", "<%@ Page Language=\"C#\" %><%= Request.QueryString[\"id\"] %>/<%= Request.QueryString[\"p\"] %>");
+                host.Write("links.aspx", "<%@ Page Language=\"C#\" %><a href=\"/cat.aspx?p=2&amp;id=1\">c</a> <a href='/other.aspx?id=1'>o</a> <img src=\"/cat.aspx\">");
+                host.Write("big/.htaccess", "LinkFreezePageSizeLimit 10\n");
+                host.Write("big/links.aspx", "<%@ Page Language=\"C#\" %><a href=\"/cat.aspx?id=1\">c</a>");
+                host.Start();
+
+                Assert.Equal("<a href=\"/cat.aspx~id-1.p-2\">c</a> <a href='/other.aspx?id=1'>o</a> <img src=\"/cat.aspx\">", host.Body("/links.aspx"));
+                Assert.Equal("<a href=\"/cat.aspx?id=1\">c</a>", host.Body("/big/links.aspx"));
+                Assert.Equal("1/2", host.Body("/cat.aspx~id-1.p-2"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Get("/nothere.aspx~id-1").StatusCode);
+
+                HttpWebResponse response = host.Get("/cat.aspx?p=2&id=1");
+                Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
+                Assert.EndsWith("/cat.aspx~id-1.p-2", response.Headers["Location"]);
+                Assert.Contains(host.Site + "/.htaccess(3): linkfreezerule: invalid arguments", host.ErrorLog("linkfreezerule"));
+            }
+        }
     }
 }
