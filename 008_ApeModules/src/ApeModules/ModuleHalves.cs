@@ -73,9 +73,26 @@ namespace ApeModules
 
 	internal sealed class DbdMap : IPathResolver
 	{
-		public DbdMap(string source, bool ignoreCase) { }
-		// Not in the first commit: written with the rewrite engine.
-		public string RewritePath(IRequestContext context, string path) { throw new NotImplementedException(); }
+		private readonly string query;
+
+		/// <summary>The source is the query; its %s takes the key (as a parameter).</summary>
+		public DbdMap(string source, bool ignoreCase) { query = Http.ServerTools.ReplaceFirstOccurrence(source, "%s", "@KEY"); }
+
+		/// <summary>The first column of the query's first row for the key, or null.</summary>
+		public string RewritePath(IRequestContext context, string path)
+		{
+			using (System.Data.Common.DbConnection connection = context.AccessDatabaseConnection())
+			{
+				System.Data.Common.DbCommand command = connection.CreateCommand();
+				command.CommandText = query;
+				System.Data.Common.DbParameter key = command.CreateParameter();
+				key.ParameterName = "@KEY";
+				key.Value = path;
+				command.Parameters.Add(key);
+				object value = command.ExecuteScalar();
+				return value == null || value is DBNull ? null : value.ToString();
+			}
+		}
 	}
 
 	internal static partial class HeaderValueFormatter

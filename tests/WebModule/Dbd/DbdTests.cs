@@ -97,6 +97,25 @@ namespace Talvotra.Tests.WebModule.Dbd
         }
 
         [Fact]
+        public void RewriteMapDbdLooksKeysUpInTheTable()
+        {
+            using (MariaDb db = new MariaDb())
+            using (WebHost host = Site(db, "LoadModule rewrite_module modules/mod_rewrite.so\n"
+                + "RewriteMap realm \"dbd:SELECT realm FROM users WHERE name = %s\"\n"))
+            {
+                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^user/(.*)$ /page.aspx?m=${realm:$1|none} [L]\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><%= Request.QueryString[\"m\"] %>");
+                db.Sql("UPDATE users SET realm = 'admin' WHERE name = 'sue'");
+                host.Start();
+
+                Assert.Equal("priv", host.Body("/user/bob"));
+                Assert.Equal("admin", host.Body("/user/sue"));
+                Assert.Equal("none", host.Body("/user/eve"));
+                Assert.Equal("none", host.Body("/user/x'%20OR%20'1'='1"));
+            }
+        }
+
+        [Fact]
         public void AuthDbdLogsInUsersOfTheTable()
         {
             using (MariaDb db = new MariaDb())
