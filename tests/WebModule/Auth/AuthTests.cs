@@ -135,6 +135,7 @@ namespace Talvotra.Tests.WebModule.Auth
             const string auth = "AuthType Basic\nAuthName x\nAuthUserFile $SITE/users\nRequire valid-user\n";
             using (WebHost host = Site("a", "Order deny,allow\nDeny from all\nAllow from 127.0.0.1\n"))
             {
+                host.WriteConf(Modules + "LoadModule env_module modules/mod_env.so\n");
                 string[][] folders = {
                     new[] { "b", "Order allow,deny\nAllow from 10.0.0.0/8 192.168.1.1\n" },
                     new[] { "c", "Deny from 127.0.0.0/255.0.0.0\n" },
@@ -142,6 +143,8 @@ namespace Talvotra.Tests.WebModule.Auth
                     new[] { "e", "Order allow,deny\nAllow from 127.0\n" },
                     new[] { "f", "Order allow,deny\nAllow from localhost\n" },
                     new[] { "g", "Order allow,deny\nAllow from all\nDeny from example.com\n" },
+                    new[] { "h", "SetEnv LET_IN 1\nOrder allow,deny\nAllow from env=LET_IN\n" },
+                    new[] { "i", "Order allow,deny\nAllow from env=LET_IN\n" },
                     new[] { "any", "Order allow,deny\nAllow from 127.0.0.1\nSatisfy any\n" + auth },
                     new[] { "all", "Order allow,deny\nAllow from 127.0.0.1\nSatisfy all\n" + auth },
                     new[] { "anyout", "Order allow,deny\nAllow from 10.1.2.3\nSatisfy any\n" + auth },
@@ -161,6 +164,8 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/e/index.html"));
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/f/index.html"));
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/g/index.html"));
+                Assert.Equal(HttpStatusCode.OK, Status(host, "/h/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/i/index.html"));
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/any/index.html"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/all/index.html"));
                 Assert.Equal(HttpStatusCode.OK, Status(host, "/all/index.html", "bob"));
