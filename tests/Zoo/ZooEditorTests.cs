@@ -226,5 +226,35 @@ namespace Talvotra.Tests.Zoo
             }
             finally { ManagerUi.Close(form); }
         }
+
+        [Fact]
+        public void AnEditedEngineIsWrittenOnApplyAndOnlyUserEnginesCanBeDeleted()
+        {
+            string samples;
+            MainForm form = ManagerUi.Start(out samples);
+            try
+            {
+                ManagerUi.Select(form, "");
+                TabPage tab = ZooUi.Tab(form);
+                ListView engines = ZooUi.List(tab, "_enginesListView");
+                engines.Items[0].Selected = true;
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Engine python.3.wsgi", f =>
+                    {
+                        PropertyGrid grid = ManagerUi.Find<PropertyGrid>(f);
+                        System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject)["maxInstances"].SetValue(grid.SelectedObject, 8L);
+                        ZooUi.ClickText(f, "Ok");
+                    }))
+                {
+                    ZooUi.Click(tab, "buttonEngineEdit");
+                    Assert.True(dialogs.Done);
+                }
+                Assert.False(ZooUi.Named<Button>(tab, "buttonEngineDelete").Enabled);
+                ZooUi.Click(tab, "buttonSave");
+                XElement engine = ZooUi.Zoo(ZooUi.AppHost(samples)).Element("engines").Elements("engine").First();
+                Assert.Equal("8", (string)engine.Attribute("maxInstances"));
+            }
+            finally { ManagerUi.Close(form); }
+        }
     }
 }
