@@ -45,6 +45,31 @@ namespace Talvotra.Tests.WebModule.Cache
         }
 
         [Fact]
+        public void EnvNamesEnableTheCacheShowItsHeaderAndClearAnEntry()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Modules + "LoadModule env_module modules/mod_env.so\nLoadModule setenvif_module modules/mod_setenvif.so\n"
+                    + "CacheRoot " + Path.Combine(host.Root, "cache") + "\nCacheIgnoreNoLastMod On\n<Directory " + host.Site + ">\nSetEnvIf User-Agent ^clear cache-clear\n</Directory>\n");
+                host.Write("on/.htaccess", "SetEnv cache-enable disk\nSetEnv cache-debug-header 1\n");
+                host.Write("on/page.aspx", Page);
+                host.Write("page.aspx", Page);
+                host.Start();
+
+                Assert.NotEqual(host.Body("/page.aspx"), host.Body("/page.aspx"));
+                string body = host.Body("/on/page.aspx");
+                HttpWebResponse hit = host.Get("/on/page.aspx");
+                Assert.Equal("HIT", hit.Headers["X-Ape-Cache"]);
+                Assert.Equal(body, WebHost.Body(hit));
+                HttpWebResponse cleared = host.Get("/on/page.aspx", r => r.UserAgent = "clear");
+                Assert.NotNull(cleared.Headers["X-Ape-Cache-Cleared"]);
+                string fresh = WebHost.Body(cleared);
+                Assert.NotEqual(body, fresh);
+                Assert.Equal(fresh, host.Body("/on/page.aspx"));
+            }
+        }
+
+        [Fact]
         public void MemCacheKeysOnTheNamedParamsAndHeadersAndHonoursNoCacheAndMaxExpire()
         {
             using (WebHost host = new WebHost())
