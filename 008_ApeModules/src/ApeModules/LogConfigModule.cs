@@ -12,8 +12,54 @@ namespace ApeModules
     /// </summary>
     internal sealed class AppInfo : LoggerBase, IRuleSet
     {
-        // Not in the first commit: written with the module.
-        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// LogFormat format [nickname] (without one, the format of TransferLog); CustomLog file
+        /// format|nickname [env=[!]name]; TransferLog file (the last LogFormat without nickname, or
+        /// the common format).
+        /// </summary>
+        public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            LogConfig config = (LogConfig)policy;
+            IDirective entry;
+            switch (directive)
+            {
+                case LogFormatDirective:
+                    config.AddEntry(arguments.Count > 1 ? arguments[1] : TransferLogDirective).Format = arguments[0];
+                    return true;
+                case CustomLogDirective:
+                    if (arguments.Count < 2) return false;
+                    if (config.FindEntry(arguments[1]) != null)
+                    {
+                        config.CopyEntry(arguments[1], config.GenerateName());
+                        entry = config.FindEntry(config.GeneratedName);
+                    }
+                    else
+                    {
+                        entry = config.AddEntry(config.GenerateName());
+                        entry.Format = arguments[1];
+                    }
+                    if (arguments.Count > 2 && arguments[2].StartsWith("env=", StringComparison.OrdinalIgnoreCase)) entry.Label = arguments[2].Substring(4);
+                    break;
+                case TransferLogDirective:
+                    if (config.FindEntry(TransferLogDirective) != null)
+                    {
+                        config.CopyEntry(TransferLogDirective, config.GenerateName());
+                        entry = config.FindEntry(config.GeneratedName);
+                    }
+                    else
+                    {
+                        entry = config.AddEntry(config.GenerateName());
+                        entry.Format = CommonFormat;
+                    }
+                    break;
+                default:
+                    return false;
+            }
+            entry.Path = context.Resolve(arguments[0]);
+            return true;
+        }
+
+        const string CommonFormat = "%h %l %u %t \"%r\" %>s %b";
         internal const string CustomLogDirective = "customlog";
         internal const string TransferLogDirective = "transferlog";
         internal const string LogFormatDirective = "logformat";
@@ -60,6 +106,8 @@ namespace ApeModules
 
         public IPolicy Build(IUrlContext context)
         {
+            // The byte counts of the log formats come from logio_module when it is loaded.
+            context.Find(Modules.LogIoModule.ModuleName);
             return new LogConfig();
         }
     }
@@ -105,16 +153,53 @@ namespace ApeModules
             return (IDirective)MemberwiseClone();
         }
 
-        // Not in the first commit: written with the module.
-        public void Apply(string value, IRequestContext context) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// Queues the line for the log file, when the request has (or, with "!", lacks) the
+        /// environment variable the Label names.
+        /// </summary>
+        public void Apply(string value, IRequestContext context)
+        {
+            if (!string.IsNullOrEmpty(label_))
+            {
+                bool negate = label_[0] == '!';
+                bool has = ((Ape.Web.RequestContext)context).Store.Has(negate ? label_.Substring(1) : label_);
+                if (has == negate) return;
+            }
+            Ape.Web.ApeModuleHost.Instance.Services.Write(path_, isBuffered_, null, "{0}", value);
+        }
     }
 
     internal sealed class LogConfig : LoggerBase, IPolicy
     {
-        // Not in the first commit: written with the module.
-        public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        public void Attach(Core.IPolicy parent)
+        {
+            ServerTools.ListOverlapping(((LogConfig)parent).entries_, entries_);
+        }
+
+        public string Describe(bool html)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (KeyValuePair<string, IDirective> pair in entries_)
+            {
+                if (pair.Value.Path.Length == 0)
+                    sb.AppendFormat("LogFormat \"{0}\" {1}", pair.Value.Format, pair.Key).AppendLine();
+                else
+                    sb.AppendFormat("CustomLog {0} \"{1}\"{2}", pair.Value.Path, pair.Value.Format, pair.Value.Label == null ? "" : " env=" + pair.Value.Label).AppendLine();
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Writes one line in the format of each CustomLog/TransferLog at the end of the request.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            foreach (IDirective entry in entries_.Values)
+            {
+                if (entry.Path.Length > 0) entry.Apply(formatTable_.RenderTemplate(entry.Format, context), context);
+            }
+            return Verdict.Continue;
+        }
         readonly Dictionary<string, IDirective> entries_ = new Dictionary<string, IDirective>();
 		string generatedName_;
 

@@ -35,11 +35,15 @@ namespace ApeModules
 
         static public string ExecutionTimeInSecondFrac( IRequestContext context, RequestLevel level )
         {
+            // %{NAME}e (the format table's handler form).
+            if( level != null ) return ase( context, level );
             return Elapsed().TotalSeconds.ToString( CultureInfo.InvariantCulture );
         }
 
         static public string ExecutionTimeInSeconds( IRequestContext context, RequestLevel level )
         {
+            // %{Header}o: a response header.
+            if( level != null ) return context.Response.Headers[level.Name] ?? "-";
             return ( (long)Elapsed().TotalSeconds ).ToString( CultureInfo.InvariantCulture );
         }
 
@@ -85,16 +89,23 @@ namespace ApeModules
 
         static public string RemoteUser( IRequestContext context, RequestLevel level )
         {
+            // %{note}n: a note of the request's modules.
+            string note;
+            if( level != null ) return ( (Ape.Web.RequestContext)context ).StringValues.TryGetValue( level.Name, out note ) ? note : "-";
             return context.GetServerVariable( "REMOTE_USER" );
         }
 
         static public string RequestURLPath( IRequestContext context, RequestLevel level )
         {
+            // %{Header}i: a request header.
+            if( level != null ) return context.Request.Headers[level.Name] ?? "-";
             return context.Request.Path;
         }
 
         static public string ServerName( IRequestContext context, RequestLevel level )
         {
+            // %{name}C: a request cookie.
+            if( level != null ) return context.Request.Cookies[level.Name] == null ? "-" : context.Request.Cookies[level.Name].Value;
             return context.GetServerVariable( "SERVER_NAME" );
         }
 

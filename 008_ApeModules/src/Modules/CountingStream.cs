@@ -23,6 +23,14 @@ namespace Modules
 		}
 		#endregion
 
+		/// <summary>
+		/// Bytes written through the stream.
+		/// </summary>
+		public long Written
+		{
+			get { return _written; }
+		}
+
 		#region Overrides
 		public override string ToString()
 		{

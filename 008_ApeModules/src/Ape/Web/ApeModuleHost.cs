@@ -38,6 +38,11 @@ namespace Ape.Web
 		private GlobalConfigFile _configuration;
 
 		/// <summary>
+		/// The configuration being read, whose ErrorLog and LogLevel its own errors follow.
+		/// </summary>
+		private GlobalConfigFile _loading;
+
+		/// <summary>
 		/// Watches the configuration file for changes.
 		/// </summary>
 		private readonly ConfigWatcher _watcher;
@@ -112,7 +117,7 @@ namespace Ape.Web
 		/// </summary>
 		public void Log(ELogLevel level, object source, string format, params object[] args)
 		{
-			GlobalConfigFile configuration = _configuration;
+			GlobalConfigFile configuration = _configuration ?? _loading;
 			DirectoryConfig core = configuration == null ? null : configuration.Server.LoadedModule;
 			if (level > (core == null ? ELogLevel.warn : core.LogLevel)) return;
 			string file = core == null || string.IsNullOrEmpty(core.PrimaryPath) ? CoreModuleNames.ErrorLogFileName : core.PrimaryPath;
@@ -167,6 +172,7 @@ namespace Ape.Web
 					GlobalConfigFile configuration = new GlobalConfigFile(new RequestContext2(), this);
 					ServerBlock server = new ServerBlock(configuration.Owner, _rootPath, "*");
 					configuration.AddNode(server);
+					_loading = configuration;
 					new PatternMatcher(context, configuration, server, server.LowerName).Accepts(server.LowerName);
 					_watcher.Watch(server, server.LowerName);
 					foreach (string name in server.GetNames()) _watcher.Watch(server, name);

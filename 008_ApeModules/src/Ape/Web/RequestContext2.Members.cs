@@ -17,6 +17,8 @@ internal partial class RequestContext2 {
 		{ ApeCache.DiskCacheModule.ModuleId, r => new ApeCache.DiskCacheModule() },
 		{ ApeCache.MemCacheModule.DefaultName, r => new ApeCache.MemCacheModule() },
 		{ Modules.ExpiresModule.moduleName, r => new Modules.ExpiresModule() },
+		{ AppInfo.moduleId, r => new AppInfo() },
+		{ Modules.LogIoModule.ModuleName, r => new Modules.LogIoModule() },
 		{ Capture.DeveloperModule.ModuleIdentifier, r => new Capture.DeveloperModule(r) },
 		{ ReplaceModule.moduleIdentifier, r => new ReplaceModule() },
 		{ Modules.RewriteModule.ModuleIdentifier, r => new Modules.RewriteModule() },
