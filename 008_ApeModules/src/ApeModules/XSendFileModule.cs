@@ -70,8 +70,33 @@ namespace ApeModules
 
     internal class XSendFileConfig : LoggerBase, IPolicy
     {
-        // Not in the first commit: written with the module.
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+        /// <summary>
+        /// After the handler: a response carrying X-Sendfile gets the named file (relative to the
+        /// requested file's folder; above it only with XSendFileAllowAbove) as its body, and the
+        /// header is dropped.
+        /// </summary>
+        public Core.Verdict Evaluate(Core.IRequestContext context)
+        {
+            HttpResponse response = context.Response;
+            string file = response.Headers[ExpiresModuleNames.SendFileHeader];
+            if (!SendFileEnabled || string.IsNullOrEmpty(file)) return Verdict.Continue;
+            response.Headers.Remove(ExpiresModuleNames.SendFileHeader);
+            string folder = Path.GetDirectoryName(context.Request.PhysicalPath);
+            string path = Path.GetFullPath(Path.Combine(folder, file));
+            if (!SendFileAboveEnabled && !path.StartsWith(folder + Path.DirectorySeparatorChar))
+            {
+                context.EndWithError(403, "");
+                return Verdict.Done;
+            }
+            if (!File.Exists(path))
+            {
+                context.EndWithError(404, "");
+                return Verdict.Done;
+            }
+            response.ClearContent();
+            response.WriteFile(path);
+            return Verdict.Continue;
+        }
         /// <summary>
         /// Both switches start off until a directive turns them on.
         /// </summary>

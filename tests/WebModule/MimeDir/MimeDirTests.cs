@@ -78,5 +78,35 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 }
             }
         }
+
+        [Fact]
+        public void XSendFileReplacesTheBodyByTheNamedFile()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule xsendfile_module modules/mod_xsendfile.so\n");
+                host.Write(".htaccess", "XSendFile On\n");
+                host.Write("in/send.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-Sendfile\", Request.QueryString[\"f\"]); %>page");
+                host.Write("in/here.txt", "here");
+                host.Write("above.txt", "above");
+                host.Write("up/.htaccess", "XSendFileAllowAbove On\n");
+                host.Write("up/send.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-Sendfile\", \"../above.txt\"); %>page");
+                host.Write("off/.htaccess", "XSendFile Off\n");
+                host.Write("off/send.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-Sendfile\", \"here.txt\"); %>page");
+                host.Start();
+
+                using (HttpWebResponse response = host.Get("/in/send.aspx?f=here.txt"))
+                {
+                    Assert.Null(response.Headers["X-Sendfile"]);
+                    Assert.Equal("here", WebHost.Body(response));
+                }
+                using (HttpWebResponse response = host.Get("/in/send.aspx?f=../above.txt"))
+                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                using (HttpWebResponse response = host.Get("/in/send.aspx?f=none.txt"))
+                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                Assert.Equal("above", host.Body("/up/send.aspx"));
+                Assert.Equal("page", host.Body("/off/send.aspx"));
+            }
+        }
     }
 }

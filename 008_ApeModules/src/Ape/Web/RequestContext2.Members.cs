@@ -27,6 +27,7 @@ internal partial class RequestContext2 {
 		{ SslModuleNames.ModuleName, r => new SslModuleNames() },
 		{ MimeModule.ModuleTag, r => new MimeModule() },
 		{ DirModuleNames.ModuleIdentifier, r => new DirModuleNames() },
+		{ ExpiresModuleNames.moduleId, r => new ExpiresModuleNames() },
 		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
 		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
 		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },
