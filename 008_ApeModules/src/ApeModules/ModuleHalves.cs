@@ -67,8 +67,10 @@ namespace ApeModules
 	internal sealed class SlugMap : IPathResolver
 	{
 		public static readonly SlugMap Instance = new SlugMap();
-		// Not in the first commit: written with the rewrite engine.
-		public string RewritePath(IRequestContext context, string path) { throw new NotImplementedException(); }
+		/// <summary>
+		/// The key as a URL slug: lower case, each run of characters other than letters and digits one '-'.
+		/// </summary>
+		public string RewritePath(IRequestContext context, string path) { return System.Text.RegularExpressions.Regex.Replace(path.ToLowerInvariant(), @"[^\p{L}\p{Nd}]+", "-").Trim('-'); }
 	}
 
 	internal sealed class DbdMap : IPathResolver

@@ -108,11 +108,11 @@ namespace Talvotra.Tests.WebModule.Rewrite
             {
                 File.WriteAllText(host.Install + "map.txt", "# fruits\napple fruit\nkale  veg\n");
                 File.WriteAllText(host.Install + "rnd.txt", "k a|b\n");
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteMap lc int:tolower\nRewriteMap esc int:escape\n"
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteMap lc int:tolower\nRewriteMap esc int:escape\nRewriteMap slug int:slug\n"
                     + "RewriteMap fruit txt:" + host.Install + "map.txt\nRewriteMap pick rnd:" + host.Install + "rnd.txt\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^low/(.*)$ /page.aspx?m=${lc:$1} [L]\n"
                     + "RewriteRule ^txt/(.*)$ /page.aspx?m=${fruit:$1|none} [L]\nRewriteRule ^rnd/(.*)$ /page.aspx?m=${pick:$1} [L]\n"
-                    + "RewriteRule ^esc/(.*)$ /page.aspx?m=${esc:$1} [L]\n");
+                    + "RewriteRule ^esc/(.*)$ /page.aspx?m=${esc:$1} [L]\nRewriteRule ^slug/(.*)$ /page.aspx?m=${slug:$1} [L]\n");
                 host.Write("page.aspx", Mode);
                 host.Start();
 
@@ -122,6 +122,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal("m=none", host.Body("/txt/stone"));
                 Assert.Contains(host.Body("/rnd/k"), new[] { "m=a", "m=b" });
                 Assert.Equal("m=a b", host.Body("/esc/a%20b"));
+                Assert.Equal("m=hello-world", host.Body("/slug/Hello%20World!"));
             }
         }
 
