@@ -80,5 +80,13 @@ namespace Http
 		public static readonly Regex CookieNameRegex = new Regex(@"^[A-Za-z0-9_-]+$", Options);
 		/// <summary>Link targets in a page: 1 attribute and opening quote, 2 URL.</summary>
 		public static readonly Regex ContentRewriteRegex = new Regex(@"(\b(?:src|href)\s*=\s*[""']?)([^""'\s>]+)", NoCase);
+
+		// Antibot: AntibotCond TestString CondPattern [flags]; AntibotRule pattern count "period" [flags];
+		// rule flags timeout=<time>, action=<reaction>.
+		public static readonly Regex AntibotCondCheck = new Regex(@"^\s*\S+\s+\S+(?:\s+\[[^\]]*\])?\s*$", Options);
+		public static readonly Regex AntibotCondParser = new Regex(@"^\s*(\S+)\s+(\S+)(?:\s+(\[[^\]]*\]))?\s*$", Options);
+		public static readonly Regex AntibotRuleParser = new Regex(@"^\s*(\S+)\s+(\d+)\s+""?([^""\[]+?)""?(?:\s+(\[[^\]]*\]))?\s*$", Options);
+		public static readonly Regex TimeoutOption = new Regex(@"^(?:timeout|t)=(.+)$", NoCase);
+		public static readonly Regex ActionOption = new Regex(@"^(?:action|a)=(.+)$", NoCase);
 	}
 }

@@ -6,6 +6,56 @@ namespace Modules
 {
     partial class AntibotContext : ApeModules.LoggerBase, Core.IPolicy
     {
+        /// <summary>
+        /// Each rule whose conditions match counts a hit of its expanded key; a refused request
+        /// ends the round. With AntibotDebug the keys and their counts go to the debug header.
+        /// </summary>
+        public Verdict Evaluate(IRequestContext context)
+        {
+            if (!BanEnginge || mRules.Count == 0) return Verdict.Continue;
+            if (AntibotMemoryStorage.Instance == null) AntibotMemoryStorage.GetInstance(Ape.Web.ApeModuleHost.Instance.RootPath, new FileLogSink());
+            List<string> hashes = BanDebug ? new List<string>() : null;
+            DateTime now = DateTime.Now;
+            bool refused = false;
+            foreach (AntibotRule rule in mRules)
+            {
+                string value = rule.Apply(context);
+                if (value == null) continue;
+                refused = rule.Register(context, value, now, hashes);
+                if (refused || rule.IsLast) break;
+            }
+            if (hashes != null) context.Response.AppendHeader(AntibotModule.DebugHashesHeader, string.Join(", ", hashes.ToArray()));
+            return refused ? Verdict.Done : Verdict.Continue;
+        }
+
+        public string Describe(bool html)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            text.AppendLine("AntibotEngine " + (BanEnginge ? "On" : "Off"));
+            text.AppendLine("AntibotDebug " + (BanDebug ? "On" : "Off"));
+            foreach (AntibotRule rule in mRules)
+            {
+                foreach (ConditionRule condition in rule.Conditions) condition.Describe(text);
+                text.AppendLine(rule.Describe());
+            }
+            return html ? System.Web.HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+        }
+
+        /// <summary>
+        /// Refuses the request when one of the records is banned.
+        /// </summary>
+        private void ExecuteRecordActions(IRequestContext aCtx, List<ClientRecord> aRecords)
+        {
+            foreach (ClientRecord r in aRecords)
+            {
+                if (r != null && r.IsBanned)
+                {
+                    aCtx.EndWithError(403, "");
+                    return;
+                }
+            }
+        }
+
         public bool BanEnginge { get; set; }
         public bool BanDebug { get; set; }
 
@@ -54,7 +104,7 @@ namespace Modules
             {
                 foreach (IFreezeRegistrar a in anActions)
                 {
-                    a.Execute(aCtx, aRecord);
+                    a.Register(aCtx, aRecord);
                 }
             }
         }

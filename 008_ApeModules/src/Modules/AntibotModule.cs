@@ -14,7 +14,12 @@ namespace Modules
         internal const string ModuleName = "antibot_module";
         internal const string ModuleSymbolName = "mod_antibot";
         internal const string DebugHashesHeader = "X-Antibot-Debug-Hashes";
-        private Core.ApeOption[] mDirectives;
+        private Core.ApeOption[] mDirectives = {
+            new Core.ApeOption("AntibotEngine", Core.ContentCategory.Flag, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Turns the antibot rules on or off"),
+            new Core.ApeOption("AntibotDebug", Core.ContentCategory.Flag, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Adds the X-Antibot-Debug-Hashes header"),
+            new Core.ApeOption("AntibotCond", Core.ContentCategory.RawArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Condition of the next rule: TestString CondPattern [flags]"),
+            new Core.ApeOption("AntibotRule", Core.ContentCategory.RawArgs, Core.FileAccessFlags.All, EAllowOverride.FileInfo, "Key pattern, hit count, period [timeout=..., action=..., nc, l]"),
+        };
 
         public Core.ApeOption[] Directives
         {

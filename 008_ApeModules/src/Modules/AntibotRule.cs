@@ -22,8 +22,8 @@ namespace Modules
         private readonly List<IFreezeRegistrar> reactionActions = new List<IFreezeRegistrar>();
         private readonly List<IFreezeRegistrar> reactionPostActions = new List<IFreezeRegistrar>();
 
-        public static readonly Http.GroupList DefaultContext = new Http.GroupList();
-        public static readonly List<RewriteMapEntry> DefaultOptions = new List<RewriteMapEntry>();
+        public static readonly Talvotra.Ape.Common.TalvotraGroupCollection DefaultContext = new Talvotra.Ape.Common.TalvotraGroupCollection();
+        public static readonly List<ApeModules.RewriteMap> DefaultOptions = new List<ApeModules.RewriteMap>();
 
         /// <summary>
         /// hitCount must be a plain integer; int.Parse throws on anything else rather than
@@ -136,14 +136,14 @@ namespace Modules
 
         public string Apply(IRequestContext context)
         {
-            var requestData = new Http.GroupList();
+            var requestData = new Talvotra.Ape.Common.TalvotraGroupCollection();
             bool notStatic = false;
 
             // The pattern is expanded only when all conditions match; otherwise null means the
             // rule does not apply.
             if (ConditionsMatch(context, requestData))
             {
-                string dataBasedString = ProxyRewriter.ExpandValue(context, notStatic, regexPattern, DefaultContext, requestData, DefaultOptions);
+                string dataBasedString = Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, notStatic, regexPattern, DefaultContext, requestData, DefaultOptions);
                 return dataBasedString;
             }
 
@@ -163,6 +163,53 @@ namespace Modules
             {
                 return reactionActions;
             }
+        }
+
+        /// <summary>
+        /// All conditions must match; the last one's captures are the %N of the pattern.
+        /// </summary>
+        private bool ConditionsMatch(IRequestContext context, Talvotra.Ape.Common.TalvotraGroupCollection requestData)
+        {
+            foreach (ConditionRule condition in mConditions)
+            {
+                if (!condition.Evaluate(context, requestData)) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Counts a hit of the key: over the count within the period the rule's post actions
+        /// (the ban for the timeout) run; while the key is banned its actions run (the reaction,
+        /// 403 by default). True when the request was refused.
+        /// </summary>
+        public bool Register(IRequestContext context, string key, DateTime now, List<string> debug)
+        {
+            ClientRecord record = AntibotMemoryStorage.Instance.GetOrAdd(regexPattern + ":" + key, eventHorizonEventCountTrigger, period, eventHorizonTime);
+            bool refused;
+            lock (record)
+            {
+                if (record.TryAllow(now) && record.AddHit(now) && eventHorizonTimeSpecified)
+                {
+                    foreach (IFreezeRegistrar action in GetPostActions) action.Register(context, record);
+                    AntibotMemoryStorage.Instance.Log("{0} banned by rule {1} for {2}", key, regexPattern, eventHorizonTime);
+                }
+                refused = record.IsBanned || (!eventHorizonTimeSpecified && record.IsOver);
+                if (debug != null) debug.Add(record.ToString());
+            }
+            if (!refused) return false;
+            if (reactionActions.Count == 0) context.EndWithError(403, "");
+            foreach (IFreezeRegistrar action in GetActions) action.Register(context, record);
+            return true;
+        }
+
+        public string Describe()
+        {
+            return string.Format("AntibotRule {0} {1} \"{2}\"{3}", regexPattern, eventHorizonEventCountTrigger, periodText, string.IsNullOrEmpty(flags) ? "" : " [" + flags + "]");
+        }
+
+        internal IEnumerable<ConditionRule> Conditions
+        {
+            get { return mConditions; }
         }
 
         public bool IsLast

@@ -71,6 +71,45 @@ namespace Modules
 
         public bool IsEmpty { get; private set; }
 
+        /// <summary>
+        /// One hit, kept until the period has passed; true when the hits in the period are over
+        /// the count.
+        /// </summary>
+        public bool AddHit(DateTime aNow)
+        {
+            PruneHits(aNow);
+            Events.Enqueue(aNow + timeout);
+            IsEmpty = false;
+            return IsOver;
+        }
+
+        public bool IsOver
+        {
+            get { return CurrentEventCount > count; }
+        }
+
+        public void Ban(DateTime aNow)
+        {
+            timeWhenBanEnds = aNow + reactionTimeout;
+            banned = true;
+        }
+
+        /// <summary>
+        /// No hit left in the period and no ban in force.
+        /// </summary>
+        public bool IsObsolete(DateTime aNow)
+        {
+            PruneHits(aNow);
+            IsEmpty = CurrentEventCount == 0 && TryAllow(aNow);
+            return IsEmpty;
+        }
+
+        private static string FormatRecord(ClientRecord record)
+        {
+            return string.Format("{0}={1}/{2}{3}", record.key, record.CurrentEventCount, record.count,
+                record.banned ? " banned until " + record.timeWhenBanEnds.ToString("HH:mm:ss") : "");
+        }
+
         private void ResetBan()
         {
             timeWhenBanEnds = DateTime.MinValue;

@@ -16,7 +16,7 @@ namespace Modules
         private readonly bool negatePattern;
         private bool ignoreCase;
         private bool useOutput;
-        private Http.IPatternMatcher matcher;
+        private CaseSensitivityMatcher matcher;
 
         public ConditionRule(string aCondition, string aPattern, string aFlags)
         {
@@ -74,20 +74,41 @@ namespace Modules
             str.AppendLine();
         }
 
-        public bool Evaluate(IRequestContext context, Http.GroupList match)
+        public bool Evaluate(IRequestContext context, Talvotra.Ape.Common.TalvotraGroupCollection match)
         {
-            string value = ProxyRewriter.ExpandValue(context, false, condition, AntibotRule.DefaultContext, match, AntibotRule.DefaultOptions);
+            string value = Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, false, condition, AntibotRule.DefaultContext, match, AntibotRule.DefaultOptions);
             if (useOutput)
             {
-                value = context.ProcessOutput(value);
+                value = context.Response.Headers[value] ?? "";
             }
 
             // XOR with negatePattern flips the matcher result when the pattern began with '!'.
             bool evalResult = negatePattern ^ matcher.IsMatch(value, pattern, match);
 
-            ProxyRewriter.Log(context, 4, "AntibotCond: input='{0}' pattern='{1}' => {2}", new object[] { value, negatePattern ? "!" + pattern : pattern, evalResult ? "matched" : "not-matched" });
+            Talvotra.Ape.Mod.RewriteHelper.WriteLog(context, 4, "AntibotCond: input='{0}' pattern='{1}' => {2}", new object[] { value, negatePattern ? "!" + pattern : pattern, evalResult ? "matched" : "not-matched" });
 
             return evalResult;
+        }
+    }
+
+    /// <summary>
+    /// An AntibotCond pattern test: a regular expression (case-insensitive with nc); its captures
+    /// become the rule's %N.
+    /// </summary>
+    class CaseSensitivityMatcher
+    {
+        private readonly bool ignoreCase;
+
+        public CaseSensitivityMatcher(bool ignoreCase)
+        {
+            this.ignoreCase = ignoreCase;
+        }
+
+        public bool IsMatch(string value, string pattern, Talvotra.Ape.Common.TalvotraGroupCollection match)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(value, pattern, ignoreCase ? System.Text.RegularExpressions.RegexOptions.IgnoreCase : System.Text.RegularExpressions.RegexOptions.None);
+            if (m.Success) match.Add(m);
+            return m.Success;
         }
     }
 }

@@ -27,12 +27,6 @@ namespace Modules
 		bool __n6165dd9a1c6d7d9033a056ca(IRequestContext context);
 	}
 
-	partial class ClientRecord
-	{
-		// Not in the first commit: written with the module.
-		private static string FormatRecord(ClientRecord record) { throw new NotImplementedException(); }
-	}
-
 	internal static partial class ValueAccessor
 	{
 		// Not in the first commit: written with the module.
@@ -88,22 +82,4 @@ namespace Modules
 		void WriteEntryWithSeparator(string fileName, bool separator, string source, string format, params object[] args);
 	}
 
-	partial class AntibotContext
-	{
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new NotImplementedException(); }
-		public Verdict Evaluate(IRequestContext context) { throw new NotImplementedException(); }
-	}
-
-	partial class RequestPathAction
-	{
-		// Not in the first commit: written with the module.
-		public void Register(IRequestContext context, ClientRecord record) { throw new NotImplementedException(); }
-	}
-
-	partial class DebugHeaderAction
-	{
-		// Not in the first commit: written with the module.
-		public void Register(IRequestContext context, ClientRecord record) { throw new NotImplementedException(); }
-	}
 }

@@ -101,5 +101,43 @@ namespace Talvotra.Tests.WebModule.Protection
                 Assert.Equal(HttpStatusCode.Forbidden, Status(host, image));
             }
         }
+
+        [Fact]
+        public void AntibotRefusesAClientOverARuleRateForTheTimeoutAndRunsTheRuleAction()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule antibot_module modules/mod_antibot.so\n");
+                host.Write(".htaccess", "AntibotEngine On\nAntibotDebug On\nAntibotCond %{REQUEST_URI} /api/\nAntibotRule %{REMOTE_ADDR} 3 \"1 second\" [timeout=2 seconds]\n"
+                    + "AntibotCond %{HTTP_USER_AGENT} scraper [NC]\nAntibotRule %{HTTP_USER_AGENT} 1 \"10 seconds\" [action=/slow.html]\n");
+                host.Write("index.html", "index");
+                host.Write("slow.html", "slow");
+                host.Write("api/a.html", "api");
+                host.Write("off/.htaccess", "AntibotEngine Off\n");
+                host.Write("off/api/a.html", "off");
+                host.Start();
+
+                Assert.Equal("index", host.Body("/index.html"));
+                using (HttpWebResponse response = host.Get("/api/a.html"))
+                    Assert.Equal("%{REMOTE_ADDR}:127.0.0.1=1/3", response.Headers["X-Antibot-Debug-Hashes"]);
+                Assert.Equal("api", host.Body("/api/a.html"));
+                Assert.Equal("api", host.Body("/api/a.html"));
+                using (HttpWebResponse response = host.Get("/api/a.html"))
+                {
+                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                    Assert.StartsWith("%{REMOTE_ADDR}:127.0.0.1=4/3 banned until ", response.Headers["X-Antibot-Debug-Hashes"]);
+                }
+                Assert.Equal("index", host.Body("/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/api/a.html"));
+                Assert.Equal("off", host.Body("/off/api/a.html"));
+                Assert.Contains("banned by rule %{REMOTE_ADDR}", File.ReadAllText(Path.Combine(host.Install, "mod_antibot.log")));
+                Thread.Sleep(2200);
+                Assert.Equal("api", host.Body("/api/a.html"));
+
+                Assert.Equal("index", WebHost.Body(host.Get("/index.html", r => r.UserAgent = "Scraper/1")));
+                Assert.Equal("slow", WebHost.Body(host.Get("/index.html", r => r.UserAgent = "Scraper/1")));
+                Assert.Equal("index", WebHost.Body(host.Get("/index.html", r => r.UserAgent = "Browser/1")));
+            }
+        }
     }
 }

@@ -20,6 +20,7 @@ namespace Ape.Web
             ModuleRanks.Add( CoreModuleNames.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( LoadModuleHandler.ModuleFolderName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EvasiveModule.DefaultModuleName, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( Modules.AntibotModule.ModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EmbeddedModule.EmbeddedModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( SpellingModule.ModuleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( EnvModule.EnvModuleName, ModuleRanks.Count + 1 );

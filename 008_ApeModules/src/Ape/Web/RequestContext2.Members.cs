@@ -42,6 +42,7 @@ internal partial class RequestContext2 {
 		{ Balancer.ProxyModule.ModuleName, r => new Balancer.ProxyModule() },
 		{ EvasiveModule.DefaultModuleName, r => new EvasiveModule() },
 		{ Modules.HotlinkModule.ModuleTag, r => new Modules.HotlinkModule(r) },
+		{ Modules.AntibotModule.ModuleName, r => new Modules.AntibotModule() },
 		{ Modules.GzipModule.moduleName, r => new Modules.GzipModule(r) },
 		{ Modules.DeflateModule.deflateModuleName, r => new Modules.DeflateModule(r) },
 		{ FilterModule.DefaultName, r => new FilterModule() },
