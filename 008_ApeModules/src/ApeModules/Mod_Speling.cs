@@ -104,9 +104,30 @@ namespace ApeModules
 
 	internal sealed partial class SpellingRequestState : LoggerBase, IPolicy
 	{
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public string Describe(bool html)
+		{
+			string separator = html ? "<br/>" : "\n";
+			return "CheckSpelling " + (SpellingFlag ? "On" : "Off") + separator + "CheckCaseOnly " + (CaseOnlyFlag ? "On" : "Off") + separator + "CheckBaseName " + (BaseNameFlag ? "On" : "Off");
+		}
+
+		/// <summary>
+		/// For a file missing on disk: one best near name in its folder gives a 301 to it, several
+		/// give a 300 page listing them.
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context)
+		{
+			HttpRequest request = context.Request;
+			string path = request.PhysicalPath;
+			if (!SpellingFlag || File.Exists(path) || Directory.Exists(path)) return Verdict.Continue;
+			string[] files = GetFilesInDir(Path.GetDirectoryName(path));
+			if (files == null) return Verdict.Continue;
+			List<SpellingSuggestion> matches = CheckSpelling(Path.GetFileName(path), files);
+			if (matches == null || matches.Count == 0) return Verdict.Continue;
+			matches.Sort(CompareEntryByReason);
+			if (IsReturnBack(matches)) context.EndWithError(301, GetRequestUri(matches[0].Name, request));
+			else ((Ape.Web.RequestContext)context).EndWithError(300, "", CreateReasonList(matches, request));
+			return Verdict.Done;
+		}
 		public bool CaseOnlyFlag
 		{
 			get { return CheckCaseOnlyVar.Value; }

@@ -108,5 +108,35 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 Assert.Equal("page", host.Body("/off/send.aspx"));
             }
         }
+
+        [Fact]
+        public void CheckSpellingRedirectsToTheNearFileOrListsTheChoices()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule speling_module modules/mod_speling.so\n");
+                host.Write(".htaccess", "CheckSpelling On\n");
+                foreach (string name in new[] { "Index.html", "data.txt", "cat.txt", "car.txt", "case/data.txt", "base/report.pdf" }) host.Write(name, name);
+                host.Write("case/.htaccess", "CheckCaseOnly On\n");
+                host.Write("base/.htaccess", "CheckBaseName On\n");
+                host.Start();
+
+                foreach (string[] pair in new[] { new[] { "/index.HTML?a=1", "/Index.html?a=1" }, new[] { "/dta.txt", "/data.txt" }, new[] { "/case/DATA.txt", "/case/data.txt" }, new[] { "/base/report.doc", "/base/report.pdf" } })
+                    using (HttpWebResponse response = host.Get(pair[0]))
+                    {
+                        Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
+                        Assert.EndsWith(pair[1], response.Headers["Location"]);
+                    }
+                using (HttpWebResponse response = host.Get("/cap.txt"))
+                {
+                    Assert.Equal(HttpStatusCode.MultipleChoices, response.StatusCode);
+                    string body = WebHost.Body(response);
+                    Assert.Contains("<li><a href=\"/cat.txt\">/cat.txt</a> (mistyped character)", body);
+                    Assert.Contains("<li><a href=\"/car.txt\">/car.txt</a> (mistyped character)", body);
+                }
+                using (HttpWebResponse response = host.Get("/case/dta.txt"))
+                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            }
+        }
     }
 }

@@ -28,6 +28,7 @@ internal partial class RequestContext2 {
 		{ MimeModule.ModuleTag, r => new MimeModule() },
 		{ DirModuleNames.ModuleIdentifier, r => new DirModuleNames() },
 		{ ExpiresModuleNames.moduleId, r => new ExpiresModuleNames() },
+		{ SpellingModule.ModuleId, r => new SpellingModule() },
 		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
 		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
 		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },
