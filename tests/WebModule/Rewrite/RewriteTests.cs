@@ -132,7 +132,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             using (Proxy.Backend backend = new Proxy.Backend("b"))
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteLog " + host.Install + "rewrite.log\nRewriteLogLevel 2\n");
+                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteLog rewrite.log\nRewriteLogLevel 2\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteHeader X-Test ^(.*)$ v-$1\nRewriteServerVariable APE_SV ^$ sv\n"
                     + "RewriteCond %{APE_SV} =sv\nRewriteRule ^hdr$ /page.aspx [L]\n"
                     + "RewriteProxy ^api/(.*)$ " + backend.Url + "/$1\nRewriteRule ^parent$ /index.html [L]\n");
