@@ -86,6 +86,7 @@ namespace ApeModules
             var config = new StringBuilder();
             var details = new StringBuilder();
             var pipeline = new SortedDictionary<int, string>();
+            ServerInfoModule.ModuleInfo added = block.GetNode(InfoModuleName) as ServerInfoModule.ModuleInfo;
             for (int i = 0; i < registry.ItemCount; i++)
             {
                 IRuleSet module = registry.GetItem(i);
@@ -95,6 +96,9 @@ namespace ApeModules
                 modules.AppendFormat(KeyValueRowTemplate, module.ModuleName, module.SourceFile);
                 details.AppendFormat(ModuleInfoTemplate, module.ModuleName, rows, module.SourceFile);
                 config.Append(GetModuleInfoHtml(module.ModuleName, module.SourceFile, block, true));
+                string text;
+                if (added != null && (added.Items.TryGetValue(module.ModuleName, out text) || added.Items.TryGetValue(System.IO.Path.GetFileName(module.SourceFile), out text)))
+                    details.AppendFormat(ExampleTemplate, module.ModuleName, HttpUtility.HtmlEncode(text));
                 for (int bit = 1; bit <= (int)CachePolicyFlags.PreSendRequestContent; bit <<= 1)
                 {
                     if (((int)module.Kind & bit) == 0) continue;
@@ -116,6 +120,56 @@ namespace ApeModules
         }
 
         internal const string ServerInfoId = "server-info";
+
+    /// <summary>
+    /// info_module: AddModuleInfo module text adds the text to that module's part of the
+    /// server-info page (the module by its id or its source file name, e.g. mod_gzip.c).
+    /// </summary>
+    internal sealed class ServerInfoModule : IRuleSet
+    {
+        static readonly ApeOption[] directives = new ApeOption[]
+        {
+            new ApeOption("AddModuleInfo", ContentCategory.Take2, FileAccessFlags.ServerConfig | FileAccessFlags.VirtualHost, Talvotra.Ape.EAllowOverride.None, "Adds additional information to the module information displayed by the server-info handler"),
+        };
+
+        public ApeOption[] Directives { get { return directives; } }
+        public string ModuleName { get { return InfoModuleName; } }
+        public string SourceFile { get { return "modules/mod_info.c"; } }
+        public CachePolicyFlags Kind { get { return CachePolicyFlags.None; } }
+
+        public IPolicy Build(IUrlContext context)
+        {
+            return new ModuleInfo();
+        }
+
+        public bool HandleDirective(IUrlContext context, IPolicy policy, string directive, List<string> arguments, Talvotra.Ape.ELimit limit)
+        {
+            ((ModuleInfo)policy).Items[arguments[0]] = arguments[1];
+            return true;
+        }
+
+        internal sealed class ModuleInfo : IPolicy
+        {
+            internal readonly Dictionary<string, string> Items = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+            public void Attach(IPolicy parent)
+            {
+                foreach (var item in ((ModuleInfo)parent).Items) Items[item.Key] = item.Value;
+            }
+
+            public Verdict Evaluate(IRequestContext context)
+            {
+                return Verdict.Continue;
+            }
+
+            public string Describe(bool html)
+            {
+                var text = new StringBuilder();
+                foreach (var item in Items) text.AppendFormat("AddModuleInfo {0} \"{1}\"\n", item.Key, item.Value);
+                return html ? HttpUtility.HtmlEncode(text.ToString()).Replace("\n", "<br/>") : text.ToString();
+            }
+        }
+    }
     
         
         private readonly HttpContext _context;//Caches the context to avoid repeated HttpContext.Current calls

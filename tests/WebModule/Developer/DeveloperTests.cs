@@ -36,7 +36,8 @@ namespace Talvotra.Tests.WebModule.Developer
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\n<Location /server-info>\nSetHandler server-info\n</Location>\n");
+                host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\nLoadModule info_module modules/mod_info.so\nAddModuleInfo mod_gzip.c \"Compresses <text>\"\n"
+                    + "<Location /server-info>\nSetHandler server-info\n</Location>\n");
                 host.Write(".htaccess", "mod_gzip_on Yes\n");
                 host.Start();
 
@@ -50,6 +51,7 @@ namespace Talvotra.Tests.WebModule.Developer
                 Assert.Contains("id=\"pipe_", page);
                 Assert.Contains("<li>gzip_module</li>", page);
                 Assert.Contains("# modules/mod_ape.c\nSetHandler ", page);
+                Assert.Contains("<h4>gzip_module</h4><pre><code class=\"no-highlight\">Compresses &lt;text&gt;</code></pre>", page);
             }
         }
 

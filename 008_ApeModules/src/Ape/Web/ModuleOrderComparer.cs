@@ -58,6 +58,7 @@ namespace Ape.Web
             ModuleRanks.Add( MemCacheModule.DefaultName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( DiskCacheModule.ModuleId, ModuleRanks.Count + 1 );
             ModuleRanks.Add( AppInfo.moduleId, ModuleRanks.Count + 1 );
+            ModuleRanks.Add( ServerInfoAsyncResult.InfoModuleName, ModuleRanks.Count + 1 );
             ModuleRanks.Add( ExampleDirectiveModule.ModuleId, ModuleRanks.Count + 1 );
         }
 

@@ -11,6 +11,7 @@ internal partial class RequestContext2 {
 	/// </summary>
 	static readonly Dictionary<string, Func<RequestContext2, IRuleSet>> BuiltIn = new Dictionary<string, Func<RequestContext2, IRuleSet>> {
 		{ ExampleDirectiveModule.ModuleId, r => new ExampleDirectiveModule() },
+		{ ServerInfoAsyncResult.InfoModuleName, r => new ServerInfoAsyncResult.ServerInfoModule() },
 		{ Modules.LinkFreezeModule.ModuleKey, r => new Modules.LinkFreezeModule(r) },
 		{ SeoModule.ModuleTag, r => new SeoModule(r) },
 		{ ApeCache.CacheModule.CacheModuleName, r => new ApeCache.CacheModule() },
