@@ -45,8 +45,11 @@ namespace Talvotra.Tests.WebModule.Auth
         [Fact]
         public void BasicAuthChallengesThenAcceptsHtpasswdUsers()
         {
-            using (WebHost host = Site("priv", "AuthType Basic\nAuthName \"Priv\"\nAuthUserFile $SITE/users\nRequire valid-user\n").Start())
+            using (WebHost host = Site("priv", "AuthType Basic\nAuthName \"Priv\"\nAuthUserFile $SITE/users\nRequire valid-user\n"))
             {
+                host.Write("nofile/index.html", "secret");
+                host.Write("nofile/.htaccess", "AuthType Basic\nAuthName x\nAuthUserFile " + host.Site + "/nothere\nRequire valid-user\n");
+                host.Start();
                 using (HttpWebResponse response = host.Get("/priv/index.html"))
                 {
                     Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
@@ -63,6 +66,8 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/priv/index.html", "bob", "bad"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/priv/index.html", "nobody"));
                 Assert.Contains("Password Mismatch", host.ErrorLog("Password Mismatch"));
+                Assert.Equal(HttpStatusCode.Unauthorized, Status(host, "/nofile/index.html", "bob"));
+                Assert.Contains("authuserfile: ", host.ErrorLog("authuserfile: "));
             }
         }
 
@@ -72,6 +77,8 @@ namespace Talvotra.Tests.WebModule.Auth
             using (WebHost host = Site("priv", "AuthType Digest\nAuthName \"priv\"\nAuthDigestProvider file\nAuthDigestNonceLifetime 300\nAuthUserFile $SITE/digest\nRequire valid-user\n"))
             {
                 host.Write("digest", "bob:priv:" + Md5("bob:priv:pw") + "\n");
+                host.Write("short/index.html", "secret");
+                host.Write("short/.htaccess", "AuthType Digest\nAuthName \"priv\"\nAuthDigestNonceLifetime 1\nAuthUserFile " + host.Site + "/digest\nRequire valid-user\n");
                 host.Start();
                 string challenge;
                 using (HttpWebResponse response = host.Get("/priv/index.html"))
@@ -86,16 +93,30 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.OK, Digest(host, nonce, "pw"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Digest(host, nonce, "bad"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Digest(host, "0" + nonce.Substring(1), "pw"));
+
+                using (HttpWebResponse response = host.Get("/short/index.html"))
+                    nonce = Regex.Match(response.Headers["WWW-Authenticate"], "nonce=\"([^\"]*)\"").Groups[1].Value;
+                Assert.Equal(HttpStatusCode.OK, Digest(host, nonce, "pw", "/short/index.html"));
+                System.Threading.Thread.Sleep(1500);
+                using (HttpWebResponse response = Send(host, nonce, "pw", "/short/index.html"))
+                {
+                    Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+                    Assert.EndsWith("stale=true", response.Headers["WWW-Authenticate"]);
+                }
             }
         }
 
-        static HttpStatusCode Digest(WebHost host, string nonce, string password)
+        static HttpStatusCode Digest(WebHost host, string nonce, string password, string uri = "/priv/index.html")
         {
-            const string uri = "/priv/index.html";
-            string response = Md5(Md5("bob:priv:" + password) + ":" + nonce + ":00000001:c1:auth:" + Md5("GET:" + uri));
-            using (HttpWebResponse r = host.Get(uri, q => q.Headers["Authorization"] = "Digest username=\"bob\", realm=\"priv\", nonce=\"" + nonce
-                + "\", uri=\"" + uri + "\", qop=auth, nc=00000001, cnonce=\"c1\", response=\"" + response + "\""))
+            using (HttpWebResponse r = Send(host, nonce, password, uri))
                 return r.StatusCode;
+        }
+
+        static HttpWebResponse Send(WebHost host, string nonce, string password, string uri)
+        {
+            string response = Md5(Md5("bob:priv:" + password) + ":" + nonce + ":00000001:c1:auth:" + Md5("GET:" + uri));
+            return host.Get(uri, q => q.Headers["Authorization"] = "Digest username=\"bob\", realm=\"priv\", nonce=\"" + nonce
+                + "\", uri=\"" + uri + "\", qop=auth, nc=00000001, cnonce=\"c1\", response=\"" + response + "\"");
         }
 
         static string Md5(string text)
