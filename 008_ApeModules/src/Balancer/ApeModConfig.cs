@@ -221,19 +221,19 @@ namespace Balancer
         /// Values sit in boxes so each setting is read and written through one shared holder
         /// object.
         /// </summary>
-        readonly IntBox bufferSize = new IntBox();
-        readonly IntBox maxBodySize = new IntBox();
+        readonly IntBox bufferSize = new IntBox(1024);
+        readonly IntBox maxBodySize = new IntBox(4096);
         readonly BoolBox strictMode = new BoolBox(false);
-        readonly IntBox timeoutSeconds = new IntBox();
-        readonly BoolBox allowRedirects = new BoolBox();
+        readonly IntBox timeoutSeconds = new IntBox(300);
+        readonly BoolBox allowRedirects = new BoolBox(false);
         readonly ObjectBox logLevel = new ObjectBox(Priority.Normal);
         /// <summary>
         /// These three boxes are not readonly, so the holder objects themselves can be replaced,
         /// unlike the others.
         /// </summary>
-        IntBox maxForwards = new IntBox();
-        BoolBox preserveHost = new BoolBox();
-        BoolBox useCredentials = new BoolBox();
+        IntBox maxForwards = new IntBox(10);
+        BoolBox preserveHost = new BoolBox(true);
+        BoolBox useCredentials = new BoolBox(false);
 
         public RequestPhase OwnerModule
         {
@@ -390,20 +390,13 @@ namespace Balancer
         }
 
         /// <summary>
-        /// Defaults: 1024 buffer, 4096 body limit, 300 s timeout, at most 10 forwards, host
-        /// preserved, redirects and credentials off.
+        /// Defaults (in the boxes, unset so that a scope's own values win in the merge): 1024
+        /// buffer, 4096 body limit, 300 s timeout, at most 10 forwards, host preserved, redirects
+        /// and credentials off.
         /// </summary>
         public ProxyConfig()
         {
-            bufferSize.Value = 1024;
-            maxBodySize.Value = 4096;
-            strictMode.Value = false;
-            timeoutSeconds.Value = 300;
-            allowRedirects.Value = false;
             proxyOptions = new BalancerRegistry();
-            maxForwards.Value = 10;
-            preserveHost.Value = true;
-            useCredentials.Value = false;
             passRules = new List<PassRule>();
             forwardRules = new List<ForwardRule>();
             redirectRules = new List<ForwardRule>();

@@ -10,6 +10,11 @@ namespace Talvotra.Tests.WebModule.Proxy
     {
         const string Load = "LoadModule proxy_module modules/mod_proxy.so\n";
 
+        static HttpStatusCode Status(WebHost host, string path)
+        {
+            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
+        }
+
         [Fact]
         public void ProxyPassForwardsAndMapsLocationAndCookiesBack()
         {
@@ -55,20 +60,20 @@ namespace Talvotra.Tests.WebModule.Proxy
                     + "ProxyPassMatch ^/img/(.*)\\.png$ " + backend.Url + "/images/$1\n"
                     + "<Location /far/>\nProxyPreserveHost Off\nProxyPass /far/ http://far.test/\n</Location>\nProxyPass /near/ http://near.test/\nProxyRemote * " + remote.Url + "\nNoProxy near.test\n"
                     + "ProxyPass /down/ http://127.0.0.1:" + dead + "/\n"
-                    + "<Location /slow/>\nProxyTimeout 1\nProxyPass /slow/ " + slow.Url + "/\n</Location>\n");
+                    + "ProxyTimeout 1\n<Location /slow/>\nProxyPass /slow/ " + slow.Url + "/\n</Location>\n");
                 host.Start();
 
                 Assert.Equal("b1 /x host=127.0.0.1", host.Body("/app/x"));
-                Assert.Equal(HttpStatusCode.NotFound, host.Get("/app/skip/x").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/app/skip/x"));
                 Assert.StartsWith("b1 /images/logo ", host.Body("/img/logo.png"));
                 // Through ProxyRemote (the host is not resolved); near.test is reached directly and
                 // does not resolve.
                 Assert.StartsWith("remote http://far.test/y ", host.Body("/far/y"));
-                Assert.Equal(HttpStatusCode.BadGateway, host.Get("/near/y").StatusCode);
+                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/near/y"));
                 Assert.Single(remote.Heads);
-                Assert.Equal(HttpStatusCode.BadGateway, host.Get("/down/").StatusCode);
+                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/down/"));
                 System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-                Assert.Equal(HttpStatusCode.BadGateway, host.Get("/slow/").StatusCode);
+                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/slow/"));
                 Assert.True(watch.ElapsedMilliseconds < 3500);
             }
         }
@@ -101,7 +106,7 @@ namespace Talvotra.Tests.WebModule.Proxy
 
                 Assert.Equal(3, Count(host, "/fo/x", "b1", 3));
 
-                Assert.Equal(HttpStatusCode.BadGateway, host.Get("/nf/x").StatusCode);
+                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/nf/x"));
                 Assert.Equal(2, Count(host, "/nf/x", "b2", 2));
             }
         }
