@@ -227,7 +227,6 @@ namespace ApeCache
 		readonly string key;
 		public readonly bool Debug;
 		IRequestContext context;
-		System.Collections.Specialized.NameValueCollection headers;
 		int timeout;
 		bool closed;
 
@@ -243,14 +242,16 @@ namespace ApeCache
 		{
 			this.context = context;
 			this.timeout = timeout;
-			headers = HttpResponseSnapshot.ReadHeaders(context.Response);
 			if (closed) Flush2();
 		}
 
+		/// <summary>
+		/// Stores the body with the headers as they stand once the filters ran (gzip adds its own).
+		/// </summary>
 		void Flush2()
 		{
-			store.CheckAccess(context, key, new HttpResponseSnapshot(copy.ToArray(), headers, timeout), timeout);
-			headers = null;
+			store.CheckAccess(context, key, new HttpResponseSnapshot(copy.ToArray(), HttpResponseSnapshot.ReadHeaders(context.Response), timeout), timeout);
+			context = null;
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
@@ -264,7 +265,7 @@ namespace ApeCache
 			if (!closed)
 			{
 				closed = true;
-				if (headers != null) Flush2();
+				if (context != null) Flush2();
 			}
 			inner.Close();
 		}

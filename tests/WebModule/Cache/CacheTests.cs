@@ -70,6 +70,26 @@ namespace Talvotra.Tests.WebModule.Cache
         }
 
         [Fact]
+        public void ACachedAnswerKeepsTheHeadersTheOutputFiltersAdded()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Modules + "LoadModule gzip_module modules/mod_gzip.so\nCacheEnable mem /\nCacheIgnoreNoLastMod On\nCacheVaryByHeaders Accept-Encoding\n");
+                host.Write(".htaccess", "mod_gzip_on Yes\nmod_gzip_item_include mime ^text/html\n");
+                host.Write("page.aspx", Page);
+                host.Start();
+
+                string first = WebHost.Body(host.Get("/page.aspx", r => r.Headers["Accept-Encoding"] = "gzip"));
+                using (HttpWebResponse hit = host.Get("/page.aspx", r => r.Headers["Accept-Encoding"] = "gzip"))
+                {
+                    Assert.Equal("gzip", hit.Headers["Content-Encoding"]);
+                    Assert.Equal(first, WebHost.Body(hit));
+                }
+                Assert.NotEqual(first, host.Body("/page.aspx"));
+            }
+        }
+
+        [Fact]
         public void MemCacheKeysOnTheNamedParamsAndHeadersAndHonoursNoCacheAndMaxExpire()
         {
             using (WebHost host = new WebHost())

@@ -30,7 +30,8 @@ namespace Talvotra.Ape.Mod.Cache
 
         static bool IsHopHeader(string name)
         {
-            return Array.IndexOf(new[] { "content-length", "transfer-encoding", "connection", "date", "server", "cache-control", "content-type" }, name.ToLowerInvariant()) >= 0;
+            return Array.IndexOf(new[] { "content-length", "transfer-encoding", "connection", "date", "server", "cache-control", "content-type" }, name.ToLowerInvariant()) >= 0
+                || name.StartsWith(ApeCache.CacheModule.CacheHeader, StringComparison.OrdinalIgnoreCase);
         }
 
         public void WriteTo(HttpResponse response)
