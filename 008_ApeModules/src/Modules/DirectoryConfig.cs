@@ -23,18 +23,32 @@ namespace Modules
 
         /// <summary>
         /// With ExpiresActive On, sets Expires and Cache-Control max-age from the rule of the
-        /// requested file's MIME type (else the response's), or ExpiresDefault.
+        /// requested file's MIME type (else the response's), or ExpiresDefault; the expiry-delta
+        /// variable (seconds from the access) switches it on unless ExpiresActive is Off.
         /// </summary>
         public Core.Verdict Evaluate(Core.IRequestContext context)
         {
-            if (State != RefreshMode.On || IsErrorStatus(context.Response.StatusCode)) return Core.Verdict.Continue;
+            if (IsErrorStatus(context.Response.StatusCode)) return Core.Verdict.Continue;
             string path = context.Request.PhysicalPath;
-            string type = System.Web.MimeMapping.GetMimeMapping(path);
-            if (type == "application/octet-stream") type = context.Response.ContentType;
             IRuleSettings rule = defaultItemOverride ?? DefaultItem;
-            foreach (IRuleSettings item in items.Values)
+            string delta;
+            if (State != RefreshMode.Off && ((Ape.Web.RequestContext)context).Store.TryGet(ExpiresModule.ExpiryDeltaKey, out delta))
             {
-                if (item.Pattern2 != null && item.Pattern2.IsMatch(type)) rule = item;
+                rule = new ExpiryRule();
+                rule.Delta = DurationParser.ParseDuration(delta);
+            }
+            else if (State != RefreshMode.On)
+            {
+                return Core.Verdict.Continue;
+            }
+            else
+            {
+                string type = System.Web.MimeMapping.GetMimeMapping(path);
+                if (type == "application/octet-stream") type = context.Response.ContentType;
+                foreach (IRuleSettings item in items.Values)
+                {
+                    if (item.Pattern2 != null && item.Pattern2.IsMatch(type)) rule = item;
+                }
             }
             if (rule == null) return Core.Verdict.Continue;
             System.DateTime start = System.DateTime.UtcNow;

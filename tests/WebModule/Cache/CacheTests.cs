@@ -171,11 +171,14 @@ namespace Talvotra.Tests.WebModule.Cache
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule expires_module modules/mod_expires.so\nExpiresActive On\nExpiresByType image/* \"modification plus 2 days\"\nExpiresDefault M60\n");
+                host.WriteConf("LoadModule expires_module modules/mod_expires.so\nLoadModule env_module modules/mod_env.so\n"
+                    + "ExpiresActive On\nExpiresByType image/* \"modification plus 2 days\"\nExpiresDefault M60\n");
                 host.Write("a.png", "png");
                 host.Write("a.html", "html");
                 host.Write("off/a.html", "html");
-                host.Write("off/.htaccess", "ExpiresActive Off\n");
+                host.Write("off/.htaccess", "ExpiresActive Off\nSetEnv expiry-delta 100\n");
+                host.Write("off/env/a.html", "html");
+                host.Write("off/env/.htaccess", "ExpiresActive On\n");
                 DateTime old = DateTime.UtcNow.AddDays(-1);
                 File.SetLastWriteTimeUtc(Path.Combine(host.Site, "a.png"), old);
                 File.SetLastWriteTimeUtc(Path.Combine(host.Site, "a.html"), old);
@@ -190,6 +193,8 @@ namespace Talvotra.Tests.WebModule.Cache
                 }
                 using (HttpWebResponse off = host.Get("/off/a.html"))
                     Assert.Null(off.Headers["Expires"]);
+                using (HttpWebResponse env = host.Get("/off/env/a.html"))
+                    Assert.InRange(MaxAge(env), 95, 100);
             }
         }
     }
