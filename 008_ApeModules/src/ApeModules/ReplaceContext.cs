@@ -24,14 +24,18 @@ namespace ApeModules
     }
 
     /// <summary>
-    /// The RequestHeaderPattern rules on the request's headers (at the module's stage, the output).
+    /// At the start, the RequestHeaderPattern rules on the request's headers (opened for the
+    /// change as mod_headers does); the filters work at the output through the resolver.
     /// </summary>
     public Core.Verdict Evaluate(Core.IRequestContext context)
     {
+      if (((Ape.Web.RequestContext)context).State2 != Core.CachePolicyFlags.BeginRequest || this.headerRules.Count == 0) return Core.Verdict.Continue;
+      System.Collections.Specialized.NameValueCollection headers = context.Request.Headers;
+      typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(headers, false, null);
       foreach (HeaderReplaceRule rule in this.headerRules)
       {
-        string value = context.Request.Headers[rule.HeaderName];
-        if (value != null) context.Request.Headers[rule.HeaderName] = rule.ApplyToText(value, new List<RewriteMap>(), context);
+        string value = headers[rule.HeaderName];
+        if (value != null) headers[rule.HeaderName] = rule.ApplyToText(value, new List<RewriteMap>(), context);
       }
       return Core.Verdict.Continue;
     }

@@ -77,7 +77,8 @@ namespace ApeModules
     {
       get
       {
-        return Core.CachePolicyFlags.ContentFilter;
+        // RequestHeaderPattern changes the request at its start.
+        return Core.CachePolicyFlags.ContentFilter | Core.CachePolicyFlags.BeginRequest;
       }
     }
 

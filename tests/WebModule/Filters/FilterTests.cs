@@ -105,8 +105,10 @@ namespace Talvotra.Tests.WebModule.Filters
             {
                 host.WriteConf("LoadModule replace_module modules/mod_replace.so\n");
                 host.Write(".htaccess", "ReplaceFilterDefine fix CaseIgnore\nReplacePattern fix \"hello (\\w+)\" \"bye \\1\"\n"
-                    + "HeaderReplacePattern fix X-Test \"^old-(\\d)$\" \"new-$1\"\nReplacePattern nothere a b\nSetOutputFilter fix\n");
+                    + "HeaderReplacePattern fix X-Test \"^old-(\\d)$\" \"new-$1\"\nReplacePattern nothere a b\nSetOutputFilter fix\n"
+                    + "RequestHeaderPattern X-In ^in- out-\n");
                 host.Write("page.aspx", "<%@ Page Language=\"C#\" %><% Response.AddHeader(\"X-Test\", \"old-7\"); %>Hello world, hello filters");
+                host.Write("in.aspx", "<%@ Page Language=\"C#\" %>hello <%= Request.Headers[\"X-In\"] %>");
                 host.Write("small/.htaccess", "ReplacePageSizeLimit 10\nSetOutputFilter fix\n");
                 host.Write("small/page.aspx", "<%@ Page Language=\"C#\" %>Hello world, hello filters");
                 host.Start();
@@ -115,6 +117,7 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.Equal("new-7", response.Headers["X-Test"]);
                 Assert.Equal("bye world, bye filters", WebHost.Body(response));
                 Assert.Equal("Hello world, hello filters", host.Body("/small/page.aspx"));
+                Assert.Equal("bye out-1", WebHost.Body(host.Get("/in.aspx", r => r.Headers["X-In"] = "in-1")));
                 Assert.Contains(host.Site + "/.htaccess(4): replacepattern: invalid arguments", host.ErrorLog("replacepattern"));
             }
         }
