@@ -144,7 +144,7 @@ namespace ApeCache
 		{
 			HttpRequest http = request.Request;
 			AccessDecision storeType = FindStore(request, http.Path);
-			if (storeType == AccessDecision.None) return Verdict.Continue;
+			if (storeType == AccessDecision.None || http.HttpMethod != "GET") return Verdict.Continue;
 			IAccessChecker store = request.Primary.GetNode(storeType == AccessDecision.Disk ? DiskCacheModule.ModuleId : MemCacheModule.DefaultName) as IAccessChecker;
 			if (store == null) return Verdict.Continue;
 			string key = MakeKey(http);
@@ -165,7 +165,6 @@ namespace ApeCache
 					return Verdict.Done;
 				}
 			}
-			if (http.HttpMethod != "GET") return Verdict.Continue;
 			ResponseCapture capture = new ResponseCapture(request.Response.Filter, store, key, debug);
 			request.Response.Filter = capture;
 			request.Application2.Context.Items[CacheModule.ResponseContentKey] = capture;

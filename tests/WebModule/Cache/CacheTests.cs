@@ -41,6 +41,7 @@ namespace Talvotra.Tests.WebModule.Cache
 
                 Assert.NotEqual(host.Body("/fresh/page.aspx"), host.Body("/fresh/page.aspx"));
                 Assert.NotEqual(body, host.Body("/page.aspx?other"));
+                Assert.NotEqual(body, WebHost.Body(host.Get("/page.aspx", r => { r.Method = "POST"; r.ContentLength = 0; })));
             }
         }
 
