@@ -18,6 +18,8 @@ namespace ApeModules {
 		/// </summary>
 		public Core.Verdict Evaluate(Core.IRequestContext context) {
 			Core.CachePolicyFlags state = ((Ape.Web.RequestContext)context).State2;
+			// Headers are only sent after EndRequest, where the actions already ran.
+			if (state == Core.CachePolicyFlags.PreSendRequestHeaders) return Core.Verdict.Continue;
 			foreach (IHandlerConfig action in actions) {
 				if (action.Matches(state) && action.IsStatusAllowed(context.Response.StatusCode)) action.Configure(context, templates);
 			}

@@ -6,8 +6,18 @@ using Http;
 
 namespace ApeModules {
 	internal sealed class UserTrackModule : LoggerBase, IRuleSet {
-		// Not in the first commit: written with the module.
-		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) { throw new System.NotImplementedException(); }
+		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, System.Collections.Generic.List<string> arguments, Talvotra.Ape.ELimit limit) {
+			CookieTrackingConfig config = (CookieTrackingConfig)policy;
+			if (arguments.Count == 0) return false;
+			switch (directive) {
+				case CookieExpiresDirective: config.Seconds = CookieSettings.ParseExpiry(arguments[0]); return true;
+				case CookieDomainDirective: config.Domain = CookieSettings.ValidateDomain(arguments[0]); return true;
+				case CookieStyleDirective: config.Format = CookieSettings.ParseCookieFormat(arguments[0]); return true;
+				case CookieTrackingDirective: config.Tracking = string.Equals(arguments[0], "on", StringComparison.OrdinalIgnoreCase); return true;
+				case CookieNameDirective: config.CookieName = CookieSettings.ValidateName(arguments[0]); return true;
+			}
+			return false;
+		}
 		internal const string CookieExpiresDirective = "cookieexpires";
 		internal const string CookieDomainDirective = "cookiedomain";
 		internal const string CookieStyleDirective = "cookiestyle";
@@ -116,9 +126,31 @@ namespace ApeModules {
 	}
 
 	internal sealed class CookieTrackingConfig : LoggerBase, IPolicy {
-		// Not in the first commit: written with the module.
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
+		public string Describe(bool html) {
+			string separator = html ? "<br/>" : "\n";
+			return "CookieTracking " + (Tracking ? "On" : "Off") + separator + "CookieName " + CookieName + separator + "CookieExpires " + Seconds + separator + "CookieDomain " + Domain + separator + "CookieStyle " + Format;
+		}
+
+		/// <summary>
+		/// A request without the tracking cookie gets one (client address and the time in
+		/// microseconds), in the Netscape form (expires=) or the RFC 2109/2965 one (max-age=,
+		/// Set-Cookie2 for 2965).
+		/// </summary>
+		public Core.Verdict Evaluate(Core.IRequestContext context) {
+			string cookies = context.Request.Headers["Cookie"];
+			if (!Tracking || (cookies != null && namePattern.IsMatch(cookies))) return Verdict.Continue;
+			DateTime now = DateTime.UtcNow;
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			text.AppendFormat("{0}={1}.{2}; path=/", CookieName, context.Request.UserHostAddress, (now.Ticks - new DateTime(1970, 1, 1).Ticks) / 10);
+			if (Seconds > 0) {
+				if (Format == ErrorLevel.Rfc2109 || Format == ErrorLevel.Rfc2965) text.AppendFormat("; max-age={0}", (long)Seconds);
+				else text.Append(now.AddSeconds(Seconds).ToString("'; expires='ddd, dd-MMM-yy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
+			}
+			if (!string.IsNullOrEmpty(Domain)) text.AppendFormat("; domain={0}", Domain);
+			if (Format == ErrorLevel.Rfc2965) text.Append("; version=1");
+			context.Response.AppendHeader(Format == ErrorLevel.Rfc2965 ? "Set-Cookie2" : "Set-Cookie", text.ToString());
+			return Verdict.Continue;
+		}
 		private Regex namePattern;
 		private readonly DoubleBox seconds = new DoubleBox();
 		private readonly StringBox domain = new StringBox();

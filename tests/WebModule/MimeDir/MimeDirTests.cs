@@ -138,5 +138,31 @@ namespace Talvotra.Tests.WebModule.MimeDir
                     Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
             }
         }
+
+        [Fact]
+        public void CookieTrackingSetsTheCookieOnceInTheConfiguredStyle()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule usertrack_module modules/mod_usertrack.so\n");
+                host.Write(".htaccess", "CookieTracking On\nCookieName VISIT\nCookieExpires \"2 weeks 1 day\"\nCookieDomain .example.com\n");
+                host.Write("page.aspx", Plain);
+                host.Write("v2/.htaccess", "CookieStyle rfc2965\nCookieExpires 60\n");
+                host.Write("v2/page.aspx", Plain);
+                host.Write("bad/.htaccess", "CookieDomain .com\n");
+                host.Write("bad/page.aspx", Plain);
+                host.Start();
+
+                using (HttpWebResponse response = host.Get("/page.aspx"))
+                    Assert.Matches(@"VISIT=127\.0\.0\.1\.[0-9]+; path=/; expires=" + System.DateTime.UtcNow.AddDays(15).ToString("ddd, dd-MMM-yy", System.Globalization.CultureInfo.InvariantCulture) + " [0-9:]+ GMT; domain=.example.com", response.Headers["Set-Cookie"]);
+                using (HttpWebResponse response = host.Get("/page.aspx", r => r.Headers["Cookie"] = "a=b; VISIT=127.0.0.1.5"))
+                    Assert.DoesNotContain("VISIT", response.Headers["Set-Cookie"] ?? "");
+                using (HttpWebResponse response = host.Get("/v2/page.aspx"))
+                    Assert.Matches(@"^VISIT=127\.0\.0\.1\.[0-9]+; path=/; max-age=60; domain=.example.com; version=1$", response.Headers["Set-Cookie2"]);
+                using (HttpWebResponse response = host.Get("/bad/page.aspx"))
+                    Assert.Contains("VISIT=", response.Headers["Set-Cookie"]);
+                Assert.Contains("/bad/.htaccess(1): cookiedomain: CookieDomain values must contain at least one embedded dot", host.ErrorLog("embedded dot"));
+            }
+        }
     }
 }

@@ -30,6 +30,7 @@ internal partial class RequestContext2 {
 		{ DirModuleNames.ModuleIdentifier, r => new DirModuleNames() },
 		{ ExpiresModuleNames.moduleId, r => new ExpiresModuleNames() },
 		{ SpellingModule.ModuleId, r => new SpellingModule() },
+		{ UserTrackModule.ModuleName, r => new UserTrackModule() },
 		{ AuthBasicModule.ModuleIdentifier, r => new AuthBasicModule() },
 		{ DigestAuthModule.ModuleName, r => new DigestAuthModule() },
 		{ AuthnFileModule.ModuleKey, r => new AuthnFileModule() },

@@ -39,6 +39,7 @@ namespace Talvotra.Ape
                 httpApp.UpdateRequestCache += new EventHandler(OnUpdateRequestCache);
                 httpApp.PostUpdateRequestCache += new EventHandler(OnPostUpdateRequestCache);
                 httpApp.EndRequest += new EventHandler(OnEndRequest);
+                httpApp.PreSendRequestHeaders += new EventHandler(OnPreSendRequestHeaders);
             }
             catch (ApeMessageException)
             {
@@ -338,6 +339,28 @@ namespace Talvotra.Ape
 			catch (System.Exception)
 			{
 			}        
+        }
+
+        /// <summary>
+        /// Headers sent at the end of the request (after EndRequest); a handler that flushes them
+        /// earlier (Mono's static files) would put the stages out of order, so that case is left out.
+        /// </summary>
+        private void OnPreSendRequestHeaders(Object source, EventArgs e)
+        {
+			try
+			{
+				if( this.m_Runner != null && m_Runner.State2 == CachePolicyFlags.EndRequest )
+				{
+					m_Runner.Advance( CachePolicyFlags.PreSendRequestHeaders, source as HttpApplication );
+					if( m_Services != null )
+					{
+						m_Services.ProcessHTTPModuleOrder( m_Runner );
+					}
+				}
+			}
+			catch (System.Exception)
+			{
+			}
         }
     }
 }
