@@ -183,8 +183,9 @@ namespace ApeCache
 		/// </summary>
 		int GetTimeout(HttpResponse response)
 		{
+			// ASP.NET keeps Cache-Control in CacheControl ("private" unless the page sets another).
 			string control = response.Headers["Cache-Control"] ?? "";
-			if (!StoreNoStore.Value && control.IndexOf("no-store", StringComparison.OrdinalIgnoreCase) >= 0) return 0;
+			if (!StoreNoStore.Value && (control + response.CacheControl).IndexOf("no-store", StringComparison.OrdinalIgnoreCase) >= 0) return 0;
 			if (!StorePrivate.Value && control.IndexOf("private", StringComparison.OrdinalIgnoreCase) >= 0) return 0;
 			DateTime date;
 			double seconds;

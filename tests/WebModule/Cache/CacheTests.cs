@@ -121,12 +121,14 @@ namespace Talvotra.Tests.WebModule.Cache
                 host.Write("page.aspx", Page);
                 host.Write("old.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"Last-Modified\", DateTime.UtcNow.AddHours(-1).ToString(\"r\")); %><%= Guid.NewGuid() %>");
                 host.Write("gone.aspx", "<%@ Page Language=\"C#\" %><% Response.StatusCode = 410; %><%= Guid.NewGuid() %>");
+                host.Write("nostore.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"Last-Modified\", DateTime.UtcNow.AddHours(-1).ToString(\"r\")); Response.AppendHeader(\"Cache-Control\", \"no-store\"); %><%= Guid.NewGuid() %>");
                 host.Start();
 
                 HttpWebResponse first = host.Get("/page.aspx");
                 Assert.Null(first.Headers["X-Ape-Cache-Timeout"]);
                 Assert.NotEqual(WebHost.Body(first), host.Body("/page.aspx"));
                 Assert.NotEqual(host.Body("/gone.aspx"), host.Body("/gone.aspx"));
+                Assert.NotEqual(host.Body("/nostore.aspx"), host.Body("/nostore.aspx"));
                 HttpWebResponse old = host.Get("/old.aspx");
                 Assert.Equal("360", old.Headers["X-Ape-Cache-Timeout"]);
                 Assert.Equal(WebHost.Body(old), host.Body("/old.aspx"));
