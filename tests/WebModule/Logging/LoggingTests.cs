@@ -32,7 +32,7 @@ namespace Talvotra.Tests.WebModule.Logging
             {
                 host.WriteConf("LoadModule log_config_module modules/mod_log_config.so\nLoadModule env_module modules/mod_env.so\n"
                     + "LogFormat \"%h|%a|%H|%m|%q|%r|%>s|%U|%v|%X|%{User-Agent}i|%{X-Out}o|%{MODE}e|%{c}C|%f\" pipes\n"
-                    + "CustomLog pipes.log pipes\nCustomLog sub.log \"%m %U\" env=MODE\n"
+                    + "CustomLog pipes.log pipes\nCustomLog sub.log \"%m %U\" env=MODE\nCustomLog more.log \"%A|%D|%p|%P|%t|%T|%u|%V|%{c}n\"\n"
                     + "LogFormat \"%m %U%q\"\nTransferLog transfer.log\n");
                 host.Write("page.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-Out\", \"out\"); %>page");
                 host.Write("sub/a.txt", "text");
@@ -48,6 +48,7 @@ namespace Talvotra.Tests.WebModule.Logging
                 Assert.StartsWith("localhost|127.0.0.1|HTTP/1.1|GET||GET /sub/a.txt HTTP/1.1|200|/sub/a.txt|", pipes[1]);
                 Assert.Contains("|test|-|", pipes[1]);
                 Assert.Equal(new[] { "GET /sub/a.txt" }, Lines(host, "sub.log", 1));
+                Assert.Matches(@"^127\.0\.0\.1\|\d+\|" + host.Port + @"\|\d+:\d+\|[0-9.]+(E-\d+)?\|0\|\|127\.0\.0\.1\|-$", Lines(host, "more.log", 2)[0]);
                 Assert.Equal(new[] { "GET /page.aspx?x=1", "GET /sub/a.txt" }, Lines(host, "transfer.log", 2));
             }
         }
