@@ -142,10 +142,12 @@ internal class HttpResponses {
 		// is the HTML-encoded method and {3} is details, passed as given. A template may use only
 		// indices 0 to 3 and no other literal braces, or string.Format throws a FormatException.
 		string text = Helpers.Format(message, new object[] {encodedUrl, encodedMethod, encodedUrl, details});
+		if (status == HttpStatus.NotFound) text += Talvotra.Ape.ApeCustomStatusResources.details404;
 		// The heading drops the first four characters of the status line, so "404 Not Found"
 		// becomes "Not Found". This relies on every status line starting with a three-digit code
 		// and a space, including the fallback.
-		body = Helpers.Format("<!DOCTYPE HTML PUBLIC \"-//IETF//DTD HTML 2.0//EN\">\r\n<html><head>\r\n<title>{0}</title>\r\n</head><body>\r\n<h1>{1}</h1>{2}</body></html>", statusLine, Helpers.SubstringFrom(statusLine, 4), text);
+		// The page is the custom status template (ApeCustomStatusResources), which nothing read.
+		body = Helpers.Format(Talvotra.Ape.ApeCustomStatusResources.statustemplate, statusLine, Helpers.SubstringFrom(statusLine, 4), text);
 	}
 	/// <summary>
 	/// Returns the shared list itself, so any change through this property affects every later

@@ -81,5 +81,26 @@ namespace Talvotra.Tests.WebModule.Developer
                 Assert.Equal(HttpStatusCode.NotFound, host.Get("/getDeveloperInfo?ape_debug=secure-key-999_s1").StatusCode);
             }
         }
+
+        [Fact]
+        public void ErrorsTheCoreProducesUseTheCustomStatusPage()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.Write("list/.htaccess", "Options -Indexes\n");
+                host.Write("list/a.txt", "a");
+                host.Start();
+
+                HttpWebResponse response = host.Get("/list/");
+                Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                string page = WebHost.Body(response);
+                Assert.Contains("<title>403 Forbidden</title>", page);
+                Assert.Contains("<h1>Forbidden</h1><p>You don't have permission to access http://127.0.0.1:" + host.Port + "/list/", page);
+                Assert.Contains("h1{color:#a00}", page);
+
+                page = WebHost.Body(host.Get("/_ape_embedded_/nothing.js"));
+                Assert.Contains("<h1>Not Found</h1><p>The requested URL nothing_js was not found on this server.</p>\n<p>Check the address", page);
+            }
+        }
     }
 }
