@@ -21,9 +21,9 @@ namespace Talvotra.Tests.WebModule.MimeDir
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule mime_module modules/mod_mime.so\n");
+                host.WriteConf("LoadModule mime_module modules/mod_mime.so\nLoadModule deflate_module modules/mod_deflate.so\n");
                 host.Write(".htaccess", "AddType text/plain .aspx\nAddCharset utf-8 .log\nAddEncoding x-gzip .gz .log\nAddLanguage fr .fr\nDefaultLanguage en\n");
-                host.Write("sub/.htaccess", "RemoveType .aspx\nRemoveCharset .log\nRemoveLanguage .fr\n");
+                host.Write("sub/.htaccess", "RemoveType .aspx\nRemoveCharset .log\nRemoveLanguage .fr\nAddOutputFilter DEFLATE .aspx\n");
                 host.Write("a.log", "log");
                 host.Write("page.fr.aspx", Plain);
                 host.Write("sub/a.log", "log");
@@ -39,6 +39,9 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 Assert.Equal("x-gzip", Header(host, "/sub/a.log", "Content-Encoding"));
                 Assert.Equal("text/html", Header(host, "/sub/page.fr.aspx", null));
                 Assert.Equal("en", Header(host, "/sub/page.fr.aspx", "Content-Language"));
+                foreach (string path in new[] { "/page.fr.aspx", "/sub/page.fr.aspx" })
+                    using (HttpWebResponse response = host.Get(path, r => r.Headers["Accept-Encoding"] = "gzip"))
+                        Assert.Equal(path.StartsWith("/sub") ? "gzip" : null, response.Headers["Content-Encoding"]);
             }
         }
 
