@@ -121,9 +121,10 @@ namespace ApeModules {
         /// </summary>
         public bool TryRewriteUrl(IRequestContext ctx, List<RewriteMap> vps, string linkValue, out string resValue) {
             Match matchLink = mRe.Match(linkValue);
-            if(matchLink.Success) {
+            GroupList cv;
+            if(matchLink.Success && ApplyConditions(ctx, matchLink, vps, out cv)) {
                 GroupList mv = new GroupList(matchLink);
-                resValue = RewriteFlagResolver.blj(ctx, mSubstitution, mv, GroupList.Empty, vps);
+                resValue = RewriteFlagResolver.blj(ctx, mSubstitution, mv, cv, vps);
                 return true;
             } else {
                 resValue = linkValue;
@@ -145,9 +146,10 @@ namespace ApeModules {
                 // Decode & before comparing
                 string decodedExec2 = decodedExec.Replace("&amp;", "&");
                 Match matchExec2 = mRe.Match(decodedExec2);
-                if(matchExec2.Success) {
+                GroupList cv;
+                if(matchExec2.Success && ApplyConditions(ctx, matchExec2, vps, out cv)) {
                     GroupList mv = new GroupList(matchExec2);
-                    string linkValue2 = RewriteFlagResolver.blj(ctx, mSubstitution, mv, GroupList.Empty, vps);
+                    string linkValue2 = RewriteFlagResolver.blj(ctx, mSubstitution, mv, cv, vps);
                     // Re-encoded so the rewritten link stays valid inside the HTML attribute.
                     // Example: "a=1&b=2" becomes "a=1&amp;b=2".
                     linkValue2 = linkValue2.Replace("&", "&amp;");
@@ -164,6 +166,37 @@ namespace ApeModules {
 
             resLinkValue = "";
             return false;
+        }
+
+        /// <summary>
+        /// The rule's SeoCond lines.
+        /// </summary>
+        internal readonly List<Talvotra.Ape.Mod.RewriteCond> Conditions = new List<Talvotra.Ape.Mod.RewriteCond>();
+
+        /// <summary>
+        /// The SeoCond lines as RewriteCond chains them ([OR] members, the others all true); the
+        /// last condition's groups are the %N of the substitution.
+        /// </summary>
+        private bool ApplyConditions(IRequestContext ctx, Match ruleMatch, List<RewriteMap> vps, out GroupList condGroups) {
+            var grRule = new Talvotra.Ape.Common.TalvotraGroupCollection(ruleMatch);
+            var grCond = new Talvotra.Ape.Common.TalvotraGroupCollection();
+            condGroups = new GroupList();
+            bool done = true;
+            for(int i = 0; i < Conditions.Count; i++) {
+                done &= Conditions[i].IsCond(ctx, false, grRule, grCond, vps);
+                if(Conditions[i].IsOrNext()) {
+                    if(!done) {
+                        done = true;
+                        continue;
+                    }
+                    i = Conditions.FindIndex(i, c => !c.IsOrNext());
+                    if(i < 0) return false;
+                } else if(!done) {
+                    return false;
+                }
+            }
+            for(int i = 0; i < grCond.Size(); i++) condGroups.AddGroup(grCond[i]);
+            return true;
         }
 
         private readonly string mPattern;

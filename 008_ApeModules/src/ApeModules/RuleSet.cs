@@ -57,5 +57,23 @@ namespace ApeModules {
         }
 
         private string mUri;
+
+        private RewriteRule2 pending;
+
+        /// <summary>
+        /// SeoCond lines come before their SeoRule: they wait on a placeholder rule until it comes.
+        /// </summary>
+        internal void AddPendingCondition(Talvotra.Ape.Mod.RewriteCond condition) {
+            if (pending == null) pending = new RewriteRule2("", "", "");
+            pending.Conditions.Add(condition);
+        }
+
+        internal void AddRule(RewriteRule2 rule) {
+            if (pending != null) {
+                rule.Conditions.AddRange(pending.Conditions);
+                pending = null;
+            }
+            Rules.Add(rule);
+        }
     }
 }

@@ -36,7 +36,8 @@ namespace ApeModules
 		
 		private readonly ApeOption[] commands = new ApeOption[]		
 		{
-			new ApeOption("SeoRule", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Indexes, "Defines the SEO rule for replasing links on the pages")
+			new ApeOption("SeoRule", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Indexes, "Defines the SEO rule for replasing links on the pages"),
+			new ApeOption("SeoCond", ContentCategory.RawArgs, FileAccessFlags.All, EAllowOverride.Indexes, "Defines a condition for the following SeoRule")
 		};
 
 		public ApeOption[] Directives { get { return commands; } }
@@ -65,7 +66,17 @@ namespace ApeModules
 					string replacewith = match.Groups[2].Value;
 					string args3 = match.Groups[3].Success ? match.Groups[3].Value : "";                        
 					RewriteRule2 rule = new RewriteRule2(reg, replacewith, args3);
-					threadConfig.Rules.Add(rule);
+					threadConfig.AddRule(rule);
+					return true;
+				case "seocond":
+					// As the rewrite engine's RewriteCond: test string, condition pattern, [flags] (the fuller copy, Modules/km_a.cs).
+					Match cond = DirectivePatterns.Re.Match(args[0].Replace("\\ ", "\\x20"));
+					if (!cond.Success)
+						return false;
+					var condition = new Talvotra.Ape.Mod.RewriteCond(cond.Groups[1].Value, cond.Groups[2].Value, cond.Groups[3].Success ? cond.Groups[3].Value : "");
+					if (!condition.Compile())
+						return false;
+					threadConfig.AddPendingCondition(condition);
 					return true;
 				
 			}

@@ -129,14 +129,16 @@ namespace Talvotra.Tests.WebModule.Filters
             {
                 host.WriteConf("LoadModule seo_module modules/mod_seo.so\n");
                 host.Write(".htaccess", "SeoRule ^/product\\.aspx\\?id=(\\d+)&p=(\\d+)$ /product/$1/$2\n"
-                    + "SeoRule ^/item\\.aspx\\?id=(\\d+)$ /item/$1 [R=301,NC,type=a|form]\n");
+                    + "SeoRule ^/item\\.aspx\\?id=(\\d+)$ /item/$1 [R=301,NC,type=a|form]\n"
+                    + "SeoCond %{HTTP:X-Lang} ^(en|de)$ [NC]\nSeoRule ^/page\\.aspx\\?n=(\\d+)$ /%1/page/$1\n");
                 host.Write("links.aspx", "<%@ Page Language=\"C#\" %><html><body><a href=\"/product.aspx?id=5&amp;p=2\">p</a> <A HREF='/ITEM.aspx?id=7'>i</A>"
-                    + " <form action=/item.aspx?id=8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a></body></html>");
+                    + " <form action=/item.aspx?id=8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a><a href=\"/page.aspx?n=3\">n</a></body></html>");
                 host.Write("item.aspx", "<%@ Page Language=\"C#\" %>item");
                 host.Start();
 
                 Assert.Equal("<html><body><a href=\"/product/5/2\">p</a> <A HREF='/item/7'>i</A>"
-                    + " <form action=/item/8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a></body></html>", host.Body("/links.aspx"));
+                    + " <form action=/item/8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a><a href=\"/page.aspx?n=3\">n</a></body></html>", host.Body("/links.aspx"));
+                Assert.Contains("<a href=\"/DE/page/3\">n</a>", WebHost.Body(host.Get("/links.aspx", r => r.Headers["X-Lang"] = "DE")));
 
                 HttpWebResponse response = host.Get("/item.aspx?id=7");
                 Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
