@@ -81,6 +81,74 @@ namespace Talvotra.Tests.EditorTools
             }
         }
 
+        /// <summary>
+        /// Job 2: View > Password generator opens the generator on the open file; Insert puts the line at
+        /// the caret, Ctrl+Enter inserts one and goes on. The web module's auth accepts each Basic line
+        /// (Apache MD5, crypt, SHA1) and the Digest line, and refuses a wrong password.
+        /// </summary>
+        [Fact]
+        public void PasswordGeneratorLinesPassTheWebModulesAuth()
+        {
+            using (WebHost host = new WebHost())
+            using (ManagerSession s = new ManagerSession())
+            {
+                s.Answer = "-";
+                s.Start(new[] { Htaccess(s, "") });
+                EditorTextBox box = ((EditorTab)s.Editor.Tabs.SelectedTab).TextBox;
+                ToolStripMenuItem item = Field<ToolStripMenuItem>(s.Editor, "licensesItem");
+                Action<PasswdForm, string, string> type = (f, user, realm) =>
+                {
+                    Field<TextBox>(f, "_tUsername").Text = user;
+                    Field<TextBox>(f, "_tPassword").Text = "pw";
+                    Field<TextBox>(f, "_tConfirm").Text = "pw";
+                    Field<TextBox>(f, "_tRealm").Text = realm;
+                };
+                Action<PasswdForm> ctrlEnter = f => f.GetType().GetMethod("Form_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(f, new object[] { f, new KeyEventArgs(Keys.Control | Keys.Enter) });
+                Dialog<PasswdForm>(() => item.PerformClick(), f => true, f =>
+                {
+                    type(f, "bob", "");
+                    ctrlEnter(f);
+                    Field<RadioButton>(f, "_rbCrypt").Checked = true;
+                    type(f, "tom", "");
+                    ctrlEnter(f);
+                    Field<RadioButton>(f, "_rbSHA1").Checked = true;
+                    type(f, "sue", "");
+                    Field<Button>(f, "_buttonInsert").PerformClick();
+                });
+                string basic = box.Text;
+                box.Text = "";
+                Dialog<PasswdForm>(() => item.PerformClick(), f => true, f =>
+                {
+                    Field<RadioButton>(f, "_rbDigest").Checked = true;
+                    type(f, "dan", "priv");
+                    Field<Button>(f, "_buttonInsert").PerformClick();
+                });
+                Assert.Matches("^bob:\\$apr1\\$.{8}\\$.{22}\ntom:.{13}\nsue:\\{SHA\\}.{28}\n$", basic);
+                Assert.Matches("^dan:priv:[0-9a-f]{32}\n$", box.Text);
+
+                host.Write("web.config", File.ReadAllText(Path.Combine(host.Site, "web.config")).Replace("<system.web>", "<system.web><authentication mode=\"None\" />"));
+                host.WriteConf("LoadModule auth_basic_module modules/mod_auth_basic.so\nLoadModule auth_digest_module modules/mod_auth_digest.so\n"
+                    + "LoadModule authn_file_module modules/mod_authn_file.so\nLoadModule authz_user_module modules/mod_authz_user.so\n");
+                host.Write("users", basic);
+                host.Write("digest", box.Text);
+                host.Write("b/index.html", "secret");
+                host.Write("b/.htaccess", "AuthType Basic\nAuthName b\nAuthUserFile " + host.Site + "/users\nRequire valid-user\n");
+                host.Write("d/index.html", "secret");
+                host.Write("d/.htaccess", "AuthType Digest\nAuthName \"priv\"\nAuthDigestProvider file\nAuthUserFile " + host.Site + "/digest\nRequire valid-user\n");
+                host.Start();
+                Func<string, string, string, HttpStatusCode> status = (path, user, password) =>
+                {
+                    using (HttpWebResponse r = host.Get(path, q => q.Credentials = new NetworkCredential(user, password)))
+                        return r.StatusCode;
+                };
+                foreach (string user in new[] { "bob", "tom", "sue" })
+                    Assert.Equal(HttpStatusCode.OK, status("/b/index.html", user, "pw"));
+                Assert.Equal(HttpStatusCode.Unauthorized, status("/b/index.html", "bob", "px"));
+                Assert.Equal(HttpStatusCode.OK, status("/d/index.html", "dan", "pw"));
+            }
+        }
+
         static int FreePort()
         {
             System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);

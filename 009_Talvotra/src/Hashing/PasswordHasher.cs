@@ -5,7 +5,7 @@ using Http;
 
 namespace Hashing
 {
-	internal class PasswordHasher
+	public class PasswordHasher
 	{
 		protected const int MaxBlockLength = 16;
 

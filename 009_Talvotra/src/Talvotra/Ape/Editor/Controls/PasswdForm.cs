@@ -1,7 +1,9 @@
+extern alias ape;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
 using Talvotra.Ape.Common;
+using PasswordHasher = ape::Hashing.PasswordHasher;
 
 namespace Talvotra.Ape.Editor.Controls
 {
@@ -101,11 +103,11 @@ namespace Talvotra.Ape.Editor.Controls
                 if (_rbBasic.Checked)
                 {
                     if (_rbMD5.Checked)
-                        passwdData = PasswdHelper.MD5Encode(_tPassword.Text, PasswdHelper.GetRandomSalt());
+                        passwdData = PasswordHasher.Md5Crypt(_tPassword.Text, PasswordHasher.GenerateSalt());
                     else if (_rbCrypt.Checked)
-                        passwdData = UnixCrypt.Crypt(_tPassword.Text);
+                        passwdData = ape::Http.UnixCrypt.CryptWithRandomSalt(_tPassword.Text);
                     else if (_rbSHA1.Checked)
-                        passwdData = PasswdHelper.SHA1Encode(_tPassword.Text);
+                        passwdData = PasswordHasher.Sha1Crypt(_tPassword.Text);
                     else
                         passwdData = _tPassword.Text;
                     
@@ -114,7 +116,7 @@ namespace Talvotra.Ape.Editor.Controls
                 else
                 {
                     // Digest hashes the username and realm too; the realm may be empty.
-                    passwdData = PasswdHelper.DigestEncode(_tUsername.Text, _tRealm.Text, _tPassword.Text);
+                    passwdData = PasswordHasher.ComputeMd5Hex(_tUsername.Text, _tRealm.Text, _tPassword.Text);
                     PasswdLine = string.Format("{0}:{1}:{2}", _tUsername.Text, _tRealm.Text, passwdData);
                 }
 

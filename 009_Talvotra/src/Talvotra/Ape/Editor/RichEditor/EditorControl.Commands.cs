@@ -3,6 +3,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 	using System.Drawing;
 	using System.IO;
 	using System.Windows.Forms;
+	using Talvotra.Ape.Editor.Controls;
 
 	/// <summary>
 	/// The other half of EditorControl: layout, tab activation, the command dispatcher behind the
@@ -114,6 +115,13 @@ namespace Talvotra.Ape.Editor.RichEditor {
 					break;
 				case Keys.F9:
 					AttachCompileMenuItem();
+					break;
+				case Keys.Control | Keys.Shift | Keys.P:
+					if (ActiveCodeBox != null) {
+						using (PasswdForm form = new PasswdForm(ActiveCodeBox)) {
+							if (form.ShowDialog() == DialogResult.OK) ActiveCodeBox.SelectedText = form.PasswdLine;
+						}
+					}
 					break;
 				default:
 					handled = false;
