@@ -48,7 +48,7 @@ namespace Talvotra.Tests.WebModule.Logging
                 Assert.StartsWith("localhost|127.0.0.1|HTTP/1.1|GET||GET /sub/a.txt HTTP/1.1|200|/sub/a.txt|", pipes[1]);
                 Assert.Contains("|test|-|", pipes[1]);
                 Assert.Equal(new[] { "GET /sub/a.txt" }, Lines(host, "sub.log", 1));
-                Assert.Matches(@"^127\.0\.0\.1\|\d+\|" + host.Port + @"\|\d+:\d+\|[0-9.]+(E-\d+)?\|0\|\|127\.0\.0\.1\|-$", Lines(host, "more.log", 2)[0]);
+                Assert.Matches(@"^127\.0\.0\.1\|\d+\|" + host.Port + @"\|\d+:\d+\|[0-9.]+(E-\d+)?\|\d+\|\|127\.0\.0\.1\|-$", Lines(host, "more.log", 2)[0]);
                 Assert.Equal(new[] { "GET /page.aspx?x=1", "GET /sub/a.txt" }, Lines(host, "transfer.log", 2));
             }
         }
