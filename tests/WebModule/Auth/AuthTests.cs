@@ -78,7 +78,7 @@ namespace Talvotra.Tests.WebModule.Auth
             {
                 host.Write("digest", "bob:priv:" + Md5("bob:priv:pw") + "\n");
                 host.Write("short/index.html", "secret");
-                host.Write("short/.htaccess", "AuthType Digest\nAuthName \"priv\"\nAuthDigestNonceLifetime 1\nAuthUserFile " + host.Site + "/digest\nRequire valid-user\n");
+                host.Write("short/.htaccess", "AuthType Digest\nAuthName \"priv\"\nAuthDigestNonceLifetime 3\nAuthUserFile " + host.Site + "/digest\nRequire valid-user\n");
                 host.Start();
                 string challenge;
                 using (HttpWebResponse response = host.Get("/priv/index.html"))
@@ -97,7 +97,7 @@ namespace Talvotra.Tests.WebModule.Auth
                 using (HttpWebResponse response = host.Get("/short/index.html"))
                     nonce = Regex.Match(response.Headers["WWW-Authenticate"], "nonce=\"([^\"]*)\"").Groups[1].Value;
                 Assert.Equal(HttpStatusCode.OK, Digest(host, nonce, "pw", "/short/index.html"));
-                System.Threading.Thread.Sleep(1500);
+                System.Threading.Thread.Sleep(3500);
                 using (HttpWebResponse response = Send(host, nonce, "pw", "/short/index.html"))
                 {
                     Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
