@@ -151,7 +151,7 @@ namespace Talvotra.Ape.Editor.Controls
 		static readonly string NEW_VERSION_URL = "http://www.vendor.example/download/versions.asp";
 
 		void bgw_DoWork(object sender, DoWorkEventArgs e) {
-			HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create(NEW_VERSION_URL);
+			HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("TALVOTRA_VERSIONS_URL") ?? NEW_VERSION_URL);
 			// The 12000 ms (12 s) timeout applies to GetResponse. A timeout exception reaches
 			// bgw_RunWorkerCompleted as e.Error.
 			myRequest.Timeout = 12000;
