@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
@@ -146,6 +147,47 @@ namespace Talvotra.Tests.EditorTools
                     Assert.Equal(HttpStatusCode.OK, status("/b/index.html", user, "pw"));
                 Assert.Equal(HttpStatusCode.Unauthorized, status("/b/index.html", "bob", "px"));
                 Assert.Equal(HttpStatusCode.OK, status("/d/index.html", "dan", "pw"));
+            }
+        }
+
+        /// <summary>
+        /// Job 3: F9 on the site's .htaccess (opened from the tree, with the site's binding) turns the developer
+        /// module on with a SetEnv mod_developer key, which the web module in its host then accepts, and opens the
+        /// debugger tab; back on the file's tab, F9 again closes it and comments the line out, and the key is refused.
+        /// </summary>
+        [Fact]
+        public void F9StartsAndStopsTheDebuggerOnTheSite()
+        {
+            using (WebHost host = new WebHost())
+            using (ManagerSession s = new ManagerSession())
+            {
+                s.Answer = "-";
+                host.WriteConf("LoadModule env_module modules/mod_env.so\nLoadModule developer_module modules/mod_developer.so\n");
+                host.Write(".htaccess", "SetEnv ape_debug on\n");
+                host.Write("page.aspx", "<%@ Page Language=\"C#\" %><html><head><title>t</title></head><body>b</body></html>");
+                host.Start();
+                string config = Environment.GetEnvironmentVariable("TALVOTRA_APPHOST_CONFIG");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"../sites/default\"", "\"" + host.Site + "\"").Replace("127.0.0.1:8080:", "127.0.0.1:" + host.Port + ":"));
+                s.StartTree();
+                s.Select(s.Node("Default Web Site"));
+                EditorTab tab = (EditorTab)s.Editor.Tabs.SelectedTab;
+                string htaccess = Path.Combine(host.Site, ".htaccess");
+
+                s.Editor.Editor_KeyDown(tab.TextBox, new KeyEventArgs(Keys.F9));
+                ManagerSession.Pump(() => false, 300);
+                Assert.IsType<DebuggerTab>(s.Editor.Tabs.SelectedTab);
+                string key = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(htaccess), @"^SetEnv mod_developer (secure-key-\d+)$", System.Text.RegularExpressions.RegexOptions.Multiline).Groups[1].Value;
+                Assert.NotEqual("", key);
+                Assert.Equal(StringResources.AutocompleteMenu, Field<ToolStripMenuItem>(s.Editor, "compileMenuItem").Text);
+                Assert.Contains("ape_debugger_bootstrap", host.Body("/page.aspx?ape_debug=" + key + "_s1"));
+
+                s.Editor.Tabs.SelectedTab = tab;
+                s.Editor.Editor_KeyDown(tab.TextBox, new KeyEventArgs(Keys.F9));
+                ManagerSession.Pump(() => false, 300);
+                Assert.DoesNotContain(s.Editor.Tabs.TabPages.Cast<TabPage>(), p => p is DebuggerTab);
+                Assert.Contains("#SetEnv mod_developer " + key, File.ReadAllText(htaccess));
+                Assert.Equal(StringResources.Compile, Field<ToolStripMenuItem>(s.Editor, "compileMenuItem").Text);
+                Assert.DoesNotContain("ape_debugger_bootstrap", host.Body("/page.aspx?ape_debug=" + key + "_s1"));
             }
         }
 
