@@ -191,6 +191,86 @@ namespace Talvotra.Tests.EditorTools
             }
         }
 
+        /// <summary>The rule tester with the web module beside it in the install root, which loads the rewrite module.</summary>
+        static string InstallTester(string installDir)
+        {
+            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+                File.Copy(f, Path.Combine(installDir, Path.GetFileName(f)), true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringResources.ToolFileName), Path.Combine(installDir, StringResources.ToolFileName), true);
+            File.WriteAllText(Path.Combine(installDir, "httpd.conf"), "LoadModule rewrite_module modules/mod_rewrite.so\n");
+            File.WriteAllText(Path.Combine(installDir, "applicationHost.config"),
+                "<configuration><system.webServer><TalvotraApe InstallDir=\"" + installDir + "/\" /></system.webServer></configuration>");
+            return Path.Combine(installDir, StringResources.ToolFileName);
+        }
+
+        /// <summary>Job 1: F4 (View > RewriteRule tester) starts the tester from the install root on the open file.</summary>
+        [Fact]
+        public void F4StartsTheRuleTesterOnTheOpenFile()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                s.Answer = "-";
+                string tool = InstallTester(s.InstallDir);
+                string file = Htaccess(s, "RewriteEngine On\nRewriteRule ^a$ /b [R,L]\n");
+                s.Start(new[] { file });
+                s.Editor.Editor_KeyDown(((EditorTab)s.Editor.Tabs.SelectedTab).TextBox, new KeyEventArgs(Keys.F4));
+                string started = null;
+                for (int i = 0; i < 100 && started == null; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    foreach (string proc in Directory.GetDirectories("/proc"))
+                    {
+                        string cmd;
+                        try { cmd = File.ReadAllText(Path.Combine(proc, "cmdline")).Replace('\0', ' '); } catch (Exception) { continue; }
+                        if (!cmd.Contains(tool)) continue;
+                        started = cmd;
+                        try { System.Diagnostics.Process.GetProcessById(int.Parse(Path.GetFileName(proc))).Kill(); } catch (Exception) { }
+                    }
+                }
+                Assert.NotNull(started);
+                Assert.EndsWith(tool + " " + file + " ", started);
+            }
+        }
+
+        /// <summary>
+        /// The tester's results for the rules it is given: a redirect with its location, an internal rewrite with
+        /// its path and merged query, a refused URL, a URL no rule matches; and URLs read from the console.
+        /// </summary>
+        [Fact]
+        public void RuleTesterPrintsEachUrlsResult()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "talvotra-tester-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "home"));
+            string tool = InstallTester(dir);
+            File.WriteAllText(Path.Combine(dir, "rules"), "RewriteEngine On\nRewriteRule ^old/(.*)$ /new/$1 [R=301,L]\n"
+                + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\n");
+            Func<string, string, string> run = (args, input) =>
+            {
+                System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + tool + "\" \"" + Path.Combine(dir, "rules") + "\" " + args)
+                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true };
+                psi.EnvironmentVariables["HOME"] = Path.Combine(dir, "home");
+                psi.EnvironmentVariables["TALVOTRA_APPHOST_CONFIG"] = Path.Combine(dir, "applicationHost.config");
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+                {
+                    p.StandardInput.Write(input);
+                    p.StandardInput.Close();
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit(60000);
+                    return output;
+                }
+            };
+            try
+            {
+                Assert.Equal("/old/x -> 301 http://localhost/new/x\n/p/7?a=1 -> 200 /page.aspx?id=7&a=1\n/secret -> 403 \n/other -> 200 /other\n",
+                    run("/old/x /p/7?a=1 /secret /other", ""));
+                Assert.Equal("/p/8 -> 200 /page.aspx?id=8\n", run("", "/p/8\n\n"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         static int FreePort()
         {
             System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
