@@ -34,6 +34,16 @@ namespace Talvotra.Tests.EditorTools
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
+                if (DateTime.Now > end.AddSeconds(5))
+                {
+                    timer.Stop();
+                    foreach (Form f in Application.OpenForms)
+                    {
+                        failure = new Exception("Open: " + f.GetType().Name + " " + f.Text + " " + string.Join(" ", System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<Control>(f.Controls), c => c.Text)));
+                        if (!(f is App.SiteTree.MainForm)) { f.Close(); break; }
+                    }
+                    return;
+                }
                 foreach (Form f in Application.OpenForms)
                 {
                     TForm form = f as TForm;
@@ -58,6 +68,62 @@ namespace Talvotra.Tests.EditorTools
             string path = Path.Combine(s.Site("default"), ".htaccess");
             File.WriteAllText(path, text);
             return path;
+        }
+
+        /// <summary>
+        /// Job 4: Help > Check for updates reads the versions page named by TALVOTRA_VERSIONS_URL (a local
+        /// page here) and offers the newer build; a page that fails shows the error.
+        /// </summary>
+        [Fact]
+        public void CheckForUpdatesComparesTheBuildOnTheVersionsPage()
+        {
+            int build = typeof(EditorControl).Assembly.GetName().Version.Revision + 1;
+            HttpListener listener = new HttpListener();
+            int port = FreePort();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            int status = 200;
+            System.Threading.Thread server = new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext c;
+                    try { c = listener.GetContext(); } catch (Exception) { return; }
+                    c.Response.StatusCode = status;
+                    byte[] body = System.Text.Encoding.ASCII.GetBytes("Product=Ape\nApeBuild=" + build + "\n");
+                    c.Response.OutputStream.Write(body, 0, body.Length);
+                    c.Response.Close();
+                }
+            }) { IsBackground = true };
+            server.Start();
+            Environment.SetEnvironmentVariable("TALVOTRA_VERSIONS_URL", "http://127.0.0.1:" + port + "/versions.asp");
+            System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+            try
+            {
+                using (ManagerSession s = new ManagerSession())
+                {
+                    s.Answer = "-";
+                    s.Start(new[] { Htaccess(s, "") });
+                    ToolStripMenuItem item = Field<ToolStripMenuItem>(s.Editor, "downloadMenuItem");
+                    // A plain context: Mono's WinForms one posts to the first thread that made a control (an earlier
+                    // test's), where the check's worker would never be told it is done.
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
+                    Dialog<FormCheckUpdates>(() => item.PerformClick(), f => Field<Button>(f, "_bCancel").Text == "Done", f =>
+                    {
+                        Assert.Equal("New version available: build " + build, Field<Label>(f, "_lStatus").Text);
+                        Assert.True(Field<LinkLabel>(f, "_linkDownload").Visible);
+                    });
+                    status = 500;
+                    Dialog<FormCheckUpdates>(() => item.PerformClick(), f => Field<Label>(f, "_lStatus").ForeColor == Color.Red, f =>
+                        Assert.Contains("500", Field<Label>(f, "_lStatus").Text));
+                }
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                Environment.SetEnvironmentVariable("TALVOTRA_VERSIONS_URL", null);
+                listener.Close();
+            }
         }
 
         /// <summary>
