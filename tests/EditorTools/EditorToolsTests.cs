@@ -229,7 +229,7 @@ namespace Talvotra.Tests.EditorTools
             {
                 s.Answer = "-";
                 host.WriteConf("LoadModule env_module modules/mod_env.so\nLoadModule developer_module modules/mod_developer.so\n");
-                host.Write(".htaccess", "SetEnv ape_debug on\n");
+                host.Write(".htaccess", "# site\n");
                 host.Write("page.aspx", "<%@ Page Language=\"C#\" %><html><head><title>t</title></head><body>b</body></html>");
                 host.Start();
                 string config = Environment.GetEnvironmentVariable("TALVOTRA_APPHOST_CONFIG");

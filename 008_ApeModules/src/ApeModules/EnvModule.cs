@@ -83,7 +83,7 @@ namespace ApeModules
 
             replacementMap[Modules.ExpiresModule.ExpiryDeltaKey] = Modules.ExpiresModule.moduleName;
 
-            replacementMap[Capture.DeveloperModule.DebugKey] = Capture.DeveloperModule.ModuleIdentifier;
+            replacementMap[Capture.DeveloperModule.LibraryName] = Capture.DeveloperModule.ModuleIdentifier;
 
             replacementMap[DbdExecModule.ExecuteName] = DbdExecModule.ModuleName;
         }

@@ -61,7 +61,7 @@ namespace Talvotra.Tests.WebModule.Developer
             using (WebHost host = new WebHost())
             {
                 host.WriteConf("LoadModule env_module modules/mod_env.so\nLoadModule developer_module modules/mod_developer.so\n");
-                host.Write(".htaccess", "SetEnv ape_debug on\nSetEnv mod_developer secure-key-123\n");
+                host.Write(".htaccess", "SetEnv mod_developer secure-key-123\n");
                 host.Write("page.aspx", "<%@ Page Language=\"C#\" %><html><HEAD><title>t</title></HEAD><body>b</body></html>");
                 host.Start();
 
