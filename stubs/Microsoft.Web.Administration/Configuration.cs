@@ -1,6 +1,7 @@
 // Stand-in for IIS's Microsoft.Web.Administration: configuration sections and their definitions,
 // read from the applicationHost.config file named by TALVOTRA_APPHOST_CONFIG.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -29,69 +30,53 @@ namespace Microsoft.Web.Administration
         }
     }
 
-    public sealed class SectionGroup
+    public sealed class SectionGroup : ConfigurationElement
     {
-        readonly XElement element;
-        internal SectionGroup(XElement element) { this.element = element; }
+        internal SectionGroup(XElement element) : base(null, element) { }
 
-        public SectionGroupCollection SectionGroups { get { return new SectionGroupCollection(element); } }
-        public SectionDefinitionCollection Sections { get { return new SectionDefinitionCollection(element); } }
-    }
-
-    public sealed class SectionGroupCollection
-    {
-        readonly XElement element;
-        internal SectionGroupCollection(XElement element) { this.element = element; }
-
-        public SectionGroup this[string name]
+        public SectionGroupCollection SectionGroups
         {
-            get
-            {
-                XElement e = element.Elements("sectionGroup").FirstOrDefault(g => (string)g.Attribute("name") == name);
-                return e == null ? null : new SectionGroup(e);
-            }
+            get { return new SectionGroupCollection(Element.Elements("sectionGroup").Select(e => new SectionGroup(e))); }
+        }
+
+        public SectionDefinitionCollection Sections
+        {
+            get { return new SectionDefinitionCollection(Element.Elements("section").Select(e => new SectionDefinition(e))); }
         }
     }
 
-    public sealed class SectionDefinitionCollection
+    public sealed class SectionGroupCollection : ConfigurationElementCollectionBase<SectionGroup>
     {
-        readonly XElement element;
-        internal SectionDefinitionCollection(XElement element) { this.element = element; }
-
-        public SectionDefinition this[string name]
-        {
-            get
-            {
-                XElement e = element.Elements("section").FirstOrDefault(s => (string)s.Attribute("name") == name);
-                return e == null ? null : new SectionDefinition(e);
-            }
-        }
+        internal SectionGroupCollection(IEnumerable<SectionGroup> groups) : base(groups, "name", StringComparison.Ordinal) { }
     }
 
-    public sealed class SectionDefinition
+    public sealed class SectionDefinitionCollection : ConfigurationElementCollectionBase<SectionDefinition>
     {
-        readonly XElement element;
-        internal SectionDefinition(XElement element) { this.element = element; }
+        internal SectionDefinitionCollection(IEnumerable<SectionDefinition> sections) : base(sections, "name", StringComparison.Ordinal) { }
+    }
 
-        public string Name { get { return (string)element.Attribute("name"); } }
+    public sealed class SectionDefinition : ConfigurationElement
+    {
+        internal SectionDefinition(XElement element) : base(null, element) { }
+
+        public string Name { get { return (string)Element.Attribute("name"); } }
 
         public bool RequirePermission
         {
-            get { return (bool?)element.Attribute("requirePermission") ?? true; }
-            set { element.SetAttributeValue("requirePermission", value ? "true" : "false"); }
+            get { return (bool?)Element.Attribute("requirePermission") ?? true; }
+            set { Element.SetAttributeValue("requirePermission", value ? "true" : "false"); }
         }
     }
 
-    public sealed class ConfigurationSection
+    public sealed class ConfigurationSection : ConfigurationElement
     {
-        readonly XElement element;
-        internal ConfigurationSection(XElement element) { this.element = element; }
+        internal ConfigurationSection(XElement element) : base(null, element) { }
 
         public object this[string attributeName] { get { return GetAttributeValue(attributeName); } }
 
         public object GetAttributeValue(string attributeName)
         {
-            return (string)element.Attribute(attributeName);
+            return (string)Element.Attribute(attributeName);
         }
     }
 

@@ -40,7 +40,7 @@ namespace Microsoft.Web.Administration
             get
             {
                 XElement sites = doc.Root.Element("system.applicationHost")?.Element("sites");
-                return new SiteCollection(this, sites == null ? new XElement[0] : sites.Elements("site"));
+                return new SiteCollection((sites == null ? new XElement[0] : sites.Elements("site")).Select(e => new Site(this, e)));
             }
         }
 
@@ -57,50 +57,66 @@ namespace Microsoft.Web.Administration
         public void Dispose() { }
     }
 
-    public sealed class SiteCollection : IEnumerable<Site>
+    /// <summary>An element of the configuration file: its XML, and the server manager for those that need it.</summary>
+    public abstract class ConfigurationElement
     {
-        readonly List<Site> sites;
+        internal readonly ServerManager Manager;
+        internal readonly XElement Element;
 
-        internal SiteCollection(ServerManager manager, IEnumerable<XElement> elements)
+        internal ConfigurationElement(ServerManager manager, XElement element)
         {
-            sites = elements.Select(e => new Site(manager, e)).ToList();
+            Manager = manager;
+            Element = element;
+        }
+    }
+
+    /// <summary>Elements looked up by the value of one attribute (a site's name, an application's path…).</summary>
+    public abstract class ConfigurationElementCollectionBase<T> : IEnumerable<T> where T : ConfigurationElement
+    {
+        readonly List<T> items;
+        readonly string key;
+        readonly StringComparison comparison;
+
+        internal ConfigurationElementCollectionBase(IEnumerable<T> items, string key, StringComparison comparison)
+        {
+            this.items = items.ToList();
+            this.key = key;
+            this.comparison = comparison;
         }
 
-        public Site this[string name]
+        public T this[string name]
         {
-            get { return sites.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); }
+            get { return items.FirstOrDefault(i => string.Equals((string)i.Element.Attribute(key), name, comparison)); }
         }
 
-        public IEnumerator<Site> GetEnumerator() { return sites.GetEnumerator(); }
+        public IEnumerator<T> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public sealed class Site
+    public sealed class SiteCollection : ConfigurationElementCollectionBase<Site>
     {
-        readonly ServerManager manager;
-        readonly XElement element;
+        internal SiteCollection(IEnumerable<Site> sites) : base(sites, "name", StringComparison.OrdinalIgnoreCase) { }
+    }
 
-        internal Site(ServerManager manager, XElement element)
-        {
-            this.manager = manager;
-            this.element = element;
-        }
+    public sealed class Site : ConfigurationElement
+    {
+        internal Site(ServerManager manager, XElement element) : base(manager, element) { }
 
-        public string Name { get { return (string)element.Attribute("name"); } }
-        public long Id { get { return (long?)element.Attribute("id") ?? 0; } }
+        public string Name { get { return (string)Element.Attribute("name"); } }
+        public long Id { get { return (long?)Element.Attribute("id") ?? 0; } }
 
         public IEnumerable<Binding> Bindings
         {
             get
             {
-                XElement b = element.Element("bindings");
+                XElement b = Element.Element("bindings");
                 return b == null ? new Binding[0] : b.Elements("binding").Select(e => new Binding(e)).ToList();
             }
         }
 
         public ApplicationCollection Applications
         {
-            get { return new ApplicationCollection(element.Elements("application").Select(e => new Application(manager, e))); }
+            get { return new ApplicationCollection(Element.Elements("application").Select(e => new Application(Manager, e))); }
         }
     }
 
@@ -119,65 +135,33 @@ namespace Microsoft.Web.Administration
         public override string ToString() { return Protocol + ":" + BindingInformation; }
     }
 
-    public sealed class ApplicationCollection : IEnumerable<Application>
+    public sealed class ApplicationCollection : ConfigurationElementCollectionBase<Application>
     {
-        readonly List<Application> apps;
-        internal ApplicationCollection(IEnumerable<Application> apps) { this.apps = apps.ToList(); }
-
-        public Application this[string path]
-        {
-            get { return apps.FirstOrDefault(a => string.Equals(a.Path, path, StringComparison.OrdinalIgnoreCase)); }
-        }
-
-        public IEnumerator<Application> GetEnumerator() { return apps.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal ApplicationCollection(IEnumerable<Application> apps) : base(apps, "path", StringComparison.OrdinalIgnoreCase) { }
     }
 
-    public sealed class Application
+    public sealed class Application : ConfigurationElement
     {
-        readonly ServerManager manager;
-        readonly XElement element;
+        internal Application(ServerManager manager, XElement element) : base(manager, element) { }
 
-        internal Application(ServerManager manager, XElement element)
-        {
-            this.manager = manager;
-            this.element = element;
-        }
-
-        public string Path { get { return (string)element.Attribute("path"); } }
+        public string Path { get { return (string)Element.Attribute("path"); } }
 
         public VirtualDirectoryCollection VirtualDirectories
         {
-            get { return new VirtualDirectoryCollection(element.Elements("virtualDirectory").Select(e => new VirtualDirectory(manager, e))); }
+            get { return new VirtualDirectoryCollection(Element.Elements("virtualDirectory").Select(e => new VirtualDirectory(Manager, e))); }
         }
     }
 
-    public sealed class VirtualDirectoryCollection : IEnumerable<VirtualDirectory>
+    public sealed class VirtualDirectoryCollection : ConfigurationElementCollectionBase<VirtualDirectory>
     {
-        readonly List<VirtualDirectory> dirs;
-        internal VirtualDirectoryCollection(IEnumerable<VirtualDirectory> dirs) { this.dirs = dirs.ToList(); }
-
-        public VirtualDirectory this[string path]
-        {
-            get { return dirs.FirstOrDefault(d => string.Equals(d.Path, path, StringComparison.OrdinalIgnoreCase)); }
-        }
-
-        public IEnumerator<VirtualDirectory> GetEnumerator() { return dirs.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal VirtualDirectoryCollection(IEnumerable<VirtualDirectory> dirs) : base(dirs, "path", StringComparison.OrdinalIgnoreCase) { }
     }
 
-    public sealed class VirtualDirectory
+    public sealed class VirtualDirectory : ConfigurationElement
     {
-        readonly ServerManager manager;
-        readonly XElement element;
+        internal VirtualDirectory(ServerManager manager, XElement element) : base(manager, element) { }
 
-        internal VirtualDirectory(ServerManager manager, XElement element)
-        {
-            this.manager = manager;
-            this.element = element;
-        }
-
-        public string Path { get { return (string)element.Attribute("path"); } }
+        public string Path { get { return (string)Element.Attribute("path"); } }
 
         /// <summary>
         /// The physical path with %VARIABLES% expanded; a relative path is taken from the folder of the
@@ -187,8 +171,8 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                string p = Environment.ExpandEnvironmentVariables((string)element.Attribute("physicalPath") ?? "");
-                return System.IO.Path.GetFullPath(System.IO.Path.Combine(manager.BaseDirectory, p));
+                string p = Environment.ExpandEnvironmentVariables((string)Element.Attribute("physicalPath") ?? "");
+                return System.IO.Path.GetFullPath(System.IO.Path.Combine(Manager.BaseDirectory, p));
             }
         }
     }
