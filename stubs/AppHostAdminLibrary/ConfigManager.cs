@@ -70,18 +70,33 @@ namespace AppHostAdminLibrary
         }
     }
 
-    internal sealed class SectionGroup : IAppHostSectionGroup, IAppHostSectionDefinitionCollection
+    /// <summary>A declaration (<sectionGroup> or <section>) in a configuration file.</summary>
+    internal abstract class Declaration
     {
-        readonly ConfigFile file;
-        readonly XElement element;
+        protected readonly ConfigFile file;
+        protected readonly XElement element;
 
-        internal SectionGroup(ConfigFile file, XElement element)
+        protected Declaration(ConfigFile file, XElement element)
         {
             this.file = file;
             this.element = element;
         }
 
         public string Name { get { return (string)element.Attribute("name") ?? ""; } }
+
+        /// <summary>Adds a declaration of that kind and name to this one and marks the file to be saved.</summary>
+        protected XElement Add(string kind, string name)
+        {
+            XElement e = new XElement(kind, new XAttribute("name", name));
+            element.Add(e);
+            file.Dirty = true;
+            return e;
+        }
+    }
+
+    internal sealed class SectionGroup : Declaration, IAppHostSectionGroup, IAppHostSectionDefinitionCollection
+    {
+        internal SectionGroup(ConfigFile file, XElement element) : base(file, element) { }
 
         uint IAppHostSectionGroup.Count { get { return (uint)element.Elements("sectionGroup").Count(); } }
 
@@ -94,10 +109,7 @@ namespace AppHostAdminLibrary
 
         public IAppHostSectionGroup AddSectionGroup(string bstrSectionGroupName)
         {
-            XElement e = new XElement("sectionGroup", new XAttribute("name", bstrSectionGroupName));
-            element.Add(e);
-            file.Dirty = true;
-            return new SectionGroup(file, e);
+            return new SectionGroup(file, Add("sectionGroup", bstrSectionGroupName));
         }
 
         uint IAppHostSectionDefinitionCollection.Count { get { return (uint)element.Elements("section").Count(); } }
@@ -109,10 +121,7 @@ namespace AppHostAdminLibrary
 
         public IAppHostSectionDefinition AddSection(string bstrSectionName)
         {
-            XElement e = new XElement("section", new XAttribute("name", bstrSectionName));
-            element.Add(e);
-            file.Dirty = true;
-            return new SectionDefinition(file, e);
+            return new SectionDefinition(file, Add("section", bstrSectionName));
         }
 
         static XElement Nth(System.Collections.Generic.IEnumerable<XElement> elements, object index)
@@ -121,18 +130,9 @@ namespace AppHostAdminLibrary
         }
     }
 
-    internal sealed class SectionDefinition : IAppHostSectionDefinition
+    internal sealed class SectionDefinition : Declaration, IAppHostSectionDefinition
     {
-        readonly ConfigFile file;
-        readonly XElement element;
-
-        internal SectionDefinition(ConfigFile file, XElement element)
-        {
-            this.file = file;
-            this.element = element;
-        }
-
-        public string Name { get { return (string)element.Attribute("name"); } }
+        internal SectionDefinition(ConfigFile file, XElement element) : base(file, element) { }
 
         public string OverrideModeDefault
         {
