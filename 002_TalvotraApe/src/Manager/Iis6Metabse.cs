@@ -102,8 +102,16 @@ namespace Talvotra.Ape.Manager
         /// </summary>
         public ApplicationInfo GetApplicationInfo(string siteName, string applicationName)
         {
+            return FindApplicationInfo(this, siteName, applicationName);
+        }
+
+        /// <summary>
+        /// The lookup behind GetApplicationInfo, over any manager's application list (Iis7Metabase uses it too).
+        /// </summary>
+        internal static ApplicationInfo FindApplicationInfo(IManager manager, string siteName, string applicationName)
+        {
             ApplicationInfo result = null;
-            foreach (ApplicationInfo info in GetApplications(siteName, ""))
+            foreach (ApplicationInfo info in manager.GetApplications(siteName, ""))
             {
                 if (info.VirtualPath == applicationName)
                 {

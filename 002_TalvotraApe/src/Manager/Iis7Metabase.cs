@@ -90,17 +90,7 @@ namespace Talvotra.Ape.Manager
 
         public ApplicationInfo GetApplicationInfo(string siteName, string applicationName)
         {
-            ApplicationInfo result = null;
-            foreach (ApplicationInfo info in GetApplications(siteName, ""))
-            {
-                if (info.VirtualPath == applicationName)
-                {
-                    result = info;
-                    break;
-                }
-            }
-
-            return result;
+            return Iis6Metabse.FindApplicationInfo(this, siteName, applicationName);
         }
 
         /// <summary>
