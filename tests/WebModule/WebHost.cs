@@ -69,13 +69,18 @@ namespace Talvotra.Tests.WebModule
         public string ErrorLog(string expected)
         {
             string file = Path.Combine(Install, "error.log");
-            string text = "";
-            for (int i = 0; i < 50 && !text.Contains(expected); i++)
+            return Poll("", () => File.Exists(file) ? File.ReadAllText(file) : "", text => text.Contains(expected));
+        }
+
+        /// <summary>What read gives once done holds of it, reading again every tenth of a second for five seconds at the most.</summary>
+        public static T Poll<T>(T value, Func<T> read, Func<T, bool> done)
+        {
+            for (int i = 0; i < 50 && !done(value); i++)
             {
                 Thread.Sleep(100);
-                if (File.Exists(file)) text = File.ReadAllText(file);
+                value = read();
             }
-            return text;
+            return value;
         }
 
         public WebHost Start()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Threading;
 using Xunit;
 
 namespace Talvotra.Tests.WebModule
@@ -96,13 +95,7 @@ namespace Talvotra.Tests.WebModule
 
                 File.Delete(Path.Combine(host.Site, ".htaccess"));
                 host.WriteConf("ErrorDocument 404 \"edited\"\n");
-                string body = "";
-                for (int i = 0; i < 50 && body != "edited"; i++)
-                {
-                    Thread.Sleep(100);
-                    body = host.Body("/nothere");
-                }
-                Assert.Equal("edited", body);
+                Assert.Equal("edited", WebHost.Poll("", () => host.Body("/nothere"), body => body == "edited"));
             }
         }
 

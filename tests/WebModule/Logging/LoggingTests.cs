@@ -16,13 +16,7 @@ namespace Talvotra.Tests.WebModule.Logging
         static string[] Lines(WebHost host, string name, int count)
         {
             string file = Path.Combine(host.Install, name);
-            string[] lines = new string[0];
-            for (int i = 0; i < 50 && lines.Length < count; i++)
-            {
-                Thread.Sleep(100);
-                if (File.Exists(file)) lines = File.ReadAllLines(file);
-            }
-            return lines;
+            return WebHost.Poll(new string[0], () => File.Exists(file) ? File.ReadAllLines(file) : new string[0], lines => lines.Length >= count);
         }
 
         [Fact]
