@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Talvotra.Tests.WebModule
@@ -58,6 +61,22 @@ namespace Talvotra.Tests.WebModule
             string path = Path.Combine(Site, relative);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
+        }
+
+        /// <summary>A folder of the site with its index.html and its .htaccess, in which $SITE stands for the site's folder.</summary>
+        public void WriteFolder(string folder, string htaccess, string index = "secret")
+        {
+            Write(folder + "/index.html", index);
+            Write(folder + "/.htaccess", htaccess.Replace("$SITE", Site));
+        }
+
+        /// <summary>
+        /// Authentication mode None in the site's web.config: Mono's default authentication mode (Forms)
+        /// would turn each 401 into a redirect to its login page.
+        /// </summary>
+        public void WriteAuthenticationModeNone()
+        {
+            Write("web.config", File.ReadAllText(Path.Combine(Site, "web.config")).Replace("<system.web>", "<system.web><authentication mode=\"None\" />"));
         }
 
         public void WriteConf(string text)
@@ -121,6 +140,35 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
             if (setup != null) setup(request);
             try { return (HttpWebResponse)request.GetResponse(); }
             catch (WebException e) when (e.Response != null) { return (HttpWebResponse)e.Response; }
+        }
+
+        /// <summary>The status of a request, with Basic credentials where a user is given.</summary>
+        public HttpStatusCode Status(string pathAndQuery, string user = null, string password = "pw")
+        {
+            using (HttpWebResponse response = Get(pathAndQuery, user == null ? null : Basic(user, password)))
+                return response.StatusCode;
+        }
+
+        public static Action<HttpWebRequest> Basic(string user, string password)
+        {
+            return r => r.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+        }
+
+        /// <summary>The nonce of the digest challenge that the path answers.</summary>
+        public string DigestNonce(string pathAndQuery)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery))
+                return Nonce(response.Headers["WWW-Authenticate"]);
+        }
+
+        public static string Nonce(string challenge)
+        {
+            return Regex.Match(challenge, "nonce=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        public static string Md5(string text)
+        {
+            return BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
         }
 
         public string Body(string pathAndQuery)

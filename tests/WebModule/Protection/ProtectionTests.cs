@@ -11,11 +11,6 @@ namespace Talvotra.Tests.WebModule.Protection
     /// </summary>
     public class ProtectionTests
     {
-        static HttpStatusCode Status(WebHost host, string path)
-        {
-            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
-        }
-
         [Fact]
         public void EvasiveBlocksAClientOverThePageCountForTheBlockingPeriodButNeverAWhitelistedOne()
         {
@@ -33,8 +28,8 @@ namespace Talvotra.Tests.WebModule.Protection
 
                 Assert.Equal("index", host.Body("/index.html"));
                 Assert.Equal("index", host.Body("/index.html"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/index.html"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/other.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/other.html"));
                 for (int i = 0; i < 5; i++) Assert.Equal("free", host.Body("/free/a.html"));
                 Assert.Contains("127.0.0.1 blocked /index.html", File.ReadAllText(Path.Combine(logs, "mod_evasive.log")));
                 Assert.True(File.Exists(Path.Combine(logs, "cmd-127.0.0.1")));
@@ -60,7 +55,7 @@ namespace Talvotra.Tests.WebModule.Protection
                 Assert.Equal("a", host.Body("/on/a.html"));
                 Assert.Equal("b", host.Body("/on/b.html"));
                 Assert.Equal("c", host.Body("/on/c.html"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/on/d.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/on/d.html"));
                 Assert.Equal("a", host.Body("/a.html"));
             }
         }
@@ -87,9 +82,9 @@ namespace Talvotra.Tests.WebModule.Protection
 
                 Assert.Equal("JPG", host.Body(image));
                 Assert.Equal("DOC", host.Body(file));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/img/a.jpg"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/files/doc.txt"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, image.Substring(0, image.Length - 1) + (image.EndsWith("0") ? "1" : "0")));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/img/a.jpg"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/files/doc.txt"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status(image.Substring(0, image.Length - 1) + (image.EndsWith("0") ? "1" : "0")));
 
                 Assert.Equal("JPG", WebHost.Body(host.Get("/img/a.jpg", r => r.Referer = "http://good.example/page")));
                 using (HttpWebResponse response = host.Get("/img/a.jpg", r => { r.Referer = "http://good.example/page"; r.UserAgent = "BadBot/1.0"; }))
@@ -98,7 +93,7 @@ namespace Talvotra.Tests.WebModule.Protection
                     Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
 
                 Thread.Sleep(4200);
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, image));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status(image));
             }
         }
 
@@ -128,7 +123,7 @@ namespace Talvotra.Tests.WebModule.Protection
                     Assert.StartsWith("%{REMOTE_ADDR}:127.0.0.1=4/3 banned until ", response.Headers["X-Antibot-Debug-Hashes"]);
                 }
                 Assert.Equal("index", host.Body("/index.html"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/api/a.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/api/a.html"));
                 Assert.Equal("off", host.Body("/off/api/a.html"));
                 Assert.Contains("banned by rule %{REMOTE_ADDR}", File.ReadAllText(Path.Combine(host.Install, "mod_antibot.log")));
                 Thread.Sleep(2200);

@@ -10,11 +10,6 @@ namespace Talvotra.Tests.WebModule.Proxy
     {
         const string Load = "LoadModule proxy_module modules/mod_proxy.so\n";
 
-        static HttpStatusCode Status(WebHost host, string path)
-        {
-            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
-        }
-
         [Fact]
         public void ProxyPassForwardsAndMapsLocationAndCookiesBack()
         {
@@ -64,16 +59,16 @@ namespace Talvotra.Tests.WebModule.Proxy
                 host.Start();
 
                 Assert.Equal("b1 /x host=127.0.0.1", host.Body("/app/x"));
-                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/app/skip/x"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/app/skip/x"));
                 Assert.StartsWith("b1 /images/logo ", host.Body("/img/logo.png"));
                 // Through ProxyRemote (the host is not resolved); near.test is reached directly and
                 // does not resolve.
                 Assert.StartsWith("remote http://far.test/y ", host.Body("/far/y"));
-                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/near/y"));
+                Assert.Equal(HttpStatusCode.BadGateway, host.Status("/near/y"));
                 Assert.Single(remote.Heads);
-                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/down/"));
+                Assert.Equal(HttpStatusCode.BadGateway, host.Status("/down/"));
                 System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/slow/"));
+                Assert.Equal(HttpStatusCode.BadGateway, host.Status("/slow/"));
                 Assert.True(watch.ElapsedMilliseconds < 3500);
             }
         }
@@ -106,7 +101,7 @@ namespace Talvotra.Tests.WebModule.Proxy
 
                 Assert.Equal(3, Count(host, "/fo/x", "b1", 3));
 
-                Assert.Equal(HttpStatusCode.BadGateway, Status(host, "/nf/x"));
+                Assert.Equal(HttpStatusCode.BadGateway, host.Status("/nf/x"));
                 Assert.Equal(2, Count(host, "/nf/x", "b2", 2));
             }
         }

@@ -37,8 +37,8 @@ namespace Talvotra.Tests.WebModule.Rewrite
                     Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/y$", response.Headers["Location"]);
                 }
                 Assert.Equal("id=7&a=1", host.Body("/dir/p/7?a=1"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/dir/secret"));
-                Assert.Equal(HttpStatusCode.Gone, Status(host, "/dir/gone"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/dir/secret"));
+                Assert.Equal(HttpStatusCode.Gone, host.Status("/dir/gone"));
                 Assert.Equal("home", host.Body("/dir/HOME"));
                 Assert.Equal("id=9&a=", host.Body("/base/9"));
             }
@@ -60,7 +60,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Start();
 
                 Assert.Equal("home", host.Body("/chain/a"));
-                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/chain/b"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/chain/b"));
                 Assert.Equal("home", host.Body("/skip"));
                 Assert.Equal("home", host.Body("/next/next/index.html"));
                 Assert.Equal("home", host.Body("/env"));
@@ -90,7 +90,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Start();
 
                 Assert.Equal("m=ua", WebHost.Body(host.Get("/ua", r => r.UserAgent = "curl/8")));
-                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/ua"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/ua"));
                 Assert.Equal("m=yes", WebHost.Body(host.Get("/hdr", r => r.Headers["X-Mode"] = "yes")));
                 Assert.Equal("m=v1", WebHost.Body(host.Get("/cookie", r => r.Headers["Cookie"] = "a=0; k=v1")));
                 Assert.Equal("m=5", host.Body("/query?q=5"));
@@ -150,11 +150,6 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Contains("(1) Rewrite URL to >> /index.html [REWRITE]", log);
                 Assert.DoesNotContain("(3) applying pattern", log);
             }
-        }
-
-        static HttpStatusCode Status(WebHost host, string path)
-        {
-            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
         }
     }
 }
