@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Xunit;
 
 namespace Talvotra.Tests.WebModule
 {
@@ -145,8 +146,30 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
         /// <summary>The status of a request, with Basic credentials where a user is given.</summary>
         public HttpStatusCode Status(string pathAndQuery, string user = null, string password = "pw")
         {
-            using (HttpWebResponse response = Get(pathAndQuery, user == null ? null : Basic(user, password)))
+            return Status(pathAndQuery, user == null ? null : Basic(user, password));
+        }
+
+        public HttpStatusCode Status(string pathAndQuery, Action<HttpWebRequest> setup)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery, setup))
                 return response.StatusCode;
+        }
+
+        /// <summary>The Location of the answer to a request, once its status is the one expected.</summary>
+        public string Location(string pathAndQuery, HttpStatusCode status)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery))
+            {
+                Assert.Equal(status, response.StatusCode);
+                return response.Headers["Location"];
+            }
+        }
+
+        /// <summary>A header of the answer to a request; the content type where no name is given.</summary>
+        public string Header(string pathAndQuery, string name, Action<HttpWebRequest> setup = null)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery, setup))
+                return name == null ? response.ContentType : response.Headers[name];
         }
 
         public static Action<HttpWebRequest> Basic(string user, string password)

@@ -24,7 +24,7 @@ namespace Talvotra.Tests.WebModule
                 HttpWebResponse response = host.Get("/index.html");
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal(Page, WebHost.Body(response));
-                Assert.Equal(HttpStatusCode.NotFound, host.Get("/nothere.html").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/nothere.html"));
             }
         }
 
@@ -55,7 +55,7 @@ namespace Talvotra.Tests.WebModule
                 host.Write(".htaccess", "AddDefaultCharset ISO-8859-2\n");
                 host.Start();
 
-                Assert.Equal(HttpStatusCode.Forbidden, host.Get("/list/").StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/list/"));
                 Assert.Equal(Page, host.Body("/list/sub/"));
                 Assert.Equal("text/html; charset=ISO-8859-2", host.Get("/page.aspx").ContentType);
             }

@@ -194,8 +194,7 @@ namespace Talvotra.Tests.WebModule.Cache
                     Assert.InRange((Expires(html) - old.AddSeconds(60)).TotalSeconds, -2, 2);
                     Assert.Equal(0, MaxAge(html));
                 }
-                using (HttpWebResponse off = host.Get("/off/a.html"))
-                    Assert.Null(off.Headers["Expires"]);
+                Assert.Null(host.Header("/off/a.html", "Expires"));
                 using (HttpWebResponse env = host.Get("/off/env/a.html"))
                     Assert.InRange(MaxAge(env), 95, 100);
             }

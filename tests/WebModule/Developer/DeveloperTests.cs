@@ -78,7 +78,7 @@ namespace Talvotra.Tests.WebModule.Developer
                 Assert.Equal("/page.aspx?ape_debug=secure-key-123_s1", (string)snapshots[0]["General"]["Url"]);
                 Assert.Equal("200", (string)snapshots[0]["General"]["Status"]);
                 Assert.Equal("[]", WebHost.Body(host.Get("/getDeveloperInfo?ape_debug=secure-key-123_s1")).Trim());
-                Assert.Equal(HttpStatusCode.NotFound, host.Get("/getDeveloperInfo?ape_debug=secure-key-999_s1").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/getDeveloperInfo?ape_debug=secure-key-999_s1"));
             }
         }
 

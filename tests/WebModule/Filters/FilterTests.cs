@@ -140,9 +140,7 @@ namespace Talvotra.Tests.WebModule.Filters
                     + " <form action=/item/8></form> <link href=\"/product.aspx?id=5&amp;p=2\"> <a href=\"/other.aspx?id=1\">o</a><a href=\"/page.aspx?n=3\">n</a></body></html>", host.Body("/links.aspx"));
                 Assert.Contains("<a href=\"/DE/page/3\">n</a>", WebHost.Body(host.Get("/links.aspx", r => r.Headers["X-Lang"] = "DE")));
 
-                HttpWebResponse response = host.Get("/item.aspx?id=7");
-                Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
-                Assert.EndsWith("/item/7", response.Headers["Location"]);
+                Assert.EndsWith("/item/7", host.Location("/item.aspx?id=7", HttpStatusCode.MovedPermanently));
             }
         }
 
@@ -162,11 +160,9 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.Equal("<a href=\"/cat.aspx~id-1.p-2\">c</a> <a href='/other.aspx?id=1'>o</a> <img src=\"/cat.aspx\">", host.Body("/links.aspx"));
                 Assert.Equal("<a href=\"/cat.aspx?id=1\">c</a>", host.Body("/big/links.aspx"));
                 Assert.Equal("1/2", host.Body("/cat.aspx~id-1.p-2"));
-                Assert.Equal(HttpStatusCode.NotFound, host.Get("/nothere.aspx~id-1").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/nothere.aspx~id-1"));
 
-                HttpWebResponse response = host.Get("/cat.aspx?p=2&id=1");
-                Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
-                Assert.EndsWith("/cat.aspx~id-1.p-2", response.Headers["Location"]);
+                Assert.EndsWith("/cat.aspx~id-1.p-2", host.Location("/cat.aspx?p=2&id=1", HttpStatusCode.MovedPermanently));
                 Assert.Contains(host.Site + "/.htaccess(3): linkfreezerule: invalid arguments", host.ErrorLog("linkfreezerule"));
             }
         }

@@ -10,8 +10,7 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
     {
         static string Vars(WebHost host, string path, string agent)
         {
-            using (HttpWebResponse response = host.Get(path, r => r.UserAgent = agent))
-                return response.Headers["X-Vars"];
+            return host.Header(path, "X-Vars", r => r.UserAgent = agent);
         }
 
         const string Modules = "LoadModule headers_module modules/mod_headers.so\nLoadModule env_module modules/mod_env.so\nLoadModule setenvif_module modules/mod_setenvif.so\n";

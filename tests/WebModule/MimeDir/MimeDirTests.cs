@@ -10,12 +10,6 @@ namespace Talvotra.Tests.WebModule.MimeDir
     {
         const string Plain = "<%@ Page Language=\"C#\" %>p";
 
-        static string Header(WebHost host, string path, string name)
-        {
-            using (HttpWebResponse response = host.Get(path))
-                return name == null ? response.ContentType : response.Headers[name];
-        }
-
         [Fact]
         public void ExtensionsGiveTypeCharsetEncodingAndLanguageAndRemoveTakesThemBack()
         {
@@ -30,18 +24,17 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 host.Write("sub/page.fr.aspx", Plain);
                 host.Start();
 
-                Assert.Equal("text/plain; charset=utf-8", Header(host, "/a.log", null));
-                Assert.Equal("x-gzip", Header(host, "/a.log", "Content-Encoding"));
-                Assert.Equal("en", Header(host, "/a.log", "Content-Language"));
-                Assert.Equal("text/plain", Header(host, "/page.fr.aspx", null));
-                Assert.Equal("fr", Header(host, "/page.fr.aspx", "Content-Language"));
-                Assert.Equal("text/plain", Header(host, "/sub/a.log", null));
-                Assert.Equal("x-gzip", Header(host, "/sub/a.log", "Content-Encoding"));
-                Assert.Equal("text/html", Header(host, "/sub/page.fr.aspx", null));
-                Assert.Equal("en", Header(host, "/sub/page.fr.aspx", "Content-Language"));
+                Assert.Equal("text/plain; charset=utf-8", host.Header("/a.log", null));
+                Assert.Equal("x-gzip", host.Header("/a.log", "Content-Encoding"));
+                Assert.Equal("en", host.Header("/a.log", "Content-Language"));
+                Assert.Equal("text/plain", host.Header("/page.fr.aspx", null));
+                Assert.Equal("fr", host.Header("/page.fr.aspx", "Content-Language"));
+                Assert.Equal("text/plain", host.Header("/sub/a.log", null));
+                Assert.Equal("x-gzip", host.Header("/sub/a.log", "Content-Encoding"));
+                Assert.Equal("text/html", host.Header("/sub/page.fr.aspx", null));
+                Assert.Equal("en", host.Header("/sub/page.fr.aspx", "Content-Language"));
                 foreach (string path in new[] { "/page.fr.aspx", "/sub/page.fr.aspx" })
-                    using (HttpWebResponse response = host.Get(path, r => r.Headers["Accept-Encoding"] = "gzip"))
-                        Assert.Equal(path.StartsWith("/sub") ? "gzip" : null, response.Headers["Content-Encoding"]);
+                    Assert.Equal(path.StartsWith("/sub") ? "gzip" : null, host.Header(path, "Content-Encoding", r => r.Headers["Accept-Encoding"] = "gzip"));
             }
         }
 
@@ -103,10 +96,8 @@ namespace Talvotra.Tests.WebModule.MimeDir
                     Assert.Null(response.Headers["X-Sendfile"]);
                     Assert.Equal("here", WebHost.Body(response));
                 }
-                using (HttpWebResponse response = host.Get("/in/send.aspx?f=../above.txt"))
-                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
-                using (HttpWebResponse response = host.Get("/in/send.aspx?f=none.txt"))
-                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/in/send.aspx?f=../above.txt"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/in/send.aspx?f=none.txt"));
                 Assert.Equal("above", host.Body("/up/send.aspx"));
                 Assert.Equal("page", host.Body("/off/send.aspx"));
             }
@@ -125,11 +116,7 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 host.Start();
 
                 foreach (string[] pair in new[] { new[] { "/index.HTML?a=1", "/Index.html?a=1" }, new[] { "/dta.txt", "/data.txt" }, new[] { "/case/DATA.txt", "/case/data.txt" }, new[] { "/base/report.doc", "/base/report.pdf" } })
-                    using (HttpWebResponse response = host.Get(pair[0]))
-                    {
-                        Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
-                        Assert.EndsWith(pair[1], response.Headers["Location"]);
-                    }
+                    Assert.EndsWith(pair[1], host.Location(pair[0], HttpStatusCode.MovedPermanently));
                 using (HttpWebResponse response = host.Get("/cap.txt"))
                 {
                     Assert.Equal(HttpStatusCode.MultipleChoices, response.StatusCode);
@@ -137,8 +124,7 @@ namespace Talvotra.Tests.WebModule.MimeDir
                     Assert.Contains("<li><a href=\"/cat.txt\">/cat.txt</a> (mistyped character)", body);
                     Assert.Contains("<li><a href=\"/car.txt\">/car.txt</a> (mistyped character)", body);
                 }
-                using (HttpWebResponse response = host.Get("/case/dta.txt"))
-                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/case/dta.txt"));
             }
         }
 
@@ -156,14 +142,10 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 host.Write("bad/page.aspx", Plain);
                 host.Start();
 
-                using (HttpWebResponse response = host.Get("/page.aspx"))
-                    Assert.Matches(@"VISIT=127\.0\.0\.1\.[0-9]+; path=/; expires=" + System.DateTime.UtcNow.AddDays(15).ToString("ddd, dd-MMM-yy", System.Globalization.CultureInfo.InvariantCulture) + " [0-9:]+ GMT; domain=.example.com", response.Headers["Set-Cookie"]);
-                using (HttpWebResponse response = host.Get("/page.aspx", r => r.Headers["Cookie"] = "a=b; VISIT=127.0.0.1.5"))
-                    Assert.DoesNotContain("VISIT", response.Headers["Set-Cookie"] ?? "");
-                using (HttpWebResponse response = host.Get("/v2/page.aspx"))
-                    Assert.Matches(@"^VISIT=127\.0\.0\.1\.[0-9]+; path=/; max-age=60; domain=.example.com; version=1$", response.Headers["Set-Cookie2"]);
-                using (HttpWebResponse response = host.Get("/bad/page.aspx"))
-                    Assert.Contains("VISIT=", response.Headers["Set-Cookie"]);
+                Assert.Matches(@"VISIT=127\.0\.0\.1\.[0-9]+; path=/; expires=" + System.DateTime.UtcNow.AddDays(15).ToString("ddd, dd-MMM-yy", System.Globalization.CultureInfo.InvariantCulture) + " [0-9:]+ GMT; domain=.example.com", host.Header("/page.aspx", "Set-Cookie"));
+                Assert.DoesNotContain("VISIT", host.Header("/page.aspx", "Set-Cookie", r => r.Headers["Cookie"] = "a=b; VISIT=127.0.0.1.5") ?? "");
+                Assert.Matches(@"^VISIT=127\.0\.0\.1\.[0-9]+; path=/; max-age=60; domain=.example.com; version=1$", host.Header("/v2/page.aspx", "Set-Cookie2"));
+                Assert.Contains("VISIT=", host.Header("/bad/page.aspx", "Set-Cookie"));
                 Assert.Contains("/bad/.htaccess(1): cookiedomain: CookieDomain values must contain at least one embedded dot", host.ErrorLog("embedded dot"));
             }
         }

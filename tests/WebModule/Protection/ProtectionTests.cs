@@ -87,10 +87,8 @@ namespace Talvotra.Tests.WebModule.Protection
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status(image.Substring(0, image.Length - 1) + (image.EndsWith("0") ? "1" : "0")));
 
                 Assert.Equal("JPG", WebHost.Body(host.Get("/img/a.jpg", r => r.Referer = "http://good.example/page")));
-                using (HttpWebResponse response = host.Get("/img/a.jpg", r => { r.Referer = "http://good.example/page"; r.UserAgent = "BadBot/1.0"; }))
-                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
-                using (HttpWebResponse response = host.Get("/img/a.jpg", r => r.Referer = "http://evil.example/"))
-                    Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/img/a.jpg", r => { r.Referer = "http://good.example/page"; r.UserAgent = "BadBot/1.0"; }));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/img/a.jpg", r => r.Referer = "http://evil.example/"));
 
                 Thread.Sleep(4200);
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status(image));
@@ -113,8 +111,7 @@ namespace Talvotra.Tests.WebModule.Protection
                 host.Start();
 
                 Assert.Equal("index", host.Body("/index.html"));
-                using (HttpWebResponse response = host.Get("/api/a.html"))
-                    Assert.Equal("%{REMOTE_ADDR}:127.0.0.1=1/3", response.Headers["X-Antibot-Debug-Hashes"]);
+                Assert.Equal("%{REMOTE_ADDR}:127.0.0.1=1/3", host.Header("/api/a.html", "X-Antibot-Debug-Hashes"));
                 Assert.Equal("api", host.Body("/api/a.html"));
                 Assert.Equal("api", host.Body("/api/a.html"));
                 using (HttpWebResponse response = host.Get("/api/a.html"))

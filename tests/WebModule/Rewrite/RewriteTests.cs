@@ -26,16 +26,8 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Write("index.html", "home");
                 host.Start();
 
-                using (HttpWebResponse response = host.Get("/dir/old/x"))
-                {
-                    Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
-                    Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/x$", response.Headers["Location"]);
-                }
-                using (HttpWebResponse response = host.Get("/conf/y"))
-                {
-                    Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-                    Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/y$", response.Headers["Location"]);
-                }
+                Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/x$", host.Location("/dir/old/x", HttpStatusCode.MovedPermanently));
+                Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/y$", host.Location("/conf/y", HttpStatusCode.Found));
                 Assert.Equal("id=7&a=1", host.Body("/dir/p/7?a=1"));
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/dir/secret"));
                 Assert.Equal(HttpStatusCode.Gone, host.Status("/dir/gone"));
@@ -64,8 +56,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal("home", host.Body("/skip"));
                 Assert.Equal("home", host.Body("/next/next/index.html"));
                 Assert.Equal("home", host.Body("/env"));
-                using (HttpWebResponse response = host.Get("/cookie"))
-                    Assert.StartsWith("seen=yes", response.Headers["Set-Cookie"]);
+                Assert.StartsWith("seen=yes", host.Header("/cookie", "Set-Cookie"));
                 Assert.Contains(".htaccess(12): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
             }
         }
