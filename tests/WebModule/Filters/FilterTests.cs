@@ -11,7 +11,7 @@ namespace Talvotra.Tests.WebModule.Filters
     /// </summary>
     public class FilterTests
     {
-        const string Page = "<%@ Page Language=\"C#\" %><html><head><title>t</title></head><body>Hello world, hello filters</body></html>";
+        const string Page = "<%@ Page Language=\"C#\" %>" + Html;
         const string Html = "<html><head><title>t</title></head><body>Hello world, hello filters</body></html>";
 
         static HttpWebResponse GetGzip(WebHost host, string path)

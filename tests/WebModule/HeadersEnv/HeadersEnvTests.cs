@@ -15,6 +15,7 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
 
         const string Modules = "LoadModule headers_module modules/mod_headers.so\nLoadModule env_module modules/mod_env.so\nLoadModule setenvif_module modules/mod_setenvif.so\n";
         const string Plain = "<%@ Page Language=\"C#\" %>p";
+        const string Gone = "<%@ Page Language=\"C#\" %><% Response.StatusCode = 404; %>gone";
         const string Page = "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-Page\", \"abc\"); Response.AppendHeader(\"X-Gone\", \"1\"); %>from=<%= Request.Headers[\"X-From\"] %>;drop=<%= Request.Headers[\"X-Drop\"] %>";
 
         [Fact]
@@ -24,7 +25,7 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
             {
                 host.WriteConf(Modules);
                 host.Write("page.aspx", Page);
-                host.Write("gone.aspx", "<%@ Page Language=\"C#\" %><% Response.StatusCode = 404; %>gone");
+                host.Write("gone.aspx", Gone);
                 host.Write(".htaccess", string.Join("\n",
                     "SetEnv MODE test",
                     "Header set X-Foo bar",
@@ -96,7 +97,7 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
                 host.Write(".htaccess", "SetEnv GONE here\nHeader always set X-Vars \"%{IS_CURL}e|%{CASE}e|%{GONE}e|%{PAGE}e|%{NC}e|%{BOT}e\"\n");
                 host.Write("page.aspx", Plain);
                 host.Write("sub/page.aspx", Plain);
-                host.Write("sub/gone.aspx", "<%@ Page Language=\"C#\" %><% Response.StatusCode = 404; %>gone");
+                host.Write("sub/gone.aspx", Gone);
                 host.Start();
 
                 Assert.Equal("1|yes||page||", Vars(host, "/page.aspx", "curl/8"));

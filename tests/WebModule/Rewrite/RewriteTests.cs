@@ -9,6 +9,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
     /// </summary>
     public class RewriteTests
     {
+        const string Load = "LoadModule rewrite_module modules/mod_rewrite.so\n";
         const string Mode = "<%@ Page Language=\"C#\" %>m=<%= Request.QueryString[\"m\"] %>";
         const string Query = "<%@ Page Language=\"C#\" %>id=<%= Request.QueryString[\"id\"] %>&a=<%= Request.QueryString[\"a\"] %>";
 
@@ -17,7 +18,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteEngine On\nRewriteRule ^/conf/(.*)$ /new/$1 [R,L]\n");
+                host.WriteConf(Load + "RewriteEngine On\nRewriteRule ^/conf/(.*)$ /new/$1 [R,L]\n");
                 host.Write("dir/.htaccess", "RewriteEngine On\nRewriteRule ^old/(.*)$ /new/$1 [R=301,L]\n"
                     + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\nRewriteRule ^gone - [G]\n"
                     + "RewriteRule ^Home$ /index.html [NC]\n");
@@ -41,7 +42,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.WriteConf(Load);
                 host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^chain/(.*)$ - [C]\nRewriteRule ^chain/a$ /index.html [L]\n"
                     + "RewriteRule ^skip$ - [S=1]\nRewriteRule ^skip$ - [G]\nRewriteRule ^skip$ /index.html [L]\n"
                     + "RewriteRule ^next/(.*)$ /$1 [N]\n"
@@ -66,7 +67,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.WriteConf(Load);
                 host.Write(".htaccess", "RewriteEngine On\n"
                     + "RewriteCond %{HTTP_USER_AGENT} CURL [NC]\nRewriteRule ^ua$ /page.aspx?m=ua [L]\n"
                     + "RewriteCond %{HTTP:X-Mode} ^(on|yes)$\nRewriteRule ^hdr$ /page.aspx?m=%1 [L]\n"
@@ -99,7 +100,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             {
                 File.WriteAllText(host.Install + "map.txt", "# fruits\napple fruit\nkale  veg\n");
                 File.WriteAllText(host.Install + "rnd.txt", "k a|b\n");
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteMap lc int:tolower\nRewriteMap esc int:escape\nRewriteMap slug int:slug\n"
+                host.WriteConf(Load + "RewriteMap lc int:tolower\nRewriteMap esc int:escape\nRewriteMap slug int:slug\n"
                     + "RewriteMap fruit txt:" + host.Install + "map.txt\nRewriteMap pick rnd:" + host.Install + "rnd.txt\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^low/(.*)$ /page.aspx?m=${lc:$1} [L]\n"
                     + "RewriteRule ^txt/(.*)$ /page.aspx?m=${fruit:$1|none} [L]\nRewriteRule ^rnd/(.*)$ /page.aspx?m=${pick:$1} [L]\n"
@@ -123,7 +124,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             using (Proxy.Backend backend = new Proxy.Backend("b"))
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteLog rewrite.log\nRewriteLogLevel 2\n");
+                host.WriteConf(Load + "RewriteLog rewrite.log\nRewriteLogLevel 2\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteHeader X-Test ^(.*)$ v-$1\nRewriteServerVariable APE_SV ^$ sv\n"
                     + "RewriteCond %{APE_SV} =sv\nRewriteRule ^hdr$ /page.aspx [L]\n"
                     + "RewriteProxy ^api/(.*)$ " + backend.Url + "/$1\nRewriteRule ^parent$ /index.html [L]\n");
