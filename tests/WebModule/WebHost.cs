@@ -4,7 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Xunit;
 
 namespace Talvotra.Tests.WebModule
 {
@@ -60,6 +64,22 @@ namespace Talvotra.Tests.WebModule
             File.WriteAllText(path, text);
         }
 
+        /// <summary>A folder of the site with its index.html and its .htaccess, in which $SITE stands for the site's folder.</summary>
+        public void WriteFolder(string folder, string htaccess, string index = "secret")
+        {
+            Write(folder + "/index.html", index);
+            Write(folder + "/.htaccess", htaccess.Replace("$SITE", Site));
+        }
+
+        /// <summary>
+        /// Authentication mode None in the site's web.config: Mono's default authentication mode (Forms)
+        /// would turn each 401 into a redirect to its login page.
+        /// </summary>
+        public void WriteAuthenticationModeNone()
+        {
+            Write("web.config", File.ReadAllText(Path.Combine(Site, "web.config")).Replace("<system.web>", "<system.web><authentication mode=\"None\" />"));
+        }
+
         public void WriteConf(string text)
         {
             File.WriteAllText(Path.Combine(Install, "httpd.conf"), text);
@@ -69,13 +89,18 @@ namespace Talvotra.Tests.WebModule
         public string ErrorLog(string expected)
         {
             string file = Path.Combine(Install, "error.log");
-            string text = "";
-            for (int i = 0; i < 50 && !text.Contains(expected); i++)
+            return Poll("", () => File.Exists(file) ? File.ReadAllText(file) : "", text => text.Contains(expected));
+        }
+
+        /// <summary>What read gives once done holds of it, reading again every tenth of a second for five seconds at the most.</summary>
+        public static T Poll<T>(T value, Func<T> read, Func<T, bool> done)
+        {
+            for (int i = 0; i < 50 && !done(value); i++)
             {
                 Thread.Sleep(100);
-                if (File.Exists(file)) text = File.ReadAllText(file);
+                value = read();
             }
-            return text;
+            return value;
         }
 
         public WebHost Start()
@@ -116,6 +141,57 @@ http {{ access_log off; client_body_temp_path {0}/tmp; fastcgi_temp_path {0}/tmp
             if (setup != null) setup(request);
             try { return (HttpWebResponse)request.GetResponse(); }
             catch (WebException e) when (e.Response != null) { return (HttpWebResponse)e.Response; }
+        }
+
+        /// <summary>The status of a request, with Basic credentials where a user is given.</summary>
+        public HttpStatusCode Status(string pathAndQuery, string user = null, string password = "pw")
+        {
+            return Status(pathAndQuery, user == null ? null : Basic(user, password));
+        }
+
+        public HttpStatusCode Status(string pathAndQuery, Action<HttpWebRequest> setup)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery, setup))
+                return response.StatusCode;
+        }
+
+        /// <summary>The Location of the answer to a request, once its status is the one expected.</summary>
+        public string Location(string pathAndQuery, HttpStatusCode status)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery))
+            {
+                Assert.Equal(status, response.StatusCode);
+                return response.Headers["Location"];
+            }
+        }
+
+        /// <summary>A header of the answer to a request; the content type where no name is given.</summary>
+        public string Header(string pathAndQuery, string name, Action<HttpWebRequest> setup = null)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery, setup))
+                return name == null ? response.ContentType : response.Headers[name];
+        }
+
+        public static Action<HttpWebRequest> Basic(string user, string password)
+        {
+            return r => r.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+        }
+
+        /// <summary>The nonce of the digest challenge that the path answers.</summary>
+        public string DigestNonce(string pathAndQuery)
+        {
+            using (HttpWebResponse response = Get(pathAndQuery))
+                return Nonce(response.Headers["WWW-Authenticate"]);
+        }
+
+        public static string Nonce(string challenge)
+        {
+            return Regex.Match(challenge, "nonce=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        public static string Md5(string text)
+        {
+            return BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
         }
 
         public string Body(string pathAndQuery)

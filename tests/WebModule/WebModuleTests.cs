@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Threading;
 using Xunit;
 
 namespace Talvotra.Tests.WebModule
@@ -25,7 +24,7 @@ namespace Talvotra.Tests.WebModule
                 HttpWebResponse response = host.Get("/index.html");
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal(Page, WebHost.Body(response));
-                Assert.Equal(HttpStatusCode.NotFound, host.Get("/nothere.html").StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/nothere.html"));
             }
         }
 
@@ -56,7 +55,7 @@ namespace Talvotra.Tests.WebModule
                 host.Write(".htaccess", "AddDefaultCharset ISO-8859-2\n");
                 host.Start();
 
-                Assert.Equal(HttpStatusCode.Forbidden, host.Get("/list/").StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/list/"));
                 Assert.Equal(Page, host.Body("/list/sub/"));
                 Assert.Equal("text/html; charset=ISO-8859-2", host.Get("/page.aspx").ContentType);
             }
@@ -96,13 +95,7 @@ namespace Talvotra.Tests.WebModule
 
                 File.Delete(Path.Combine(host.Site, ".htaccess"));
                 host.WriteConf("ErrorDocument 404 \"edited\"\n");
-                string body = "";
-                for (int i = 0; i < 50 && body != "edited"; i++)
-                {
-                    Thread.Sleep(100);
-                    body = host.Body("/nothere");
-                }
-                Assert.Equal("edited", body);
+                Assert.Equal("edited", WebHost.Poll("", () => host.Body("/nothere"), body => body == "edited"));
             }
         }
 

@@ -9,6 +9,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
     /// </summary>
     public class RewriteTests
     {
+        const string Load = "LoadModule rewrite_module modules/mod_rewrite.so\n";
         const string Mode = "<%@ Page Language=\"C#\" %>m=<%= Request.QueryString[\"m\"] %>";
         const string Query = "<%@ Page Language=\"C#\" %>id=<%= Request.QueryString[\"id\"] %>&a=<%= Request.QueryString[\"a\"] %>";
 
@@ -17,7 +18,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteEngine On\nRewriteRule ^/conf/(.*)$ /new/$1 [R,L]\n");
+                host.WriteConf(Load + "RewriteEngine On\nRewriteRule ^/conf/(.*)$ /new/$1 [R,L]\n");
                 host.Write("dir/.htaccess", "RewriteEngine On\nRewriteRule ^old/(.*)$ /new/$1 [R=301,L]\n"
                     + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\nRewriteRule ^gone - [G]\n"
                     + "RewriteRule ^Home$ /index.html [NC]\n");
@@ -26,19 +27,11 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Write("index.html", "home");
                 host.Start();
 
-                using (HttpWebResponse response = host.Get("/dir/old/x"))
-                {
-                    Assert.Equal(HttpStatusCode.MovedPermanently, response.StatusCode);
-                    Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/x$", response.Headers["Location"]);
-                }
-                using (HttpWebResponse response = host.Get("/conf/y"))
-                {
-                    Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-                    Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/y$", response.Headers["Location"]);
-                }
+                Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/x$", host.Location("/dir/old/x", HttpStatusCode.MovedPermanently));
+                Assert.Matches("^http://127\\.0\\.0\\.1(:\\d+)?/new/y$", host.Location("/conf/y", HttpStatusCode.Found));
                 Assert.Equal("id=7&a=1", host.Body("/dir/p/7?a=1"));
-                Assert.Equal(HttpStatusCode.Forbidden, Status(host, "/dir/secret"));
-                Assert.Equal(HttpStatusCode.Gone, Status(host, "/dir/gone"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/dir/secret"));
+                Assert.Equal(HttpStatusCode.Gone, host.Status("/dir/gone"));
                 Assert.Equal("home", host.Body("/dir/HOME"));
                 Assert.Equal("id=9&a=", host.Body("/base/9"));
             }
@@ -49,7 +42,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.WriteConf(Load);
                 host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^chain/(.*)$ - [C]\nRewriteRule ^chain/a$ /index.html [L]\n"
                     + "RewriteRule ^skip$ - [S=1]\nRewriteRule ^skip$ - [G]\nRewriteRule ^skip$ /index.html [L]\n"
                     + "RewriteRule ^next/(.*)$ /$1 [N]\n"
@@ -60,12 +53,11 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Start();
 
                 Assert.Equal("home", host.Body("/chain/a"));
-                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/chain/b"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/chain/b"));
                 Assert.Equal("home", host.Body("/skip"));
                 Assert.Equal("home", host.Body("/next/next/index.html"));
                 Assert.Equal("home", host.Body("/env"));
-                using (HttpWebResponse response = host.Get("/cookie"))
-                    Assert.StartsWith("seen=yes", response.Headers["Set-Cookie"]);
+                Assert.StartsWith("seen=yes", host.Header("/cookie", "Set-Cookie"));
                 Assert.Contains(".htaccess(12): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
             }
         }
@@ -75,7 +67,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
         {
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\n");
+                host.WriteConf(Load);
                 host.Write(".htaccess", "RewriteEngine On\n"
                     + "RewriteCond %{HTTP_USER_AGENT} CURL [NC]\nRewriteRule ^ua$ /page.aspx?m=ua [L]\n"
                     + "RewriteCond %{HTTP:X-Mode} ^(on|yes)$\nRewriteRule ^hdr$ /page.aspx?m=%1 [L]\n"
@@ -90,7 +82,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.Start();
 
                 Assert.Equal("m=ua", WebHost.Body(host.Get("/ua", r => r.UserAgent = "curl/8")));
-                Assert.Equal(HttpStatusCode.NotFound, Status(host, "/ua"));
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/ua"));
                 Assert.Equal("m=yes", WebHost.Body(host.Get("/hdr", r => r.Headers["X-Mode"] = "yes")));
                 Assert.Equal("m=v1", WebHost.Body(host.Get("/cookie", r => r.Headers["Cookie"] = "a=0; k=v1")));
                 Assert.Equal("m=5", host.Body("/query?q=5"));
@@ -108,7 +100,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             {
                 File.WriteAllText(host.Install + "map.txt", "# fruits\napple fruit\nkale  veg\n");
                 File.WriteAllText(host.Install + "rnd.txt", "k a|b\n");
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteMap lc int:tolower\nRewriteMap esc int:escape\nRewriteMap slug int:slug\n"
+                host.WriteConf(Load + "RewriteMap lc int:tolower\nRewriteMap esc int:escape\nRewriteMap slug int:slug\n"
                     + "RewriteMap fruit txt:" + host.Install + "map.txt\nRewriteMap pick rnd:" + host.Install + "rnd.txt\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^low/(.*)$ /page.aspx?m=${lc:$1} [L]\n"
                     + "RewriteRule ^txt/(.*)$ /page.aspx?m=${fruit:$1|none} [L]\nRewriteRule ^rnd/(.*)$ /page.aspx?m=${pick:$1} [L]\n"
@@ -132,7 +124,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             using (Proxy.Backend backend = new Proxy.Backend("b"))
             using (WebHost host = new WebHost())
             {
-                host.WriteConf("LoadModule rewrite_module modules/mod_rewrite.so\nRewriteLog rewrite.log\nRewriteLogLevel 2\n");
+                host.WriteConf(Load + "RewriteLog rewrite.log\nRewriteLogLevel 2\n");
                 host.Write(".htaccess", "RewriteEngine On\nRewriteHeader X-Test ^(.*)$ v-$1\nRewriteServerVariable APE_SV ^$ sv\n"
                     + "RewriteCond %{APE_SV} =sv\nRewriteRule ^hdr$ /page.aspx [L]\n"
                     + "RewriteProxy ^api/(.*)$ " + backend.Url + "/$1\nRewriteRule ^parent$ /index.html [L]\n");
@@ -150,11 +142,6 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Contains("(1) Rewrite URL to >> /index.html [REWRITE]", log);
                 Assert.DoesNotContain("(3) applying pattern", log);
             }
-        }
-
-        static HttpStatusCode Status(WebHost host, string path)
-        {
-            using (HttpWebResponse response = host.Get(path)) return response.StatusCode;
         }
     }
 }
