@@ -13,7 +13,7 @@ namespace Talvotra.Tests.ManagerLib
     /// <summary>The example manager on a fresh copy of the samples, driven as a user would.</summary>
     static class ManagerUi
     {
-        public static MainForm Start(out string samples)
+        static MainForm Start(out string samples)
         {
             samples = Samples.Copy();
             // The web.config tab reads ScintillaNET.xml from the working directory.
@@ -22,6 +22,15 @@ namespace Talvotra.Tests.ManagerLib
             form.Show();
             Pump();
             return form;
+        }
+
+        /// <summary>Runs steps on the example manager started on a fresh copy of the samples, then closes it.</summary>
+        public static void Run(Action<MainForm, string> steps)
+        {
+            string samples;
+            MainForm form = Start(out samples);
+            try { steps(form, samples); }
+            finally { Close(form); }
         }
 
         /// <summary>Selects the tree node at a path such as "Default Web Site/app".</summary>

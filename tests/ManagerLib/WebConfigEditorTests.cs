@@ -24,9 +24,7 @@ namespace Talvotra.Tests.ManagerLib
         [Fact]
         public void TheTabShowsTheSelectedNodesWebConfigWithLineNumbersAndXmlColours()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "Default Web Site/app");
                 Scintilla sci = Editor(form);
@@ -35,16 +33,13 @@ namespace Talvotra.Tests.ManagerLib
                 RichTextBox box = ManagerUi.Find<RichTextBox>(sci);
                 box.Select(sci.Text.IndexOf("<configuration") + 1, 1);
                 Assert.Equal(System.Drawing.Color.Blue.ToArgb(), box.SelectionColor.ToArgb());
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void CtrlSSavesCtrlRReloadsAndUnsavedEditsAreMarked()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string file = Path.Combine(samples, "sites", "second", "web.config");
                 ManagerUi.Select(form, "Second Site");
@@ -65,16 +60,13 @@ namespace Talvotra.Tests.ManagerLib
                 reload.PerformClick();
                 Assert.Equal("<configuration><!-- saved --></configuration>", sci.Text);
                 Assert.Equal("web.config", tab.Text);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void SavingIntoAMissingFolderOffersToCreateIt()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string dir = Path.Combine(samples, "sites", "default", "app");
                 ManagerUi.Select(form, "Default Web Site/app");
@@ -87,16 +79,13 @@ namespace Talvotra.Tests.ManagerLib
                     Assert.Contains("does not exist", box.Text);
                 }
                 Assert.Equal("<configuration />", File.ReadAllText(Path.Combine(dir, "web.config")));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void DecliningToCreateTheFolderKeepsTheEditsUnsaved()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string dir = Path.Combine(samples, "sites", "default", "app");
                 ManagerUi.Select(form, "Default Web Site/app");
@@ -105,16 +94,13 @@ namespace Talvotra.Tests.ManagerLib
                 using (new MessageBoxAnswer(DialogResult.No))
                     Assert.True(WebConfig(form).TrySaveChanges());
                 Assert.False(Directory.Exists(dir));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnOutsideChangeReloadsTheTab()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string file = Path.Combine(samples, "sites", "second", "web.config");
                 ManagerUi.Select(form, "Second Site");
@@ -122,16 +108,13 @@ namespace Talvotra.Tests.ManagerLib
                 File.WriteAllText(file, "<configuration><!-- outside --></configuration>");
                 Assert.True(ManagerUi.Pump(() => sci.Text.Contains("outside")));
                 Assert.False(sci.Modified);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnOutsideChangeAsksFirstWhenThereAreLocalEdits()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string file = Path.Combine(samples, "sites", "second", "web.config");
                 ManagerUi.Select(form, "Second Site");
@@ -145,16 +128,13 @@ namespace Talvotra.Tests.ManagerLib
                 }
                 Assert.Contains("mine", sci.Text);
                 Assert.EndsWith(" *", ManagerUi.Tab(form, "web.config").Text);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void ADeletionOutsideIsAskedAboutAndYesReloads()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 string file = Path.Combine(samples, "sites", "second", "web.config");
                 ManagerUi.Select(form, "Second Site");
@@ -168,16 +148,13 @@ namespace Talvotra.Tests.ManagerLib
                 }
                 Assert.Equal("", sci.Text);
                 Assert.False(WebConfig(form).HasUnsavedChanges());
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void TheMenusAboutCallsTheManagersAboutAndHelpIsCaughtWithoutABrowser()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "Second Site");
                 ManagerUi.Tab(form, "web.config");
@@ -190,8 +167,7 @@ namespace Talvotra.Tests.ManagerLib
                 Assert.Equal(Keys.F1, help.ShortcutKeys);
                 help.PerformClick();
                 Assert.False(ManagerUi.MenuItem(form, "Tools").Enabled);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
     }
 }

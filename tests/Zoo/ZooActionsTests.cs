@@ -12,12 +12,14 @@ namespace Talvotra.Tests.Zoo
     /// <summary>The application actions of the Zoo plug-in's menu, and outside changes of its files.</summary>
     public class ZooActionsTests
     {
-        static MainForm StartOnDefaultSite(out string samples)
+        static void OnDefaultSite(System.Action<MainForm, string> steps)
         {
-            MainForm form = ManagerUi.Start(out samples);
-            ManagerUi.Select(form, "Default Web Site");
-            ZooUi.Tab(form);
-            return form;
+            ManagerUi.Run((form, samples) =>
+            {
+                ManagerUi.Select(form, "Default Web Site");
+                ZooUi.Tab(form);
+                steps(form, samples);
+            });
         }
 
         static string SiteWebConfig(string samples)
@@ -28,9 +30,7 @@ namespace Talvotra.Tests.Zoo
         [Fact]
         public void ExportWritesTheApplicationsEnvironmentToACmdFile()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 string target = Path.Combine(samples, "env.cmd");
                 using (Dialogs dialogs = new Dialogs()
@@ -49,16 +49,13 @@ namespace Talvotra.Tests.Zoo
                 Assert.Contains("if \"%APPL_VIRTUAL_PATH%\" equ \"\" set APPL_VIRTUAL_PATH=/", script);
                 Assert.Contains("set APP_MODE=development", script);
                 Assert.Contains("set PYTHONUNBUFFERED=1", script);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void StartIdeAsksForTheCommandOnceAndRunsItWithTheApplicationsVariables()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 string site = Path.Combine(samples, "sites", "default");
                 File.WriteAllText(Path.Combine(site, "ide.sh"), "env > \"$APPL_PHYSICAL_PATH/ide-env.txt\"\n");
@@ -80,16 +77,13 @@ namespace Talvotra.Tests.Zoo
                 Assert.Contains("PYTHONUNBUFFERED=1\n", env);
                 XElement ide = ZooUi.Zoo(SiteWebConfig(samples)).Descendants("add").Single(a => (string)a.Attribute("name") == "IDE");
                 Assert.Equal("/bin/sh %APPL_PHYSICAL_PATH%/ide.sh", (string)ide.Attribute("value"));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void TheWebConsoleGetsASecretAddressOnTheSitesBindingUntilItsWindowCloses()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 string address = null, stored = null;
                 using (Dialogs dialogs = new Dialogs().Then("Talvotra Zoo Web Console - Default Web Site/", f =>
@@ -105,32 +99,26 @@ namespace Talvotra.Tests.Zoo
                 Assert.Matches(new Regex("^http://127.0.0.1:8080/_auto_console_[A-Za-z0-9]{12}$"), address);
                 Assert.EndsWith(stored, address);
                 Assert.DoesNotContain("CONSOLE_URL", File.ReadAllText(SiteWebConfig(samples)));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnOutsideChangeOfTheAppsConfigurationIsReloaded()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 ListView apps = ZooUi.List(ZooUi.Tab(form), "listViewApps");
                 string file = SiteWebConfig(samples);
                 File.WriteAllText(file, File.ReadAllText(file).Replace("</applications>", "<application name=\"world\" engine=\"node.http\" path=\"*\" /></applications>"));
                 Assert.True(ManagerUi.Pump(() => apps.Items.Count == 2));
                 Assert.Equal("world", apps.Items[1].Text);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnOutsideChangeAsksFirstWhenThePanelHasUnappliedEdits()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 TabPage tab = ZooUi.Tab(form);
                 ListView apps = ZooUi.List(tab, "listViewApps");
@@ -142,16 +130,13 @@ namespace Talvotra.Tests.Zoo
                     Assert.True(ManagerUi.Pump(() => dialogs.Done && apps.Items.Count == 2));
                 }
                 Assert.True(ZooUi.Named<CheckBox>(tab, "checkBoxConsole").Checked);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void OnTheServerNodeAnOutsideChangeEnablesApply()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "");
                 TabPage tab = ZooUi.Tab(form);
@@ -160,16 +145,13 @@ namespace Talvotra.Tests.Zoo
                 string file = ZooUi.AppHost(samples);
                 File.WriteAllText(file, File.ReadAllText(file).Replace("enableConsole=\"true\"", "enableConsole=\"false\""));
                 Assert.True(ManagerUi.Pump(() => apply.Enabled));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void LeavingANodeWithUnappliedZooEditsOffersToSaveThem()
         {
-            string samples;
-            MainForm form = StartOnDefaultSite(out samples);
-            try
+            OnDefaultSite((form, samples) =>
             {
                 ZooUi.Named<CheckBox>(ZooUi.Tab(form), "checkBoxConsole").Checked = false;
                 using (Dialogs dialogs = new Dialogs().Answer("Talvotra Zoo editor", "Yes"))
@@ -179,8 +161,7 @@ namespace Talvotra.Tests.Zoo
                     Assert.Same(second, form.Tree.SelectedNode);
                 }
                 Assert.Equal("false", (string)ZooUi.Zoo(SiteWebConfig(samples)).Attribute("enableConsole"));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
     }
 }

@@ -14,9 +14,7 @@ namespace Talvotra.Tests.Zoo
         [Fact]
         public void ServerNodeListsTogglesDeletesEnginesAndApplyWritesTheConfiguration()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "");
                 TabPage tab = ZooUi.Tab(form);
@@ -42,8 +40,7 @@ namespace Talvotra.Tests.Zoo
                 Assert.Equal("true", (string)engine.Attribute("disabled"));
                 Assert.Equal("1", (string)engine.Element("environmentVariables").Element("add").Attribute("value"));
                 Assert.False(ZooUi.Named<Button>(tab, "buttonSave").Enabled);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         static ListView Apps(MainForm form, string node)
@@ -60,9 +57,7 @@ namespace Talvotra.Tests.Zoo
         [Fact]
         public void ANewApplicationGetsNamePathsEngineVariablesAndIdeAndApplyWritesTheWebConfig()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ListView apps = Apps(form, "Default Web Site/app");
                 Assert.Empty(apps.Items);
@@ -102,16 +97,13 @@ namespace Talvotra.Tests.Zoo
                 // The engine's own PYTHONUNBUFFERED is inherited, not stored with the application.
                 Assert.Equal(new[] { "IDE=/bin/sh ide.sh", "DEBUG=1" },
                     app.Element("environmentVariables").Elements("add").Select(e => (string)e.Attribute("name") + "=" + (string)e.Attribute("value")));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void EditRenamesAndDeleteRemovesOnApply()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ListView apps = Apps(form, "Default Web Site");
                 TabPage tab = ZooUi.Tab(form);
@@ -133,16 +125,13 @@ namespace Talvotra.Tests.Zoo
                 Assert.Empty(apps.Items);
                 ZooUi.Click(tab, "buttonSave");
                 Assert.Empty(ZooUi.Zoo(WebConfig(samples, "sites/default")).Element("applications").Elements());
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void TheSwitchboardSavesTheSitesEnginesAtOnceAndTheEngineChoiceFollowsIt()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 Apps(form, "Default Web Site");
                 TabPage tab = ZooUi.Tab(form);
@@ -173,16 +162,13 @@ namespace Talvotra.Tests.Zoo
                     Assert.True(dialogs.Done);
                 }
                 Assert.Equal(new[] { "python.3.wsgi" }, offered);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void OnANonApplicationNodeTheAppsHandlersAreTurnedOffAndOn()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ListView apps = Apps(form, "Default Web Site/shared");
                 TabPage tab = ZooUi.Tab(form);
@@ -199,16 +185,13 @@ namespace Talvotra.Tests.Zoo
                 toggle.PerformClick();
                 Assert.Equal("Disable", toggle.Text);
                 Assert.Empty(ZooUi.Zoo(WebConfig(samples, "shared")).Element("handlers").Elements());
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnApplicationWithoutEngineIsRefusedAndTheFormStaysOpen()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ListView apps = Apps(form, "Default Web Site/app");
                 string refused = null;
@@ -223,16 +206,13 @@ namespace Talvotra.Tests.Zoo
                 }
                 Assert.Equal("Empty engine", refused);
                 Assert.Empty(apps.Items);
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
 
         [Fact]
         public void AnEditedEngineIsWrittenOnApplyAndOnlyUserEnginesCanBeDeleted()
         {
-            string samples;
-            MainForm form = ManagerUi.Start(out samples);
-            try
+            ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "");
                 TabPage tab = ZooUi.Tab(form);
@@ -253,8 +233,7 @@ namespace Talvotra.Tests.Zoo
                 ZooUi.Click(tab, "buttonSave");
                 XElement engine = ZooUi.Zoo(ZooUi.AppHost(samples)).Element("engines").Elements("engine").First();
                 Assert.Equal("8", (string)engine.Attribute("maxInstances"));
-            }
-            finally { ManagerUi.Close(form); }
+            });
         }
     }
 }
