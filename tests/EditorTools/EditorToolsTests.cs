@@ -10,6 +10,7 @@ using Talvotra.Ape.Editor.Controls;
 using Talvotra.Ape.Editor.RichEditor;
 using Talvotra.Ape.HardKey;
 using Talvotra.Tests.Manager;
+using static Talvotra.Tests.Licence.LicenceDialog;
 using Talvotra.Tests.WebModule;
 using Xunit;
 
@@ -20,49 +21,6 @@ namespace Talvotra.Tests.EditorTools
     /// </summary>
     public class EditorToolsTests
     {
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>Calls open (which shows TForm modally); once ready holds, runs steps and closes the form.</summary>
-        static void Dialog<TForm>(Action open, Func<TForm, bool> ready, Action<TForm> steps) where TForm : Form
-        {
-            Exception failure = null;
-            DateTime end = DateTime.Now.AddSeconds(30);
-            bool ran = false;
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                if (DateTime.Now > end.AddSeconds(5))
-                {
-                    timer.Stop();
-                    foreach (Form f in Application.OpenForms)
-                    {
-                        failure = new Exception("Open: " + f.GetType().Name + " " + f.Text + " " + string.Join(" ", System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<Control>(f.Controls), c => c.Text)));
-                        if (!(f is App.SiteTree.MainForm)) { f.Close(); break; }
-                    }
-                    return;
-                }
-                foreach (Form f in Application.OpenForms)
-                {
-                    TForm form = f as TForm;
-                    if (form == null || !form.Visible || !ready(form) && DateTime.Now < end) continue;
-                    timer.Stop();
-                    ran = true;
-                    try { steps(form); }
-                    catch (Exception ex) { failure = ex; }
-                    if (form.Visible) form.Close();
-                    return;
-                }
-            };
-            timer.Start();
-            open();
-            timer.Dispose();
-            if (failure != null) throw new Exception("Dialog steps failed", failure);
-            Assert.True(ran, typeof(TForm).Name + " was not shown");
-        }
-
         static string Htaccess(ManagerSession s, string text)
         {
             string path = Path.Combine(s.Site("default"), ".htaccess");
@@ -108,13 +66,13 @@ namespace Talvotra.Tests.EditorTools
                     // A plain context: Mono's WinForms one posts to the first thread that made a control (an earlier
                     // test's), where the check's worker would never be told it is done.
                     System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
-                    Dialog<FormCheckUpdates>(() => item.PerformClick(), f => Field<Button>(f, "_bCancel").Text == "Done", f =>
+                    Drive<FormCheckUpdates>(() => item.PerformClick(), f => Field<Button>(f, "_bCancel").Text == "Done", f =>
                     {
                         Assert.Equal("New version available: build " + build, Field<Label>(f, "_lStatus").Text);
                         Assert.True(Field<LinkLabel>(f, "_linkDownload").Visible);
                     });
                     status = 500;
-                    Dialog<FormCheckUpdates>(() => item.PerformClick(), f => Field<Label>(f, "_lStatus").ForeColor == Color.Red, f =>
+                    Drive<FormCheckUpdates>(() => item.PerformClick(), f => Field<Label>(f, "_lStatus").ForeColor == Color.Red, f =>
                         Assert.Contains("500", Field<Label>(f, "_lStatus").Text));
                 }
             }
@@ -139,7 +97,7 @@ namespace Talvotra.Tests.EditorTools
                 s.Start(new[] { Htaccess(s, "") });
                 int days = 0;
                 string trial = RegistrationHelper.CheckFakeTrial(ref days) ? days + " days of trial left" : "Trial expired";
-                Dialog<FormAbout>(() => Field<ToolStripMenuItem>(s.Editor, "aboutMenuItem").PerformClick(), f => true, f =>
+                Drive<FormAbout>(() => Field<ToolStripMenuItem>(s.Editor, "aboutMenuItem").PerformClick(), f => true, f =>
                 {
                     Assert.StartsWith("Talvotra Ape\nVersion " + typeof(EditorControl).Assembly.GetName().Version, Field<Label>(f, "_labelAbout").Text);
                     Assert.Equal("Unregistered Version\n" + trial, Field<Label>(f, "_labelRegistration").Text);
@@ -172,7 +130,7 @@ namespace Talvotra.Tests.EditorTools
                 };
                 Action<PasswdForm> ctrlEnter = f => f.GetType().GetMethod("Form_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(f, new object[] { f, new KeyEventArgs(Keys.Control | Keys.Enter) });
-                Dialog<PasswdForm>(() => item.PerformClick(), f => true, f =>
+                Drive<PasswdForm>(() => item.PerformClick(), f => true, f =>
                 {
                     type(f, "bob", "");
                     ctrlEnter(f);
@@ -185,7 +143,7 @@ namespace Talvotra.Tests.EditorTools
                 });
                 string basic = box.Text;
                 box.Text = "";
-                Dialog<PasswdForm>(() => item.PerformClick(), f => true, f =>
+                Drive<PasswdForm>(() => item.PerformClick(), f => true, f =>
                 {
                     Field<RadioButton>(f, "_rbDigest").Checked = true;
                     type(f, "dan", "priv");

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Talvotra.Tests.Licence
 {
-    /// <summary>Runs steps on a modal dialog from inside its own message loop, then closes it.</summary>
+    /// <summary>Runs steps on a modal dialog from inside its own message loop, then closes it (the licence and editor tools tests).</summary>
     static class LicenceDialog
     {
         public static T Field<T>(object owner, string name)
@@ -15,15 +15,32 @@ namespace Talvotra.Tests.Licence
         /// <summary>Calls open (which shows TForm modally), runs steps on the shown form, closes it.</summary>
         public static void Drive<TForm>(Action open, Action<TForm> steps) where TForm : Form
         {
+            Drive(open, f => true, steps);
+        }
+
+        /// <summary>Calls open (which shows TForm modally); once ready holds, runs steps and closes the form.</summary>
+        public static void Drive<TForm>(Action open, Func<TForm, bool> ready, Action<TForm> steps) where TForm : Form
+        {
             Exception failure = null;
+            DateTime end = DateTime.Now.AddSeconds(30);
             bool ran = false;
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
+                if (DateTime.Now > end.AddSeconds(5))
+                {
+                    timer.Stop();
+                    foreach (Form f in Application.OpenForms)
+                    {
+                        failure = new Exception("Open: " + f.GetType().Name + " " + f.Text + " " + string.Join(" ", System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<Control>(f.Controls), c => c.Text)));
+                        if (!(f is App.SiteTree.MainForm)) { f.Close(); break; }
+                    }
+                    return;
+                }
                 foreach (Form f in Application.OpenForms)
                 {
                     TForm form = f as TForm;
-                    if (form == null || !form.Visible) continue;
+                    if (form == null || !form.Visible || !ready(form) && DateTime.Now < end) continue;
                     timer.Stop();
                     ran = true;
                     try { steps(form); }
