@@ -638,6 +638,9 @@ namespace App.Popup
     /// </summary>
     private void RefreshTimerCallback(object state, bool timedOut)
     {
+      // A disposed control ends the tick: under Mono each armed wait holds a thread-pool thread.
+      if (this.IsDisposed)
+        return;
       // Only a pending refresh posts a message. The flag starts true, so the first tick always
       // posts, and later ticks post only after something sets the flag again.
       if (this.refreshPending)

@@ -139,7 +139,9 @@ namespace Talvotra.Ape.Editor.RichEditor {
 				IBaseEditorTab tab = tabs.TabPages[i] as IBaseEditorTab;
 				if (tab == null || (!onAppExit && tab.IsSticked)) continue;
 				if (!tab.TryClose(false)) return false;
+				TabPage closed = tabs.TabPages[i];
 				tabs.TabPages.RemoveAt(i);
+				closed.Dispose();
 			}
 			if (tabs.TabPages.Count == 0) {
 				activeTab = null;

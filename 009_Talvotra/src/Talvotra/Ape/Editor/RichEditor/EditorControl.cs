@@ -832,6 +832,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 
 		void CloseTabPage(TabPage tabPage) {
 			tabs.TabPages.Remove(tabPage);
+			tabPage.Dispose();
 			// Closing the last tab replaces it with a blank one, keeping at least one tab open.
 			if (tabs.TabPages.Count == 0) {
 				AddTab(null, null);
