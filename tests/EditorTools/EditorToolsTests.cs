@@ -258,7 +258,8 @@ namespace Talvotra.Tests.EditorTools
 
         /// <summary>
         /// The tester's results for the rules it is given: a redirect with its location, an internal rewrite with
-        /// its path and merged query, a refused URL, a URL no rule matches; and URLs read from the console.
+        /// its path and merged query, a refused URL, a multi-segment URL no rule matches, a condition on a multi-segment
+        /// REQUEST_URI; and URLs read from the console.
         /// </summary>
         [Fact]
         public void RuleTesterPrintsEachUrlsResult()
@@ -267,7 +268,8 @@ namespace Talvotra.Tests.EditorTools
             Directory.CreateDirectory(Path.Combine(dir, "home"));
             string tool = InstallTester(dir);
             File.WriteAllText(Path.Combine(dir, "rules"), "RewriteEngine On\nRewriteRule ^old/(.*)$ /new/$1 [R=301,L]\n"
-                + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\n");
+                + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\n"
+                + "RewriteCond %{REQUEST_URI} ^/deep/path/here$\nRewriteRule ^ /found.html [L]\n");
             Func<string, string, string> run = (args, input) =>
             {
                 System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + tool + "\" \"" + Path.Combine(dir, "rules") + "\" " + args)
@@ -285,8 +287,8 @@ namespace Talvotra.Tests.EditorTools
             };
             try
             {
-                Assert.Equal("/old/x -> 301 http://localhost/new/x\n/p/7?a=1 -> 200 /page.aspx?id=7&a=1\n/secret -> 403 \n/other -> 200 /other\n",
-                    run("/old/x /p/7?a=1 /secret /other", ""));
+                Assert.Equal("/old/x -> 301 http://localhost/new/x\n/p/7?a=1 -> 200 /page.aspx?id=7&a=1\n/secret -> 403 \n/docs/guide/intro.html -> 200 /docs/guide/intro.html\n"
+                    + "/deep/path/here -> 200 /found.html\n", run("/old/x /p/7?a=1 /secret /docs/guide/intro.html /deep/path/here", ""));
                 Assert.Equal("/p/8 -> 200 /page.aspx?id=8\n", run("", "/p/8\n\n"));
             }
             finally

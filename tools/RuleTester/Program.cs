@@ -35,7 +35,7 @@ public class Program : MarshalByRefObject
     public string Run(string url)
     {
         int q = url.IndexOf('?');
-        Request request = new Request(url.Substring(0, q < 0 ? url.Length : q).TrimStart('/'), q < 0 ? "" : url.Substring(q + 1));
+        Request request = new Request(url, url.Substring(0, q < 0 ? url.Length : q).TrimStart('/'), q < 0 ? "" : url.Substring(q + 1));
         Result.Path = null;
         HttpRuntime.ProcessRequest(request);
         request.Done.WaitOne(30000);
@@ -54,8 +54,13 @@ public class Program : MarshalByRefObject
         public int Status;
         public string Location;
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
+        readonly string url;
 
-        public Request(string page, string query) : base(page, query, TextWriter.Null) { }
+        /// <summary>The whole URL is the request line, and its path the file path (no path info), as in the web module's host.</summary>
+        public Request(string url, string page, string query) : base(page, query, TextWriter.Null) { this.url = url; }
+        public override string GetRawUrl() { return url; }
+        public override string GetFilePath() { return GetUriPath(); }
+        public override string GetPathInfo() { return ""; }
         public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
         public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderLocation) Location = value; }
         public override void EndOfRequest() { Done.Set(); }
@@ -73,7 +78,7 @@ public class Result : IHttpModule
         application.PostResolveRequestCache += (s, e) =>
         {
             HttpContext c = application.Context;
-            Path = c.Request.FilePath + (c.Request.QueryString.Count > 0 ? "?" + c.Request.QueryString : "");
+            Path = c.Request.Path + (c.Request.QueryString.Count > 0 ? "?" + c.Request.QueryString : "");
             application.CompleteRequest();
         };
     }
