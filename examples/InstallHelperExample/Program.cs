@@ -30,14 +30,15 @@ class Program
         string original = File.ReadAllText(webConfig);
         try
         {
-            SiteCalls site = SiteCalls.Host(root);
-            Console.WriteLine("Registered: " + site.Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
-            Console.WriteLine("Module upgraded: " + site.Run(r => r.UpgradeApeModule(Site, "/", "TalvotraApe", Module)));
-            Console.WriteLine("Handler upgraded: " + site.Run(r => r.UpgradeApeHandler(Site, "/", "*.apehandler", Handler)));
+            // Each call in a host of its own, as an installer's separate runs would: within one application domain
+            // Mono holds the site's configuration, and a second save there writes over the first call's change.
+            Console.WriteLine("Registered: " + SiteCalls.Host(root).Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine("Module upgraded: " + SiteCalls.Host(root).Run(r => r.UpgradeApeModule(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine("Handler upgraded: " + SiteCalls.Host(root).Run(r => r.UpgradeApeHandler(Site, "/", "*.apehandler", Handler)));
             Console.WriteLine(File.ReadAllText(webConfig));
-            Console.WriteLine("Module removed: " + site.Run(r => r.UnRegisterApeModule(Site, "/", "TalvotraApe")));
-            Console.WriteLine("Handler removed: " + site.Run(r => r.UnRegisterApeHandler(Site, "/", "*.apehandler", "*")));
-            Console.WriteLine("Registered: " + site.Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
+            Console.WriteLine("Module removed: " + SiteCalls.Host(root).Run(r => r.UnRegisterApeModule(Site, "/", "TalvotraApe")));
+            Console.WriteLine("Handler removed: " + SiteCalls.Host(root).Run(r => r.UnRegisterApeHandler(Site, "/", "*.apehandler", "*")));
+            Console.WriteLine("Registered: " + SiteCalls.Host(root).Run(r => r.IsRegisteredApe(Site, "/", "TalvotraApe", Module)));
             Console.WriteLine(File.ReadAllText(webConfig));
         }
         finally
