@@ -223,6 +223,8 @@ namespace Talvotra.Tests.Zoo
                     {
                         PropertyGrid grid = ManagerUi.Find<PropertyGrid>(f);
                         System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject)["maxInstances"].SetValue(grid.SelectedObject, 8L);
+                        System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject)["displayName"].SetValue(grid.SelectedObject, "Python 3 App");
+                        Assert.True(ZooUi.Shown(f, "Ok") && ZooUi.Shown(f, "Cancel"));
                         ZooUi.ClickText(f, "Ok");
                     }))
                 {
@@ -233,6 +235,7 @@ namespace Talvotra.Tests.Zoo
                 ZooUi.Click(tab, "buttonSave");
                 XElement engine = ZooUi.Zoo(ZooUi.AppHost(samples)).Element("engines").Elements("engine").First();
                 Assert.Equal("8", (string)engine.Attribute("maxInstances"));
+                Assert.Equal("Python 3 App", (string)engine.Attribute("displayName"));
             });
         }
     }

@@ -40,6 +40,13 @@ namespace Talvotra.Tests.Zoo
             root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c))).OfType<Button>().First(b => b.Text == text).PerformClick();
         }
 
+        /// <summary>True when the button with that text shows whole inside its window, where a user can press it.</summary>
+        public static bool Shown(Form form, string text)
+        {
+            Button b = All(form).OfType<Button>().First(x => x.Text == text);
+            return b.Visible && form.ClientRectangle.Contains(form.RectangleToClient(b.RectangleToScreen(b.ClientRectangle)));
+        }
+
         static IEnumerable<Control> All(Control c)
         {
             return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));

@@ -26,7 +26,7 @@ namespace Talvotra.Manager.ZooEditor.Forms
 			propertyGrid.ToolbarVisible = false;
 			propertyGrid.SelectedObject = _engine;
 
-			Panel panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+			Panel panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 40, Width = ClientSize.Width };
 			Button buttonOk = new Button { Text = "Ok", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Top | AnchorStyles.Right };
 			buttonOk.SetBounds(290, 8, 70, 25);
 			Button buttonCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right };
