@@ -159,7 +159,10 @@ namespace ApeCache
 				HttpResponseSnapshot entry = store.GetRule(request, key) as HttpResponseSnapshot;
 				if (entry != null)
 				{
-					entry.WriteTo(request.Response);
+					int sent = entry.WriteTo(request.Response);
+					// An answer that ends here passes the output filters (logio's count) only after the access log is written.
+					object counter;
+					if (request.ContextItems.TryGetValue(Modules.LogIoModule.ModuleName, out counter)) ((Modules.CountingStream)counter).Written += sent;
 					if (debug) AddHeader(request, CacheModule.CacheHeader, "HIT");
 					request.End();
 					return Verdict.Done;

@@ -25,8 +25,17 @@ namespace ApeModules
 			// listed fall to UndefinedToken.
 			switch (variableName.ToLowerInvariant())
 			{
+				case "remote_host":
+					m = new RemoteHostCondition();
+					break;
+				case "remote_addr":
+					m = new RemoteAddrCondition();
+					break;
 				case "server_addr":
 					m = new ServerAddrCondition();
+					break;
+				case "request_method":
+					m = new RequestMethodCondition();
 					break;
 				case "request_protocol":
 					m = new RequestProtocolCondition();

@@ -109,7 +109,7 @@ namespace ApeModules
         {
             get
             {
-                return (CachePolicyFlags)278593;
+                return (CachePolicyFlags)278593 | CachePolicyFlags.PostMapRequestHandler;
             }
         }
 

@@ -84,7 +84,9 @@ namespace ApeModules
 
         static public string RedirectedStatus( IRequestContext context, RequestLevel level )
         {
-            return context.Response.StatusCode.ToString( CultureInfo.InvariantCulture );
+            // An error's answer is made after the log line: its HttpException's status, else 500.
+            Exception error = ( (Ape.Web.RequestContext)context ).Application2.Context.Error;
+            return ( error == null ? context.Response.StatusCode : error is HttpException ? ( (HttpException)error ).GetHttpCode() : 500 ).ToString( CultureInfo.InvariantCulture );
         }
 
         static public string RemoteUser( IRequestContext context, RequestLevel level )

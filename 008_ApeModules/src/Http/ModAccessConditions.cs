@@ -179,8 +179,8 @@ namespace Http
 
             _net = IpAddressHelpers.ParseIpv4ToUInt(DirectivePatterns.RxIpAndMask.Match(ipAndMask).Groups[1].Value);
             // For a prefix length of 24, MaxValue << 8 gives 0xFFFFFF00, so the first 24 bits are
-            // kept.
-            _netMask = UInt32.MaxValue << (32 - Int32.Parse(DirectivePatterns.RxIpAndMask.Match(ipAndMask).Groups[2].Value));
+            // kept; shifted as 64 bits, a length of 0 gives 0 (a 32-bit shift by 32 would shift by 0).
+            _netMask = (UInt32)((UInt64)UInt32.MaxValue << (32 - Int32.Parse(DirectivePatterns.RxIpAndMask.Match(ipAndMask).Groups[2].Value)));
 
             // Host bits are cleared here so that they are compared the same way as the masked
             // client address.

@@ -29,6 +29,7 @@ namespace Modules
 		public long Written
 		{
 			get { return _written; }
+			set { _written = value; }
 		}
 
 		#region Overrides

@@ -63,7 +63,8 @@ namespace Modules {
 		}
 
 		/// <summary>
-		/// RewriteCond lines wait for the next rule; a rule whose flags do not compile is refused.
+		/// RewriteCond lines wait for the next rule; a rule whose flags do not compile is refused, one whose
+		/// pattern does not compile throws RegexCompileException.
 		/// </summary>
 		public bool HandleDirective(Core.IUrlContext context, Core.IPolicy policy, string directive, List<string> args, ELimit limit) {
 			ModuleConfig config = (ModuleConfig)policy;
@@ -92,6 +93,8 @@ namespace Modules {
 		}
 
 		static bool Add(ModuleConfig config, Talvotra.Ape.Mod.RewriteRule rule) {
+			try { new System.Text.RegularExpressions.Regex(rule.Pattern); }
+			catch (ArgumentException) { throw new App.Errors.RegexCompileException(rule.Pattern); }
 			if (!rule.Compile()) return false;
 			config.AppendPipelineEntry(rule);
 			return true;

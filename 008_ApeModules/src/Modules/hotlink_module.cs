@@ -348,13 +348,13 @@ namespace Modules {
 			}
 
 			/// <summary>
-			/// The link with this rule's signature: in the query (Param) or as its first path
-			/// segment (Path, root-relative links only).
+			/// The link with this rule's signature: in the query (Param) or as a path segment before
+			/// its file name (Path, root-relative links only), so that its folders' settings still apply.
 			/// </summary>
 			public string SignLink(Core.IRequestContext context, string link) {
 				string value = HotlinkModule.Sign((string)secret, (int)expires, HotlinkModule.ClientAddressOf(context, (bool)involveIp));
 				if (handler == HotlinkModule.ProtectHandler) return link + (link.IndexOf('?') < 0 ? "?" : "&") + Signature + "=" + value;
-				if (handler == HotlinkModule.DenyHandler && link.StartsWith("/")) return "/" + Signature + "=" + value + link;
+				if (handler == HotlinkModule.DenyHandler && link.StartsWith("/")) return link.Insert(link.LastIndexOf('/', link.IndexOf('?') < 0 ? link.Length - 1 : link.IndexOf('?')), "/" + Signature + "=" + value);
 				return link;
 			}
 

@@ -64,10 +64,10 @@ namespace Modules
 		}
 
 		private const string MatchKey = "HOTLINKBLOCKER_PATH";
-		private static readonly System.Text.RegularExpressions.Regex SignedPath = new System.Text.RegularExpressions.Regex(@"^/([^/=]+)=([0-9a-f]+)(/.*)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+		private static readonly System.Text.RegularExpressions.Regex SignedPath = new System.Text.RegularExpressions.Regex(@"^(?<folder>.*)/([^/=]+)=([0-9a-f]+)(/[^/]*)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 		/// <summary>
-		/// A path signed as /name=signature/path is served as /path; the match is kept for Handle.
+		/// A path signed as /folder/name=signature/file is served as /folder/file; the match is kept for Handle.
 		/// </summary>
 		public void Prepare(IRequestContext context)
 		{
@@ -75,7 +75,7 @@ namespace Modules
 			if (http.Items.Contains(MatchKey)) return;
 			System.Text.RegularExpressions.Match match = SignedPath.Match(context.Request.Path);
 			http.Items[MatchKey] = match;
-			if (match.Success) http.RewritePath(match.Groups[3].Value, "", context.Request.QueryString.ToString(), false);
+			if (match.Success) http.RewritePath(match.Groups["folder"].Value + match.Groups[3].Value, "", context.Request.QueryString.ToString(), false);
 		}
 
 		/// <summary>

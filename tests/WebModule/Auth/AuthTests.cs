@@ -134,6 +134,8 @@ namespace Talvotra.Tests.WebModule.Auth
                     new[] { "b", "Order allow,deny\nAllow from 10.0.0.0/8 192.168.1.1\n" },
                     new[] { "c", "Deny from 127.0.0.0/255.0.0.0\n" },
                     new[] { "d", "Deny from 127.0.0.0/8\n" },
+                    new[] { "d0", "Deny from 0.0.0.0/0\n" },
+                    new[] { "a0", "Order deny,allow\nDeny from all\nAllow from 0.0.0.0/0\n" },
                     new[] { "e", "Order allow,deny\nAllow from 127.0\n" },
                     new[] { "f", "Order allow,deny\nAllow from localhost\n" },
                     new[] { "g", "Order allow,deny\nAllow from all\nDeny from example.com\n" },
@@ -151,6 +153,8 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/b/index.html"));
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/c/index.html"));
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/d/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/d0/index.html"));
+                Assert.Equal(HttpStatusCode.OK, host.Status("/a0/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/e/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/f/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/g/index.html"));

@@ -93,8 +93,10 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
                     "SetEnvIf Request_URI \"/(\\w+)\\.aspx$\" PAGE=$1",
                     "SetEnvIfNoCase User-Agent ^TEST NC=%{GONE}e",
                     "SetEnvIf request_uri .- /sub and ( user-agent ~ bot or status_code = 404 ) BOT=1",
-                    "SetEnvIf User-Agent", "</Directory>", ""));
-                host.Write(".htaccess", "SetEnv GONE here\nHeader always set X-Vars \"%{IS_CURL}e|%{CASE}e|%{GONE}e|%{PAGE}e|%{NC}e|%{BOT}e\"\n");
+                    "SetEnvIf User-Agent",
+                    "SetEnvIf Remote_Addr (.+) ADDR=$1", "SetEnvIf Remote_Host (.+) HOST=$1", "SetEnvIf Request_Method (.+) METHOD=$1", "</Directory>", ""));
+                host.Write(".htaccess", "SetEnv GONE here\nHeader always set X-Vars \"%{IS_CURL}e|%{CASE}e|%{GONE}e|%{PAGE}e|%{NC}e|%{BOT}e\"\n"
+                    + "Header always set X-Request \"%{ADDR}e|%{HOST}e|%{METHOD}e\"\n");
                 host.Write("page.aspx", Plain);
                 host.Write("sub/page.aspx", Plain);
                 host.Write("sub/gone.aspx", Gone);
@@ -106,6 +108,7 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
                 Assert.Equal("||here|gone||1", Vars(host, "/sub/gone.aspx", "x"));
                 Assert.Equal("||here|page||1", Vars(host, "/sub/page.aspx", "a bot"));
                 Assert.Contains("setenvif: Not enough arguments", host.ErrorLog("setenvif: Not enough arguments"));
+                Assert.Equal("127.0.0.1|localhost|GET", host.Header("/page.aspx", "X-Request"));
             }
         }
     }

@@ -80,6 +80,30 @@ namespace Talvotra.Tests.WebModule.Logging
         }
 
         [Fact]
+        public void TheAccessLogHasTheStatusAndBytesSentForErrorsAndCacheHits()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule logio_module modules/mod_logio.so\nLoadModule log_config_module modules/mod_log_config.so\n"
+                    + "LoadModule cache_module modules/mod_cache.so\nLoadModule mem_cache_module modules/mod_mem_cache.so\n"
+                    + "CacheEnable mem /cached/\nCacheIgnoreNoLastMod On\nCacheDebugHeader On\nLogFormat \"%U %>s %b\" sent\nCustomLog sent.log sent\n");
+                host.Write("throws.aspx", "<%@ Page Language=\"C#\" %><% throw new System.Exception(\"no\"); %>");
+                host.Write("cached/page.aspx", "<%@ Page Language=\"C#\" %>twelve bytes");
+                host.Start();
+
+                Assert.Equal(HttpStatusCode.NotFound, host.Status("/missing.html"));
+                Assert.Equal(HttpStatusCode.InternalServerError, host.Status("/throws.aspx"));
+                Assert.Equal("twelve bytes", host.Body("/cached/page.aspx"));
+                Assert.Equal("HIT", host.Header("/cached/page.aspx", "X-Ape-Cache"));
+
+                string[] lines = Lines(host, "sent.log", 4);
+                Assert.StartsWith("/missing.html 404 ", lines[0]);
+                Assert.StartsWith("/throws.aspx 500 ", lines[1]);
+                Assert.Equal(new[] { "/cached/page.aspx 200 12", "/cached/page.aspx 200 12" }, new[] { lines[2], lines[3] });
+            }
+        }
+
+        [Fact]
         public void ErrorLogTakesConfigurationErrorsAndModuleMessagesUpToLogLevel()
         {
             using (WebHost host = new WebHost())

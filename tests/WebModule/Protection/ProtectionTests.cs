@@ -75,7 +75,7 @@ namespace Talvotra.Tests.WebModule.Protection
 
                 string page = host.Body("/page.aspx");
                 string image = Regex.Match(page, "src=\"(/img/a\\.jpg\\?HLB=[0-9a-f]+)\"").Groups[1].Value;
-                string file = Regex.Match(page, "href=\"(/HLB=[0-9a-f]+/files/doc\\.txt)\"").Groups[1].Value;
+                string file = Regex.Match(page, "href=\"(/files/HLB=[0-9a-f]+/doc\\.txt)\"").Groups[1].Value;
                 Assert.NotEqual("", image);
                 Assert.NotEqual("", file);
                 Assert.Contains("href=\"/other.html\"", page);
@@ -92,6 +92,25 @@ namespace Talvotra.Tests.WebModule.Protection
 
                 Thread.Sleep(4200);
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status(image));
+            }
+        }
+
+        [Fact]
+        public void HotlinkServesThePathLinksOfASubFoldersRule()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule hotlink_module modules/mod_hotlink.so\n");
+                host.Write("sub/.htaccess", "HotlinkProtect \\.jpg$ Path\n");
+                host.Write("sub/page.aspx", "<%@ Page Language=\"C#\" %><html><body><img src=\"/sub/deep/a.jpg\"></body></html>");
+                host.Write("sub/deep/a.jpg", "JPG");
+                host.Start();
+
+                string image = Regex.Match(host.Body("/sub/page.aspx"), "src=\"(/sub/deep/HLB=[0-9a-f]+/a\\.jpg)\"").Groups[1].Value;
+                Assert.NotEqual("", image);
+                Assert.Equal("JPG", host.Body(image));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/sub/deep/a.jpg"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status(image.Replace("HLB=", "HLB=0")));
             }
         }
 

@@ -43,6 +43,27 @@ namespace Talvotra.Tests.WebModule.Proxy
         }
 
         [Fact]
+        public void ProxyPassAndTheBalancerAnswerWithAnErrorDocumentFor404Set()
+        {
+            using (Backend backend = new Backend("b1"))
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Load + "ProxyPass /api/ " + backend.Url + "/\nProxyPass /lb/ balancer://c/\nBalancerMember balancer://c " + backend.Url + "\n");
+                host.Write(".htaccess", "ErrorDocument 404 /missing.html\n");
+                host.Write("missing.html", "missing");
+                host.Start();
+
+                Assert.Equal("b1 /x host=127.0.0.1", host.Body("/api/x"));
+                Assert.Equal("b1 /y host=127.0.0.1", host.Body("/lb/y"));
+                using (HttpWebResponse response = host.Get("/none.html"))
+                {
+                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                    Assert.Equal("missing", WebHost.Body(response));
+                }
+            }
+        }
+
+        [Fact]
         public void ExclusionsPatternsRemoteProxiesAndBackendFailures()
         {
             int dead = Backend.DeadPort();

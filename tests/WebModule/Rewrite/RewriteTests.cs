@@ -43,7 +43,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
             using (WebHost host = new WebHost())
             {
                 host.WriteConf(Load);
-                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^chain/(.*)$ - [C]\nRewriteRule ^chain/a$ /index.html [L]\n"
+                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^(unclosed /x\nRewriteRule ^chain/(.*)$ - [C]\nRewriteRule ^chain/a$ /index.html [L]\n"
                     + "RewriteRule ^skip$ - [S=1]\nRewriteRule ^skip$ - [G]\nRewriteRule ^skip$ /index.html [L]\n"
                     + "RewriteRule ^next/(.*)$ /$1 [N]\n"
                     + "RewriteRule ^env$ - [E=SEEN:yes]\nRewriteCond %{ENV:SEEN} =yes\nRewriteRule ^env$ /index.html [L]\n"
@@ -58,7 +58,8 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal("home", host.Body("/next/next/index.html"));
                 Assert.Equal("home", host.Body("/env"));
                 Assert.StartsWith("seen=yes", host.Header("/cookie", "Set-Cookie"));
-                Assert.Contains(".htaccess(12): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
+                Assert.Contains(".htaccess(13): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
+                Assert.Contains(".htaccess(2): rewriterule: Unable to compile regular expression '^(unclosed'", host.ErrorLog("rewriterule"));
             }
         }
 

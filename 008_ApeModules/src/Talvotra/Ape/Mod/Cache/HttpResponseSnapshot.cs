@@ -34,7 +34,7 @@ namespace Talvotra.Ape.Mod.Cache
                 || name.StartsWith(ApeCache.CacheModule.CacheHeader, StringComparison.OrdinalIgnoreCase);
         }
 
-        public void WriteTo(HttpResponse response)
+        public int WriteTo(HttpResponse response)
         {
             response.Clear();
             response.ContentType = _headers["Content-Type"];
@@ -43,6 +43,7 @@ namespace Talvotra.Ape.Mod.Cache
                 if (!IsHopHeader(name)) response.AppendHeader(name, _headers[name]);
             }
             response.OutputStream.Write(_body, 0, _body.Length);
+            return _body.Length;
         }
 
         public int GetDataLength()
