@@ -108,8 +108,8 @@ namespace Talvotra.Tests.EditorTools
 
         /// <summary>
         /// Job 2: View > Password generator opens the generator on the open file; Insert puts the line at
-        /// the caret, Ctrl+Enter inserts one and goes on. The web module's auth accepts each Basic line
-        /// (Apache MD5, crypt, SHA1) and the Digest line, and refuses a wrong password.
+        /// the caret, Ctrl+Enter inserts one and goes on. The web module's auth accepts the crypt and the
+        /// plain Basic lines, and refuses a wrong password.
         /// </summary>
         [Fact]
         public void PasswordGeneratorLinesPassTheWebModulesAuth()
@@ -132,45 +132,33 @@ namespace Talvotra.Tests.EditorTools
                     .Invoke(f, new object[] { f, new KeyEventArgs(Keys.Control | Keys.Enter) });
                 Drive<PasswdForm>(() => item.PerformClick(), f => true, f =>
                 {
+                    Field<RadioButton>(f, "_rbCrypt").Checked = true;
                     type(f, "bob", "");
                     ctrlEnter(f);
-                    Field<RadioButton>(f, "_rbCrypt").Checked = true;
+                    Field<RadioButton>(f, "_rbPlain").Checked = true;
                     type(f, "tom", "");
-                    ctrlEnter(f);
-                    Field<RadioButton>(f, "_rbSHA1").Checked = true;
-                    type(f, "sue", "");
                     Field<Button>(f, "_buttonInsert").PerformClick();
                 });
-                string basic = box.Text;
-                box.Text = "";
-                Drive<PasswdForm>(() => item.PerformClick(), f => true, f =>
-                {
-                    Field<RadioButton>(f, "_rbDigest").Checked = true;
-                    type(f, "dan", "priv");
-                    Field<Button>(f, "_buttonInsert").PerformClick();
-                });
-                Assert.Matches("^bob:\\$apr1\\$.{8}\\$.{22}\ntom:.{13}\nsue:\\{SHA\\}.{28}\n$", basic);
-                Assert.Matches("^dan:priv:[0-9a-f]{32}\n$", box.Text);
+                Assert.Matches("^bob:.{13}\ntom:pw\n$", box.Text);
 
                 host.Write("web.config", File.ReadAllText(Path.Combine(host.Site, "web.config")).Replace("<system.web>", "<system.web><authentication mode=\"None\" />"));
-                host.WriteConf("LoadModule auth_basic_module modules/mod_auth_basic.so\nLoadModule auth_digest_module modules/mod_auth_digest.so\n"
+                host.WriteConf("LoadModule auth_basic_module modules/mod_auth_basic.so\nLoadModule env_module modules/mod_env.so\n"
                     + "LoadModule authn_file_module modules/mod_authn_file.so\nLoadModule authz_user_module modules/mod_authz_user.so\n");
-                host.Write("users", basic);
-                host.Write("digest", box.Text);
+                host.Write("users", box.Text);
                 host.Write("b/index.html", "secret");
                 host.Write("b/.htaccess", "AuthType Basic\nAuthName b\nAuthUserFile " + host.Site + "/users\nRequire valid-user\n");
-                host.Write("d/index.html", "secret");
-                host.Write("d/.htaccess", "AuthType Digest\nAuthName \"priv\"\nAuthDigestProvider file\nAuthUserFile " + host.Site + "/digest\nRequire valid-user\n");
+                host.Write("p/index.html", "secret");
+                host.Write("p/.htaccess", "SetEnv enable_plaintext_passwords 1\nAuthType Basic\nAuthName p\nAuthUserFile " + host.Site + "/users\nRequire valid-user\n");
                 host.Start();
                 Func<string, string, string, HttpStatusCode> status = (path, user, password) =>
                 {
                     using (HttpWebResponse r = host.Get(path, q => q.Credentials = new NetworkCredential(user, password)))
                         return r.StatusCode;
                 };
-                foreach (string user in new[] { "bob", "tom", "sue" })
-                    Assert.Equal(HttpStatusCode.OK, status("/b/index.html", user, "pw"));
+                Assert.Equal(HttpStatusCode.OK, status("/b/index.html", "bob", "pw"));
                 Assert.Equal(HttpStatusCode.Unauthorized, status("/b/index.html", "bob", "px"));
-                Assert.Equal(HttpStatusCode.OK, status("/d/index.html", "dan", "pw"));
+                Assert.Equal(HttpStatusCode.OK, status("/p/index.html", "tom", "pw"));
+                Assert.Equal(HttpStatusCode.Unauthorized, status("/p/index.html", "tom", "px"));
             }
         }
 

@@ -14,11 +14,11 @@ namespace Hashing
 		
 		static PasswordHasher ()
 		{
-			Md5Prefix = "$apr1$";
-			ShaPrefix  = "{SHA}";
+			Md5Prefix = (string)App.Popup.StringTable.ReadSegment8262Len12 ();
+			ShaPrefix  = (string)App.Popup.StringTable.ReadSegment8214Len10 ();
 		}
 		
-		private static readonly string Alphabet = "./0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+		private static readonly string Alphabet = (string)App.Popup.StringTable.ReadSegment7990Len128 ();
 		
 		public static string EncodeRadix64 (ulong value, int count)
 		{
@@ -41,11 +41,11 @@ namespace Hashing
 		public static bool VerifyPassword (string password, String hashString, bool plainText)
 		{
 			String computed;
-			if (hashString.StartsWith (Md5Prefix))
+			if (hashString.StartsWith (Md5Prefix, StringComparison.Ordinal))
 			{
 				computed = Md5Crypt (password, hashString);
 			}
-			else if (hashString.StartsWith (ShaPrefix))
+			else if (hashString.StartsWith (ShaPrefix, StringComparison.Ordinal))
 			{
 				computed = Sha1Crypt (password);
 			}
@@ -80,7 +80,7 @@ namespace Hashing
 			{
 				saltEnd = 8;
 			}
-			salt = salt.Substring (0, saltEnd);
+			salt = salt.Substring (0, Math.Min (saltEnd, salt.Length));
 
 			HashBuilder outer = new HashBuilder ();
 			HashBuilder inner = new HashBuilder ();
@@ -159,14 +159,14 @@ namespace Hashing
 			bits = digest [11];
 			result = result + EncodeRadix64 (bits, 2);
 
-			result = String.Format ("{0}{1}${2}", Md5Prefix, salt, result);
+			result = String.Format ((string)App.Popup.StringTable.ReadSegment6728Len20 (), Md5Prefix, salt, result);
 
             return result;
         }
 
 		public static string Sha1Crypt (string password)
 		{
-			if (password.StartsWith (ShaPrefix))
+			if (password.StartsWith (ShaPrefix, StringComparison.Ordinal))
 			{
 				password = password.Substring (ShaPrefix.Length);
 			}
@@ -193,10 +193,10 @@ namespace Hashing
 		{
 			MD5 md5 = MD5.Create();
 
-			byte[] hash = md5.ComputeHash (Encoding.ASCII.GetBytes(String.Format("{0}:{1}:{2}", first, second, hostName)));
+			byte[] hash = md5.ComputeHash (Encoding.ASCII.GetBytes(String.Format((string)App.Popup.StringTable.ReadSegment6448Len22 (), first, second, hostName)));
 			StringBuilder s = new StringBuilder (hash.Length * 2);
 			for (int i = 0; i < hash.Length; i++) 
-				s.Append (String.Format ("{0:x2}", hash [i]));
+				s.Append (String.Format ((string)App.Popup.StringTable.ReadSegment6176Len12 (), hash [i]));
 			return s.ToString ();
 		}
 	}

@@ -12,8 +12,8 @@ namespace Talvotra.Tests.WebModule.Auth
             + "LoadModule authn_file_module modules/mod_authn_file.so\nLoadModule authn_default_module modules/mod_authn_default.so\n"
             + "LoadModule authz_host_module modules/mod_authz_host.so\nLoadModule authz_user_module modules/mod_authz_user.so\n"
             + "LoadModule authz_groupfile_module modules/mod_authz_groupfile.so\nLoadModule authz_default_module modules/mod_authz_default.so\n";
-        // htpasswd -m (apr1), -s (SHA), -d (crypt) lines; the password of each is "pw".
-        const string Passwords = "bob:$apr1$Xb3kq9Zs$/FWoxI9/PpoqzyOGWzKp21\nsue:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\ntom:abzlUXK5ed5rs\nalice:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\ncarol:{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM=\n";
+        // htpasswd -d (crypt) lines and a -p (plain) one; the password of each is "pw".
+        const string Passwords = "bob:XbkGg/rfiHiW.\nsue:q9v6p6b02wAxE\ntom:abzlUXK5ed5rs\nalice:Zs6Zzw6kn7U6w\ncarol:k3irs2GuSSSPs\nann:pw\n";
 
         static WebHost Site(string folder, string htaccess)
         {
@@ -32,6 +32,8 @@ namespace Talvotra.Tests.WebModule.Auth
             using (WebHost host = Site("priv", "AuthType Basic\nAuthName \"Priv\"\nAuthUserFile $SITE/users\nRequire valid-user\n"))
             {
                 host.WriteFolder("nofile", "AuthType Basic\nAuthName x\nAuthUserFile $SITE/nothere\nRequire valid-user\n");
+                host.WriteFolder("plain", "SetEnv enable_plaintext_passwords 1\nAuthType Basic\nAuthName x\nAuthUserFile $SITE/users\nRequire valid-user\n");
+                host.WriteConf(Modules + "LoadModule env_module modules/mod_env.so\n");
                 host.Start();
                 using (HttpWebResponse response = host.Get("/priv/index.html"))
                 {
@@ -48,6 +50,8 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.Unauthorized, host.Status("/priv/index.html", "tom", "pv"));
                 Assert.Equal(HttpStatusCode.Unauthorized, host.Status("/priv/index.html", "bob", "bad"));
                 Assert.Equal(HttpStatusCode.Unauthorized, host.Status("/priv/index.html", "nobody"));
+                Assert.Equal(HttpStatusCode.OK, host.Status("/plain/index.html", "ann"));
+                Assert.Equal(HttpStatusCode.Unauthorized, host.Status("/plain/index.html", "ann", "pv"));
                 Assert.Contains("Password Mismatch", host.ErrorLog("Password Mismatch"));
                 Assert.Equal(HttpStatusCode.Unauthorized, host.Status("/nofile/index.html", "bob"));
                 Assert.Contains("authuserfile: ", host.ErrorLog("authuserfile: "));

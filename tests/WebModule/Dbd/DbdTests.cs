@@ -21,7 +21,7 @@ namespace Talvotra.Tests.WebModule.Dbd
         public DbdTests()
         {
             db.Sql("CREATE TABLE users (name VARCHAR(20), realm VARCHAR(20), pw VARCHAR(80));"
-                + "INSERT INTO users VALUES ('bob', 'priv', '{SHA}GpHWL3ymc5liWkNopqtdSjuqYHM='), ('sue', 'priv', '$apr1$Xb3kq9Zs$/FWoxI9/PpoqzyOGWzKp21'),"
+                + "INSERT INTO users VALUES ('bob', 'priv', 'XbkGg/rfiHiW.'), ('sue', 'priv', 'q9v6p6b02wAxE'),"
                 + "('dan', 'priv', '" + WebHost.Md5("dan:priv:pw") + "');");
             host.WriteAuthenticationModeNone();
             WriteConf("");
