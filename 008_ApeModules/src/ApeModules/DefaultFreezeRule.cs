@@ -7,7 +7,7 @@ namespace ApeModules
     /// </summary>
     internal class DefaultFreezeRule : IResolver
     {
-        // Not in the first commit: written with the module.
+        // Placeholder: its body is missing (it throws).
         public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
     }
 }

@@ -6,7 +6,7 @@ namespace ApeModules
 {
     internal class FreezeState : LoggerBase, IPolicy
     {
-        // Not in the first commit: written with the module.
+        // Placeholders: their bodies are missing (they throw).
         public string Describe(bool html) { throw new System.NotImplementedException(); }
         public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public bool Enabled

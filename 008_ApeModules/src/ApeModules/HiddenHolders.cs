@@ -1,6 +1,6 @@
 namespace ApeModules
 {
-	// Obfuscated string holders the first commit does not carry: blank placeholders.
+	// Obfuscated string holders: blank placeholders for hidden strings.
 	internal static class nn
 	{
 		internal static readonly string dff = "";

@@ -65,7 +65,7 @@ namespace ApeModules
         internal const string LogFormatDirective = "logformat";
         
         internal static readonly string moduleId = "log_config_module";
-        // Obfuscated string holder: blank placeholder (hidden string, not in the first commit).
+        // Obfuscated string holder: blank placeholder for a hidden string.
         internal static readonly string ark = "";
         /// <summary>
         /// CustomLog takes exactly two arguments (file name and format), LogFormat takes one or

@@ -5,7 +5,7 @@ using System.Web;
 using Core;
 using Http;
 
-// Members the first commit calls but does not hold, in classes whose other half is missing.
+// The other halves of partial classes: members the code calls that the classes' own files lack.
 namespace ApeModules
 {
 	internal sealed partial class HeaderRule
@@ -55,14 +55,14 @@ namespace ApeModules
 		}
 	}
 
-	// Obfuscated holders the first commit does not carry: blank placeholders.
+	// Obfuscated string holder: blank placeholder for a hidden string.
 	internal static class RewriteMessages
 	{
 		internal static readonly string blq = "";
 	}
 
 	/// <summary>
-	/// RewriteMap int:slug and dbd: maps; not in the first commit.
+	/// RewriteMap int:slug and dbd: maps.
 	/// </summary>
 	internal sealed class SlugMap : IPathResolver
 	{
@@ -142,7 +142,7 @@ namespace ApeModules
 	{
 		public static string blj(IRequestContext context, string text, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> maps) { return Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, true, text, Groups(ruleGroups), Groups(condGroups), maps); }
 		public static void blj(IRequestContext context, int level, string format, object[] args) { Talvotra.Ape.Mod.RewriteHelper.WriteLog(context, level, format, args); }
-		// Not in the first commit: only the 008 rule (out of the build, second copy of 009's) calls it.
+		// Placeholder (it throws): only the 008 rule (out of the build, second copy of 009's) calls it.
 		public static int blj(IRequestContext context, Balancer.ScanFlags flags, string url) { throw new NotImplementedException(); }
 		public static int ProcessProxy(IRequestContext context, Balancer.ScanFlags flags, string url) { return Talvotra.Ape.Mod.RewriteHelper.DoRewriteProxy(context, (Talvotra.Ape.Mod.EProxyOptions)flags, url); }
 

@@ -11,7 +11,7 @@ namespace ApeModules
 	/// </summary>
 	sealed class ModuleSettings : LoggerBase, IPolicy
 	{
-		// Not in the first commit: written with the module.
+		// Placeholders: their bodies are missing (they throw).
 		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
 		public string Describe(bool html) { throw new System.NotImplementedException(); }
 		private const int DefaultCapacity = 300;

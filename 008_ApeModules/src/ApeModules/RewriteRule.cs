@@ -11,7 +11,7 @@ namespace ApeModules
 	// URLRewriteRule configuration element
 	internal partial class RewriteRule : IRequestHandler
 	{
-		// Not in the first commit: the apply step comes with the rewrite engine.
+		// Placeholder for the apply step: its body is missing (it throws).
 		public int ResolveDirective(Core.IRequestContext context, string directive, List<RewriteMap> maps, ref string result) { throw new System.NotImplementedException(); }
 		protected string Pattern;
 		protected string Substitution;

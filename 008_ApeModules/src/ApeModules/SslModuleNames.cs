@@ -75,7 +75,7 @@ namespace ApeModules
 		}
 
 		internal static readonly string ModuleName = "setenvif_module";
-		// Obfuscated string holder: blank placeholder (hidden string, not in the first commit).
+		// Obfuscated string holder: blank placeholder for a hidden string.
 		internal static readonly string alw = "";
 
 		public IPolicy Build(IUrlContext context)

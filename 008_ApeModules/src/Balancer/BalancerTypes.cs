@@ -40,7 +40,7 @@ namespace Balancer
 		Normal,
 	}
 
-	/// <summary>Obfuscated holder; its contents are not in the first commit.</summary>
+	/// <summary>Obfuscated holder: blank placeholders (bkn does nothing, gk is empty).</summary>
 	internal static class gj
 	{
 		public static void bkn(Core.IRequestContext context)

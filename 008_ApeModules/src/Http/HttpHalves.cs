@@ -1,6 +1,6 @@
 namespace Http
 {
-  // Members the first commit calls but does not hold (obfuscated names as the code calls them).
+  // Members the code calls that the classes' own files lack (obfuscated names as the code calls them).
   static partial class ServerTools
   {
     /// <summary>

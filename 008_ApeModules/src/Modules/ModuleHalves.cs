@@ -1,8 +1,7 @@
 using System;
 using Core;
 
-// Members the first commit calls but does not hold, in Modules/ classes whose other half is
-// missing.
+// The other halves of Modules/ classes: members the code calls that the classes' own files lack.
 namespace Modules
 {
 	/// <summary>
@@ -14,13 +13,12 @@ namespace Modules
 
 	internal partial class HtmlDecodeFilter
 	{
-		// Not in the first commit: written with the module.
+		// Placeholder: its body is missing (it throws).
 		public string RewritePath(IRequestContext context, string value) { throw new NotImplementedException(); }
 	}
 
 	/// <summary>
-	/// A request matcher of the hotlink rules (obfuscated names as the code calls them); not in
-	/// the first commit.
+	/// A request matcher of the hotlink rules (obfuscated names as the code calls them).
 	/// </summary>
 	internal interface IMatcher
 	{
@@ -29,7 +27,7 @@ namespace Modules
 
 	internal static partial class ValueAccessor
 	{
-		// Not in the first commit: written with the module.
+		// Placeholders: their bodies are missing (they throw).
 		public static void SetValue(IUrlContext context, string name, string value, bool secure) { throw new NotImplementedException(); }
 		public static string GetValue(IRequestContext context, string name, bool secure) { throw new NotImplementedException(); }
 	}

@@ -5,7 +5,7 @@ using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_seo/worker.cs
 	sealed class SeoModule:ApeModules.LoggerBase,Core.IRuleSet{
-		// Not in the first commit: written with the module.
+		// Placeholder: its body is missing (it throws).
 		public Core.IPolicy Build(Core.IUrlContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// 2*0x400*0x400 is 2,097,152 bytes, i.e. 2 MB.
@@ -284,7 +284,7 @@ namespace Modules {
 #endregion
 #region /modules/mod_seo/engine.cs
 	class RuleSet:ApeModules.LoggerBase,Core.IPolicy {
-		// Not in the first commit: written with the module.
+		// Placeholders: their bodies are missing (they throw).
 		public string Describe(bool html) { throw new System.NotImplementedException(); }
 		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private string type;

@@ -200,7 +200,7 @@ namespace Ape.Web
                 // handle the wildcard characters
                 // get the directory name
                 int separatorPos = fileName.LastIndexOfAny(new[] { '\\', '/' });
-                // A wildcard name without a backslash leaves the list empty, so the include is
+                // A wildcard name without a separator (\ or /) leaves the list empty, so the include is
                 // reported as handled while loading nothing.
                 if (-1 != separatorPos)
                 {

@@ -4,7 +4,7 @@ namespace Ape.Web
 {
 	internal partial class BaseHandler : IPolicy
 	{
-		// Not in the first commit: written with the module.
+		// Placeholders: their bodies are missing (they throw).
 		public string Describe(bool html) { throw new System.NotImplementedException(); }
 		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		public void Attach(IPolicy parent)

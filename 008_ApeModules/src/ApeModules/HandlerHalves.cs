@@ -1,5 +1,0 @@
-// Request-time halves the first commit lacks, in handlers and filters: placeholders.
-namespace ApeModules
-{
-}
-
