@@ -100,7 +100,7 @@ namespace Talvotra.Tests.WebModule
         }
 
         [Fact]
-        public void VirtualHostSectionsSelectByApplication()
+        public void VirtualHostSectionsSelectByApplicationAndSite()
         {
             using (WebHost host = new WebHost())
             {
@@ -109,6 +109,13 @@ namespace Talvotra.Tests.WebModule
                 host.Start();
 
                 Assert.Equal("server", host.Body("/nothere"));
+                Assert.Equal("second", host.Body("/second/nothere"));
+
+                // The host's site is id 1: its section applies, another site's (by id or name) does not.
+                host.WriteConf("ErrorDocument 404 \"server\"\n<VirtualHost id#1>\nErrorDocument 404 \"site 1\"\n</VirtualHost>\n"
+                    + "<VirtualHost /second>\nErrorDocument 404 \"second\"\n</VirtualHost>\n<VirtualHost id#2>\nErrorDocument 404 \"site 2\"\n</VirtualHost>\n"
+                    + "<VirtualHost othersite>\nErrorDocument 404 \"other\"\n</VirtualHost>\n");
+                Assert.Equal("site 1", WebHost.Poll("server", () => host.Body("/nothere"), body => body != "server"));
                 Assert.Equal("second", host.Body("/second/nothere"));
             }
         }
@@ -130,6 +137,25 @@ namespace Talvotra.Tests.WebModule
                 Assert.Equal("sub", host.Body("/docs/sub/nothere"));
                 Assert.Equal("pdf", host.Body("/docs/a.pdf"));
                 Assert.Equal("location", host.Body("/docs/deep/nothere"));
+            }
+        }
+
+        [Fact]
+        public void HttpdConfIsReadAndWatchedUnderAnInstallRootWithCapitals()
+        {
+            using (WebHost host = new WebHost())
+            {
+                string install = Path.Combine(host.Root, "Upper-Root", "install") + "/";
+                string config = Path.Combine(host.Root, "applicationHost.config");
+                Directory.CreateDirectory(install);
+                File.WriteAllText(config, File.ReadAllText(config).Replace(host.Install, install));
+                File.WriteAllText(install + "httpd.conf", "LoadModule example_module modules/mod_example.so\n"
+                    + "<IfModule example_module>\nErrorDocument 404 \"loaded\"\n</IfModule>\n");
+                host.Start();
+                Assert.Equal("loaded", host.Body("/nothere"));
+
+                File.WriteAllText(install + "httpd.conf", "ErrorDocument 404 \"edited\"\n");
+                Assert.Equal("edited", WebHost.Poll("", () => host.Body("/nothere"), body => body == "edited"));
             }
         }
 
@@ -171,9 +197,12 @@ namespace Talvotra.Tests.WebModule
                 Assert.NotEqual("ape", host.Body("/nothere"));
                 host.Stop();
 
-                host.WriteConf("ErrorDocument 404 \"ape\"\nFreeSites 1\n");
+                // FreeSites as the licence manager writes it: id#N, three sites at the most.
+                host.WriteConf("ErrorDocument 404 \"ape\"\nFreeSites id#1\n");
                 host.Start();
                 Assert.Equal("ape", host.Body("/nothere"));
+                host.WriteConf("ErrorDocument 404 \"ape\"\nFreeSites id#2 id#3 id#4\nFreeSites id#1\n");
+                Assert.NotEqual("ape", WebHost.Poll("ape", () => host.Body("/nothere"), body => body != "ape"));
             }
         }
     }

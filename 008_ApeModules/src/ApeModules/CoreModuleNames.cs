@@ -51,7 +51,9 @@ namespace ApeModules
                     RegistrationCode = arguments[0];
                     return true;
                 case "freesites":
-                    FreeSites.AddRange(arguments);
+                    // As the licence manager (LicensesConf) writes and reads it: id#N, three sites at the most.
+                    foreach (string site in arguments)
+                        if (site.StartsWith("id#", StringComparison.OrdinalIgnoreCase) && FreeSites.Count < 3) FreeSites.Add(site.Substring(3));
                     return true;
                 case "errordocument":
                     config.AddErrorDocument(int.Parse(arguments[0]), arguments[1]);

@@ -173,8 +173,9 @@ namespace Ape.Web
 					ServerBlock server = new ServerBlock(configuration.Owner, _rootPath, "*");
 					configuration.AddNode(server);
 					_loading = configuration;
-					new PatternMatcher(context, configuration, server, server.LowerName).Accepts(server.LowerName);
-					_watcher.Watch(server, server.LowerName);
+					string file = _rootPath + "httpd.conf";
+					new PatternMatcher(context, configuration, server, file).Accepts(file);
+					_watcher.Watch(server, file);
 					foreach (string name in server.GetNames()) _watcher.Watch(server, name);
 					_configuration = configuration;
 				}

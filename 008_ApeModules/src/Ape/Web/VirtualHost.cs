@@ -29,14 +29,13 @@ namespace Ape.Web {
 			// pattern fails to match, whose selector is then empty.
 			foreach (string entry in DirectivePatterns.HostSeparator.Split(hosts)) {
 				var groups = DirectivePatterns.HostEntry.Match(entry).Groups;
-				var pattern = new UrlPattern();
+				// Only a path selector has a path: with the default "*" any request would match.
+				var pattern = new UrlPattern { Path = null };
 				var selector = groups[1].Value;
-				// An "id#" prefix is checked without case; e.g. "ID#12" sets Protocol to "12", and
-				// the selector is still tested below.
+				// An "id#" prefix is checked without case, e.g. "ID#12" sets Protocol to "12"; then site
+				// selectors take precedence over pool selectors; anything matching none is a path.
 				if (selector.StartsWith("id#", StringComparison.OrdinalIgnoreCase)) pattern.Protocol = selector.Substring(3);
-				// Site selectors take precedence over pool selectors; anything matching neither is
-				// treated as a path.
-				if (DirectivePatterns.SiteSelector.IsMatch(selector))
+				else if (DirectivePatterns.SiteSelector.IsMatch(selector))
 					pattern.Host = selector;
 				else if (DirectivePatterns.AppPoolSelector.IsMatch(selector)) pattern.Port = selector;
 				else pattern.Path = selector;
