@@ -329,6 +329,22 @@ namespace Talvotra.Tests.Editor
         }
 
         [Fact]
+        public void CommentAndUncommentExactlyTheSelectedLines()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                string text = "l1\nl2\nl3\nl4\nl5\nl6\nl7\n#l8\nl9\n";
+                EditorTextBox box = Open(s, File(s, ".htaccess", text)).TextBox;
+                box.Select(box.GetFirstCharIndexFromLine(5), "l6\nl7".Length);
+
+                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
+                Assert.Equal("l1\nl2\nl3\nl4\nl5\n#l6\n#l7\n#l8\nl9\n", box.Text);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
+                Assert.Equal(text, box.Text);
+            }
+        }
+
+        [Fact]
         public void CommentInXmlWrapsTheLine()
         {
             using (ManagerSession s = new ManagerSession())
@@ -388,6 +404,53 @@ namespace Talvotra.Tests.Editor
 
                 Assert.True(info.Visible);
                 Assert.Contains("modified outside the editor", Get<TextBox>(info, "_textBox").Text);
+            }
+        }
+
+        [Fact]
+        public void CommandsActOnTheTabShown()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                string htaccess = File(s, ".htaccess", "Allow from a\n");
+                string xml = File(s, "sample.xml", "<a />\n");
+                EditorTab tab = Open(s, htaccess, File(s, "httpd.conf", "Listen 80\n"), xml);
+                Assert.Equal(xml, tab.Filename);
+
+                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
+                Press(s, Keys.Control | Keys.S);
+
+                Assert.Equal("<!-- <a /> -->\n", tab.TextBox.Text);
+                Assert.Contains("<!-- <a /> -->", System.IO.File.ReadAllText(xml));
+                Assert.Equal("Allow from a\n", ((EditorTab)s.Editor.Tabs.TabPages[0]).TextBox.Text);
+            }
+        }
+
+        [Fact]
+        public void ClosingATabShowsItsNeighbourAndCommandsActOnIt()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                EditorTab tab = Open(s, File(s, "a.conf", "Listen 80\n"), File(s, "b.conf", "Listen 81\n"), File(s, "c.conf", "Listen 82\n"), File(s, "d.conf", "Listen 83\n"));
+                tab.TextBox.Focus();
+
+                Press(s, Keys.Control | Keys.W);
+                Assert.Equal("c.conf", Active(s).Text);
+
+                s.Editor.Tabs.SelectedIndex = 1;
+                Active(s).TextBox.Focus();
+                Press(s, Keys.Control | Keys.W);
+                Assert.Equal("c.conf", Active(s).Text);
+                Assert.True(Active(s).TextBox.Visible);
+                Active(s).TextBox.Select(0, 0);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
+                Assert.Equal("#Listen 82\n", Active(s).TextBox.Text);
+                Press(s, Keys.Control | Keys.S);
+
+                Active(s).TextBox.Focus();
+                Press(s, Keys.Control | Keys.Shift | Keys.Delete);
+                Assert.Equal(1, s.Editor.Tabs.TabCount);
+                Assert.Null(Active(s).Filename);
             }
         }
 

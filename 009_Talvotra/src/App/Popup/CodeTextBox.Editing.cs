@@ -29,7 +29,8 @@ namespace App.Popup
       SaveViewState();
       NativeMethods.NativePoint scrollPosition = GetScrollPosition();
       int selectionStart = SelectionStart;
-      int selectionLength = SelectionLength;
+      // Mono's SelectionLength counts one more per line break than Select takes.
+      int selectionLength = SelectedText.Length;
       SelectAll();
       SelectionColor = ForeColor;
       SelectionFont = Font;

@@ -140,6 +140,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 				if (tab == null || (!onAppExit && tab.IsSticked)) continue;
 				if (!tab.TryClose(false)) return false;
 				TabPage closed = tabs.TabPages[i];
+				tabs.Focus();
 				tabs.TabPages.RemoveAt(i);
 				closed.Dispose();
 			}

@@ -773,14 +773,15 @@ namespace Talvotra.Ape.Editor.RichEditor {
 				tabs.TabPages.Add(editor);
 
 				if (setActive) {
-					// Adding the first page selects it without raising Selected, so the tab is
-					// activated here directly.
-					if (editor == tabs.SelectedTab) {
+					if (editor != tabs.SelectedTab) {
+						tabs.SelectedIndex = tabs.TabPages.Count - 1;
+					}
+					// Adding the first page selects it without raising Selected, and so does
+					// selecting a page before the window has a handle, so the tab is activated
+					// here directly.
+					if (editor != activeTab) {
 						activeTab = editor;
 						ActivateTab(editor);
-					}
-					else {
-						tabs.SelectedIndex = tabs.TabPages.Count - 1;
 					}
 				}
 
@@ -831,6 +832,11 @@ namespace Talvotra.Ape.Editor.RichEditor {
 		}
 
 		void CloseTabPage(TabPage tabPage) {
+			// Mono's TabControl moves the focus off a removed page through its stale selected
+			// index, so the focus is taken to the tab control first; and when pages follow the
+			// removed one it shows none of them, so the next page is selected first.
+			tabs.Focus();
+			if (tabs.SelectedIndex < tabs.TabCount - 1) tabs.SelectedIndex++;
 			tabs.TabPages.Remove(tabPage);
 			tabPage.Dispose();
 			// Closing the last tab replaces it with a blank one, keeping at least one tab open.

@@ -360,10 +360,10 @@ namespace Talvotra.Ape.Editor.RichEditor
             }
             else
             {
-                // Width from the start of the caret's line to the end of the last selected line,
+                // Width from the start of the first selected line to the end of the last one,
                 // so whole lines are covered even when the selection starts or ends mid-line.
                 int rightSelection = GetRightSelection();
-                int selStart = GetFirstCharIndexOfCurrentLine();
+                int selStart = GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart));
                 bool onFirstLine = false;
                 // Starting one character earlier takes in the line break before the first line, so
                 // the "\n" to "\n#" replace below also marks the first line. The width grows by
@@ -427,7 +427,7 @@ namespace Talvotra.Ape.Editor.RichEditor
             else
             {
                 int rightSelection = GetRightSelection();
-                int selStart = GetFirstCharIndexOfCurrentLine();
+                int selStart = GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart));
                 bool onFirstLine = false;
                 if (selStart > 0)
                 {
@@ -463,7 +463,7 @@ namespace Talvotra.Ape.Editor.RichEditor
         private void SaveCursorPos()
         {
             _selStart = SelectionStart;
-            _selLength = SelectionLength;
+            _selLength = SelectedText.Length;
         }
         private void RestoreCursorPos()
         {
@@ -494,9 +494,9 @@ namespace Talvotra.Ape.Editor.RichEditor
             pos -= firstCharInLine;
             charsOnLast -= pos;
 
-            // Selection end measured from the start of the caret's line, plus what remains on the
-            // last line, gives the width up to the end of that line.
-            int rightSelection = _selLength + _selStart - GetFirstCharIndexOfCurrentLine() + charsOnLast;
+            // Selection end measured from the start of the first selected line, plus what remains
+            // on the last line, gives the width up to the end of that line.
+            int rightSelection = _selLength + _selStart - GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart)) + charsOnLast;
             return rightSelection;
         }
         /// <summary>
@@ -505,6 +505,9 @@ namespace Talvotra.Ape.Editor.RichEditor
         /// </summary>
         private void SetSelections(int selStart, int selLen)
         {
+            // Mono drops a selection whose end falls on the line of the old end at the start's
+            // column, so the old selection is emptied first.
+            SelectionLength = 0;
             SelectionStart = selStart;
             SelectionLength = selLen;
             _selStart = selStart;
