@@ -359,6 +359,22 @@ namespace Talvotra.Tests.Editor
         }
 
         [Fact]
+        public void CommentAndUncommentTheSelectedXmlLinesAsOneBlock()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                string text = "<?xml version=\"1.0\"?>\n<configuration>\n  <add key=\"mode\" />\n</configuration>\n";
+                EditorTextBox box = Open(s, File(s, "sample.xml", text)).TextBox;
+                box.Select(box.GetFirstCharIndexFromLine(1), "<configuration>\n  <add key=\"mode\" />".Length);
+
+                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
+                Assert.Equal("<?xml version=\"1.0\"?>\n<!-- <configuration>\n  <add key=\"mode\" /> -->\n</configuration>\n", box.Text);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
+                Assert.Equal(text, box.Text);
+            }
+        }
+
+        [Fact]
         public void UndoAndRedoATypedText()
         {
             using (ManagerSession s = new ManagerSession())

@@ -40,6 +40,10 @@ namespace Talvotra.Tests.WebModule
                 HttpWebResponse response = host.Get("/nothere.html");
                 Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
                 Assert.Equal("sorry, missing", WebHost.Body(response));
+                // A missing page, a path without extension and a path in a missing folder get it too.
+                Assert.Equal("sorry, missing", host.Body("/nothere.aspx"));
+                Assert.Equal("sorry, missing", host.Body("/nothere"));
+                Assert.Equal("sorry, missing", host.Body("/nodir/x.txt"));
             }
         }
 
@@ -141,7 +145,7 @@ namespace Talvotra.Tests.WebModule
         }
 
         [Fact]
-        public void HttpdConfIsReadAndWatchedUnderAnInstallRootWithCapitals()
+        public void HttpdConfAndItsIncludesAreReadAndWatchedUnderAnInstallRootWithCapitals()
         {
             using (WebHost host = new WebHost())
             {
@@ -156,6 +160,14 @@ namespace Talvotra.Tests.WebModule
 
                 File.WriteAllText(install + "httpd.conf", "ErrorDocument 404 \"edited\"\n");
                 Assert.Equal("edited", WebHost.Poll("", () => host.Body("/nothere"), body => body == "edited"));
+
+                // A file pulled in by Include is watched under its own name too.
+                Directory.CreateDirectory(install + "conf");
+                File.WriteAllText(install + "conf/extra.conf", "ErrorDocument 404 \"one\"\n");
+                File.WriteAllText(install + "httpd.conf", "Include conf/extra.conf\n");
+                Assert.Equal("one", WebHost.Poll("", () => host.Body("/nothere"), body => body == "one"));
+                File.WriteAllText(install + "conf/extra.conf", "ErrorDocument 404 \"two\"\n");
+                Assert.Equal("two", WebHost.Poll("", () => host.Body("/nothere"), body => body == "two"));
             }
         }
 

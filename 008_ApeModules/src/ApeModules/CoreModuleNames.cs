@@ -111,7 +111,7 @@ namespace ApeModules
         {
             get
             {
-                return (CachePolicyFlags)278593 | CachePolicyFlags.PostMapRequestHandler;
+                return (CachePolicyFlags)278593;
             }
         }
 

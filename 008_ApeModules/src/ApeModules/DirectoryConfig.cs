@@ -25,9 +25,9 @@ namespace ApeModules
         }
 
         /// <summary>
-        /// Input filters at the start; before the handler SetHandler's handler, Options -Indexes for a folder without an
-        /// index page and, once the modules have set theirs, the ErrorDocument of a missing file that no handler serves
-        /// (not an embedded resource); filters and the default charset on the output.
+        /// Input filters at the start; before the handler SetHandler's handler, the ErrorDocument of a missing file that
+        /// no handler serves (not an embedded resource) and Options -Indexes for a folder without an index page; filters
+        /// and the default charset on the output.
         /// </summary>
         public Core.Verdict Evaluate(Core.IRequestContext context)
         {
@@ -40,14 +40,11 @@ namespace ApeModules
                 case CachePolicyFlags.PostResolveRequestCache:
                     string path = context.Request.PhysicalPath;
                     if (HandlerKind != EHandlerType.Default) context.SetHandlerType(HandlerKind);
+                    else if (request.Application2.Context.Items[ServerInfo.HandlerTypeVariable] == null && !System.IO.File.Exists(path) && !System.IO.Directory.Exists(path)
+                        && _errorDocumentMap.Entries != null && _errorDocumentMap.Entries.ContainsKey(404) && !context.IsDebug()) return SendError(request, 404);
                     else if (System.IO.Directory.Exists(path) && (_removedOptions.Options & EOptions.Indexes) != 0
                         && System.IO.Directory.GetFiles(path, "index.*").Length == 0 && System.IO.Directory.GetFiles(path, "default.*").Length == 0)
                         return SendError(request, 403);
-                    break;
-                case CachePolicyFlags.PostMapRequestHandler:
-                    path = context.Request.PhysicalPath;
-                    if (request.Application2.Context.Items[ServerInfo.HandlerTypeVariable] == null && !System.IO.File.Exists(path) && !System.IO.Directory.Exists(path)
-                        && _errorDocumentMap.Entries != null && _errorDocumentMap.Entries.ContainsKey(404) && !context.IsDebug()) return SendError(request, 404);
                     break;
                 case CachePolicyFlags.PostReleaseRequestState:
                     foreach (string name in _handlers) request.Session.Exists(name);

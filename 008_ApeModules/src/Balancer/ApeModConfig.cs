@@ -55,14 +55,15 @@ namespace Balancer
 
         /// <summary>
         /// Leaves this configuration in the request items (the forwarder and the balancer manager
-        /// read it); after the cache lookup a matching ProxyPass hands the request to the forwarder.
+        /// read it); at the cache lookup, before the core looks for a missing file, a matching ProxyPass hands the
+        /// request to the forwarder.
         /// </summary>
         public Core.Verdict Evaluate(Core.IRequestContext context)
         {
             if (context.HasError()) return HandleError(context);
             System.Web.HttpContext http = System.Web.HttpContext.Current;
             http.Items[EnvironmentKeys.ModProxyConfigKey] = this;
-            if (((Ape.Web.RequestContext)context).State2 != CachePolicyFlags.PostResolveRequestCache) return Verdict.Continue;
+            if (((Ape.Web.RequestContext)context).State2 != CachePolicyFlags.ResolveRequestCache) return Verdict.Continue;
             string raw = context.Request.RawUrl;
             int q = raw.IndexOf('?');
             string path = q < 0 ? raw : raw.Substring(0, q), query = q < 0 ? "" : raw.Substring(q);

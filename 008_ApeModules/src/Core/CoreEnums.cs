@@ -42,7 +42,7 @@ namespace Core
 		Access = AuthorizeRequest,
 		C = PostResolveRequestCache,
 		TypeChecker = PostResolveRequestCache,
-		v65 = BeginRequest | PostResolveRequestCache,
+		v65 = BeginRequest | ResolveRequestCache,
 		Realtime = PostMapRequestHandler,
 		Extension = PostMapRequestHandler,
 		XSendFileModule = PostRequestHandlerExecute,

@@ -172,13 +172,13 @@ namespace Ape.Web
 			return policy;
 		}
 		/// <summary>
-		/// Records the lower-cased name of the given directive in this context.
+		/// Records the name of the given directive in this context.
 		/// </summary>
 		public void Register(string directive)
 		{
-			// Stored lower-cased and only once, so "Require" and "require" count as one name.
+			// Stored under its own name and only once, so "Require" and "require" count as one name.
 			var resolved = Resolve(directive);
-			if (!names.Contains(resolved.ToLowerInvariant())) names.Add(resolved.ToLowerInvariant());
+			if (!names.Exists(name => string.Equals(name, resolved, StringComparison.OrdinalIgnoreCase))) names.Add(resolved);
 		}
 
 		/// <summary>

@@ -78,7 +78,7 @@ namespace Talvotra.Ape.Editor.RichEditor
                 // line does not pull that line in.
                 _selLength--;
                 int len = GetLinesSelection();
-                int sel = GetFirstCharIndexOfCurrentLine();
+                int sel = GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart));
                 SetSelections(sel, len);
                 string s = SelectedText;
                 int i = s.Length;
@@ -123,7 +123,7 @@ namespace Talvotra.Ape.Editor.RichEditor
                 _selLength--;
 
                 int len = GetLinesSelection();
-                int sel = GetFirstCharIndexOfCurrentLine();
+                int sel = GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart));
                 SetSelections(sel, len);
 
                 string s = SelectedText;
@@ -148,8 +148,7 @@ namespace Talvotra.Ape.Editor.RichEditor
         /// <summary>
         /// Length from the start of the first selected line to the end of the line holding the
         /// selection end. Example: first line starts at 10, the end is 30 on a line starting at 25
-        /// with 12 characters, so 7 remain and 30 - 10 + 7 = 27. SelectionStart must still be the
-        /// original start when this runs.
+        /// with 12 characters, so 7 remain and 30 - 10 + 7 = 27.
         /// </summary>
         private int GetLinesSelection()
         {
@@ -159,7 +158,7 @@ namespace Talvotra.Ape.Editor.RichEditor
             int i = Lines[l].Length;
             sel -= pos;
             i -= sel;
-            int res = (_selLength + _selStart) - GetFirstCharIndexOfCurrentLine() + i;
+            int res = (_selLength + _selStart) - GetFirstCharIndexFromLine(GetLineFromCharIndex(_selStart)) + i;
             return res;
         }
 
@@ -169,6 +168,9 @@ namespace Talvotra.Ape.Editor.RichEditor
         /// </summary>
         private void SetSelections(int selStart, int selLen)
         {
+            // Mono drops a selection whose end falls on the line of the old end at the start's
+            // column, so the old selection is emptied first.
+            SelectionLength = 0;
             SelectionStart = selStart;
             SelectionLength = selLen;
             _selStart = selStart;
@@ -177,7 +179,7 @@ namespace Talvotra.Ape.Editor.RichEditor
         private void SaveCursorPos()
         {
             _selStart = SelectionStart;
-            _selLength = SelectionLength;
+            _selLength = SelectedText.Length;
         }
         private void RestoreCursorPos()
         {
