@@ -328,17 +328,19 @@ namespace Talvotra.Tests.Editor
             }
         }
 
-        [Fact]
-        public void CommentAndUncommentExactlyTheSelectedLines()
+        [Theory]
+        [InlineData(".htaccess", "l1\nl2\nl3\nl4\nl5\nl6\nl7\n#l8\nl9\n", 5, "l6\nl7", "l1\nl2\nl3\nl4\nl5\n#l6\n#l7\n#l8\nl9\n")]
+        [InlineData("sample.xml", "<?xml version=\"1.0\"?>\n<configuration>\n  <add key=\"mode\" />\n</configuration>\n", 1,
+            "<configuration>\n  <add key=\"mode\" />", "<?xml version=\"1.0\"?>\n<!-- <configuration>\n  <add key=\"mode\" /> -->\n</configuration>\n")]
+        public void CommentAndUncommentExactlyTheSelectedLines(string name, string text, int line, string selected, string commented)
         {
             using (ManagerSession s = new ManagerSession())
             {
-                string text = "l1\nl2\nl3\nl4\nl5\nl6\nl7\n#l8\nl9\n";
-                EditorTextBox box = Open(s, File(s, ".htaccess", text)).TextBox;
-                box.Select(box.GetFirstCharIndexFromLine(5), "l6\nl7".Length);
+                EditorTextBox box = Open(s, File(s, name, text)).TextBox;
+                box.Select(box.GetFirstCharIndexFromLine(line), selected.Length);
 
                 Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
-                Assert.Equal("l1\nl2\nl3\nl4\nl5\n#l6\n#l7\n#l8\nl9\n", box.Text);
+                Assert.Equal(commented, box.Text);
                 Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
                 Assert.Equal(text, box.Text);
             }
@@ -355,22 +357,6 @@ namespace Talvotra.Tests.Editor
                 Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
 
                 Assert.Equal("<!-- <a /> -->\n", tab.TextBox.Text);
-            }
-        }
-
-        [Fact]
-        public void CommentAndUncommentTheSelectedXmlLinesAsOneBlock()
-        {
-            using (ManagerSession s = new ManagerSession())
-            {
-                string text = "<?xml version=\"1.0\"?>\n<configuration>\n  <add key=\"mode\" />\n</configuration>\n";
-                EditorTextBox box = Open(s, File(s, "sample.xml", text)).TextBox;
-                box.Select(box.GetFirstCharIndexFromLine(1), "<configuration>\n  <add key=\"mode\" />".Length);
-
-                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
-                Assert.Equal("<?xml version=\"1.0\"?>\n<!-- <configuration>\n  <add key=\"mode\" /> -->\n</configuration>\n", box.Text);
-                Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
-                Assert.Equal(text, box.Text);
             }
         }
 
