@@ -7,7 +7,5 @@ namespace ApeModules
     /// </summary>
     internal class DefaultFreezeRule : IResolver
     {
-        // Placeholder: its body is missing (it throws).
-        public Core.ModuleStream Resolve(Core.IRequestContext context, string name) { throw new System.NotImplementedException(); }
     }
 }

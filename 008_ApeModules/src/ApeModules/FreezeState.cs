@@ -6,9 +6,6 @@ namespace ApeModules
 {
     internal class FreezeState : LoggerBase, IPolicy
     {
-        // Placeholders: their bodies are missing (they throw).
-        public string Describe(bool html) { throw new System.NotImplementedException(); }
-        public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
         public bool Enabled
         {
             get

@@ -11,9 +11,6 @@ namespace ApeModules
 	/// </summary>
 	sealed class ModuleSettings : LoggerBase, IPolicy
 	{
-		// Placeholders: their bodies are missing (they throw).
-		public void Attach(Core.IPolicy parent) { throw new System.NotImplementedException(); }
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
 		private const int DefaultCapacity = 300;
 		private const int DefaultDepth = 2;
 		private const int DefaultLevel = 1;

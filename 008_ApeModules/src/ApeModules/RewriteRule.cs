@@ -11,8 +11,6 @@ namespace ApeModules
 	// URLRewriteRule configuration element
 	internal partial class RewriteRule : IRequestHandler
 	{
-		// Placeholder for the apply step: its body is missing (it throws).
-		public int ResolveDirective(Core.IRequestContext context, string directive, List<RewriteMap> maps, ref string result) { throw new System.NotImplementedException(); }
 		protected string Pattern;
 		protected string Substitution;
 		protected string Flags;

@@ -139,5 +139,6 @@ namespace Core
 		string GetServerVariable(string name);
 		void Commit();
 		System.Data.Common.DbConnection AccessDatabaseConnection();
+		bool IsSubrequestRequired { get; set; }
 	}
 }

@@ -5,8 +5,6 @@ using ape=Talvotra.Ape;
 namespace Modules {
 #region /modules/mod_seo/worker.cs
 	sealed class SeoModule:ApeModules.LoggerBase,Core.IRuleSet{
-		// Placeholder: its body is missing (it throws).
-		public Core.IPolicy Build(Core.IUrlContext context) { throw new System.NotImplementedException(); }
 		/// <summary>
 		/// 2*0x400*0x400 is 2,097,152 bytes, i.e. 2 MB.
 		/// </summary>
@@ -284,9 +282,6 @@ namespace Modules {
 #endregion
 #region /modules/mod_seo/engine.cs
 	class RuleSet:ApeModules.LoggerBase,Core.IPolicy {
-		// Placeholders: their bodies are missing (they throw).
-		public string Describe(bool html) { throw new System.NotImplementedException(); }
-		public Core.Verdict Evaluate(Core.IRequestContext context) { throw new System.NotImplementedException(); }
 		private string type;
 		private RewriteRule rule;
 		public RuleSet(string path,string type){

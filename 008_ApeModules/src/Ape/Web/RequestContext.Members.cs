@@ -21,6 +21,8 @@ namespace Ape.Web
             get { return _httpApp.Response; }
         }
 
+        public bool IsSubrequestRequired { get; set; }
+
         /// <summary>
         /// Adds the message to this request's log (Log2) and hands it to the server's error log.
         /// </summary>

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Talvotra.Ape.Common;
+using IRequestContext = Core.IRequestContext;
 
 namespace Talvotra.Ape.Mod
 {
