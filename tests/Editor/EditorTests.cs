@@ -135,6 +135,25 @@ namespace Talvotra.Tests.Editor
         }
 
         [Fact]
+        public void OpenSelectedPathOpensASubFolderPathAndAnAbsolutePath()
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                Directory.CreateDirectory(Path.Combine(s.Site("default"), "sub"));
+                string sub = File(s, "sub/users2.txt", "a:b\n"), absolute = File(s, "users3.txt", "c:d\n");
+                EditorTab tab = Open(s, File(s, ".htaccess", "AuthDBMUserFile sub/users2.txt\nAuthUserFile " + absolute + "\n"));
+
+                foreach (string path in new[] { sub, absolute })
+                {
+                    s.Editor.Tabs.SelectedTab = tab;
+                    tab.TextBox.Select(tab.TextBox.Text.IndexOf(Path.GetFileName(path)), 0);
+                    Press(s, Keys.Control | Keys.Shift | Keys.O);
+                    Assert.Equal(path, Active(s).Filename);
+                }
+            }
+        }
+
+        [Fact]
         public void OpenSelectedPathOfMissingFileSaysSo()
         {
             using (ManagerSession s = new ManagerSession())
@@ -176,6 +195,22 @@ namespace Talvotra.Tests.Editor
                 ManagerSession.Pump(() => ColorAt(box, "ErrorLog") == Keyword);
 
                 Assert.Equal(Keyword, ColorAt(box, "ErrorLog"));
+            }
+        }
+
+        [Theory]
+        [InlineData(".htaccess")]
+        [InlineData("httpd.conf")]
+        public void QuotedArgumentsArePurpleButNotInComments(string name)
+        {
+            using (ManagerSession s = new ManagerSession())
+            {
+                EditorTextBox box = Open(s, File(s, name, "AuthName \"Private Area\"\nHeader set X-Mode 'test value'\n# x \"in comment\"\n")).TextBox;
+                ManagerSession.Pump(() => ColorAt(box, "AuthName") == Keyword);
+
+                Assert.Equal(Color.Purple, ColorAt(box, "\"Private Area\""));
+                Assert.Equal(Color.Purple, ColorAt(box, "'test value'"));
+                Assert.Equal(Color.Gray, ColorAt(box, "\"in comment\""));
             }
         }
 

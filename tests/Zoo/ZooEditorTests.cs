@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -125,6 +126,49 @@ namespace Talvotra.Tests.Zoo
                 Assert.Empty(apps.Items);
                 ZooUi.Click(tab, "buttonSave");
                 Assert.Empty(ZooUi.Zoo(WebConfig(samples, "sites/default")).Element("applications").Elements());
+            });
+        }
+
+        [Fact]
+        public void VariablesTypedInEditStayWhenTheIdeCommandAndTheEngineChange()
+        {
+            ManagerUi.Run((form, samples) =>
+            {
+                Apps(form, "Default Web Site");
+                TabPage tab = ZooUi.Tab(form);
+                Func<string, string, Action<Form>> variable = (name, value) => f =>
+                {
+                    ZooUi.Named<TextBox>(f, "textBoxName").Text = name;
+                    ZooUi.Named<TextBox>(f, "textBoxValue").Text = value;
+                    ZooUi.ClickText(f, "Ok");
+                };
+                // B is typed before the IDE command changes, C before the engine changes.
+                using (Dialogs dialogs = new Dialogs()
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonEnvNew").PerformClick())
+                    .Then("New environment variable", variable("B", "2"))
+                    .Then("Edit Zoo Application", f =>
+                    {
+                        ZooUi.Named<TextBox>(f, "ideCmd").Text = "/bin/sh ide.sh";
+                        ZooUi.Named<Button>(f, "buttonEnvNew").PerformClick();
+                    })
+                    .Then("New environment variable", variable("C", "3"))
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSelectEngine").PerformClick())
+                    .Then("Select Zoo Engine", f =>
+                    {
+                        ZooUi.List(f, "listViewEngines").Items[1].Selected = true;
+                        ZooUi.Named<Button>(f, "buttonOk").PerformClick();
+                    })
+                    .Then("Edit Zoo Application", f => ZooUi.Named<Button>(f, "buttonSave").PerformClick()))
+                {
+                    ZooUi.Click(tab, "buttonAppEdit");
+                    Assert.True(dialogs.Done);
+                }
+                ZooUi.Click(tab, "buttonSave");
+
+                XElement app = ZooUi.Zoo(WebConfig(samples, "sites/default")).Element("applications").Element("application");
+                Assert.Equal("node.http", (string)app.Attribute("engine"));
+                Assert.Equal(new[] { "APP_MODE=development", "B=2", "IDE=/bin/sh ide.sh", "C=3" },
+                    app.Element("environmentVariables").Elements("add").Select(e => (string)e.Attribute("name") + "=" + (string)e.Attribute("value")));
             });
         }
 

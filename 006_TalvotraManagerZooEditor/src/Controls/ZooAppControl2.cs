@@ -134,9 +134,9 @@ namespace Talvotra.Manager.ZooEditor.Controls
 			buttonSelectEngine.Text = engine.displayName;
 			_app.EngineName = engine.name;
 			_app.Engine = engine;
+			// The rows typed so far are written back first, so the rebuilt list keeps them.
+			GetZooApp();
 			_app.UpdateEnvsWithEngineEnvs();
-			// The list is rebuilt from _app.Envs after the engine's variables are merged in,
-			// replacing rows not yet written back by GetZooApp.
 			ShowEnvs(_app.Envs);
 		}
 
@@ -244,9 +244,9 @@ namespace Talvotra.Manager.ZooEditor.Controls
 
 		private void ideCmd_TextChanged(object sender, EventArgs e)
 		{
+			// The rows typed so far are written back first, so the reloaded list keeps them.
+			GetZooApp();
 			_app.SetIde(ideCmd.Text);
-			// This reloads the list from _app.Envs. Rows added, edited or removed in the list
-			// reach _app.Envs only through GetZooApp, so they are replaced here.
 			ShowEnvs(_app.Envs);
 		}
 

@@ -590,9 +590,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
             }
             if (!String.IsNullOrEmpty(filename) && !String.IsNullOrEmpty(Filename)) {
                 try {
-                    // The invalid file name set includes path separators, so only a bare name in
-                    // the edited file's folder is resolved; anything else gives null.
-                    if (filename.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) {
+                    if (filename.IndexOfAny(Path.GetInvalidPathChars()) >= 0) {
                         return null;
                     }
                     // Relative to the edited file's folder, e.g. "error.log" next to

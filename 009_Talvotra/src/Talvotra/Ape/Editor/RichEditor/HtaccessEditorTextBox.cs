@@ -242,10 +242,8 @@ namespace Talvotra.Ape.Editor.RichEditor
             AddHighlightDescriptor(DescriptorRecognition.RegEx, "(?<!#.*)\\s(\\d+)\\s", DescriptorType.Word,
                                    Color.MediumVioletRed, null, false);
 
-            // The "^" anchor means a quoted string only matches at the start of the text being
-            // matched.
-            AddHighlightDescriptor(DescriptorRecognition.RegEx, "^(?<!#.*)(\"[^\"\n\r]*\")", DescriptorType.Word, Color.Purple, null, false);
-            AddHighlightDescriptor(DescriptorRecognition.RegEx, "^(?<!#.*)('[^'\n\r]*')", DescriptorType.Word, Color.Purple, null, false);
+            AddHighlightDescriptor(DescriptorRecognition.RegEx, "(?<!#.*)(\"[^\"\n\r]*\")", DescriptorType.Word, Color.Purple, null, false);
+            AddHighlightDescriptor(DescriptorRecognition.RegEx, "(?<!#.*)('[^'\n\r]*')", DescriptorType.Word, Color.Purple, null, false);
 
             AddHighlightDescriptor(DescriptorRecognition.StartsWith, "[", DescriptorType.ToCloseToken, "]", Color.Blue, null, false);
 
