@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Talvotra.Tests.WebModule.Rewrite
@@ -91,6 +94,60 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal("m=dir", host.Body("/folder/"));
                 Assert.Equal("m=now", host.Body("/time"));
                 Assert.Equal("m=or", host.Body("/or"));
+            }
+        }
+
+        [Fact]
+        public void TimeVariablesInApacheFormatAndHttpsOffOverHttp()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Load);
+                host.Write(".htaccess", "RewriteEngine On\nRewriteCond %{HTTPS} off\n"
+                    + "RewriteRule ^t$ /page.aspx?m=%{TIME}-%{TIME_MON}-%{TIME_DAY}-%{TIME_HOUR}-%{TIME_MIN}-%{TIME_SEC}-%{TIME_WDAY} [L]\n");
+                host.Write("page.aspx", Mode);
+                host.Start();
+
+                DateTime before = DateTime.Now.AddSeconds(-1);
+                string m = host.Body("/t");
+                Match t = Regex.Match(m, "^m=(\\d{14})(-\\d\\d){5}-(\\d)$");
+                Assert.True(t.Success, m);
+                DateTime time = DateTime.ParseExact(t.Groups[1].Value, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                Assert.InRange(time, before, DateTime.Now);
+                Assert.Equal(((int)time.DayOfWeek).ToString(), t.Groups[3].Value);
+            }
+        }
+
+        [Fact]
+        public void SizeConditionHoldsOnlyForANonEmptyFile()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Load);
+                host.Write(".htaccess", "RewriteEngine On\nRewriteCond %{REQUEST_FILENAME} -s\nRewriteRule ^(empty|full)\\.txt$ /page.aspx?m=$1 [L]\n");
+                host.Write("page.aspx", Mode);
+                host.Write("empty.txt", "");
+                host.Write("full.txt", "x");
+                host.Start();
+
+                Assert.Equal("", host.Body("/empty.txt"));
+                Assert.Equal("m=full", host.Body("/full.txt"));
+            }
+        }
+
+        [Fact]
+        public void RedirectToANonAsciiPathEscapesItsUtf8Bytes()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Load);
+                host.Write(".htaccess", "RewriteEngine On\nRewriteRule ^c/(.*)$ /new/$1 [R]\n");
+                host.Write("new/\u00c4\u00e9", "n");
+                host.Start();
+
+                string location = host.Location("/c/%C3%84%C3%A9", HttpStatusCode.Found);
+                Assert.EndsWith("/new/%C3%84%C3%A9", location);
+                Assert.Equal("n", host.Body(new Uri(location).PathAndQuery));
             }
         }
 

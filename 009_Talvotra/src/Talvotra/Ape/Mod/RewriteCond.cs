@@ -90,8 +90,8 @@ namespace Talvotra.Ape.Mod
                         _pfCondFunction = _isIgnoreCase ? Cond.COND_GREATER_NO_CASE : Cond.COND_GREATER_WITH_CASE;
                         _condPattern = _condPattern.Substring(1);
                         break;
-                    // For "-d", "-f" and "-s" the pattern keeps its text; "-s" uses the same file
-                    // test as "-f", and any other letter never matches.
+                    // For "-d", "-f" and "-s" the pattern keeps its text; "-s" is "-f" with a size
+                    // above zero, and any other letter never matches.
                     case '-':
                         // A lone "-" sets no function, so IsCond would then have none to call.
                         if (_condPattern.Length > 1)
@@ -105,7 +105,7 @@ namespace Talvotra.Ape.Mod
                                     _pfCondFunction = Cond.COND_FILE;
                                     break;
                                 case 's':
-                                    _pfCondFunction = Cond.COND_FILE;
+                                    _pfCondFunction = new CondFile(true);
                                     break;
                                 default:
                                     _pfCondFunction = Cond.COND_FALSE;

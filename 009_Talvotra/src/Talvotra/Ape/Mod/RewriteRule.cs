@@ -351,19 +351,25 @@ namespace Talvotra.Ape.Mod
         }
 
         /// <summary>
-        /// Writes each unsafe character as '%' plus its code in uppercase hex with no padding. For
-        /// example, ' ' (32) becomes "%20" and '\t' (9) becomes "%9".
+        /// Writes each unsafe character as '%' plus two uppercase hex digits for each of its UTF-8
+        /// bytes. For example, ' ' becomes "%20", '\t' becomes "%09" and 'Ä' becomes "%C3%84".
         /// </summary>
         private static String EscapeUrl(String resultUrl)
         {
             StringBuilder sb = new StringBuilder(resultUrl.Length);
+            Encoder utf8 = Encoding.UTF8.GetEncoder();
+            byte[] bytes = new byte[4];
             foreach (char ch in resultUrl)
             {
                 if (IsUnsafeUrlChar(ch))
                 {
-                    int i = ch;
-                    sb.Append('%');
-                    sb.Append(i.ToString("X"));
+                    // Half a surrogate pair gives no bytes yet; the second half gives the pair's four.
+                    int count = utf8.GetBytes(new[] { ch }, 0, 1, bytes, 0, false);
+                    for (int i = 0; i < count; i++)
+                    {
+                        sb.Append('%');
+                        sb.Append(bytes[i].ToString("X2"));
+                    }
                 }
                 else
                 {
@@ -396,12 +402,8 @@ namespace Talvotra.Ape.Mod
                 case '}':
                     return true;
                 default:
-                    // Control characters and characters from 127 up to 222 count as unsafe.
-                    // Characters at 223 and above are passed through unchanged; for example 'é'
-                    // (233) stays as it is.
-                    if (ch < 223)
-                        return ch < '!' || ch > '~';
-                    return false;
+                    // Control characters and every character from 127 up count as unsafe.
+                    return ch < '!' || ch > '~';
             }
         }
 

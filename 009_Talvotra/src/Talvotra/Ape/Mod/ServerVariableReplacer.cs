@@ -50,7 +50,7 @@ namespace Talvotra.Ape.Mod
 					case "SCRIPT_FILENAME":
 						return Util.getRequest(_requestContext).PhysicalPath;
 					case "HTTPS":
-						return Util.getRequest(_requestContext).IsSecureConnection? "On" : "Off";
+						return Util.getRequest(_requestContext).IsSecureConnection? "on" : "off";
 					case "THE_REQUEST":
 						// Example: "GET /a?b=1 HTTP/1.1".
 						return string.Format("{0} {1} {2}",
@@ -75,23 +75,23 @@ namespace Talvotra.Ape.Mod
 					case "SERVER_ADMIN":
 						return "Administrator";
 					case "TIME":
-						// This uses the server's local time. Numbers are not zero-padded, so the
-						// hour is "9", not "09", and the weekday is a name such as "Monday".
-						return DateTime.Now.ToLongTimeString();
+						// This uses the server's local time, as yyyyMMddHHmmss; the fields below are
+						// two digits and the weekday is its number (0 = Sunday).
+						return DateTime.Now.ToString("yyyyMMddHHmmss");
 					case "TIME_YEAR":
 						return DateTime.Now.Year.ToString();
 					case "TIME_MON":
-						return DateTime.Now.Month.ToString();
+						return DateTime.Now.Month.ToString("00");
 					case "TIME_DAY":
-						return DateTime.Now.Day.ToString();
+						return DateTime.Now.Day.ToString("00");
 					case "TIME_HOUR":
-						return DateTime.Now.Hour.ToString();
+						return DateTime.Now.Hour.ToString("00");
 					case "TIME_MIN":
-						return DateTime.Now.Minute.ToString();
+						return DateTime.Now.Minute.ToString("00");
 					case "TIME_SEC":
-						return DateTime.Now.Second.ToString();
+						return DateTime.Now.Second.ToString("00");
 					case "TIME_WDAY":
-						return DateTime.Now.DayOfWeek.ToString();
+						return ((int)DateTime.Now.DayOfWeek).ToString();
 				}
 			}
 			catch(PathTooLongException ex)
