@@ -168,6 +168,13 @@ namespace Talvotra.Tests.WebModule
                 Assert.Equal("one", WebHost.Poll("", () => host.Body("/nothere"), body => body == "one"));
                 File.WriteAllText(install + "conf/extra.conf", "ErrorDocument 404 \"two\"\n");
                 Assert.Equal("two", WebHost.Poll("", () => host.Body("/nothere"), body => body == "two"));
+
+                // And each file that a wildcard Include reads.
+                File.WriteAllText(install + "conf/a.conf", "<Location /wc>\nErrorDocument 404 \"three\"\n</Location>\n");
+                File.WriteAllText(install + "httpd.conf", "Include conf/*.conf\n");
+                Assert.Equal("three", WebHost.Poll("", () => host.Body("/wc/x"), body => body == "three"));
+                File.WriteAllText(install + "conf/a.conf", "<Location /wc>\nErrorDocument 404 \"four\"\n</Location>\n");
+                Assert.Equal("four", WebHost.Poll("", () => host.Body("/wc/x"), body => body == "four"));
             }
         }
 

@@ -67,9 +67,6 @@ namespace ApeModules
             DirectoryConfig2 ctx = (DirectoryConfig2)other;
 
             _indexNames.AddRange(ctx._indexNames);
-            // Sorting after the merge means the list no longer follows the configured order, and
-            // duplicates are kept.
-            _indexNames.Sort();
 
             _dirSlashState.CopyFrom(ctx._dirSlashState);
         }

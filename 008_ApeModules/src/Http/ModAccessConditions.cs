@@ -84,7 +84,7 @@ namespace Http
     }
 
     /// <summary>
-    /// Compares the configured prefix as plain text against each resolved IPv4 address.
+    /// Compares the configured prefix, as whole bytes, against each resolved IPv4 address.
     /// </summary>
     class HostPrefixMatcher : IPatternMatcher
     {
@@ -108,9 +108,8 @@ namespace Http
                 if (IpAddressHelpers.IsIpv6Address(addr))
                     continue;
                 string accessByIp = addr.ToString();
-                // This is a string prefix, not a byte boundary: "10.1" matches both 10.1.x.x and
-                // 10.10.x.x.
-                if (accessByIp.StartsWith(_domain))
+                // Compared on a byte boundary: "10.1" matches 10.1.x.x, not 10.10.x.x.
+                if ((accessByIp + ".").StartsWith(_domain.TrimEnd('.') + "."))
                     return true;
             }
             return false;

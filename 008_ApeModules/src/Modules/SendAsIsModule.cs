@@ -34,7 +34,7 @@ namespace Modules
       while ((line = reader.ReadLine()) != null)
       {
         //status and headers endded blank line
-        if (string.IsNullOrEmpty(line))
+        if (status && string.IsNullOrEmpty(line))
         {
           // ok, we go it all! Any content left is the response 
           status = false;

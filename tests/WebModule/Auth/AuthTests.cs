@@ -141,6 +141,7 @@ namespace Talvotra.Tests.WebModule.Auth
                     new[] { "d0", "Deny from 0.0.0.0/0\n" },
                     new[] { "a0", "Order deny,allow\nDeny from all\nAllow from 0.0.0.0/0\n" },
                     new[] { "e", "Order allow,deny\nAllow from 127.0\n" },
+                    new[] { "e12", "Order deny,allow\nDeny from all\nAllow from 12\n" },
                     new[] { "f", "Order allow,deny\nAllow from localhost\n" },
                     new[] { "g", "Order allow,deny\nAllow from all\nDeny from example.com\n" },
                     new[] { "h", "SetEnv LET_IN 1\nOrder allow,deny\nAllow from env=LET_IN\n" },
@@ -160,6 +161,7 @@ namespace Talvotra.Tests.WebModule.Auth
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/d0/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/a0/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/e/index.html"));
+                Assert.Equal(HttpStatusCode.Forbidden, host.Status("/e12/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/f/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/g/index.html"));
                 Assert.Equal(HttpStatusCode.OK, host.Status("/h/index.html"));

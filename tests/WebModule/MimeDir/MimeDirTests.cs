@@ -48,10 +48,14 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 host.Write("docs/home.html", "home");
                 host.Write("other/.htaccess", "DirectoryIndex start.html main.html\n");
                 host.Write("other/main.html", "main");
+                host.Write("both/.htaccess", "DirectoryIndex start.html first.html\n");
+                host.Write("both/start.html", "start");
+                host.Write("both/first.html", "first");
                 host.Start();
 
                 Assert.Equal("home", host.Body("/docs/"));
                 Assert.Equal("main", host.Body("/other/"));
+                Assert.Equal("start", host.Body("/both/"));
             }
         }
 
@@ -63,6 +67,7 @@ namespace Talvotra.Tests.WebModule.MimeDir
                 host.WriteConf("LoadModule mime_module modules/mod_mime.so\n");
                 host.Write(".htaccess", "AddHandler send-as-is .asis\n");
                 host.Write("moved.asis", "Status: 302 Found\nLocation: /new\nX-Asis: yes\n\nbye\nthere\n");
+                host.Write("lines.asis", "Status: 200 OK\nContent-Type: text/plain\n\nline1\n\nline3\n");
                 host.Start();
 
                 using (HttpWebResponse response = host.Get("/moved.asis"))
@@ -72,6 +77,7 @@ namespace Talvotra.Tests.WebModule.MimeDir
                     Assert.Equal("yes", response.Headers["X-Asis"]);
                     Assert.Equal("bye\r\nthere\r\n", WebHost.Body(response));
                 }
+                Assert.Equal("line1\r\n\r\nline3\r\n", host.Body("/lines.asis"));
             }
         }
 

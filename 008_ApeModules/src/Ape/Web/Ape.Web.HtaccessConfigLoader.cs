@@ -184,10 +184,6 @@ namespace Ape.Web
             // it.
             if (string.IsNullOrEmpty(fileName)) return false;
 
-            // The resolved name is registered before wildcard expansion, so a pattern such as
-            // "conf\*.htaccess" is registered as the pattern itself, not as each matching file.
-            htaccessProcessor.Register(fileName);
-
 
             string[] fileList = new string[0];
             // check if the file name contains wildcard characters
@@ -233,7 +229,8 @@ namespace Ape.Web
                 // load the include file or files if wildcard characters are specified
                 foreach (string item in fileList)
                 {
-                    // load the file
+                    // register and load the file
+                    htaccessProcessor.Register(item);
                     if (!this.Accepts(item)) return false;
                 }
             }
