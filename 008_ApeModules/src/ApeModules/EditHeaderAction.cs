@@ -16,10 +16,10 @@ namespace ApeModules {
 				return;
 			}
 
-			// Every match of the stored pattern is replaced. A pattern that fails to compile logs
+			// The first match of the stored pattern is replaced. A pattern that fails to compile logs
 			// a warning and then throws ArgumentException.
 			try {
-				headers[headerName] = Regex.Replace(headers[headerName], headerValue, substitution);
+				headers[headerName] = new Regex(headerValue).Replace(headers[headerName], substitution, 1);
 			} catch (System.ArgumentException) {
 				context.Log(Talvotra.Ape.ELogLevel.Warn, this, string.Format("Unable to compile regular expression '{0}'", value), new object[0]);
 				throw new System.ArgumentException();

@@ -20,7 +20,7 @@ namespace ApeModules
                 setting.Enabled = directive != UnsetEnvDirective;
                 if (directive == SetEnvDirective)
                 {
-                    if (arguments.Count > 1) setting.Limit = arguments[1];
+                    setting.Limit = arguments.Count > 1 ? arguments[1] : "";
                     i = arguments.Count;
                 }
                 else if (directive == PassEnvDirective)

@@ -37,8 +37,8 @@ namespace ApeModules
         }
 
         /// <summary>
-        /// Directive names come in lowercase. Arguments are indexed with no count check, so
-        /// FilterDeclare and FilterProtocol rely on the Take12 and Take23 counts declared below.
+        /// Directive names come in lowercase. FilterProtocol indexes its arguments with no count
+        /// check and relies on the Take23 count declared below.
         /// </summary>
         public bool HandleDirective(IUrlContext context, IPolicy configurationLocal, String directiveName, List<String> arguments, ELimit limit)
         {
@@ -47,10 +47,9 @@ namespace ApeModules
             switch (directiveName)
             {
                 case "filterdeclare":
-                    // With Take12 a single argument leaves arguments[1] out of range. The empty
-                    // handler branch in FilterDeclare applies only when an empty string is
-                    // actually passed.
-                    return loc.FilterDeclare(arguments[0], arguments[1]);
+                    // With Take12 the type may be left out; it is then empty, which FilterDeclare
+                    // takes as RESOURCE.
+                    return loc.FilterDeclare(arguments[0], 1 < arguments.Count ? arguments[1] : String.Empty);
                 case "filterprovider":
                     // The count of four is checked here before any indexing.
                     return 4 == arguments.Count && loc.AddProvider(arguments[0], arguments[1], arguments[2], arguments[3]);
@@ -300,9 +299,9 @@ namespace ApeModules
                 this.match = this.match.Substring(1);
             }
 
-            // An operator is honoured only when something follows it. A bare "$" or "*" is
-            // compared as a literal string instead.
-            if (1 < this.match.Length)
+            // An operator is honoured only when something follows it, save "*", which alone
+            // matches anything. A bare "$" is compared as a literal string instead.
+            if (1 < this.match.Length || '*' == this.match[0])
             {
                 switch (this.match[0])
                 {
@@ -379,9 +378,8 @@ namespace ApeModules
 
         private Boolean StartsWithMatch(String lhs)
         {
-            // Compares against the match without its leading "$", using culture-sensitive
-            // StartsWith.
-            return lhs.StartsWith(this.match.Substring(1));
+            // True when the value contains the match without its leading "$" (ordinal).
+            return lhs.Contains(this.match.Substring(1));
         }
 
         private Boolean IsLess(String lhs)

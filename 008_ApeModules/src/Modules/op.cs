@@ -272,10 +272,23 @@ new Core.ApeOption(AddOutputFilterDirective, Core.ContentCategory.Iterate, Core.
     public long MinimumFileSize { get { return minimumFileSize.Value; } set { minimumFileSize.Value = System.Math.Abs(value); } }
     public long MaximumFileSize { get { return maximumFileSize.Value; } set { maximumFileSize.Value = System.Math.Abs(value); } }
 
+    /// <summary>
+    /// The settings given, each as its directive line.
+    /// </summary>
     public string Describe(bool verbose)
     {
       System.Text.StringBuilder builder = new System.Text.StringBuilder();
-      return builder.ToString();
+      if (includeEnabled.IsSet) builder.AppendLine(GzipModule.OnDirective + (IsIncludeEnabled ? " Yes" : " No"));
+      if (sendVary.IsSet) builder.AppendLine(GzipModule.SendVaryDirective + (SendVaryEnabled ? " Yes" : " No"));
+      if (minimumFileSize.IsSet) builder.AppendLine(GzipModule.MinimumFileSizeDirective + " " + MinimumFileSize);
+      if (maximumFileSize.IsSet) builder.AppendLine(GzipModule.MaximumFileSizeDirective + " " + MaximumFileSize);
+      if (FreezeFlags.NotSet != compressionLevel) builder.AppendLine(GzipModule.CompressionLevelDirective + " " + (int)compressionLevel);
+      if (deflateLevel.IsSet) builder.AppendLine(GzipModule.DeflateCompressionLevelDirective + " " + DeflateLevel);
+      string[] kinds = { "reqheader", "uri", "file", "mime", "rspheader" };
+      foreach (ErrorInfo item in includeItems) builder.AppendLine(GzipModule.ItemIncludeDirective + " " + kinds[item.Kind - ErrorKind.RequestHeader] + " " + item.Detail);
+      foreach (ErrorInfo item in excludeItems) builder.AppendLine(GzipModule.ItemExcludeDirective + " " + kinds[item.Kind - ErrorKind.RequestHeader] + " " + item.Detail);
+      foreach (System.Collections.Generic.KeyValuePair<string, string> filter in outputFilters) builder.AppendLine(DeflateModule.AddOutputFilterDirective + " " + filter.Value + " " + filter.Key);
+      return verbose ? System.Web.HttpUtility.HtmlEncode(builder.ToString()) : builder.ToString();
     }
 
     public override string ToString()

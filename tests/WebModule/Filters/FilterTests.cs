@@ -99,6 +99,28 @@ namespace Talvotra.Tests.WebModule.Filters
         }
 
         [Fact]
+        public void OneArgumentFilterDeclareContainsAndAnyMatchesCompressAndServerInfoShowsGzipSettings()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\nLoadModule filter_module modules/mod_filter.so\nLoadModule info_module modules/mod_info.so\n"
+                    + "<Location /server-info>\nSetHandler server-info\n</Location>\n");
+                host.Write(".htaccess", "FilterDeclare squeeze\nFilterProvider squeeze DEFLATE Content-Type $csv\nFilterProvider squeeze DEFLATE req=X-All *\nFilterChain squeeze\n"
+                    + "mod_gzip_on Yes\nmod_gzip_minimum_file_size 10\nmod_gzip_item_include mime ^text/html\n");
+                host.Write("csv.aspx", "<%@ Page Language=\"C#\" ContentType=\"text/csv\" %>a,b");
+                host.Write("a.aspx", "<%@ Page Language=\"C#\" ContentType=\"text/plain\" %>plain text");
+                host.Start();
+
+                Assert.Equal("a,b", Gunzip(GetGzip(host, "/csv.aspx")));
+                Assert.Null(host.Header("/a.aspx", "Content-Encoding", r => r.Headers["Accept-Encoding"] = "gzip"));
+                Assert.Equal("plain text", Gunzip(host.Get("/a.aspx", r => { r.Headers["Accept-Encoding"] = "gzip"; r.Headers["X-All"] = "1"; })));
+                string page = host.Body("/server-info");
+                Assert.Contains("FilterDeclare squeeze Resource", page);
+                Assert.Contains("# modules/mod_gzip.c\nmod_gzip_on Yes\nmod_gzip_minimum_file_size 10\nmod_gzip_item_include mime ^text/html\n", page);
+            }
+        }
+
+        [Fact]
         public void ReplaceFiltersRewriteBodyAndHeadersByRegexWithinThePageSizeLimit()
         {
             using (WebHost host = new WebHost())

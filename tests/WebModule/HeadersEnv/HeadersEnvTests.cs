@@ -66,6 +66,24 @@ namespace Talvotra.Tests.WebModule.HeadersEnv
         }
 
         [Fact]
+        public void HeaderEditReplacesTheFirstMatchAndSetEnvWithoutValueIsEmpty()
+        {
+            using (WebHost host = new WebHost())
+            {
+                host.WriteConf(Modules);
+                host.Write("t.aspx", "<%@ Page Language=\"C#\" %><% Response.AppendHeader(\"X-T\", \"a1,a2,a3\"); %>t");
+                host.Write(".htaccess", "Header edit X-T a(\\d) b$1\nSetEnv EMPTYVAR\nSetEnv EMPTY2 \"\"\nHeader set X-Empty \"[%{EMPTYVAR}e|%{EMPTY2}e]\"\n");
+                host.Start();
+
+                using (HttpWebResponse response = host.Get("/t.aspx"))
+                {
+                    Assert.Equal("b1,a2,a3", response.Headers["X-T"]);
+                    Assert.Equal("[|]", response.Headers["X-Empty"]);
+                }
+            }
+        }
+
+        [Fact]
         public void SetEnvPassEnvAndUnsetEnvGiveTheVariablesOfEachFolder()
         {
             using (WebHost host = new WebHost())

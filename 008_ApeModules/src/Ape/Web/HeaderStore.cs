@@ -32,14 +32,11 @@ namespace Ape.Web
 					HeaderIndex.Add(normalized.ToLowerInvariant(), normalized);
 					key = normalized;
 				}
-				// Empty or null values are stored as EnvModule.DefaultValue, never as an empty
-				// string.
-				string stored = string.IsNullOrEmpty(text) ? EnvModule.DefaultValue : text;
 				try
 				{
 					// A SecurityException here is swallowed, so TrySet still returns true and the
 					// index keeps the new name.
-					headers[key] = stored;
+					headers[key] = text;
 				}
 				catch (SecurityException)
 				{
