@@ -89,12 +89,13 @@ namespace App.SiteTree
             try
             {
                 TreeNode2 m = TreeHelper.LoadSiteNode(iisVersion, EditorControl.GetApeRootDir());
-                // A null tree shows the error and asks the form to close, but execution still runs
-                // on into initComponent, so the controls are built either way.
+                // A null tree shows the error and asks the form to close, and the controls are
+                // not built.
                 if (m == null)
                 {
                     MessageBox.Show((string)StringTable.ReadText6150Len44(), (string)StringTable.ReadText520Len18());
                     Close();
+                    return;
                 }
                 initComponent();
                 initComponentSize();
