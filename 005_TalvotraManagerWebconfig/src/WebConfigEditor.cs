@@ -310,22 +310,33 @@ namespace Talvotra.Manager.Webconfig
             // Watching is paused so that the editor's own write does not come back as an outside
             // change. Start runs on every path, including when nothing was written.
             _fileWatcherNotificator.Stop();
-            if (!String.IsNullOrEmpty(_path))
+            try
             {
-                // If the user declines or directory creation fails, Modified stays set, so
-                // TrySaveChanges reports unsaved changes.
-                if (CheckDirecoryExists(_path))
+                if (!String.IsNullOrEmpty(_path))
                 {
-                    string text = _sci.Text;
-                    File.WriteAllText(_path, text);
-                    _sci.Modified = false;
-                    // After the write, disk and editor match, so any pending outside change is
-                    // cleared.
-                    IsModifiedExternal = false;
-                    ShowModifiedStar();
+                    // If the user declines or directory creation fails, Modified stays set, so
+                    // TrySaveChanges reports unsaved changes.
+                    if (CheckDirecoryExists(_path))
+                    {
+                        string text = _sci.Text;
+                        File.WriteAllText(_path, text);
+                        _sci.Modified = false;
+                        // After the write, disk and editor match, so any pending outside change is
+                        // cleared.
+                        IsModifiedExternal = false;
+                        ShowModifiedStar();
+                    }
                 }
             }
-            _fileWatcherNotificator.Start();
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not save file " + _path + "\n" + ex.Message,
+                                   "Could not save file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                _fileWatcherNotificator.Start();
+            }
         }
 
         private bool CheckDirecoryExists(string path)
@@ -461,10 +472,19 @@ namespace Talvotra.Manager.Webconfig
         public bool CheckExternalModifications(FileWatcherEventsArgs e)
         {
             bool old = _modifiedExternal;
-            string newText = ReadFile(_path);
-            // The editor text is compared with the file on disk. ReadFile returns an empty string
-            // when the file is missing or cannot be read, so a deleted or locked file counts as
-            // changed unless the editor is empty too.
+            string newText;
+            try
+            {
+                newText = File.Exists(_path) ? File.ReadAllText(_path) : string.Empty;
+            }
+            catch (IOException)
+            {
+                // The file exists but is still held by another writer, so no change is taken yet
+                // and the watch goes on.
+                return true; // Handled
+            }
+            // The editor text is compared with the file on disk. A missing file reads as an empty
+            // string, so a deleted file counts as changed unless the editor is empty too.
             _modifiedExternal = (newText != _sci.Text);
 
             if (_modifiedExternal == true)
