@@ -158,12 +158,13 @@ namespace Talvotra.Manager.ZooEditor.Controls
                     _fileWatcherNotificator.Stop();
                     ZooApp app = this.GetSelectedApp();
                     // The IDE is set on the list item's own app and written at once through
-                    // SaveApp. That is why the modified flag raised by UpdateSelectedApp is reset
-                    // right after.
+                    // SaveApp. That is why the modified flag raised by UpdateSelectedApp is
+                    // restored to its earlier value right after.
+                    bool wasModified = IsModifiedInternal;
                     app.SetIde(ide);
                     UpdateSelectedApp(app);
                     SaveApp(app);
-                    IsModifiedInternal = false;
+                    IsModifiedInternal = wasModified;
                 }
                 finally
                 {
@@ -811,12 +812,13 @@ namespace Talvotra.Manager.ZooEditor.Controls
                 args[i] = Environment.ExpandEnvironmentVariables(args[i]);
                 args[i] = ExpandZooVariables(app, args[i]);
             }
+            psi.FileName = args[0];
             psi.UseShellExecute = false;
             // The short path is used as the working directory. GetShortPathName needs the path to
             // exist.
             psi.WorkingDirectory = GetShortPathName(app.physicalPath);
             if (args.Length > 1)
-                psi.Arguments = string.Format(@"""{0}""", string.Join(" ", args, 1, args.Length - 1));
+                psi.Arguments = string.Join(" ", Array.ConvertAll(args, a => string.Format(@"""{0}""", a)), 1, args.Length - 1);
             Process.Start(psi);
         }
 
