@@ -146,9 +146,19 @@ namespace Talvotra.Manager.ZooEditor
 			// The top padding leaves a 10-pixel gap above the child's content.
 			control.Padding = new Padding(0, 10, 0, 0);
 			control.PerformLayout();
+			Control[] oldControls = new Control[Controls.Count];
+			Controls.CopyTo(oldControls, 0);
 			Controls.Clear();
 			Controls.Add(control);
 			ResumeLayout(true);
+			foreach (Control oldControl in oldControls)
+			{
+				// The old child's file watcher is closed first, so it raises no events on the
+				// disposed control.
+				if (oldControl is IZooControl)
+					((IZooControl)oldControl).Close();
+				oldControl.Dispose();
+			}
 		} 
 		#endregion
 	}
