@@ -394,8 +394,16 @@ namespace Talvotra.Manager.ZooEditor
 
 		void OnFileChange( object sender, EventArgs e )
 		{
-			// An outside change to the config file only enables Apply; nothing is reloaded.
-			HasChanges = true;
+			// An outside change to the config file reloads the panel on the UI thread, after
+			// asking when the panel holds unsaved edits.
+			if ( InvokeRequired ) {
+				BeginInvoke( new EventHandler( OnFileChange ), sender, e );
+				return;
+			}
+			if ( HasChanges )
+				UITools.RequestReloadMessageBox( this, ((FileWatcherEventsArgs)e).Message, OnReloadRequest );
+			else
+				Reload();
 		}
 
 		#endregion IIIS config handlers

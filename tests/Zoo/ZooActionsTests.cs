@@ -134,17 +134,19 @@ namespace Talvotra.Tests.Zoo
         }
 
         [Fact]
-        public void OnTheServerNodeAnOutsideChangeEnablesApply()
+        public void OnTheServerNodeAnOutsideChangeReloadsThePanel()
         {
             ManagerUi.Run((form, samples) =>
             {
                 ManagerUi.Select(form, "");
                 TabPage tab = ZooUi.Tab(form);
                 Button apply = ZooUi.Named<Button>(tab, "buttonSave");
-                Assert.False(apply.Enabled);
+                CheckBox console = ZooUi.Named<CheckBox>(tab, "checkBoxConsole");
+                Assert.True(console.Checked);
                 string file = ZooUi.AppHost(samples);
                 File.WriteAllText(file, File.ReadAllText(file).Replace("enableConsole=\"true\"", "enableConsole=\"false\""));
-                Assert.True(ManagerUi.Pump(() => apply.Enabled));
+                Assert.True(ManagerUi.Pump(() => !console.Checked));
+                Assert.False(apply.Enabled);
             });
         }
 
