@@ -59,6 +59,12 @@ namespace Ape.Web
                 else if (requestUrl.EndsWith("_ico"))
                 {
                     mimeType = "image/ico";
+                    Icon icon = (Icon)resource;
+                    MemoryStream ms = new MemoryStream();
+                    icon.Save(ms);
+                    byteContent = ms.ToArray();
+                    icon.Dispose();
+                    ms.Close();
                 }
                 else if (requestUrl.EndsWith("_png"))
                 {
