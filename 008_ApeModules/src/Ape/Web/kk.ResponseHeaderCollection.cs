@@ -37,8 +37,8 @@ internal partial class RequestContext2 {
 	}
 	public IResolver FindEntry(string name) {
 		IResolver resolver;
-		// Looks the name up exactly as passed. A missing name returns null instead of throwing.
-		resolvers.TryGetValue(name, out resolver);
+		// Looks the name up lower-cased, as SetEntry stores it. A missing name returns null instead of throwing.
+		resolvers.TryGetValue(name.ToLowerInvariant(), out resolver);
 		return resolver;
 	}
 	internal class Helpers {
