@@ -134,9 +134,10 @@ namespace ApeModules
 		public string ToConfigString()
 		{
 			bool hasFlags = !string.IsNullOrEmpty(this.flags);
+			string op = regex is EqualityCondition ? "=" : regex is LessThanCondition ? "<" : regex is GreaterThanCondition ? ">" : "";
 			// The '!' is written before the pattern, restoring the negation that the constructor
 			// stripped.
-			return string.Format("RewriteCond {0} {1}{2} {3}{4}{5}", input, nonMatching ? "!" : "", pattern, hasFlags ? "[" : "", flags != null ? flags.ToUpper() : "", hasFlags ? "]" : "");
+			return string.Format("RewriteCond {0} {1}{2} {3}{4}{5}", input, (nonMatching ? "!" : "") + op, pattern, hasFlags ? "[" : "", flags != null ? flags.ToUpper() : "", hasFlags ? "]" : "");
 		}
 	}
 }
