@@ -391,9 +391,9 @@ namespace ApeModules
 			if (this.Conditions.Count > 0)
 				sb.AppendLine();
 			sb.Append(ConditionsToConfigString());
-            // Pattern and Negated are written in separate positions, so the '!' appears before the
-            // substitution rather than before the pattern.
-            sb.AppendFormat("RewriteRule {0} {1}{2} {3}{4}{5}", this.Pattern, this.Negated ? "!" : "", this.Substitution, hasFlags ? "[" : "", this.Flags != null ? this.Flags.ToUpper() : "", hasFlags ? "]" : "");
+            // Pattern and Negated are written together, so the '!' appears directly before the
+            // pattern.
+            sb.AppendFormat("RewriteRule {0}{1} {2} {3}{4}{5}", this.Negated ? "!" : "", this.Pattern, this.Substitution, hasFlags ? "[" : "", this.Flags != null ? this.Flags.ToUpper() : "", hasFlags ? "]" : "");
 			if (this.Conditions.Count > 0)
 				sb.AppendLine();
 			sb.AppendLine();
