@@ -10,6 +10,7 @@ namespace App.Encoding
 	{
 		private const int MaxWindowBits = 15;
 		private const int StreamError = -2;
+		private const int DefaultCompressionLevel = 6;
 
 		public byte[] InputBuffer;
 		public int InputOffset;
@@ -28,7 +29,7 @@ namespace App.Encoding
 
 		public int InitDeflate()
 		{
-			return InitDeflateLevel(MaxWindowBits);
+			return InitDeflateLevel(DefaultCompressionLevel);
 		}
 
 		public int InitDeflateLevel(int level)
