@@ -31,7 +31,7 @@ namespace Balancer
                 return true;
             }
 
-            if (-1 != ip.IndexOf(this.ipPatternW, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(ip, this.ipPatternW, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
