@@ -315,9 +315,11 @@ namespace Http
 					if('{' == m_pattern[m_pos])
 					{
 						m_pos++;
-						// Parses the rest of the whole pattern as hex, so any non-hex text after
-						// the digits makes int.Parse throw.
-						int code = int.Parse(m_pattern.Substring(m_pos), NumberStyles.HexNumber);
+						// Parses the hex digits that follow the opening brace.
+						int start = m_pos;
+						while (m_pos != m_len && Uri.IsHexDigit(m_pattern[m_pos]))
+							m_pos++;
+						int code = start == m_pos ? -1 : int.Parse(m_pattern.Substring(start, m_pos - start), NumberStyles.HexNumber);
 						if (code < 0)
 						{
 							AppendLiteral('x');
@@ -325,11 +327,11 @@ namespace Http
 							return;
 						}
 
-						if('}' != m_pattern[m_pos])
+						if(m_pos == m_len || '}' != m_pattern[m_pos])
 						{
 							// Walks back to the backslash and emits the character after it, which
 							// is 'x'.
-							while('\\' != m_pattern[m_pos])
+							while(m_pos == m_len || '\\' != m_pattern[m_pos])
 								m_pos--;
 							m_pos ++;
 							AppendLiteral(m_pattern[m_pos++]);
@@ -417,13 +419,13 @@ namespace Http
 					}
 					if(res) return;
 
-					// "\0..." reparses from the backslash, so int.Parse sees the backslash and
-					// throws.
+					// "\0..." reads up to three digits starting at the '0'.
 					if ('0' == m_pattern[m_pos])
 					{
-						--m_pos;
-						int size = Math.Min(4, m_len - m_pos);
-						string s = m_pattern.Substring(m_pos, size);
+						int start = m_pos;
+						while (m_pos != m_len && m_pos - start < 3 && m_pattern[m_pos] >= '0' && m_pattern[m_pos] <= '9')
+							m_pos++;
+						string s = m_pattern.Substring(start, m_pos - start);
 						int code = int.Parse(s);
 						AppendCode(code);
 						return;
