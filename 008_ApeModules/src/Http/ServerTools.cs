@@ -267,7 +267,7 @@ namespace Http
 			byte[]	bytes	= address.GetAddressBytes();
 			long		result	= 0;
 
-			for(int i = (bytes.Length - 1); i > -1; i--) result	+= ((long)bytes[i]) << (8 * i);
+			for(int i = 0; i < bytes.Length; i++) result	= (result << 8) + bytes[i];
 
 			return result;
 		}
