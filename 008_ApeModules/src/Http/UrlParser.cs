@@ -118,17 +118,20 @@ namespace Http
         string text;
         foreach (string key in this.queryParameters.AllKeys)
         {
-          if (stringBuilder.Length > 0)
+          foreach (string value in this.queryParameters.GetValues(key) ?? new string[] { null })
           {
-            stringBuilder.Append('&');
-          }
-          stringBuilder.Append(key);
-          // Keys added without '=' hold null and are written bare, e.g. "a" stays "a".
-          text = this.queryParameters[key];
-          if (text != null)
-          {
-            stringBuilder.Append('=');
-            stringBuilder.Append(text);
+            if (stringBuilder.Length > 0)
+            {
+              stringBuilder.Append('&');
+            }
+            stringBuilder.Append(key);
+            // Keys added without '=' hold null and are written bare, e.g. "a" stays "a".
+            text = value;
+            if (text != null)
+            {
+              stringBuilder.Append('=');
+              stringBuilder.Append(text);
+            }
           }
         }
         // A trailing '=' from an empty last value is trimmed, so "a=&b=" becomes "a=&b".
@@ -289,7 +292,7 @@ namespace Http
 
     /// <summary>
     /// Appends relativePath to basePath, with each ".." removing one trailing segment and single
-    /// dots dropped, e.g. "/a/b" + "../c" gives "/a/c".
+    /// "." segments dropped, e.g. "/a/b" + "../c" gives "/a/c".
     /// </summary>
     public static string ResolvePath(string basePath, string relativePath)
     {
@@ -304,7 +307,7 @@ namespace Http
         {
           // Searches before the trailing slash so the last whole segment and its slash are
           // removed.
-          int index = text.LastIndexOf('/', text.Length - 2);
+          int index = text.Length < 2 ? -1 : text.LastIndexOf('/', text.Length - 2);
           if (-1 != index)
           {
             text = text.Remove(index);
@@ -318,7 +321,7 @@ namespace Http
         }
         else
         {
-          if ('.' != relativePath[i])
+          if ('.' != relativePath[i] || !(i == 0 || '/' == relativePath[i - 1]) || !(i + 1 == relativePath.Length || '/' == relativePath[i + 1]))
           {
             text = text + relativePath[i];
           }
