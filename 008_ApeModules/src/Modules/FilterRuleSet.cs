@@ -202,22 +202,25 @@ namespace Modules {
 							break;
 						case '<':
 							// int.Parse throws FormatException on non-numeric text such as "<abc",
-							// and the matchers parse the request value the same way at match time.
+							// while a non-numeric request value at match time simply does not match.
 							this.number = int.Parse(this.match.Substring(1));
 							this.matcher = delegate(string lhs) {
-								return int.Parse(lhs) < this.number;
+								int parsed;
+								return int.TryParse(lhs, out parsed) && parsed < this.number;
 							};
 							break;
 						case '=':
 							this.number = int.Parse(this.match.Substring(1));
 							this.matcher = delegate(string lhs) {
-								return int.Parse(lhs) == this.number;
+								int parsed;
+								return int.TryParse(lhs, out parsed) && parsed == this.number;
 							};
 							break;
 						case '>':
 							this.number = int.Parse(this.match.Substring(1));
 							this.matcher = delegate(string lhs) {
-								return int.Parse(lhs) > this.number;
+								int parsed;
+								return int.TryParse(lhs, out parsed) && parsed > this.number;
 							};
 							break;
 						case '/':
