@@ -53,13 +53,16 @@ namespace Modules {
 
 		/// <summary>
 		/// The cast throws if the other handler is not a DirectoryIndexSettings. Index names from
-		/// both are combined and sorted, so configured order is lost and duplicates are kept.
+		/// both are combined in their configured order, and duplicates are skipped.
 		/// </summary>
 		public void MergeFrom(Core.IPolicy perDirConf) {
 			DirectoryIndexSettings to = (DirectoryIndexSettings)perDirConf;
 			_dirSlash.CopyFrom(to._dirSlash);
-			_indexNames.AddRange(to._indexNames);
-			_indexNames.Sort();
+			foreach (string name in to._indexNames) {
+				if (!_indexNames.Contains(name)) {
+					_indexNames.Add(name);
+				}
+			}
 		}
 
 		public override string ToString() {
