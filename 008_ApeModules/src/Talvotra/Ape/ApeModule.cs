@@ -17,9 +17,10 @@ namespace Talvotra.Ape
         }
 
         /// <summary>
-        /// Hooks every pipeline stage to the shared host. Exceptions are swallowed, so a failing
-        /// GetOrCreateInstance leaves no handlers and requests pass through unprocessed. Handlers
-        /// attached before a failure stay attached.
+        /// Hooks every pipeline stage to the shared host. Exceptions are rethrown, so a failing
+        /// GetOrCreateInstance stops the application from starting instead of serving requests
+        /// unprocessed; a refused EULA still leaves no handlers. Handlers attached before a
+        /// failure stay attached.
         /// </summary>
         void IHttpModule.Init(HttpApplication httpApp)
         {
@@ -41,12 +42,16 @@ namespace Talvotra.Ape
                 httpApp.EndRequest += new EventHandler(OnEndRequest);
                 httpApp.PreSendRequestHeaders += new EventHandler(OnPreSendRequestHeaders);
             }
+            catch (LicenseException)
+            {
+            }
             catch (ApeMessageException)
             {
+                throw;
             }
             catch (System.Exception)
             {
-                
+                throw;
             }
         }
 
