@@ -150,7 +150,7 @@ namespace Talvotra.Ape.Core
 
             internal static object DeserializeAsserted(IFormatter formatter, Stream stream)
             {
-                new SecurityPermission(SecurityPermissionFlag.AllFlags).Assert();
+                new SecurityPermission(SecurityPermissionFlag.SerializationFormatter).Assert();
                 return formatter.Deserialize(stream);
             }
 
