@@ -639,7 +639,7 @@ namespace App.Popup
     private void RefreshTimerCallback(object state, bool timedOut)
     {
       // A disposed control ends the tick: under Mono each armed wait holds a thread-pool thread.
-      if (this.IsDisposed)
+      if (this.IsDisposed || this.Disposing)
         return;
       // Only a pending refresh posts a message. The flag starts true, so the first tick always
       // posts, and later ticks post only after something sets the flag again.
@@ -2545,12 +2545,12 @@ namespace App.Popup
         Helper.RaiseMouseDown(target, e);
       }
       /// <summary>
-      /// The popup is hidden only when lost-focus is not being ignored and both the picker and this
-      /// control report focus.
+      /// The popup is hidden only when lost-focus is not being ignored and neither the picker nor
+      /// this control reports focus.
       /// </summary>
       internal static void LostFocusHandler(object target, EventArgs e)
       {
-        if (!((CodeTextBox) target).ignoreLostFocus && Helper.GetFocused((object) ((CodeTextBox) target).itemPicker) && Helper.GetFocused2(target))
+        if (!((CodeTextBox) target).ignoreLostFocus && !Helper.GetFocused((object) ((CodeTextBox) target).itemPicker) && !Helper.GetFocused2(target))
           ((CodeTextBox) target).HidePopup();
         Helper.RaiseLostFocus(target, e);
       }
