@@ -79,12 +79,12 @@ namespace App.Popup
 				string sel = SelectedText;
 				int selLen = sel.Length;
 
-				// Trimming also drops surrounding whitespace, so the whitespace is lost even when
-				// no markers are found.
-				sel = sel.Trim();
-				if(sel.StartsWith(CommentStart) && sel.EndsWith(CommentEnd))
+				// Trimming also drops surrounding whitespace, so the whitespace is lost when
+				// markers are found.
+				string trimmed = sel.Trim();
+				if(trimmed.StartsWith(CommentStart) && trimmed.EndsWith(CommentEnd))
 				{
-					sel = sel.Substring(CommentStart.Length, sel.Length - CommentStart.Length - CommentEnd.Length);
+					sel = trimmed.Substring(CommentStart.Length, trimmed.Length - CommentStart.Length - CommentEnd.Length);
 					result = true;
 				}
 
