@@ -161,7 +161,11 @@ namespace App.Popup
         public void Reload()
         {
             // Offers to save unsaved edits first. LoadFile then sets up a new watcher and timer.
-            CanClose(false);
+            if (!CanClose(false))
+            {
+                return;
+            }
+
             LoadFile();
         }
 
@@ -170,6 +174,7 @@ namespace App.Popup
             if (IsLocalFile)
             {
                 watcher = new FileSystemWatcher();
+                watcher.SynchronizingObject = this;
                 watcher.Path = Path.GetDirectoryName(Filename);
                 watcher.Filter = Path.GetFileName(Filename);
                 watcher.NotifyFilter = NotifyFilters.FileName
