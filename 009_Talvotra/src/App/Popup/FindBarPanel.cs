@@ -329,10 +329,11 @@ namespace App.Popup
 			int selectionLength = textBox.SelectionLength;
 			this.searchText = findTextBox.Text.Trim();
 			RichTextBoxFinds richTextBoxFinds = RichTextBoxFinds.None;
-			// Starting one character past the selection start keeps a repeated Find Next from
-			// matching the current selection again. At the end of the text the offset stays 0 so
+			// Starting one character past a non-empty selection keeps a repeated Find Next from
+			// matching the current selection again; with no selection the search starts at the
+			// caret. At the end of the text the offset stays 0 so
 			// the start never passes TextLength.
-			int num = textBox.SelectionStart + ((textBox.SelectionStart == textBox.TextLength) ? 0 : 1);
+			int num = textBox.SelectionStart + ((textBox.SelectionStart == textBox.TextLength || textBox.SelectionLength == 0) ? 0 : 1);
 			int num2 = textBox.TextLength;
 			if (this.matchCaseCheckBox.Checked)
 			{
