@@ -526,8 +526,12 @@ namespace App.Popup
 					SelectionStart = GetFirstCharIndexOfCurrentLine();
 					SelectionLength = line.Length;
 					SelectedText = uncomm;
-					// The caret moves one place left to follow the text after the '#' is removed.
-					savedSelectionStart--;
+					// The caret moves one place left to follow the text after the '#' is removed,
+					// unless it stood at the start of the line.
+					if (savedSelectionStart > GetFirstCharIndexOfCurrentLine())
+					{
+						savedSelectionStart--;
+					}
 				}
 			}
 			else
