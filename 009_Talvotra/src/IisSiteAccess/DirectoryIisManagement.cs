@@ -37,14 +37,14 @@ namespace IisSiteAccess
                     {
                         foreach (string s in site.Properties[PROPERTIES_SOCKET_AADRESSES])
                         {
-                            ski.Bindings = ski.Bindings + String.Format("http://{0}", (s[0] == ':' ? "localhost" + s : s));
+                            ski.Bindings = ski.Bindings + (String.IsNullOrEmpty(ski.Bindings) ? "" : ";") + String.Format("http://{0}", (s[0] == ':' ? "localhost" + s : s));
                         }
                     }
                     if (site.Properties.Contains(PROPERTIES_SECURE_BINDINGS))
                     {
                         foreach (string s in site.Properties[PROPERTIES_SECURE_BINDINGS])
                         {
-                            ski.Bindings = ski.Bindings + String.Format("https://{0}", (s[0] == ':' ? "localhost" + s : s));
+                            ski.Bindings = ski.Bindings + (String.IsNullOrEmpty(ski.Bindings) ? "" : ";") + String.Format("https://{0}", (s[0] == ':' ? "localhost" + s : s));
                         }
                     }
                     // The indexer, unlike Add, lets a later entry with the same ID replace an
