@@ -421,7 +421,9 @@ namespace Talvotra.Ape.Common
 						if (_buffer[_position] == '{')
 					{
 						_position++;
-						int result = int.Parse(_buffer.Substring(_position), System.Globalization.NumberStyles.HexNumber);
+						int close = _buffer.IndexOf('}', _position);
+						int result = int.Parse(_buffer.Substring(_position, (close < 0 ? _end : close) - _position), System.Globalization.NumberStyles.HexNumber);
+						if (close >= 0) _position = close;
 						if (result < 0)
 						{
 							put('x');
@@ -522,10 +524,10 @@ namespace Talvotra.Ape.Common
 
 				if (_buffer[_position] == '0')
 				{
-					_position--;
-
-					int size = Math.Min(4, _end - _position);
+					int size = 0;
+					while (size < 3 && _position + size != _end && Char.IsDigit(_buffer[_position + size])) size++;
 					int num = int.Parse(_buffer.Substring(_position, size));
+					_position += size;
 					put(num);
 					return;
 				}
