@@ -155,7 +155,7 @@ namespace Talvotra.Ape.Common
             string str = string.Empty;
             foreach (object s in array)
                 str = str + s + ", ";
-            return str.Substring(0, str.Length - 2);
+            return str.Length == 0 ? str : str.Substring(0, str.Length - 2);
         }   
         
         /// <summary>
