@@ -33,7 +33,7 @@ namespace Talvotra.Ape.Editor
 			try
 			{
 				byte[] data=new byte[5];
-				FileStream fs=new FileStream(filename, FileMode.Open);
+				FileStream fs=new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 				fs.Read(data, 0, 5);
 				fs.Close();
 
