@@ -67,8 +67,8 @@ namespace Talvotra.Ape.Editor.RichEditor
 		}
 
 		/// <summary>
-		/// The timer is stopped on every tick and restarted only while no page has loaded yet, so
-		/// at most one refresh happens after the first load. Refresh runs only if the path and
+		/// The timer is stopped while a tick runs and started again afterwards, so the refresh
+		/// repeats every three seconds. Refresh runs only if the path and
 		/// query still match the start URL, so a page the user navigated to is left alone.
 		/// </summary>
 		void TimerTick(object sender, EventArgs e)
@@ -82,6 +82,7 @@ namespace Talvotra.Ape.Editor.RichEditor
 			}
 			string navigatedUrl = _browser.Url.PathAndQuery;
 			if(curUrl == navigatedUrl) _browser.Refresh();
+			_timer.Start();
 		}
 
 		public void Navigate(string url)
@@ -97,6 +98,7 @@ namespace Talvotra.Ape.Editor.RichEditor
 		{
 			if(force)
 			{
+				_timer.Stop();
 				_browser.Dispose();
 				_parentEditorTab.StopApeDebugger();
 			}
