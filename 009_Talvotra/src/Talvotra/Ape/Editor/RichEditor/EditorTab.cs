@@ -131,7 +131,8 @@ namespace Talvotra.Ape.Editor.RichEditor {
                     // running.
                     initFileWatcher();
                 } catch (FileNotFoundException) {
-                } catch (WebException) {
+                } catch (WebException ex) {
+                    MessageBox.Show(ex.Message, "File Opening error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 } catch (Exception ex) {
                     MessageBox.Show(ex.Message, "File Opening error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -154,9 +155,10 @@ namespace Talvotra.Ape.Editor.RichEditor {
         }
 
         public void Reload() {
-            // Forced close skips the save prompt and stops the current watcher, so LoadFile can
-            // start a fresh one.
-            TryClose(false);
+            // Unsaved edits are offered for saving first, and Cancel keeps them without reloading.
+            // The close stops the current watcher, so LoadFile can start a fresh one.
+            if (!TryClose(false))
+                return;
             LoadFile();
         }
 
@@ -221,14 +223,18 @@ namespace Talvotra.Ape.Editor.RichEditor {
         private void OnFileDelete(object sender, FileSystemEventArgs e) {
             // A deleted or renamed file no longer matches the buffer, so the tab is marked unsaved
             // and gets the "*" suffix.
-            _textBox.IsTextSaved = false; 
-            setTabName();
+            BeginInvoke((MethodInvoker)delegate {
+                _textBox.IsTextSaved = false; 
+                setTabName();
+            });
             _filewatcherTip = "Warning! The file has been deleted outside the editor";
         }
         
         private void OnFileRename(object sender, RenamedEventArgs e) {
-            _textBox.IsTextSaved = false;
-            setTabName();
+            BeginInvoke((MethodInvoker)delegate {
+                _textBox.IsTextSaved = false;
+                setTabName();
+            });
             _filewatcherTip = "Warning! The file has been renamed outside the editor";
         }        
         #endregion File change
