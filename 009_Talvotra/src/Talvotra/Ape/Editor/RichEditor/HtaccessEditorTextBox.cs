@@ -416,9 +416,10 @@ namespace Talvotra.Ape.Editor.RichEditor
                     SelectionLength = line.Length;
                     SelectedText = newLine;
 
-                    // One character was removed before the caret, so the saved caret moves one
+                    // When the removed character was before the caret, the saved caret moves one
                     // place left.
-                    _selStart--;
+                    if (_selStart > GetFirstCharIndexOfCurrentLine())
+                        _selStart--;
                 }
 
             }
