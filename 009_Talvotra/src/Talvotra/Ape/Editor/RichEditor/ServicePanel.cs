@@ -359,9 +359,9 @@ namespace Talvotra.Ape.Editor.RichEditor
             _search = _text.Text.Trim();
 			RichTextBoxFinds searchOptions = RichTextBoxFinds.None;
 
-            // Starting one character past the caret skips the current match so Next moves on; at
-            // the end of the text there is nothing to skip.
-            int searchStart = _textbox.SelectionStart + (_textbox.SelectionStart == _textbox.TextLength ? 0 : 1);
+            // Starting one character past a selection skips the current match so Next moves on; with
+            // no selection or at the end of the text there is nothing to skip.
+            int searchStart = _textbox.SelectionStart + (_textbox.SelectionLength == 0 || _textbox.SelectionStart == _textbox.TextLength ? 0 : 1);
 			int searchEnd = _textbox.TextLength;
 
 			if (_chMatchCase.Checked)
