@@ -108,13 +108,14 @@ namespace Talvotra.Ape.Editor.RichEditor
                 string curLine = Lines[GetLineFromCharIndex(_selStart)];
                 // Only the exact markers with their inner spaces count; "<!--x-->" is left
                 // unchanged and false is returned.
-                if (curLine.Length > 0 && curLine.StartsWith("<!-- ") && curLine.EndsWith(" -->"))
+                if (curLine.Length >= "<!-- ".Length + " -->".Length && curLine.StartsWith("<!-- ") && curLine.EndsWith(" -->"))
                 {
                     string s = curLine.Substring("<!-- ".Length, curLine.Length - "<!-- ".Length - " -->".Length);
-                    SelectionStart = GetFirstCharIndexOfCurrentLine();
+                    int lineStart = GetFirstCharIndexOfCurrentLine();
+                    SelectionStart = lineStart;
                     SelectionLength = curLine.Length;
                     SelectedText = s;
-                    _selStart -= 5;
+                    _selStart = System.Math.Min(lineStart + s.Length, System.Math.Max(lineStart, _selStart - 5));
                     res = true;
                 }
             }
@@ -128,12 +129,12 @@ namespace Talvotra.Ape.Editor.RichEditor
 
                 string s = SelectedText;
                 int i = s.Length;
-                s = s.Trim();
+                string t = s.Trim();
                 // Whitespace around the block is ignored when looking for the markers; res stays
                 // false if they are absent.
-                if (s.StartsWith("<!-- ") && s.EndsWith(" -->"))
+                if (t.StartsWith("<!-- ") && t.EndsWith(" -->"))
                 {
-                    s = s.Substring("<!-- ".Length, s.Length - "<!-- ".Length - " -->".Length);
+                    s = t.Substring("<!-- ".Length, t.Length - "<!-- ".Length - " -->".Length);
                     res = true;
                 }
                 
