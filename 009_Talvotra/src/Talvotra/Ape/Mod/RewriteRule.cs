@@ -210,7 +210,8 @@ namespace Talvotra.Ape.Mod
             if (!HasConds())
                 _conditions2 = new List<RewriteCond>();
 
-            _conditions2.AddRange(rhs._conditions2);
+            if (rhs.HasConds())
+                _conditions2.AddRange(rhs._conditions2);
         }
 
         public int GetSkipRules()
@@ -472,7 +473,7 @@ namespace Talvotra.Ape.Mod
             }
             else
             {
-                opts.Remove(flag);
+                opts.RemoveWhere(o => string.Equals(o, flag, StringComparison.OrdinalIgnoreCase));
             }
             _options = Util.Join(",", opts);
         }
@@ -491,7 +492,8 @@ namespace Talvotra.Ape.Mod
                     opts.Add(flag + "=" + value.ToString());
                     break;
                 case OptionAction.UNSET:
-                    opts.Remove(flag);
+                    opts.RemoveWhere(o => string.Equals(o, flag, StringComparison.OrdinalIgnoreCase)
+                        || o.StartsWith(flag + "=", StringComparison.OrdinalIgnoreCase));
                     break;
                 default:
                     throw new Exception("Unknown action " + action.ToString());
@@ -573,7 +575,7 @@ namespace Talvotra.Ape.Mod
                         if (groups[3].Success)
                             _cookieDomain = groups[3].Value; //cookie domain
                         if (groups[4].Success)
-                            _cookieLifetimeSeconds = Convert.ToInt16(groups[4].Value) * 60; /*cookie lifetime, minutes*/
+                            _cookieLifetimeSeconds = Convert.ToInt64(groups[4].Value) * 60; /*cookie lifetime, minutes*/
                         if (groups[5].Success)
                             _cookiePath = groups[5].Value; //cookie path
                     }
