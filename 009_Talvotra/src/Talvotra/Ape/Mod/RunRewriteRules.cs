@@ -79,7 +79,7 @@ namespace Talvotra.Ape.Mod
 					httpHostScheme = string.Format("http://{0}", host);
 				else
 					httpHostScheme = string.Format("https://{0}", host);
-				if(url.StartsWith(httpHostScheme, System.StringComparison.OrdinalIgnoreCase))
+				if(url.StartsWith(httpHostScheme, System.StringComparison.OrdinalIgnoreCase) && (url.Length == httpHostScheme.Length || url[httpHostScheme.Length] == '/'))
 				{
 					int n = url.IndexOf('/', httpHostScheme.Length);
 					string sret = n >= 0 ? url.Substring(n) : url;
