@@ -162,10 +162,11 @@ namespace Talvotra.Ape.Mod
         public string GetTextView()
         {
             bool hasOption = !string.IsNullOrEmpty(_options);
+            string op = _pfCondFunction is CondEqual ? "=" : _pfCondFunction is CondLess ? "<" : _pfCondFunction is CondGreater ? ">" : "";
             // Options are printed after a space in brackets, e.g. "RewriteCond %{HTTP_HOST} !^a$
             // [NC,OR]".
             return string.Format("RewriteCond {0} {1}{2} {3}{4}{5}", _testString,
-                                                           _isNonMatchingPattern ? "!" : "", _condPattern,
+                                                           (_isNonMatchingPattern ? "!" : "") + op, _condPattern,
                                                            hasOption ? "[" : "", (_options ?? "").ToUpper(), hasOption ? "]" : "");
         }
     }
