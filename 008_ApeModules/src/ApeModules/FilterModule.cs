@@ -384,18 +384,21 @@ namespace ApeModules
 
         private Boolean IsLess(String lhs)
         {
-            // The request value must parse as an integer, otherwise this throws during matching.
-            return Int32.Parse(lhs) < this.number;
+            // A request value that is missing or not an integer does not match.
+            Int32 parsed;
+            return Int32.TryParse(lhs, out parsed) && parsed < this.number;
         }
 
         private Boolean IsEqual(String lhs)
         {
-            return Int32.Parse(lhs) == this.number;
+            Int32 parsed;
+            return Int32.TryParse(lhs, out parsed) && parsed == this.number;
         }
 
         private Boolean IsGreater(String lhs)
         {
-            return Int32.Parse(lhs) > this.number;
+            Int32 parsed;
+            return Int32.TryParse(lhs, out parsed) && parsed > this.number;
         }
 
         private Boolean IsRegexMatch(String lhs)
