@@ -78,7 +78,7 @@ namespace Talvotra.Tests.WebModule.Filters
             {
                 host.WriteConf("LoadModule gzip_module modules/mod_gzip.so\nLoadModule filter_module modules/mod_filter.so\n");
                 host.Write(".htaccess", "FilterDeclare comp CONTENT_SET\nFilterProvider comp DEFLATE Content-Type $text/html\n"
-                    + "FilterProvider comp DEFLATE req=X-Compress /^yes$/i\nFilterProvider other DEFLATE Content-Type !$text/\n"
+                    + "FilterProvider comp DEFLATE req=X-Size >5\nFilterProvider comp DEFLATE req=X-Compress /^yes$/i\nFilterProvider other DEFLATE Content-Type !$text/\n"
                     + "FilterChain other comp -other\nFilterProtocol comp change=yes\n");
                 host.Write("page.aspx", Page);
                 host.Write("a.aspx", "<%@ Page Language=\"C#\" ContentType=\"text/plain\" %>plain text");
@@ -92,7 +92,7 @@ namespace Talvotra.Tests.WebModule.Filters
                 Assert.Null(response.Headers["Content-Encoding"]);
                 Assert.Equal("plain text", WebHost.Body(response));
 
-                response = host.Get("/a.aspx", r => { r.Headers["Accept-Encoding"] = "gzip"; r.Headers["X-Compress"] = "YES"; });
+                response = host.Get("/a.aspx", r => { r.Headers["Accept-Encoding"] = "gzip"; r.Headers["X-Size"] = "big"; r.Headers["X-Compress"] = "YES"; });
                 Assert.Equal("gzip", response.Headers["Content-Encoding"]);
                 Assert.Equal("plain text", Gunzip(response));
             }

@@ -24,7 +24,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 host.WriteConf(Load + "RewriteEngine On\nRewriteRule ^/conf/(.*)$ /new/$1 [R,L]\n");
                 host.Write("dir/.htaccess", "RewriteEngine On\nRewriteRule ^old/(.*)$ /new/$1 [R=301,L]\n"
                     + "RewriteRule ^p/([0-9]+)$ page.aspx?id=$1 [QSA,L]\nRewriteRule ^secret - [F]\nRewriteRule ^gone - [G]\n"
-                    + "RewriteRule ^Home$ /index.html [NC]\n");
+                    + "RewriteRule ^Home$ /index.html [NC]\nRewriteRule ^far$ http://app.example/x [L]\nRewriteRule ^hex$ /\\x{69}ndex.html [L]\n");
                 host.Write("dir/page.aspx", Query);
                 host.Write("base/.htaccess", "RewriteEngine On\nRewriteBase /dir/\nRewriteRule ^/base/(.*)$ page.aspx?id=$1 [L]\n");
                 host.Write("index.html", "home");
@@ -36,6 +36,8 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal(HttpStatusCode.Forbidden, host.Status("/dir/secret"));
                 Assert.Equal(HttpStatusCode.Gone, host.Status("/dir/gone"));
                 Assert.Equal("home", host.Body("/dir/HOME"));
+                Assert.Equal("http://app.example/x", host.Header("/dir/far", "Location", r => r.Host = "app"));
+                Assert.Equal("home", host.Body("/dir/hex"));
                 Assert.Equal("id=9&a=", host.Body("/base/9"));
             }
         }
@@ -51,7 +53,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                     + "RewriteRule ^next/(.*)$ /$1 [N]\n"
                     + "RewriteRule ^env$ - [E=SEEN:yes]\nRewriteCond %{ENV:SEEN} =yes\nRewriteRule ^env$ /index.html [L]\n"
                     + "RewriteRule ^cookie$ /index.html [CO=seen:yes:127.0.0.1:10:/,L]\n"
-                    + "RewriteProxy ^bad http://127.0.0.1:1/ [R]\n");
+                    + "RewriteProxy ^bad http://127.0.0.1:1/ [R]\nRewriteRule ^month$ /index.html [CO=kept:yes:127.0.0.1:43200:/,L]\n");
                 host.Write("index.html", "home");
                 host.Start();
 
@@ -61,6 +63,7 @@ namespace Talvotra.Tests.WebModule.Rewrite
                 Assert.Equal("home", host.Body("/next/next/index.html"));
                 Assert.Equal("home", host.Body("/env"));
                 Assert.StartsWith("seen=yes", host.Header("/cookie", "Set-Cookie"));
+                Assert.StartsWith("kept=yes", host.Header("/month", "Set-Cookie"));
                 Assert.Contains(".htaccess(13): rewriteproxy: invalid arguments", host.ErrorLog("rewriteproxy"));
                 Assert.Contains(".htaccess(2): rewriterule: Unable to compile regular expression '^(unclosed'", host.ErrorLog("rewriterule"));
             }
