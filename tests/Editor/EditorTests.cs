@@ -307,7 +307,7 @@ namespace Talvotra.Tests.Editor
         {
             using (ManagerSession s = new ManagerSession())
             {
-                EditorTab tab = Open(s, File(s, ".htaccess", "# x\nAllow from a\nAllow from b\nDeny from c\n"));
+                EditorTab tab = Open(s, File(s, ".htaccess", "# xx\nAllow from a\nAllow from b\nDeny from c\n"));
                 ServicePanel panel = Get<ServicePanel>(tab, "_servicePanel");
 
                 Press(s, Keys.Control | Keys.F);
@@ -321,7 +321,12 @@ namespace Talvotra.Tests.Editor
                 Get<TextBox>(panel, "_rtext").Text = "Deny";
                 tab.TextBox.Select(0, 0);
                 Get<Button>(panel, "_bReplaceAll").PerformClick();
-                Assert.Equal("# x\nDeny from a\nDeny from b\nDeny from c\n", tab.TextBox.Text);
+                Assert.Equal("# xx\nDeny from a\nDeny from b\nDeny from c\n", tab.TextBox.Text);
+                Get<TextBox>(panel, "_text").Text = "x";
+                Get<TextBox>(panel, "_rtext").Text = "y";
+                tab.TextBox.Select(0, 0);
+                Get<Button>(panel, "_bReplaceAll").PerformClick();
+                Assert.StartsWith("# yy\n", tab.TextBox.Text);
 
                 Press(s, Keys.Control | Keys.G);
                 Get<TextBox>(panel, "_text").Text = "3";
@@ -360,6 +365,11 @@ namespace Talvotra.Tests.Editor
                 Assert.Equal("#Allow from a\nDeny from b\n", tab.TextBox.Text);
                 Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
                 Assert.Equal("Allow from a\nDeny from b\n", tab.TextBox.Text);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
+                tab.TextBox.Select(0, 0);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
+                Assert.Equal("Allow from a\nDeny from b\n", tab.TextBox.Text);
+                Assert.Equal(0, tab.TextBox.SelectionStart);
             }
         }
 
@@ -392,6 +402,10 @@ namespace Talvotra.Tests.Editor
                 Press(s, Keys.Control | Keys.Shift | Keys.OemQuestion);
 
                 Assert.Equal("<!-- <a /> -->\n", tab.TextBox.Text);
+                tab.TextBox.Select(0, 0);
+                Press(s, Keys.Control | Keys.Shift | Keys.OemPipe);
+                Assert.Equal("<a />\n", tab.TextBox.Text);
+                Assert.Equal(0, tab.TextBox.SelectionStart);
             }
         }
 
