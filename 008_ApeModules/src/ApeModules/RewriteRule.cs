@@ -245,7 +245,7 @@ namespace ApeModules
 					{
 						// The expiry is read as minutes and stored as seconds, for example 30
 						// becomes 1800; values outside the short range throw.
-						cookieExpirationTime = short.Parse(match.Groups[4].Value) * 60;
+						cookieExpirationTime = long.Parse(match.Groups[4].Value) * 60;
 					}
 
 					if (match.Groups[5].Success)
