@@ -19,7 +19,7 @@ namespace ApeModules
     {
       this.pattern = pattern;
       // Replacement references are rewritten to the "$1" form before use.
-      this.replacement = Http.DirectivePatterns.beg.Replace(replacement, "$$1");
+      this.replacement = Http.DirectivePatterns.BackslashReference.Replace(replacement, "$$1");
     }
 
     public string Pattern

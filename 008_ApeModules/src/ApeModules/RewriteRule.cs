@@ -167,14 +167,14 @@ namespace ApeModules
 			foreach (string _flag in flagStr)
 			{
 				string flag = _flag.Trim();
-				if (DirectivePatterns.bbu.IsMatch(flag))
+				if (DirectivePatterns.RedirectFlag.IsMatch(flag))
 				{
-					if (DirectivePatterns.bbu.Match(flag).Groups[1].Success)
-						redirectCode = short.Parse(DirectivePatterns.bbu.Match(flag).Groups[1].Value);
+					if (DirectivePatterns.RedirectFlag.Match(flag).Groups[1].Success)
+						redirectCode = short.Parse(DirectivePatterns.RedirectFlag.Match(flag).Groups[1].Value);
 					else
 						redirectCode = (short)302;
 				}
-				else if (DirectivePatterns.bch.IsMatch(flag) && int.TryParse(DirectivePatterns.bch.Match(flag).Groups[1].Value, out chainedStatus))
+				else if (DirectivePatterns.StatusCodeFlag.IsMatch(flag) && int.TryParse(DirectivePatterns.StatusCodeFlag.Match(flag).Groups[1].Value, out chainedStatus))
 				{
 					// A chained status flag also ends processing, the same as [L], once its number
 					// parses as an int.
@@ -220,20 +220,20 @@ namespace ApeModules
 				{
 					noEscape = true;
 				}
-				else if (DirectivePatterns.bbw.IsMatch(flag))
+				else if (DirectivePatterns.EnvFlag.IsMatch(flag))
 				{
-					System.Text.RegularExpressions.Match match = DirectivePatterns.bbw.Match(flag);
+					System.Text.RegularExpressions.Match match = DirectivePatterns.EnvFlag.Match(flag);
 					// A repeated environment flag with the same name overwrites the earlier value;
 					// the last one wins.
 					envVars[match.Groups[1].Value] = match.Groups[2].Value;
 				}
-				else if (DirectivePatterns.bbv.IsMatch(flag))
+				else if (DirectivePatterns.SkipFlag.IsMatch(flag))
 				{
-					errStatus = short.Parse(DirectivePatterns.bbv.Match(flag).Groups[1].Value);
+					errStatus = short.Parse(DirectivePatterns.SkipFlag.Match(flag).Groups[1].Value);
 				}
-				else if (DirectivePatterns.bbx.IsMatch(flag))
+				else if (DirectivePatterns.CookieFlag.IsMatch(flag))
 				{
-					System.Text.RegularExpressions.Match match = DirectivePatterns.bbx.Match(flag);
+					System.Text.RegularExpressions.Match match = DirectivePatterns.CookieFlag.Match(flag);
 					cookieName = match.Groups[1].Value;
 					cookieValue = match.Groups[2].Value;
 					if (match.Groups[3].Success)

@@ -22,21 +22,21 @@ namespace ApeModules {
 
             foreach(string parameter in mFlags.Split(',')) {
                 string parameter2 = parameter.Trim();
-                if( DirectivePatterns.bbu.IsMatch(parameter2) ) {
-                    if(DirectivePatterns.bbu.Match(parameter2).Groups[1].Success) {
+                if( DirectivePatterns.RedirectFlag.IsMatch(parameter2) ) {
+                    if(DirectivePatterns.RedirectFlag.Match(parameter2).Groups[1].Success) {
                         // Redirect code from the flag's first group; short.Parse throws on a value
                         // outside the short range or on non-digits.
-                        mRedirectStatus = short.Parse(DirectivePatterns.bbu.Match(parameter2).Groups[1].Value);
+                        mRedirectStatus = short.Parse(DirectivePatterns.RedirectFlag.Match(parameter2).Groups[1].Value);
                     } else {
                         // A redirect flag with no code means 301.
                         mRedirectStatus = (short)301;
                     }
                 } else if("nc" == parameter2 || "nocase" == parameter2) {
                     mNoCase = true;
-                } else if( DirectivePatterns.bek.IsMatch(parameter2) ) {
+                } else if( DirectivePatterns.TypeFlag.IsMatch(parameter2) ) {
                     // An explicit type list replaces the default 'a' rather than adding to it.
                     mType = ResponseOptionFlags.none;
-                    string _typesParam = DirectivePatterns.bek.Match(parameter2).Groups[1].Value;
+                    string _typesParam = DirectivePatterns.TypeFlag.Match(parameter2).Groups[1].Value;
                     foreach(string _type in _typesParam.Split('|')) {
                         mType |= Type_Parse(_type);
                     }

@@ -15,8 +15,8 @@ namespace Http {
     /// password, host, port, path, query and fragment.
     /// </summary>
     public static ParsedUrl Parse(string url) {
-      if (DirectivePatterns.bcm.IsMatch(url)) {
-        GroupCollection groups = DirectivePatterns.bcm.Match(url).Groups;
+      if (DirectivePatterns.UrlParts.IsMatch(url)) {
+        GroupCollection groups = DirectivePatterns.UrlParts.Match(url).Groups;
         return new ParsedUrl(groups[1].Value, groups[2].Value, groups[3].Value, groups[4].Value, groups[5].Value, groups[6].Value, groups[7].Value, groups[8].Value);
       }
 

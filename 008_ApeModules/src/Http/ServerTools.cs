@@ -11,7 +11,7 @@ namespace Http
 
     public static bool IsMatchingPattern(string text)
     {
-      if((DirectivePatterns.bbr).IsMatch(text)) return true;
+      if((DirectivePatterns.RegexMetacharacter).IsMatch(text)) return true;
 
       return false;
     }
@@ -95,7 +95,7 @@ namespace Http
 			// An empty or null input adds nothing and still counts as success.
 			if(string.IsNullOrEmpty(text)) return true;
 
-			System.Text.RegularExpressions.Match match	= DirectivePatterns.bdy.Match(text);
+			System.Text.RegularExpressions.Match match	= DirectivePatterns.QuotedArgument.Match(text);
 
 			if(!match.Success) return false;
 

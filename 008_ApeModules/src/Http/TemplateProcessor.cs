@@ -23,7 +23,7 @@ namespace Http
       context =	requestContext;
 
 			// A literal %% becomes % only after expansion, so a directive never sees it.
-			return	DirectivePatterns.bef.Replace(text, ExpandMatch).Replace("%%", "%");
+			return	DirectivePatterns.TemplateItem.Replace(text, ExpandMatch).Replace("%%", "%");
 		}
 
     public override string ToString()

@@ -35,12 +35,12 @@ namespace Http
     {
       this.enabled = enabled;
       // Links rejected by this pattern are refused before any parsing.
-      if (DirectivePatterns.bdv.IsMatch(link))
+      if (DirectivePatterns.OtherScheme.IsMatch(link))
       {
         throw new ApeModules.ReplaceException("Non http protocol: " + link);
       }
       this.link = link;
-      Match match = DirectivePatterns.bdu.Match(this.link);
+      Match match = DirectivePatterns.LinkParts.Match(this.link);
       if (match.Success)
       {
         if (match.Groups["protocol"].Success)

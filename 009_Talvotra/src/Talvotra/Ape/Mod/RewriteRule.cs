@@ -515,17 +515,17 @@ namespace Talvotra.Ape.Mod
                 string f = flag.Trim();/*remove spaces*/
                 int iii;
 
-                if (Http.DirectivePatterns.bbu.IsMatch(f))
+                if (Http.DirectivePatterns.RedirectFlag.IsMatch(f))
                 {
                     // A bare R flag means a 302 redirect. An explicit code goes through Int16, so
                     // a value above 32767 throws.
-                    if (Http.DirectivePatterns.bbu.Match(f).Groups[1].Success)
-                        RedirectCode = Convert.ToInt16(Http.DirectivePatterns.bbu.Match(f).Groups[1].Value);
+                    if (Http.DirectivePatterns.RedirectFlag.Match(f).Groups[1].Success)
+                        RedirectCode = Convert.ToInt16(Http.DirectivePatterns.RedirectFlag.Match(f).Groups[1].Value);
                     else
                         RedirectCode = 302;
                 }
-                else if (Http.DirectivePatterns.bch.IsMatch(f)
-                    && int.TryParse(Http.DirectivePatterns.bch.Match(f).Groups[1].Value, out iii))
+                else if (Http.DirectivePatterns.StatusCodeFlag.IsMatch(f)
+                    && int.TryParse(Http.DirectivePatterns.StatusCodeFlag.Match(f).Groups[1].Value, out iii))
                 {
                     // An SC flag also ends rule processing, the same way L does.
                     StatusCode = iii;
@@ -554,22 +554,22 @@ namespace Talvotra.Ape.Mod
                         _isQsappend = true;
                     else if ("ne" == f || "noescape" == f)
                         _isNoescape = true;
-                    else if (Http.DirectivePatterns.bbw.IsMatch(f))
+                    else if (Http.DirectivePatterns.EnvFlag.IsMatch(f))
                     {
                         if (_envs == null)
                             _envs = new Dictionary<string, string>();
-                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.bbw.Match(f).Groups;
+                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.EnvFlag.Match(f).Groups;
                         _envs[groups[1].Value] = groups[2].Value;
                     }
-                    else if (Http.DirectivePatterns.bbv.IsMatch(f))
+                    else if (Http.DirectivePatterns.SkipFlag.IsMatch(f))
                     {
                         // This is the number of following rules to skip. A value above 32767
                         // throws when converted to Int16.
-                        this._skipRules = Convert.ToInt16(Http.DirectivePatterns.bbv.Match(f).Groups[1].Value);
+                        this._skipRules = Convert.ToInt16(Http.DirectivePatterns.SkipFlag.Match(f).Groups[1].Value);
                     }
-                    else if (Http.DirectivePatterns.bbx.IsMatch(f))
+                    else if (Http.DirectivePatterns.CookieFlag.IsMatch(f))
                     {
-                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.bbx.Match(f).Groups;
+                        System.Text.RegularExpressions.GroupCollection groups = Http.DirectivePatterns.CookieFlag.Match(f).Groups;
                         _cookieName = groups[1].Value;
                         _cookieVal = groups[2].Value;
                         if (groups[3].Success)
