@@ -69,7 +69,7 @@ namespace ApeModules
 					threadConfig.AddRule(rule);
 					return true;
 				case "seocond":
-					// As the rewrite engine's RewriteCond: test string, condition pattern, [flags] (the fuller copy, Modules/km_a.cs).
+					// As the rewrite engine's RewriteCond: test string, condition pattern, [flags] (the fuller copy, Modules/SeoModule.cs).
 					Match cond = DirectivePatterns.Re.Match(args[0].Replace("\\ ", "\\x20"));
 					if (!cond.Success)
 						return false;
