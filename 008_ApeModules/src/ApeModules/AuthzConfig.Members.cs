@@ -7,15 +7,15 @@ namespace ApeModules
     internal partial class AuthzConfig
     {
         /// <summary>The Order line (of GET).</summary>
-        private void avz(StringBuilder builder) { builder.AppendLine(OrderLine(orders[0])); }
+        private void AppendOrder(StringBuilder builder) { builder.AppendLine(OrderLine(orders[0])); }
 
-        private void avz(StringBuilder builder, string name, List<RuleEntry> rules)
+        private void AppendRules(StringBuilder builder, string name, List<RuleEntry> rules)
         {
             foreach (RuleEntry rule in rules) builder.AppendLine(name + " from " + rule);
         }
 
         /// <summary>Whether a rule for the request's method matches it.</summary>
-        private bool avz(IRequestContext request, List<RuleEntry> rules)
+        private bool AnyRuleMatches(IRequestContext request, List<RuleEntry> rules)
         {
             int method = Http.HttpResponses.HttpMethods.IndexOf(request.Request.HttpMethod);
             foreach (RuleEntry rule in rules)

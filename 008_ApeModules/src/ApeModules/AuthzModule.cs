@@ -180,9 +180,9 @@ internal class AuthzModule : IRuleSet
     public string Describe(bool details)
         {
         StringBuilder builder = new StringBuilder();
-        this.avz(builder);
-        this.avz(builder, "Allow", AllowRules);
-        this.avz(builder, "Deny", DenyRules);
+        this.AppendOrder(builder);
+        this.AppendRules(builder, "Allow", AllowRules);
+        this.AppendRules(builder, "Deny", DenyRules);
         return builder.ToString();
         }
 
@@ -208,12 +208,12 @@ internal class AuthzModule : IRuleSet
 
     public bool IsAllowed(IRequestContext request)
         {
-        return avz(request, AllowRules);
+        return AnyRuleMatches(request, AllowRules);
         }
 
     public bool IsDenied(IRequestContext request)
         {
-        return avz(request, DenyRules);
+        return AnyRuleMatches(request, DenyRules);
         }
 
     public void SetOrder(MergeMode mode, Talvotra.Ape.ELimit limit)

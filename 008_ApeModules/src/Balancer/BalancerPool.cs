@@ -75,23 +75,23 @@ namespace Balancer {
         return null;
       }
 
-      return cpm(context) ?? SelectByMethod();
+      return FindStickyMember(context) ?? SelectByMethod();
     }
 
-    private BalancerMember cpl(string route) {
-      return cpm(route, defaultLimit);
+    private BalancerMember FindMember(string route) {
+      return FindMember(route, defaultLimit);
     }
 
     private BalancerMember SelectByMethod() {
       switch (method) {
         case LogDetail.ByTraffic:
-          return cpp();
+          return SelectByTraffic();
         case LogDetail.Random:
-          return fgh();
+          return SelectRandomly();
         case LogDetail.ByRequests:
-          return cpo();
+          return SelectByRequests();
         default:
-          return cpl();
+          return SelectByResponseTime();
       }
     }
 

@@ -179,7 +179,7 @@ namespace Balancer
 		/// stickysession: the member whose route ends the session cookie or parameter (routeregex
 		/// picks it when given).
 		/// </summary>
-		private BalancerMember cpm(Core.IRequestContext context)
+		private BalancerMember FindStickyMember(Core.IRequestContext context)
 		{
 			if (string.IsNullOrEmpty(stickySessionId) || context == null) return null;
 			System.Web.HttpCookie cookie = context.Request.Cookies[stickySessionId];
@@ -193,13 +193,13 @@ namespace Balancer
 				route = match.Groups[match.Groups.Count > 1 ? 1 : 0].Value;
 			}
 			else route = value.Substring(value.LastIndexOf('.') + 1);
-			return cpl(route);
+			return FindMember(route);
 		}
 
 		/// <summary>
 		/// The usable member with the route, among the first members up to the limit.
 		/// </summary>
-		private BalancerMember cpm(string route, int limit)
+		private BalancerMember FindMember(string route, int limit)
 		{
 			lock (random)
 			{
@@ -213,7 +213,7 @@ namespace Balancer
 		/// <summary>
 		/// byresponsetime: the lowest average response time per load factor.
 		/// </summary>
-		private BalancerMember cpl()
+		private BalancerMember SelectByResponseTime()
 		{
 			BalancerMember best = null;
 			lock (random)
@@ -230,7 +230,7 @@ namespace Balancer
 		/// <summary>
 		/// bytraffic: the fewest bytes sent and received per load factor.
 		/// </summary>
-		private BalancerMember cpp()
+		private BalancerMember SelectByTraffic()
 		{
 			BalancerMember best = null;
 			lock (random)
@@ -242,7 +242,7 @@ namespace Balancer
 		/// <summary>
 		/// random, weighted by load factor.
 		/// </summary>
-		private BalancerMember fgh()
+		private BalancerMember SelectRandomly()
 		{
 			lock (random)
 			{
@@ -263,7 +263,7 @@ namespace Balancer
 		/// <summary>
 		/// byrequests.
 		/// </summary>
-		private BalancerMember cpo()
+		private BalancerMember SelectByRequests()
 		{
 			lock (random) return BalancerMember.Elect(Usable());
 		}
