@@ -33,7 +33,7 @@ namespace ApeModules {
 			templates = new Http.TemplateProcessor();
 			templates.Formatters['D'] = new Http.RequestResolver(HeaderValueFormatter.FormatValue);
 			templates.Formatters['t'] = new Http.RequestResolver(HeaderValueFormatter.FormatTimestamp);
-			templates.Handlers['e'] = new Http.VariableResolver(RequestFormatter.ase);
+			templates.Handlers['e'] = new Http.VariableResolver(RequestFormatter.EnvironmentVariable);
 		}
 
 		public IList<IHandlerConfig> Actions {

@@ -140,10 +140,8 @@ namespace ApeModules
 	/// </summary>
 	internal static class RewriteFlagResolver
 	{
-		public static string blj(IRequestContext context, string text, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> maps) { return Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, true, text, Groups(ruleGroups), Groups(condGroups), maps); }
-		public static void blj(IRequestContext context, int level, string format, object[] args) { Talvotra.Ape.Mod.RewriteHelper.WriteLog(context, level, format, args); }
-		// Placeholder (it throws): only the 008 rule (out of the build, second copy of 009's) calls it.
-		public static int blj(IRequestContext context, Balancer.ScanFlags flags, string url) { throw new NotImplementedException(); }
+		public static string SubstituteVariables(IRequestContext context, string text, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> maps) { return Talvotra.Ape.Mod.RewriteHelper.SubstituteVariables(context, true, text, Groups(ruleGroups), Groups(condGroups), maps); }
+		public static void WriteLog(IRequestContext context, int level, string format, object[] args) { Talvotra.Ape.Mod.RewriteHelper.WriteLog(context, level, format, args); }
 		public static int ProcessProxy(IRequestContext context, Balancer.ScanFlags flags, string url) { return Talvotra.Ape.Mod.RewriteHelper.DoRewriteProxy(context, (Talvotra.Ape.Mod.EProxyOptions)flags, url); }
 
 		static Talvotra.Ape.Common.TalvotraGroupCollection Groups(GroupList groups)

@@ -61,7 +61,7 @@ namespace ApeModules
     {
       Http.GroupList groups = new Http.GroupList(match);
       // Expands the replacement with this match's groups; the second group list is always empty.
-      string result = RewriteFlagResolver.blj(context, this.Replacement, groups, Http.GroupList.Empty, filters);
+      string result = RewriteFlagResolver.SubstituteVariables(context, this.Replacement, groups, Http.GroupList.Empty, filters);
       return result;
     }
   }

@@ -41,7 +41,7 @@ namespace ApeModules
     {
       this.templateProcessor = new Http.TemplateProcessor();
       // Registers the resolver under the 'e' key of the template processor.
-      this.templateProcessor.Handlers['e'] = new Http.VariableResolver(RequestFormatter.ase);
+      this.templateProcessor.Handlers['e'] = new Http.VariableResolver(RequestFormatter.EnvironmentVariable);
     }
 
     public IList<IConditionSet> Rules

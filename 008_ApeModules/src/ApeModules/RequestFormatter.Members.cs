@@ -36,7 +36,7 @@ namespace ApeModules
         static public string ExecutionTimeInSecondFrac( IRequestContext context, RequestLevel level )
         {
             // %{NAME}e (the format table's handler form).
-            if( level != null ) return ase( context, level );
+            if( level != null ) return EnvironmentVariable( context, level );
             return Elapsed().TotalSeconds.ToString( CultureInfo.InvariantCulture );
         }
 
@@ -114,7 +114,7 @@ namespace ApeModules
         /// <summary>
         /// %{NAME}e: the request's environment variable, empty when unset.
         /// </summary>
-        static public string ase( IRequestContext context, RequestLevel level )
+        static public string EnvironmentVariable( IRequestContext context, RequestLevel level )
         {
             string value;
             ( (Ape.Web.RequestContext)context ).Store.TryGet( level.Name, out value );

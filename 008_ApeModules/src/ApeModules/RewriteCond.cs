@@ -116,14 +116,14 @@ namespace ApeModules
 
 		public bool Evaluate(IRequestContext context, GroupList ruleGroups, GroupList condGroups, List<RewriteMap> rewriteMaps)
 		{
-			string value = RewriteFlagResolver.blj(context, input, ruleGroups, condGroups, rewriteMaps);
+			string value = RewriteFlagResolver.SubstituteVariables(context, input, ruleGroups, condGroups, rewriteMaps);
 			// With the "o" flag the expanded input is used as a header name, and that header's
 			// value is what gets tested.
 			if (noVars)
 				value = context.GetHeader(value);
 
 			bool bResult = nonMatching ^ regex.MatchRule(value, pattern, condGroups);
-			RewriteFlagResolver.blj(context, 4, "RewriteCond: input='{0}' pattern='{1}' => {2}", new object[] { value, pattern, bResult ? "matched" : "not-matched" });
+			RewriteFlagResolver.WriteLog(context, 4, "RewriteCond: input='{0}' pattern='{1}' => {2}", new object[] { value, pattern, bResult ? "matched" : "not-matched" });
 			return bResult;
 		}
 

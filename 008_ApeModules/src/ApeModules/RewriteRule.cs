@@ -352,7 +352,7 @@ namespace ApeModules
 
 		protected virtual int Execute(IRequestContext context, string url)
 		{
-			return RewriteFlagResolver.blj(context, default(ScanFlags), url);
+			return RewriteFlagResolver.ProcessProxy(context, default(ScanFlags), url);
 		}
 		internal static bool IsNotChain(RewriteRule rule)
 		{
@@ -365,7 +365,7 @@ namespace ApeModules
 			if (!string.IsNullOrEmpty(requestPath) && substitution.StartsWith(requestPath, System.StringComparison.OrdinalIgnoreCase))
 			{
 				string newSubst = substitution.Substring(requestPath.Length);
-				RewriteFlagResolver.blj(context, 5, "strip matching prefix: {0} -> {1}", new object[] { substitution, newSubst });
+				RewriteFlagResolver.WriteLog(context, 5, "strip matching prefix: {0} -> {1}", new object[] { substitution, newSubst });
 				return newSubst;
 			}
 
@@ -378,7 +378,7 @@ namespace ApeModules
 			if (string.IsNullOrEmpty(requestPath) || !string.IsNullOrEmpty(substitution) && (substitution[0] == '/' || substitution.StartsWith("http")))
 				return substitution;
 			string result = requestPath + substitution;
-			RewriteFlagResolver.blj(context, 5, "add per-dir prefix: {0} -> {1}", new object[] { substitution, result });
+			RewriteFlagResolver.WriteLog(context, 5, "add per-dir prefix: {0} -> {1}", new object[] { substitution, result });
 
 			return result;
 		}

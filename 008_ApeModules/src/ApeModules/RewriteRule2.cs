@@ -124,7 +124,7 @@ namespace ApeModules {
             GroupList cv;
             if(matchLink.Success && ApplyConditions(ctx, matchLink, vps, out cv)) {
                 GroupList mv = new GroupList(matchLink);
-                resValue = RewriteFlagResolver.blj(ctx, mSubstitution, mv, cv, vps);
+                resValue = RewriteFlagResolver.SubstituteVariables(ctx, mSubstitution, mv, cv, vps);
                 return true;
             } else {
                 resValue = linkValue;
@@ -149,7 +149,7 @@ namespace ApeModules {
                 GroupList cv;
                 if(matchExec2.Success && ApplyConditions(ctx, matchExec2, vps, out cv)) {
                     GroupList mv = new GroupList(matchExec2);
-                    string linkValue2 = RewriteFlagResolver.blj(ctx, mSubstitution, mv, cv, vps);
+                    string linkValue2 = RewriteFlagResolver.SubstituteVariables(ctx, mSubstitution, mv, cv, vps);
                     // Re-encoded so the rewritten link stays valid inside the HTML attribute.
                     // Example: "a=1&b=2" becomes "a=1&amp;b=2".
                     linkValue2 = linkValue2.Replace("&", "&amp;");

@@ -5,7 +5,7 @@ namespace Http
         /// <summary>
         /// All appended bytes, in order, as one array.
         /// </summary>
-        public byte[] csn()
+        public byte[] ToArray()
         {
             byte[] result = new byte[mq_Length];
             long position = 0;

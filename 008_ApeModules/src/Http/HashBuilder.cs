@@ -75,7 +75,7 @@ namespace Http
         {
             // A new MD5 instance is created and not disposed on each call; the appended chunks
             // remain, so repeated calls give the same result until Reset.
-            return MD5.Create().ComputeHash( csn() );
+            return MD5.Create().ComputeHash( ToArray() );
         }
 
         /// <summary>

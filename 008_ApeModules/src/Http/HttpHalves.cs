@@ -1,12 +1,12 @@
 namespace Http
 {
-  // Members the code calls that the classes' own files lack (obfuscated names as the code calls them).
+  // Members the code calls that the classes' own files lack.
   static partial class ServerTools
   {
     /// <summary>
     /// The URL made absolute on the request's own server.
     /// </summary>
-    public static string bgi(Core.IRequestContext context, string url)
+    public static string MakeAbsolute(Core.IRequestContext context, string url)
     {
       return new System.Uri(context.Request.Url, url).ToString();
     }
@@ -17,7 +17,7 @@ namespace Http
     /// <summary>
     /// Sets the query from its text.
     /// </summary>
-    public void eam(string value)
+    public void SetQuery(string value)
     {
       this.QueryParameters = ParseQueryString(value);
     }

@@ -11,7 +11,7 @@ namespace Http
         /// HTTP chunked transfer coding: the data in chunks of at most chunkSize bytes, each
         /// preceded by its hexadecimal size line, then the last (zero) chunk.
         /// </summary>
-        public static byte[] axr(byte[] data, int chunkSize)
+        public static byte[] EncodeChunked(byte[] data, int chunkSize)
         {
             var output = new MemoryStream();
             for (int offset = 0; offset < data.Length; offset += chunkSize)
@@ -30,7 +30,7 @@ namespace Http
         /// <summary>
         /// Decodes chunked transfer coding: the data of all chunks up to the last (zero) chunk.
         /// </summary>
-        public static byte[] axr(byte[] data)
+        public static byte[] DecodeChunked(byte[] data)
         {
             var output = new MemoryStream();
             var reader = new BinaryReader(new MemoryStream(data), Encoding.ASCII);

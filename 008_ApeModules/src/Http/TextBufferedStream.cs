@@ -121,7 +121,7 @@ namespace Http
                 length = this.buffer.Length - this._outputPosition;
             else
                 length = (long)count;
-            Array.Copy((Array)this.buffer.csn(), this._outputPosition, (Array)buffer, (long)offset, length);
+            Array.Copy((Array)this.buffer.ToArray(), this._outputPosition, (Array)buffer, (long)offset, length);
             this._outputPosition = this._outputPosition + length;
             return (int)length;
         }
@@ -154,7 +154,7 @@ namespace Http
         private void WriteHeld()
         {
             this._outputHasBeenReceived = true;
-            byte[] held = this.buffer.csn();
+            byte[] held = this.buffer.ToArray();
             if (held.Length > 0) this.baseStream.Write(held, 0, held.Length);
             this.buffer.Reset();
         }
@@ -179,7 +179,7 @@ namespace Http
             if (this.context.__nd9b459ca68dcfe4f6cdab3d9())
             {
                 byte[] numArray = this.Encoding.GetBytes(inputString);
-                bytes = LineReader.axr(numArray, 4096);
+                bytes = LineReader.EncodeChunked(numArray, 4096);
             }
             else
                 bytes = this.Encoding.GetBytes(inputString);
@@ -192,10 +192,10 @@ namespace Http
         {
             if (this.context.__nd9b459ca68dcfe4f6cdab3d9())
             {
-                byte[] numArray = LineReader.axr(this.buffer.csn());
+                byte[] numArray = LineReader.DecodeChunked(this.buffer.ToArray());
                 return this.Encoding.GetString(numArray);
             }
-            return this.Encoding.GetString(this.buffer.csn());
+            return this.Encoding.GetString(this.buffer.ToArray());
         }
     }
 }

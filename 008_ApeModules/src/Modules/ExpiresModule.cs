@@ -61,20 +61,20 @@ namespace Modules {
 		/// false here for a plain rule.
 		/// </summary>
 		public ExpiryRule CreateRule(){
-			return cnx(false);
+			return ParseRule(false);
 		}
 		/// <summary>
 		/// True here gives the relative rule.
 		/// </summary>
 		public ExpiryRule CreateRelativeRule(){
-			return cnx(true);
+			return ParseRule(true);
 		}
 		/// <summary>
 		/// "A&lt;seconds&gt;"/"M&lt;seconds&gt;" or "access|now|modification [plus] {&lt;n&gt; &lt;unit&gt;}*"; the relative
 		/// rule (ExpiresByType) takes it after the MIME type, whose '*' matches anything. Kind is
 		/// Exact for a time from the access, PrefixMatch for one from the file's modification.
 		/// </summary>
-		private ExpiryRule cnx(bool relative){
+		private ExpiryRule ParseRule(bool relative){
 			List<string> words=new List<string>();
 			for (int i=relative?1:0;i<arguments.Count;i++) words.AddRange(arguments[i].ToLowerInvariant().Split(new[]{' ','\t'},StringSplitOptions.RemoveEmptyEntries));
 			if (words.Count==0) throw new App.Errors.NotEnoughArgumentsException();

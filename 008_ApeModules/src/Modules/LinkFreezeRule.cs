@@ -183,7 +183,7 @@ namespace Modules
 		{
 			Http.UrlParser target = ResolveTarget(data);
 			string url = this.FreezeUrl(target);
-			url = Http.ServerTools.bgi(context, url);
+			url = Http.ServerTools.MakeAbsolute(context, url);
 			context.EndWithError(301, url);
 		}
 
@@ -194,7 +194,7 @@ namespace Modules
 		private void ReplaceInContent(Http.UrlParser data, string content)
 		{
 			string result = Helpers.ReplaceMatches(contentRegex, content, new MatchEvaluator(LinkFreezeRule.RebuildParameter));
-			data.eam(result);
+			data.SetQuery(result);
 		}
 
 		/// <summary>

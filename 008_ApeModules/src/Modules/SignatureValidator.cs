@@ -21,7 +21,7 @@ namespace Modules
 		/// </summary>
 		public string ValidateSignature(Match m)
 		{
-			if (HotlinkModule.bnu(host, policy, foundRule, m.Groups[2].Value))
+			if (HotlinkModule.IsValidSignature(host, policy, foundRule, m.Groups[2].Value))
 			{
 				return m.Groups[3].Value;
 			}

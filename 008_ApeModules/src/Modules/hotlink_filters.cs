@@ -99,7 +99,7 @@ namespace Modules
 			}
 			string content = ReadText();
 			// Every match of the pattern is replaced with the same text built from aio.
-			content = Http.DirectivePatterns.ContentRewriteRegex.Replace(content, HotlinkModule.bnx(context));
+			content = Http.DirectivePatterns.ContentRewriteRegex.Replace(content, HotlinkModule.SignedLinkReplacement(context));
 			WriteText(content);
 		}
 	}

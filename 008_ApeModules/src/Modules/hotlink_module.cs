@@ -83,7 +83,7 @@ namespace Modules {
 			/// <summary>
 			/// The replacement of the simple filter: every link gets the request's signature parameter.
 			/// </summary>
-			internal static string bnx(Core.IRequestContext context) {
+			internal static string SignedLinkReplacement(Core.IRequestContext context) {
 				HotlinkContext config = HotlinkContext.Of(context);
 				if (config == null) return "$0";
 				return "$1$2?" + LogPrefix + "=" + Sign(config.Signature, config.Expiration, ClientAddressOf(context, config.InvolveIp));
@@ -92,7 +92,7 @@ namespace Modules {
 			/// <summary>
 			/// True for a signature of the secret and address that has not expired.
 			/// </summary>
-			internal static bool bnu(string host, long policy, int rule, string value) {
+			internal static bool IsValidSignature(string host, long policy, int rule, string value) {
 				if (string.IsNullOrEmpty(value) || value.Length <= 32) return false;
 				string time = value.Substring(0, value.Length - 32);
 				long expiry;

@@ -14,7 +14,7 @@ namespace Modules
 		public HotlinkRule(bool allow, string mask)
 		{
 			this.allow = allow;
-			matcher = MatcherFactory.buw(mask);
+			matcher = MatcherFactory.Create(mask);
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace Modules
 		/// </summary>
 		public bool Handle(IRequestContext context, int status, string name, string value, long flags)
 		{
-			return HotlinkModule.bnu(name, flags, status, context.Request.QueryString[value]);
+			return HotlinkModule.IsValidSignature(name, flags, status, context.Request.QueryString[value]);
 		}
 
 		public void Protect(IRequestContext context)
@@ -139,7 +139,7 @@ namespace Modules
 	/// </summary>
 	internal static class MatcherFactory
 	{
-		public static IMatcher buw(string mask)
+		public static IMatcher Create(string mask)
 		{
 			return new AddressMatcher(HandlerFactory.Create(mask));
 		}
