@@ -11,7 +11,7 @@ using Xunit;
 namespace Talvotra.Tests.Editor
 {
     /// <summary>
-    /// Issue 18's jobs, through the EditorControl MainForm creates when it is started with files
+    /// The editor's jobs, through the EditorControl MainForm creates when it is started with files
     /// (the bare editor window). Commands go through the editor's own key dispatcher, as its menus do.
     /// </summary>
     public class EditorTests

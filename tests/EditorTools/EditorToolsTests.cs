@@ -17,7 +17,7 @@ using Xunit;
 namespace Talvotra.Tests.EditorTools
 {
     /// <summary>
-    /// Issue 19's jobs from the editor's menus and shortcuts, with EditorControl as MainForm creates it.
+    /// The editor tools' jobs from the editor's menus and shortcuts, with EditorControl as MainForm creates it.
     /// </summary>
     public class EditorToolsTests
     {

@@ -19,7 +19,7 @@ using static Talvotra.Tests.Licence.LicenceDialog;
 namespace Talvotra.Tests.Licence
 {
     /// <summary>
-    /// Issue 20's jobs through the licence manager as the tree's menu item and the editor's
+    /// The licensing jobs through the licence manager as the tree's menu item and the editor's
     /// Help > License manager open it, and the rules behind them. Names, keys and flags the code
     /// reads from its hidden string store are blank placeholders; the tests show where that stops a job.
     /// </summary>

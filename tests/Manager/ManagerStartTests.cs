@@ -13,7 +13,7 @@ using Xunit;
 namespace Talvotra.Tests.Manager
 {
     /// <summary>
-    /// Issue 17's jobs, through MainForm as Program.Main creates it. The tree window is entered with
+    /// The manager's jobs, through MainForm as Program.Main creates it. The tree window is entered with
     /// the version flag argument, because the registry key the IIS version is read from is a hidden
     /// string (blank placeholder) that cannot be set.
     /// </summary>

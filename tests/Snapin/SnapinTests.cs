@@ -13,7 +13,7 @@ using Xunit;
 namespace Talvotra.Tests.Snapin
 {
     /// <summary>
-    /// Issue 21's jobs, through the snap-in as the example loads it: the provider registered by
+    /// The snap-in's jobs, through the snap-in as the example loads it: the provider registered by
     /// SnapinRegistrator in the sample administration.config, its module and page on a local connection.
     /// </summary>
     public class SnapinTests
