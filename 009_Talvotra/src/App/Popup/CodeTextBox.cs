@@ -155,23 +155,23 @@ namespace App.Popup
     {
       get
       {
-        return savedTextHash == Helper.HashOfObject((object) Helper.GetControlText((object) this));
+        return savedTextHash == Helper.HashOfObject(Helper.GetControlText(this));
       }
       set
       {
         if (value)
-          savedTextHash = Helper.HashOfTextSnapshot((object) Helper.GetTextSnapshot((object) this));
+          savedTextHash = Helper.HashOfTextSnapshot(Helper.GetTextSnapshot(this));
         else
           savedTextHash = 0;
       }
     }
     protected override void OnSizeChanged(EventArgs e)
     {
-      Helper.SizeChangedHandler((object) this, e);
+      Helper.SizeChangedHandler(this, e);
     }
     protected override void OnTextChanged(EventArgs e)
     {
-      Helper.TextChangedHandler((object) this, e);
+      Helper.TextChangedHandler(this, e);
     }
     /// <summary>
     /// Rebuilds the text as plain characters in ForeColor and Font, dropping all highlighting. The
@@ -184,16 +184,16 @@ namespace App.Popup
       updating = true;
       SaveViewState();
       NativeMethods.NativePoint scrollPosition = GetScrollPosition();
-      int selectionStart = Helper.GetSelectionStart2((object) this);
-      string text = Helper.GetControlText2((object) this);
-      Helper.ClearTextBox((object) this);
-      Helper.SetSelectionColor((object) this, Helper.GetForeColor((object) this));
-      Helper.SetSelectionFont((object) this, Helper.GetFont((object) this));
-      Helper.SetControlText((object) this, text);
-      Helper.SetSelectionStart((object) this, selectionStart);
+      int selectionStart = Helper.GetSelectionStart2(this);
+      string text = Helper.GetControlText2(this);
+      Helper.ClearTextBox(this);
+      Helper.SetSelectionColor(this, Helper.GetForeColor(this));
+      Helper.SetSelectionFont(this, Helper.GetFont(this));
+      Helper.SetControlText(this, text);
+      Helper.SetSelectionStart(this, selectionStart);
       this.SetScrollPosition(scrollPosition);
       RestoreViewState();
-      Helper.InvalidateControl((object) this);
+      Helper.InvalidateControl(this);
       updating = false;
     }
     /// <summary>
@@ -210,9 +210,9 @@ namespace App.Popup
       System.Collections.IEnumerator ruleEnumerator = rules.GetEnumerator2();
       try
       {
-        while (Helper.MoveNextEnumerator3((object) ruleEnumerator))
+        while (Helper.MoveNextEnumerator3(ruleEnumerator))
         {
-          style = (TokenStyle) Helper.GetEnumeratorCurrent2((object) ruleEnumerator);
+          style = (TokenStyle) Helper.GetEnumeratorCurrent2(ruleEnumerator);
           if (style.Role == Talvotra.Ape.Editor.RichEditor.DescriptorRecognition.RegEx)
           {
             // Compiled regexes are cached by their pattern text, so each distinct pattern is built
@@ -224,31 +224,31 @@ namespace App.Popup
               regex = new Regex(style.Token, RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.Multiline | RegexOptions.IgnoreCase);
               regexCache.Add(style.Token, regex);
             }
-            matches = Helper.GetMatches((object) regex, text);
-            System.Collections.IEnumerator matchEnumerator = Helper.GetMatchEnumerator((object) matches);
+            matches = Helper.GetMatches(regex, text);
+            System.Collections.IEnumerator matchEnumerator = Helper.GetMatchEnumerator(matches);
             try
             {
-              while (Helper.MoveNextEnumerator2((object) matchEnumerator))
+              while (Helper.MoveNextEnumerator2(matchEnumerator))
               {
-                match = (Match) Helper.GetEnumeratorCurrent3((object) matchEnumerator);
-                if (Helper.GetGroupCount((object) Helper.GetMatchGroups((object) match)) > 1)
+                match = (Match) Helper.GetEnumeratorCurrent3(matchEnumerator);
+                if (Helper.GetGroupCount(Helper.GetMatchGroups(match)) > 1)
                 {
-                  for (group = 1; group < Helper.GetGroupCount2((object) Helper.GetMatchGroups4((object) match)); ++group)
+                  for (group = 1; group < Helper.GetGroupCount2(Helper.GetMatchGroups4(match)); ++group)
                   {
                     // Each group is selected in the control and styled through the selection, so
                     // the caret and selection are left moved after this method. The matches are
                     // computed on the text passed in, so that text must equal the control's text,
                     // or the indexes land on the wrong characters.
-                    Helper.SetSelectionStart3((object) this, Helper.GetCaptureIndex((object) Helper.GetGroup((object) Helper.GetMatchGroups2((object) match), group)));
-                    Helper.SetSelectionLength2((object) this, Helper.GetCaptureLength((object) Helper.GetGroup2((object) Helper.GetMatchGroups3((object) match), group)));
+                    Helper.SetSelectionStart3(this, Helper.GetCaptureIndex(Helper.GetGroup(Helper.GetMatchGroups2(match), group)));
+                    Helper.SetSelectionLength2(this, Helper.GetCaptureLength(Helper.GetGroup2(Helper.GetMatchGroups3(match), group)));
                     // Transparent means "keep the current colour". Text already Gray is never
                     // recoloured, so a Gray rule that runs earlier wins over later rules on the
                     // same characters.
-                    if (Helper.ColorsDiffer(style.Color, Helper.TransparentColor()) && Helper.ColorsDiffer2(Helper.GetSelectionColor((object) this), Helper.GrayColor()))
-                      Helper.SetSelectionColor2((object) this, style.Color);
+                    if (Helper.ColorsDiffer(style.Color, Helper.TransparentColor()) && Helper.ColorsDiffer2(Helper.GetSelectionColor(this), Helper.GrayColor()))
+                      Helper.SetSelectionColor2(this, style.Color);
                     // A null Font leaves the existing font of the matched text unchanged.
                     if (style.Font != null)
-                      Helper.SetSelectionFont2((object) this, style.Font);
+                      Helper.SetSelectionFont2(this, style.Font);
                   }
                 }
               }
@@ -257,7 +257,7 @@ namespace App.Popup
             {
               IDisposable matchDisposable = matchEnumerator as IDisposable;
               if (matchDisposable != null)
-                Helper.DisposeObject2((object) matchDisposable);
+                Helper.DisposeObject2(matchDisposable);
             }
           }
         }
@@ -266,7 +266,7 @@ namespace App.Popup
       {
         IDisposable ruleDisposable = ruleEnumerator as IDisposable;
         if (ruleDisposable != null)
-          Helper.DisposeObject3((object) ruleDisposable);
+          Helper.DisposeObject3(ruleDisposable);
       }
     }
     /// <summary>
@@ -275,22 +275,22 @@ namespace App.Popup
     /// </summary>
     private Hashtable BuildColorTable(StringBuilder rtf)
     {
-      Helper.AppendString7((object) rtf, (string) StringTable.DecodeAt9462Len24());
+      Helper.AppendString7(rtf, (string) StringTable.DecodeAt9462Len24());
       Hashtable colors = new Hashtable();
       int colorIndex = 1;
-      this.AddColor(rtf, Helper.GetForeColor2((object) this), ref colorIndex, colors);
-      this.AddColor(rtf, Helper.GetBackColor((object) this), ref colorIndex, colors);
+      this.AddColor(rtf, Helper.GetForeColor2(this), ref colorIndex, colors);
+      this.AddColor(rtf, Helper.GetBackColor(this), ref colorIndex, colors);
       TokenStyle style;
       System.Collections.IEnumerator enumerator = rules.GetEnumerator2();
       try
       {
-        while (Helper.MoveNextEnumerator4((object) enumerator))
+        while (Helper.MoveNextEnumerator4(enumerator))
         {
-          style = (TokenStyle) Helper.GetEnumeratorCurrent4((object) enumerator);
+          style = (TokenStyle) Helper.GetEnumeratorCurrent4(enumerator);
           // Hashtable keys use Color equality, which also compares how a colour was created. A
           // named colour and the same ARGB value built with FromArgb count as different keys and
           // get separate entries.
-          if (!Helper.HashtableContainsKey((object) colors, (object) style.Color))
+          if (!Helper.HashtableContainsKey(colors, style.Color))
             this.AddColor(rtf, style.Color, ref colorIndex, colors);
         }
       }
@@ -298,9 +298,9 @@ namespace App.Popup
       {
         IDisposable disposable = enumerator as IDisposable;
         if (disposable != null)
-          Helper.DisposeObject4((object) disposable);
+          Helper.DisposeObject4(disposable);
       }
-      Helper.AppendString8((object) rtf, (string) StringTable.DecodeAt6896Len4());
+      Helper.AppendString8(rtf, (string) StringTable.DecodeAt6896Len4());
       return colors;
     }
     /// <summary>
@@ -309,8 +309,8 @@ namespace App.Popup
     /// </summary>
     private void ApplyRtf(StringBuilder header, StringBuilder body)
     {
-      string rtf = Helper.ConcatStrings(Helper.ToStringOf2((object) header), Helper.ToStringOf3((object) body));
-      Helper.SetRtf((object) this, rtf);
+      string rtf = Helper.ConcatStrings(Helper.ToStringOf2(header), Helper.ToStringOf3(body));
+      Helper.SetRtf(this, rtf);
     }
     /// <summary>
     /// Fonts are keyed by name only, so two fonts that differ only in size or style share one table
@@ -323,13 +323,13 @@ namespace App.Popup
       // This value is overwritten by TryGetValue in every case. The index that is used comes
       // either from the lookup or from Count just before the new entry is added.
       int fontIndex = fonts.Count;
-      if (!fonts.TryGetValue(Helper.GetFontName((object) font), out fontIndex))
+      if (!fonts.TryGetValue(Helper.GetFontName(font), out fontIndex))
       {
         fontIndex = fonts.Count;
         CodeTextBox.AddFontTableEntry(this.fontTableBuilder, font, fonts);
       }
-      Helper.AppendString10((object) Helper.AppendInt((object) Helper.AppendString9((object) rtf, (string) StringTable.DecodeAt8256Len4()), fontIndex), (string) StringTable.DecodeAt72Len2());
-      Helper.AppendString11((object) rtf, this.fontTable.GetFontCodes(font));
+      Helper.AppendString10(Helper.AppendInt(Helper.AppendString9(rtf, (string) StringTable.DecodeAt8256Len4()), fontIndex), (string) StringTable.DecodeAt72Len2());
+      Helper.AppendString11(rtf, this.fontTable.GetFontCodes(font));
     }
     /// <summary>
     /// Each new entry takes the current Count as its index before being added, so indexes run 0, 1,
@@ -338,16 +338,16 @@ namespace App.Popup
     private static void AddFontTableEntry(StringBuilder table, Font font, FontIndex fonts)
     {
       int fontIndex = fonts.Count;
-      Helper.AppendString12((object) table, (string) StringTable.ReadStringAt9090Length8());
-      Helper.AppendString14((object) Helper.AppendInt2((object) Helper.AppendString13((object) table, (string) StringTable.ReadStringAt10778Length6()), fontIndex), (string) StringTable.DecodeAt8936Len10());
-      Helper.AppendString17((object) Helper.AppendString16((object) Helper.AppendString15((object) table, (string) StringTable.DecodeAt8836Len22()), Helper.GetFontName2((object) font)), (string) StringTable.DecodeAt8480Len4());
-      fonts.Add(Helper.GetFontName3((object) font), fontIndex);
+      Helper.AppendString12(table, (string) StringTable.ReadStringAt9090Length8());
+      Helper.AppendString14(Helper.AppendInt2(Helper.AppendString13(table, (string) StringTable.ReadStringAt10778Length6()), fontIndex), (string) StringTable.DecodeAt8936Len10());
+      Helper.AppendString17(Helper.AppendString16(Helper.AppendString15(table, (string) StringTable.DecodeAt8836Len22()), Helper.GetFontName2(font)), (string) StringTable.DecodeAt8480Len4());
+      fonts.Add(Helper.GetFontName3(font), fontIndex);
     }
     private void AppendDefaultStyle(StringBuilder rtf, Hashtable colors, FontIndex fonts)
     {
-      this.AppendFont(rtf, Helper.GetFont4((object) this), fonts);
-      CodeTextBox.AppendForeColor(rtf, Helper.GetForeColor3((object) this), colors);
-      CodeTextBox.AppendFontSize(rtf, (int) Helper.GetFontSize((object) Helper.GetFont5((object) this)));
+      this.AppendFont(rtf, Helper.GetFont4(this), fonts);
+      CodeTextBox.AppendForeColor(rtf, Helper.GetForeColor3(this), colors);
+      CodeTextBox.AppendFontSize(rtf, (int) Helper.GetFontSize(Helper.GetFont5(this)));
       CodeTextBox.AppendSpace(rtf);
     }
     /// <summary>
@@ -362,8 +362,8 @@ namespace App.Popup
       if (font != null)
       {
         this.AppendFont(rtf, font, fonts);
-        CodeTextBox.AppendFontSize(rtf, (int) Helper.GetFontSize2((object) font));
-        Helper.AppendString18((object) rtf, this.fontTable.GetFontCodes(font));
+        CodeTextBox.AppendFontSize(rtf, (int) Helper.GetFontSize2(font));
+        Helper.AppendString18(rtf, this.fontTable.GetFontCodes(font));
       }
       CodeTextBox.AppendSpace(rtf);
     }
@@ -373,11 +373,11 @@ namespace App.Popup
     /// </summary>
     private static void AppendForeColor(StringBuilder rtf, Color color, Hashtable colors)
     {
-      Helper.AppendObject((object) Helper.AppendString19((object) rtf, (string) StringTable.ReadStringAt8428Length6()), Helper.GetHashtableItem((object) colors, (object) color));
+      Helper.AppendObject(Helper.AppendString19(rtf, (string) StringTable.ReadStringAt8428Length6()), Helper.GetHashtableItem(colors, color));
     }
     private void AppendBackColor(StringBuilder rtf, Color color, Hashtable colors)
     {
-      Helper.AppendObject2((object) Helper.AppendString20((object) rtf, (string) StringTable.ReadStringAt8304Length6()), Helper.GetHashtableItem2((object) colors, (object) color));
+      Helper.AppendObject2(Helper.AppendString20(rtf, (string) StringTable.ReadStringAt8304Length6()), Helper.GetHashtableItem2(colors, color));
     }
     /// <summary>
     /// RTF font sizes are in half-points, so the size is doubled. For example, 11 pt becomes 22.
@@ -385,11 +385,11 @@ namespace App.Popup
     /// </summary>
     private static void AppendFontSize(StringBuilder rtf, int size)
     {
-      Helper.AppendInt3((object) Helper.AppendString21((object) rtf, (string) StringTable.ReadStringAt8256Length6()), size * 2);
+      Helper.AppendInt3(Helper.AppendString21(rtf, (string) StringTable.ReadStringAt8256Length6()), size * 2);
     }
     private static void AppendParagraphEnd(StringBuilder rtf)
     {
-      Helper.AppendString22((object) rtf, (string) StringTable.ReadStringAt23950Length10());
+      Helper.AppendString22(rtf, (string) StringTable.ReadStringAt23950Length10());
     }
     /// <summary>
     /// Characters below 128 are copied as they are. Any other character is written as its decimal
@@ -399,31 +399,31 @@ namespace App.Popup
     private static void AppendEscaped(StringBuilder rtf, string text)
     {
       string value = text;
-      for (int index = 0; index < Helper.GetStringLength13((object) value); ++index)
+      for (int index = 0; index < Helper.GetStringLength13(value); ++index)
       {
-        char ch = Helper.GetCharAt2((object) value, index);
+        char ch = Helper.GetCharAt2(value, index);
         if (ch < 128)
-          Helper.AppendChar5((object) rtf, ch);
+          Helper.AppendChar5(rtf, ch);
         else
-          Helper.AppendString23((object) rtf, Helper.ConcatObjects(StringTable.ReadStringAt10614Length4(), (object) (int) ch, StringTable.ReadSegment3336Len2()));
+          Helper.AppendString23(rtf, Helper.ConcatObjects(StringTable.ReadStringAt10614Length4(), (int) ch, StringTable.ReadSegment3336Len2()));
       }
     }
     private static void AppendSpace(StringBuilder rtf)
     {
-      Helper.AppendChar6((object) rtf, ' ');
+      Helper.AppendChar6(rtf, ' ');
     }
     public bool CanUndo
     {
       get
       {
-        return Helper.HasUndo((object) this);
+        return Helper.HasUndo(this);
       }
     }
     public bool CanRedo
     {
       get
       {
-        return Helper.HasRedo((object) this);
+        return Helper.HasRedo(this);
       }
     }
     /// <summary>
@@ -434,8 +434,8 @@ namespace App.Popup
     /// </summary>
     private void TrimUndoList()
     {
-      while (Helper.GetArrayListCount3((object) undoList) > undoLimit)
-        Helper.RemoveArrayListAt((object) undoList, undoLimit);
+      while (Helper.GetArrayListCount3(undoList) > undoLimit)
+        Helper.RemoveArrayListAt(undoList, undoLimit);
     }
     /// <summary>
     /// The current state is pushed onto the redo stack before the newest undo entry is restored, so
@@ -449,17 +449,17 @@ namespace App.Popup
       // This flag makes VScrollHandler ignore the scroll events raised while the RTF and scroll
       // position are replaced.
       undoRedoInProgress = true;
-      Helper.PushStack((object) redoStack, (object) new CodeTextBox.UndoEntry(Helper.GetRtf3((object) this), GetScrollPosition(), Helper.GetSelectionStart4((object) this)));
-      CodeTextBox.UndoEntry entry = (CodeTextBox.UndoEntry) Helper.GetArrayListItem((object) undoList, 0);
-      Helper.RemoveArrayListAt2((object) undoList, 0);
+      Helper.PushStack(redoStack, new CodeTextBox.UndoEntry(Helper.GetRtf3(this), GetScrollPosition(), Helper.GetSelectionStart4(this)));
+      CodeTextBox.UndoEntry entry = (CodeTextBox.UndoEntry) Helper.GetArrayListItem(undoList, 0);
+      Helper.RemoveArrayListAt2(undoList, 0);
       // SaveViewState and RestoreViewState must bracket the RTF swap as a pair. Nesting them would
       // overwrite the stored eventMask.
       SaveViewState();
-      Helper.SetRtf2((object) this, entry.Text);
-      Helper.SetSelectionStart5((object) this, entry.CursorPosition);
+      Helper.SetRtf2(this, entry.Text);
+      Helper.SetSelectionStart5(this, entry.CursorPosition);
       this.SetScrollPosition(entry.ScrollPosition);
       RestoreViewState();
-      Helper.InvalidateControl3((object) this);
+      Helper.InvalidateControl3(this);
       lastUndoEntry = entry;
       undoRedoInProgress = false;
     }
@@ -472,17 +472,17 @@ namespace App.Popup
       if (!CanRedo)
         return;
       undoRedoInProgress = true;
-      Helper.InsertArrayList2((object) undoList, 0, (object) new CodeTextBox.UndoEntry(Helper.GetRtf4((object) this), GetScrollPosition(), Helper.GetSelectionStart6((object) this)));
+      Helper.InsertArrayList2(undoList, 0, new CodeTextBox.UndoEntry(Helper.GetRtf4(this), GetScrollPosition(), Helper.GetSelectionStart6(this)));
       // Trimming happens before the pop, so an undo list already at its limit drops its oldest
       // entry here.
       this.TrimUndoList();
-      CodeTextBox.UndoEntry entry = (CodeTextBox.UndoEntry) Helper.PopStack((object) redoStack);
+      CodeTextBox.UndoEntry entry = (CodeTextBox.UndoEntry) Helper.PopStack(redoStack);
       SaveViewState();
-      Helper.SetRtf3((object) this, entry.Text);
-      Helper.SetSelectionStart7((object) this, entry.CursorPosition);
+      Helper.SetRtf3(this, entry.Text);
+      Helper.SetSelectionStart7(this, entry.CursorPosition);
       this.SetScrollPosition(entry.ScrollPosition);
       RestoreViewState();
-      Helper.InvalidateControl4((object) this);
+      Helper.InvalidateControl4(this);
       undoRedoInProgress = false;
     }
     /// <summary>
@@ -492,17 +492,17 @@ namespace App.Popup
     /// </summary>
     private string GetCompletionPrefix(string text, out int start, out int end)
     {
-      int position = Helper.GetSelectionStart8((object) this) - 1;
+      int position = Helper.GetSelectionStart8(this) - 1;
       if (position < 0)
         position = 0;
-      string word = Helper.ToUpperString5((object) this.GetWordAt(text, position, out start, out end));
-      if (!Helper.IsNullOrEmptyString2(word) && Helper.IsRegexMatch((object) wordPattern, word))
+      string word = Helper.ToUpperString5(this.GetWordAt(text, position, out start, out end));
+      if (!Helper.IsNullOrEmptyString2(word) && Helper.IsRegexMatch(wordPattern, word))
       {
         // When wordPattern matches, only its group 1 is kept as the prefix, and start is moved so
         // that end minus start equals the prefix length. For example, end 10 and a 3-character
         // prefix give start 7.
-        word = Helper.GetCaptureValue((object) Helper.GetGroup3((object) Helper.GetMatchGroups5((object) Helper.RegexMatch((object) wordPattern, word)), 1));
-        start = end - Helper.GetStringLength14((object) word);
+        word = Helper.GetCaptureValue(Helper.GetGroup3(Helper.GetMatchGroups5(Helper.RegexMatch(wordPattern, word)), 1));
+        start = end - Helper.GetStringLength14(word);
       }
       return word;
     }
@@ -513,19 +513,19 @@ namespace App.Popup
     /// </summary>
     private void ReplaceRange(int start, int end, string replacement)
     {
-      Helper.SetSelectionStart8((object) this, start);
-      Helper.SetSelectionLength22((object) this, end - start);
-      Helper.SetSelectedText((object) this, replacement);
-      Helper.SetSelectionStart10((object) this, Helper.GetSelectionStart9((object) this) + Helper.GetSelectionLength2((object) this));
-      Helper.SetSelectionLength3((object) this, 0);
+      Helper.SetSelectionStart8(this, start);
+      Helper.SetSelectionLength22(this, end - start);
+      Helper.SetSelectedText(this, replacement);
+      Helper.SetSelectionStart10(this, Helper.GetSelectionStart9(this) + Helper.GetSelectionLength2(this));
+      Helper.SetSelectionLength3(this, 0);
     }
     protected virtual string CorrectAutoCompleteItem(string item)
     {
-      return Helper.CorrectItem((object) this, item);
+      return Helper.CorrectItem(this, item);
     }
     protected virtual void CorrectCursorPosition()
     {
-      Helper.NoOp((object) this);
+      Helper.NoOp(this);
     }
     /// <summary>
     /// Does nothing when the picker is already hidden, so CompletionActive is only cleared together
@@ -533,9 +533,9 @@ namespace App.Popup
     /// </summary>
     private void HidePopup()
     {
-      if (!Helper.GetVisible((object) itemPicker))
+      if (!Helper.GetVisible(itemPicker))
         return;
-      Helper.SetVisible((object) itemPicker, false);
+      Helper.SetVisible(itemPicker, false);
       CompletionActive = false;
     }
     /// <summary>
@@ -546,28 +546,28 @@ namespace App.Popup
     {
       NativeMethods.NativePoint position;
       position = new NativeMethods.NativePoint();
-      NativeMethods.SendMessage(Helper.GetHandle2((object) this), 1245, 0, ref position);
+      NativeMethods.SendMessage(Helper.GetHandle2(this), 1245, 0, ref position);
       return position;
     }
     internal void SetScrollPosition(NativeMethods.NativePoint position)
     {
-      NativeMethods.SendMessage(Helper.GetHandle3((object) this), 1246, 0, ref position);
+      NativeMethods.SendMessage(Helper.GetHandle3(this), 1246, 0, ref position);
     }
     protected override void OnVScroll(EventArgs e)
     {
-      Helper.VScrollHandler((object) this, e);
+      Helper.VScrollHandler(this, e);
     }
     protected override void OnMouseDown(MouseEventArgs e)
     {
-      Helper.MouseDownHandler((object) this, e);
+      Helper.MouseDownHandler(this, e);
     }
     protected override void WndProc(ref Message m)
     {
-      Helper.WndProcHandler((object) this, ref m);
+      Helper.WndProcHandler(this, ref m);
     }
     protected override void OnLostFocus(EventArgs e)
     {
-      Helper.LostFocusHandler((object) this, e);
+      Helper.LostFocusHandler(this, e);
     }
     private void BaseOnSizeChanged(EventArgs e)
     {
@@ -629,8 +629,8 @@ namespace App.Popup
     /// </summary>
     public void StartRefreshWait()
     {
-      Helper.ResetEvent((object) refreshEvent);
-      Helper.RegisterWait((WaitHandle) refreshEvent, new WaitOrTimerCallback(this.RefreshTimerCallback), (object) this, 500, true);
+      Helper.ResetEvent(refreshEvent);
+      Helper.RegisterWait((WaitHandle) refreshEvent, new WaitOrTimerCallback(this.RefreshTimerCallback), this, 500, true);
     }
     /// <summary>
     /// Runs on a thread-pool thread. The wait is registered with executeOnlyOnce, so this method
@@ -653,7 +653,7 @@ namespace App.Popup
     /// </summary>
     public void SuspendRefresh()
     {
-      NativeMethods.PostMessage(Helper.GetHandle4((object) this), 1025, 0, (string) null);
+      NativeMethods.PostMessage(Helper.GetHandle4(this), 1025, 0, (string) null);
       this.refreshPending = false;
     }
     /// <summary>
@@ -662,42 +662,42 @@ namespace App.Popup
     /// </summary>
     public void SetText(string text)
     {
-      if (text == null || Helper.StringEquals(text, Helper.GetControlText9((object) this)))
+      if (text == null || Helper.StringEquals(text, Helper.GetControlText9(this)))
         return;
       this.lastUndoEntry = (CodeTextBox.UndoEntry) null;
-      Helper.SetControlText2((object) this, text);
+      Helper.SetControlText2(this, text);
     }
     /// <summary>
     /// Layout is suspended around all the property changes and resumed without performing layout.
     /// </summary>
     private void InitializeEditor()
     {
-      Helper.SuspendControlLayout((object) this);
-      Helper.SetWordWrap((object) this, false);
-      Helper.SetScrollBars((object) this, RichTextBoxScrollBars.Both);
-      Helper.SetDetectUrls((object) this, false);
+      Helper.SuspendControlLayout(this);
+      Helper.SetWordWrap(this, false);
+      Helper.SetScrollBars(this, RichTextBoxScrollBars.Both);
+      Helper.SetDetectUrls(this, false);
       // This fallback font stays if no installed family has exactly the name looked for. The
       // comparison is ordinal and case-sensitive.
-      Helper.SetFont((object) this, new Font((string) StringTable.ReadSegment7094Len22(), 11f));
+      Helper.SetFont(this, new Font((string) StringTable.ReadSegment7094Len22(), 11f));
       InstalledFontCollection installedFonts = new InstalledFontCollection();
-      foreach (FontFamily family in Helper.GetFontFamilies((object) installedFonts))
+      foreach (FontFamily family in Helper.GetFontFamilies(installedFonts))
       {
-        if (Helper.StringEquals2((object) Helper.GetFamilyName((object) family), (string) StringTable.ReadSegment21696Len16()))
+        if (Helper.StringEquals2(Helper.GetFamilyName(family), (string) StringTable.ReadSegment21696Len16()))
         {
-          Helper.SetFont2((object) this, new Font(family, 11f));
+          Helper.SetFont2(this, new Font(family, 11f));
           break;
         }
       }
-      Helper.SetHideSelection((object) this, false);
+      Helper.SetHideSelection(this, false);
       this.toolTip = new ToolTip();
-      Helper.SetUseAnimation((object) this.toolTip, true);
-      Helper.SetUseFading((object) this.toolTip, true);
-      Helper.SetShowAlways((object) this.toolTip, true);
-      Helper.SetToolTipBackColor((object) this.toolTip, Helper.ColorFromArgb(240, 240, 240));
-      Helper.AddSelectionChanged((object) this, new EventHandler(this.SelectionChangedHandler));
-      Helper.AddKeyDown((object) this, new KeyEventHandler(this.KeyDownHandler));
-      Helper.AddKeyPress((object) this, new KeyPressEventHandler(this.KeyPressHandler));
-      Helper.ResumeLayout4((object) this, false);
+      Helper.SetUseAnimation(this.toolTip, true);
+      Helper.SetUseFading(this.toolTip, true);
+      Helper.SetShowAlways(this.toolTip, true);
+      Helper.SetToolTipBackColor(this.toolTip, Helper.ColorFromArgb(240, 240, 240));
+      Helper.AddSelectionChanged(this, new EventHandler(this.SelectionChangedHandler));
+      Helper.AddKeyDown(this, new KeyEventHandler(this.KeyDownHandler));
+      Helper.AddKeyPress(this, new KeyPressEventHandler(this.KeyPressHandler));
+      Helper.ResumeLayout4(this, false);
     }
     /// <summary>
     /// Swallows a single tab character after an indent or outdent, then clears the flag, so later
@@ -705,9 +705,9 @@ namespace App.Popup
     /// </summary>
     private void KeyPressHandler(object sender, KeyPressEventArgs e)
     {
-      if (Helper.GetKeyChar((object) e) != '\t' || !this.tabHandled)
+      if (Helper.GetKeyChar(e) != '\t' || !this.tabHandled)
         return;
-      Helper.SetHandled((object) e, true);
+      Helper.SetHandled(e, true);
       this.tabHandled = false;
     }
     /// <summary>
@@ -716,30 +716,30 @@ namespace App.Popup
     /// </summary>
     private void KeyDownHandler(object sender, KeyEventArgs e)
     {
-      if (Helper.GetSelectionLength4((object) this) <= 0)
+      if (Helper.GetSelectionLength4(this) <= 0)
         return;
-      bool indent = Helper.GetKeyData((object) e) == Keys.Tab;
-      bool outdent = Helper.GetKeyData2((object) e) == (Keys.Shift | Keys.Tab);
+      bool indent = Helper.GetKeyData(e) == Keys.Tab;
+      bool outdent = Helper.GetKeyData2(e) == (Keys.Shift | Keys.Tab);
       if (!outdent && !indent)
         return;
-      int selectionStart = Helper.GetSelectionStart15((object) this);
+      int selectionStart = Helper.GetSelectionStart15(this);
       // The selection is widened one character to the left, so a separator just before the
       // selection becomes part of the replaced text. At position 0 there is nothing to include.
-      if (Helper.GetSelectionStart16((object) this) > 0)
-        Helper.SetSelectionStart13((object) this, Helper.GetSelectionStart17((object) this) - 1);
-      string selected = Helper.GetSelectedText((object) this);
+      if (Helper.GetSelectionStart16(this) > 0)
+        Helper.SetSelectionStart13(this, Helper.GetSelectionStart17(this) - 1);
+      string selected = Helper.GetSelectedText(this);
       // Tab and Shift+Tab swap the same two fixed strings in opposite directions. Outdent only
       // touches places where the longer string occurs.
-      selected = indent ? Helper.ReplaceString4((object) selected, (string) StringTable.ReadStringAt758Length2(), (string) StringTable.ReadStringAt6898Length4()) : Helper.ReplaceString5((object) selected, (string) StringTable.ReadStringAt6898Length4(), (string) StringTable.ReadStringAt758Length2());
-      Helper.SetSelectedText2((object) this, selected);
-      Helper.SetHandled2((object) e, true);
+      selected = indent ? Helper.ReplaceString4(selected, (string) StringTable.ReadStringAt758Length2(), (string) StringTable.ReadStringAt6898Length4()) : Helper.ReplaceString5(selected, (string) StringTable.ReadStringAt6898Length4(), (string) StringTable.ReadStringAt758Length2());
+      Helper.SetSelectedText2(this, selected);
+      Helper.SetHandled2(e, true);
       // Marking KeyDown as handled does not stop the following KeyPress. This flag lets
       // KeyPressHandler swallow the one tab character that follows.
       this.tabHandled = true;
       // The selection restarts at the original start, not the widened one, and takes the length of
       // the replaced text.
-      Helper.SetSelectionStart14((object) this, selectionStart);
-      Helper.SetSelectionLength5((object) this, Helper.GetStringLength26((object) selected));
+      Helper.SetSelectionStart14(this, selectionStart);
+      Helper.SetSelectionLength5(this, Helper.GetStringLength26(selected));
     }
     private void SelectionChangedHandler(object sender, EventArgs e)
     {
@@ -747,7 +747,7 @@ namespace App.Popup
         return;
       // Line and column are both shown 1-based. For example, the caret at the first character of
       // the third line shows line 3 and column 1. Nothing is shown while updating is set.
-      this.ShowTooltip(Helper.FormatString((string) StringTable.ReadStringAt6830Length18(), (object) (Helper.GetLineFromChar((object) this, Helper.GetSelectionStart18((object) this)) + 1), (object) (Helper.GetSelectionStart19((object) this) - Helper.GetFirstCharIndexOfLine((object) this) + 1)));
+      this.ShowTooltip(Helper.FormatString((string) StringTable.ReadStringAt6830Length18(), (Helper.GetLineFromChar(this, Helper.GetSelectionStart18(this)) + 1), (Helper.GetSelectionStart19(this) - Helper.GetFirstCharIndexOfLine(this) + 1)));
     }
     public void ShowTooltip(string text)
     {
@@ -757,14 +757,14 @@ namespace App.Popup
     {
       int start;
       int end;
-      return this.GetWordAt(Helper.GetControlText10((object) this), Helper.GetSelectionStart20((object) this), out start, out end);
+      return this.GetWordAt(Helper.GetControlText10(this), Helper.GetSelectionStart20(this), out start, out end);
     }
     public string GetCurrentLineText()
     {
       // An empty control is checked first, because Lines then has no entry to index.
-      if (Helper.GetTextLength((object) this) == 0)
+      if (Helper.GetTextLength(this) == 0)
         return "";
-      return Helper.GetLines((object) this)[Helper.GetLineFromChar2((object) this, Helper.GetSelectionStart21((object) this))];
+      return Helper.GetLines(this)[Helper.GetLineFromChar2(this, Helper.GetSelectionStart21(this))];
     }
     public void ResetCompletion()
     {
@@ -778,13 +778,13 @@ namespace App.Popup
     public void SaveViewState()
     {
       this.eventMask = Helper.ZeroPtr2();
-      NativeMethods.SendMessage(Helper.GetHandle7((object) this), 11, 0, Helper.ZeroPtr3());
-      this.eventMask = NativeMethods.SendMessage(Helper.GetHandle8((object) this), 1083, 0, Helper.ZeroPtr4());
+      NativeMethods.SendMessage(Helper.GetHandle7(this), 11, 0, Helper.ZeroPtr3());
+      this.eventMask = NativeMethods.SendMessage(Helper.GetHandle8(this), 1083, 0, Helper.ZeroPtr4());
     }
     public void RestoreViewState()
     {
-      NativeMethods.SendMessage(Helper.GetHandle9((object) this), 1093, 0, this.eventMask);
-      NativeMethods.SendMessage(Helper.GetHandle10((object) this), 11, 1, Helper.ZeroPtr5());
+      NativeMethods.SendMessage(Helper.GetHandle9(this), 1093, 0, this.eventMask);
+      NativeMethods.SendMessage(Helper.GetHandle10(this), 11, 1, Helper.ZeroPtr5());
     }
     /// <summary>
     /// The base doCommentSelection returns false, so no TextChanged event is raised unless a
@@ -796,22 +796,22 @@ namespace App.Popup
       if (!this.doCommentSelection())
         return;
       this.ignoreTextChange = false;
-      Helper.RaiseTextChanged2((object) this, (EventArgs) null);
+      Helper.RaiseTextChanged2(this, (EventArgs) null);
     }
     public void UncommentSelection()
     {
       if (!this.doUncommentSelection())
         return;
       this.ignoreTextChange = false;
-      Helper.RaiseTextChanged3((object) this, (EventArgs) null);
+      Helper.RaiseTextChanged3(this, (EventArgs) null);
     }
     protected virtual bool doCommentSelection()
     {
-      return Helper.CommentNotSupported((object) this);
+      return Helper.CommentNotSupported(this);
     }
     protected virtual bool doUncommentSelection()
     {
-      return Helper.UncommentNotSupported((object) this);
+      return Helper.UncommentNotSupported(this);
     }
     /// <summary>
     /// A snapshot for undo and redo. Text holds the full RTF, so formatting and colours come back
@@ -2550,7 +2550,7 @@ namespace App.Popup
       /// </summary>
       internal static void LostFocusHandler(object target, EventArgs e)
       {
-        if (!((CodeTextBox) target).ignoreLostFocus && !Helper.GetFocused((object) ((CodeTextBox) target).itemPicker) && !Helper.GetFocused2(target))
+        if (!((CodeTextBox) target).ignoreLostFocus && !Helper.GetFocused(((CodeTextBox) target).itemPicker) && !Helper.GetFocused2(target))
           ((CodeTextBox) target).HidePopup();
         Helper.RaiseLostFocus(target, e);
       }
@@ -2568,11 +2568,11 @@ namespace App.Popup
       /// </summary>
       internal static bool HasUndo(object target)
       {
-        return Helper.GetArrayListCount2((object) ((CodeTextBox) target).undoList) > 0;
+        return Helper.GetArrayListCount2(((CodeTextBox) target).undoList) > 0;
       }
       internal static bool HasRedo(object target)
       {
-        return Helper.GetStackCount((object) ((CodeTextBox) target).redoStack) > 0;
+        return Helper.GetStackCount(((CodeTextBox) target).redoStack) > 0;
       }
     }
   }
