@@ -167,14 +167,14 @@ namespace ApeModules
 			foreach (string _flag in flagStr)
 			{
 				string flag = _flag.Trim();
-				if (DirectivePatterns.bbu.IsMatch(flag))
+				if (DirectivePatterns.RedirectFlag.IsMatch(flag))
 				{
-					if (DirectivePatterns.bbu.Match(flag).Groups[1].Success)
-						redirectCode = short.Parse(DirectivePatterns.bbu.Match(flag).Groups[1].Value);
+					if (DirectivePatterns.RedirectFlag.Match(flag).Groups[1].Success)
+						redirectCode = short.Parse(DirectivePatterns.RedirectFlag.Match(flag).Groups[1].Value);
 					else
 						redirectCode = (short)302;
 				}
-				else if (DirectivePatterns.bch.IsMatch(flag) && int.TryParse(DirectivePatterns.bch.Match(flag).Groups[1].Value, out chainedStatus))
+				else if (DirectivePatterns.StatusCodeFlag.IsMatch(flag) && int.TryParse(DirectivePatterns.StatusCodeFlag.Match(flag).Groups[1].Value, out chainedStatus))
 				{
 					// A chained status flag also ends processing, the same as [L], once its number
 					// parses as an int.
@@ -220,20 +220,20 @@ namespace ApeModules
 				{
 					noEscape = true;
 				}
-				else if (DirectivePatterns.bbw.IsMatch(flag))
+				else if (DirectivePatterns.EnvFlag.IsMatch(flag))
 				{
-					System.Text.RegularExpressions.Match match = DirectivePatterns.bbw.Match(flag);
+					System.Text.RegularExpressions.Match match = DirectivePatterns.EnvFlag.Match(flag);
 					// A repeated environment flag with the same name overwrites the earlier value;
 					// the last one wins.
 					envVars[match.Groups[1].Value] = match.Groups[2].Value;
 				}
-				else if (DirectivePatterns.bbv.IsMatch(flag))
+				else if (DirectivePatterns.SkipFlag.IsMatch(flag))
 				{
-					errStatus = short.Parse(DirectivePatterns.bbv.Match(flag).Groups[1].Value);
+					errStatus = short.Parse(DirectivePatterns.SkipFlag.Match(flag).Groups[1].Value);
 				}
-				else if (DirectivePatterns.bbx.IsMatch(flag))
+				else if (DirectivePatterns.CookieFlag.IsMatch(flag))
 				{
-					System.Text.RegularExpressions.Match match = DirectivePatterns.bbx.Match(flag);
+					System.Text.RegularExpressions.Match match = DirectivePatterns.CookieFlag.Match(flag);
 					cookieName = match.Groups[1].Value;
 					cookieValue = match.Groups[2].Value;
 					if (match.Groups[3].Success)
@@ -245,7 +245,7 @@ namespace ApeModules
 					{
 						// The expiry is read as minutes and stored as seconds, for example 30
 						// becomes 1800; values outside the short range throw.
-						cookieExpirationTime = short.Parse(match.Groups[4].Value) * 60;
+						cookieExpirationTime = long.Parse(match.Groups[4].Value) * 60;
 					}
 
 					if (match.Groups[5].Success)
@@ -352,7 +352,7 @@ namespace ApeModules
 
 		protected virtual int Execute(IRequestContext context, string url)
 		{
-			return RewriteFlagResolver.blj(context, default(ScanFlags), url);
+			return RewriteFlagResolver.ProcessProxy(context, default(ScanFlags), url);
 		}
 		internal static bool IsNotChain(RewriteRule rule)
 		{
@@ -365,7 +365,7 @@ namespace ApeModules
 			if (!string.IsNullOrEmpty(requestPath) && substitution.StartsWith(requestPath, System.StringComparison.OrdinalIgnoreCase))
 			{
 				string newSubst = substitution.Substring(requestPath.Length);
-				RewriteFlagResolver.blj(context, 5, "strip matching prefix: {0} -> {1}", new object[] { substitution, newSubst });
+				RewriteFlagResolver.WriteLog(context, 5, "strip matching prefix: {0} -> {1}", new object[] { substitution, newSubst });
 				return newSubst;
 			}
 
@@ -378,7 +378,7 @@ namespace ApeModules
 			if (string.IsNullOrEmpty(requestPath) || !string.IsNullOrEmpty(substitution) && (substitution[0] == '/' || substitution.StartsWith("http")))
 				return substitution;
 			string result = requestPath + substitution;
-			RewriteFlagResolver.blj(context, 5, "add per-dir prefix: {0} -> {1}", new object[] { substitution, result });
+			RewriteFlagResolver.WriteLog(context, 5, "add per-dir prefix: {0} -> {1}", new object[] { substitution, result });
 
 			return result;
 		}
@@ -391,9 +391,9 @@ namespace ApeModules
 			if (this.Conditions.Count > 0)
 				sb.AppendLine();
 			sb.Append(ConditionsToConfigString());
-            // Pattern and Negated are written in separate positions, so the '!' appears before the
-            // substitution rather than before the pattern.
-            sb.AppendFormat("RewriteRule {0} {1}{2} {3}{4}{5}", this.Pattern, this.Negated ? "!" : "", this.Substitution, hasFlags ? "[" : "", this.Flags != null ? this.Flags.ToUpper() : "", hasFlags ? "]" : "");
+            // Pattern and Negated are written together, so the '!' appears directly before the
+            // pattern.
+            sb.AppendFormat("RewriteRule {0}{1} {2} {3}{4}{5}", this.Negated ? "!" : "", this.Pattern, this.Substitution, hasFlags ? "[" : "", this.Flags != null ? this.Flags.ToUpper() : "", hasFlags ? "]" : "");
 			if (this.Conditions.Count > 0)
 				sb.AppendLine();
 			sb.AppendLine();

@@ -11,7 +11,7 @@ namespace Http
 
     public static bool IsMatchingPattern(string text)
     {
-      if((DirectivePatterns.bbr).IsMatch(text)) return true;
+      if((DirectivePatterns.RegexMetacharacter).IsMatch(text)) return true;
 
       return false;
     }
@@ -95,7 +95,7 @@ namespace Http
 			// An empty or null input adds nothing and still counts as success.
 			if(string.IsNullOrEmpty(text)) return true;
 
-			System.Text.RegularExpressions.Match match	= DirectivePatterns.bdy.Match(text);
+			System.Text.RegularExpressions.Match match	= DirectivePatterns.QuotedArgument.Match(text);
 
 			if(!match.Success) return false;
 
@@ -267,7 +267,7 @@ namespace Http
 			byte[]	bytes	= address.GetAddressBytes();
 			long		result	= 0;
 
-			for(int i = (bytes.Length - 1); i > -1; i--) result	+= ((long)bytes[i]) << (8 * i);
+			for(int i = 0; i < bytes.Length; i++) result	= (result << 8) + bytes[i];
 
 			return result;
 		}
