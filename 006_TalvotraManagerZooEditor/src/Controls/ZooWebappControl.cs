@@ -795,7 +795,7 @@ namespace Talvotra.Manager.ZooEditor.Controls
         {
             // The first parsed item is the program, and the rest become its arguments.
             var args = CommandLineToArgs(ide);
-            var psi = new ProcessStartInfo(args[0]);
+            var psi = new ProcessStartInfo();
 
             // The app is cloned so the injected APPL_* variables do not reach the app held by the
             // list item.
