@@ -181,6 +181,7 @@ namespace Talvotra.Tests.Zoo
                 TabPage tab = ZooUi.Tab(form);
                 using (Dialogs dialogs = new Dialogs().Then("Select allowed engines", f =>
                 {
+                    Assert.Equal("enabled", ZooUi.List(f, "listViewSwitchboard").Items[1].SubItems[2].Text);
                     ZooUi.List(f, "listViewSwitchboard").Items[1].Checked = false;
                     ZooUi.Named<Button>(f, "buttonSave").PerformClick();
                 }))

@@ -9,8 +9,8 @@ namespace Talvotra.Manager.ZooEditor.Controls {
 		private ZooEngine _engine; 
  
 		public SwicthboardViewItem(ZooEngine engine, bool enabled) { 
-			Engine = engine; 
 			this.Checked = enabled; 
+			Engine = engine; 
 		} 
  
 		public ZooEngine Engine { 
