@@ -15,15 +15,14 @@ namespace ApeModules
 		public ConditionSet(ICollection<ICondition> patterns)
 		{
 			this.patterns = patterns;
-			// The rank is raised by the first condition whose rank exceeds limit, and the loop
-			// stops there. Conditions after it are not examined.
+			// The rank is the highest of the conditions' ranks, so the set runs at the stage that
+			// its last requirement needs.
 			foreach (ICondition p in patterns)
 			{
 				RequestVariableCondition pp = p as RequestVariableCondition;
 				if (pp != null && minHTTPVersion < pp.Rank)
 				{
 					minHTTPVersion = pp.Rank;
-					break;
 				}
 			}
 		}
