@@ -269,7 +269,7 @@ namespace ApeModules
 				{
 					createCLcookie = true;
 				}
-				else if (flag == "cl")
+				else if (flag == "cu")
 				{
 					reuseCLcookie = true;
 				}
