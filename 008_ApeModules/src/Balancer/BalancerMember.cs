@@ -54,7 +54,7 @@ namespace Balancer
         {
             // Writes one config line, for example "BalancerMember pool1 w1  loadfactor=1
             // route=r1". The parameters bring their own leading space, so the gap is doubled.
-            b.AppendFormat("BalancerMember {0} {1} {2}", this.pool, this.name, this.FormatParameters());
+            b.AppendFormat("BalancerMember {0} {1} {2}", this.pool.Key, this.name, this.FormatParameters());
             b.AppendLine();
         }
         String FormatParameters()

@@ -249,8 +249,8 @@ namespace Http
     }
 
     /// <summary>
-    /// Holds a network given as an address and a prefix length. The mask is derived from that
-    /// address and the prefix length.
+    /// Holds a network given as an address and a prefix length. The mask has the prefix length's
+    /// leading bits set.
     /// </summary>
     class IpNetworkMatcher : IPatternMatcher
     {
@@ -265,7 +265,7 @@ namespace Http
             if (IPAddress.TryParse(DirectivePatterns.RxIpNetwork.Match(ipAndMask).Groups[1].Value, out _ip))
             {
                 int maskLen = Int32.Parse(DirectivePatterns.RxIpNetwork.Match(ipAndMask).Groups[2].Value);
-                _mask = IpAddressHelpers.ApplyPrefixMask(_ip, maskLen);
+                _mask = IpAddressHelpers.ApplyPrefixMask(IPAddress.Parse("ffff:ffff:ffff:ffff:ffff:ffff:ffff:ffff"), maskLen);
             }
         }
 

@@ -75,6 +75,7 @@ namespace Talvotra.Tests.WebModule.Proxy
                 host.WriteConf(Load + "ProxyPass /app/skip !\nProxyPass /app/ " + backend.Url + "/\n"
                     + "ProxyPassMatch ^/img/(.*)\\.png$ " + backend.Url + "/images/$1\n"
                     + "<Location /far/>\nProxyPreserveHost Off\nProxyPass /far/ http://far.test/\n</Location>\nProxyPass /near/ http://near.test/\nProxyRemote * " + remote.Url + "\nNoProxy near.test\n"
+                    + "<Location /v6/>\nProxyPreserveHost Off\nProxyPass /v6/ http://[2001:db9::1]/\nNoProxy 2001:db8::/32\n</Location>\n"
                     + "ProxyPass /down/ http://127.0.0.1:" + dead + "/\n"
                     + "ProxyTimeout 1\n<Location /slow/>\nProxyPass /slow/ " + slow.Url + "/\n</Location>\n");
                 host.Start();
@@ -87,6 +88,8 @@ namespace Talvotra.Tests.WebModule.Proxy
                 Assert.StartsWith("remote http://far.test/y ", host.Body("/far/y"));
                 Assert.Equal(HttpStatusCode.BadGateway, host.Status("/near/y"));
                 Assert.Single(remote.Heads);
+                // 2001:db9::1 lies outside the NoProxy network, so it goes through ProxyRemote.
+                Assert.StartsWith("remote http://[2001:db9::1]/y ", host.Body("/v6/y"));
                 Assert.Equal(HttpStatusCode.BadGateway, host.Status("/down/"));
                 System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
                 Assert.Equal(HttpStatusCode.BadGateway, host.Status("/slow/"));
@@ -113,7 +116,8 @@ namespace Talvotra.Tests.WebModule.Proxy
                 host.WriteConf(Load + "<Proxy balancer://rq>\nBalancerMember " + b1.Url + " loadfactor=2 route=one\nBalancerMember " + b2.Url + " route=two\n</Proxy>\n"
                     + "ProxyPass /rq/ balancer://rq/ lbmethod=byrequests stickysession=ROUTEID\n"
                     + "<Proxy balancer://fo>\nBalancerMember http://127.0.0.1:" + dead + "\nBalancerMember " + b1.Url + "\n</Proxy>\nProxyPass /fo/ balancer://fo/ lbmethod=byrequests\n"
-                    + "BalancerMember balancer://nf http://127.0.0.1:" + dead + "\nBalancerMember balancer://nf " + b2.Url + "\nProxyPass /nf/ balancer://nf/ lbmethod=byrequests nofailover=On\n");
+                    + "BalancerMember balancer://nf http://127.0.0.1:" + dead + "\nBalancerMember balancer://nf " + b2.Url + "\nProxyPass /nf/ balancer://nf/ lbmethod=byrequests nofailover=On\n"
+                    + "LoadModule info_module modules/mod_info.so\n<Location /server-info>\nSetHandler server-info\n</Location>\n");
                 host.Start();
 
                 Assert.Equal("b1 /x?a=1 host=127.0.0.1", host.Body("/rq/x?a=1"));
@@ -124,6 +128,7 @@ namespace Talvotra.Tests.WebModule.Proxy
 
                 Assert.Equal(HttpStatusCode.BadGateway, host.Status("/nf/x"));
                 Assert.Equal(2, Count(host, "/nf/x", "b2", 2));
+                Assert.Contains("BalancerMember nf http://127.0.0.1:" + dead + "  loadfactor=1<br/>", host.Body("/server-info"));
             }
         }
 
