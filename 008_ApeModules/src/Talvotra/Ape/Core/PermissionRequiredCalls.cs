@@ -201,9 +201,9 @@ namespace Talvotra.Ape.Core
             internal static string ReadRegistryAsserted(string keyName, string valueName, string defaultValue)
             {
                 new RegistryPermission(PermissionState.Unrestricted).Assert();
-                // Registry.GetValue returns null when the key does not exist, and ToString then
-                // throws. A missing value under an existing key returns defaultValue.
-                return Registry.GetValue(keyName, valueName, defaultValue).ToString();
+                // Registry.GetValue returns null when the key does not exist, and defaultValue when
+                // the value is missing under an existing key; both give defaultValue.
+                return Registry.GetValue(keyName, valueName, defaultValue)?.ToString() ?? defaultValue;
             }
 
             internal static string GetFullPathAsserted(string path)
