@@ -478,8 +478,7 @@ namespace Talvotra.Ape.Editor.RichEditor {
 			if (activeTab != null) {
 
 				loadSelectedPathFileMenu.Enabled = activeTab.CheckSelectedFilename(false) != null;
-				// The Save entry is enabled when the active box is not modified and disabled while
-				// it has unsaved changes.
+				// The Save entry is enabled while the active box has unsaved changes.
 				saveFileMenu.Enabled = !ActiveCodeBox.IsTextSaved;
 				clearAllFileMenu.Enabled = activeTab.GetSelectedLogFilename() != null;
 			}
